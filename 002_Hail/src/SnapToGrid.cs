@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour: Update is empty.
+/// </summary>
+public class SnapToGrid : MonoBehaviour 
+{
+
+	public void Update() 
+	{
+	}
+}
