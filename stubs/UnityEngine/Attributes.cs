@@ -1,0 +1,138 @@
+// Stand-in for the Unity engine's attributes, which only mark code here.
+using System;
+
+namespace UnityEngine
+{
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute
+	{
+	}
+
+	public class PropertyAttribute : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public class HeaderAttribute : PropertyAttribute
+	{
+		public readonly string header;
+
+		public HeaderAttribute(string header)
+		{
+			this.header = header;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class RangeAttribute : PropertyAttribute
+	{
+		public readonly float min;
+		public readonly float max;
+
+		public RangeAttribute(float min, float max)
+		{
+			this.min = min;
+			this.max = max;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class TooltipAttribute : PropertyAttribute
+	{
+		public readonly string tooltip;
+
+		public TooltipAttribute(string tooltip)
+		{
+			this.tooltip = tooltip;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SpaceAttribute : PropertyAttribute
+	{
+		public SpaceAttribute()
+		{
+		}
+
+		public SpaceAttribute(float height)
+		{
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class TextAreaAttribute : PropertyAttribute
+	{
+		public TextAreaAttribute()
+		{
+		}
+
+		public TextAreaAttribute(int minLines, int maxLines)
+		{
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0;
+		public Type m_Type1;
+		public Type m_Type2;
+
+		public RequireComponent(Type requiredComponent)
+		{
+			m_Type0 = requiredComponent;
+		}
+
+		public RequireComponent(Type requiredComponent, Type requiredComponent2)
+		{
+			m_Type0 = requiredComponent;
+			m_Type1 = requiredComponent2;
+		}
+
+		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+		{
+			m_Type0 = requiredComponent;
+			m_Type1 = requiredComponent2;
+			m_Type2 = requiredComponent3;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ExecuteInEditMode : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class DisallowMultipleComponent : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class AddComponentMenu : Attribute
+	{
+		public AddComponentMenu(string menuName)
+		{
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class ContextMenu : Attribute
+	{
+		public ContextMenu(string itemName)
+		{
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class CreateAssetMenuAttribute : Attribute
+	{
+		public string fileName { get; set; }
+		public string menuName { get; set; }
+		public int order { get; set; }
+	}
+}
