@@ -639,7 +639,7 @@ namespace UnityEngine.Headless
 				bool engine = t.Assembly == EngineAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || f.IsLiteral) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsLiteral) continue;
 					if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))) continue;
 					if (engine && f.IsInitOnly) continue;
 					object value = CloneValue(f.GetValue(source), f.FieldType, map, engine, depth);
