@@ -115,7 +115,7 @@ namespace UnityEngine
 		Unknown = 42
 	}
 
-	public static class Application
+	public static partial class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 

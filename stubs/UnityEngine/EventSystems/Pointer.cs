@@ -1,0 +1,70 @@
+// Stand-in for the Unity engine's input module: a tap or typed text sent to a named object, as the
+// event system would send it to what a touch hits.
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine.Headless
+{
+	public static class Pointer
+	{
+		/// <summary>A tap: enter, down, up, click and exit reach the object's handlers (the nearest up its
+		/// parents for down and click) as a touch would. Nothing happens on an inactive object or under
+		/// a CanvasGroup that blocks no raycasts; tells whether a handler got the tap.</summary>
+		public static bool Click(GameObject target)
+		{
+			if (target == null || !target.activeInHierarchy || !Reachable(target)) return false;
+			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
+			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
+			GameObject pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+			data.pointerPress = pressed ?? clickHandler;
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			if (clickHandler != null && clickHandler == data.pointerPress) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
+			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
+			return data.pointerPress != null;
+		}
+
+		/// <summary>Typing into the object: an input field takes the text and ends editing; anything
+		/// else is tapped, and a keyboard that the tap opened gets the text and is done.</summary>
+		public static bool Type(GameObject target, string text)
+		{
+			if (target == null || !target.activeInHierarchy) return false;
+			InputField field = target.GetComponent<InputField>();
+			TMPro.TMP_InputField tmpField = target.GetComponent<TMPro.TMP_InputField>();
+			if (field != null && field.IsActive() && field.IsInteractable())
+			{
+				field.ActivateInputField();
+				field.text = text;
+				field.EndEdit();
+				return true;
+			}
+			if (tmpField != null && tmpField.IsActive() && tmpField.IsInteractable())
+			{
+				tmpField.text = text;
+				tmpField.EndEdit();
+				return true;
+			}
+			TouchScreenKeyboard.open = null;
+			Click(target);
+			TouchScreenKeyboard keyboard = TouchScreenKeyboard.open;
+			if (keyboard == null) return false;
+			keyboard.text = text;
+			keyboard.doneAfterFrame = Time.frameCount + 1;
+			return true;
+		}
+
+		private static bool Reachable(GameObject target)
+		{
+			for (Transform t = target.transform; t != null; t = t.parent)
+			{
+				foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+				{
+					if (!g.enabled) continue;
+					if (!g.blocksRaycasts) return false;
+					if (g.ignoreParentGroups) return true;
+				}
+			}
+			return true;
+		}
+	}
+}
