@@ -1,0 +1,41 @@
+// Stand-in for the game server's per-account data read at login: inventory, achievements, mailbox,
+// settings and tutorial steps, the store, and a match to reconnect to.
+const { route } = require('../api');
+const state = require('../state');
+
+route('GET', '/inventory', (ctx) => ({ result: ctx.account.inventory }));
+
+route('GET', '/achievements', (ctx) => ({ result: { achievements: ctx.account.achievements, quests: ctx.account.quests } }));
+
+route('GET', '/gifts', (ctx) => {
+	const season = state.season();
+	return {
+		result: {
+			gifts: ctx.account.gifts,
+			news: ctx.account.news,
+			pvp_info_result: { currentSeason: season.number, start_time: season.start, end_time: season.end, user_rank: state.rank(ctx.account), guild_rank: 0 },
+		},
+	};
+});
+
+route('GET', '/settings', (ctx) => ({ result: ctx.account.settings }));
+
+function completeSteps(account, ids) {
+	for (const id of ids) {
+		if (id && !account.settings.fte.includes(id)) account.settings.fte.push(id);
+	}
+	return { result: account.settings };
+}
+
+route('POST', '/fte/checkpoint', (ctx) => completeSteps(ctx.account, [ctx.body.fte_id]));
+
+route('POST', '/fte/batchUpdateFte', (ctx) => completeSteps(ctx.account, ctx.body.fte_list || []));
+
+/** The products on sale to an account. */
+function products() {
+	return [];
+}
+
+route('GET', '/store', () => ({ result: { products: products(), prism_shop: null, stamp_events: [] } }));
+
+route('GET', '/match/reconnect', (ctx) => ({ result: ctx.account.match }));
