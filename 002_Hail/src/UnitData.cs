@@ -1,5 +1,4 @@
 using BELNEZA.Simulation;
-using BELNEZA.Simulation.Components;
 using OZ.GameplayCommon;
 
 /// <summary>

@@ -7,7 +7,7 @@ namespace BELNEZA.Client.Gamedata
 	{
 		// Methods
 		string GetID();
-		BELNEZA.Client.Gamedata.Consumables.Types ConsumableType();
+		BELNEZA.Client.Consumables.Types ConsumableType();
 		string GetIcon();
 		int GetQuantity();
 		string GetLocalizedName();
