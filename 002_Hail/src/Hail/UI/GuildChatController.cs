@@ -14,7 +14,7 @@ using UI;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.Services;
 using UnityEngine.EventSystems;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 
 namespace Hail.UI
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using TMPro;
 using UI;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Service;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;

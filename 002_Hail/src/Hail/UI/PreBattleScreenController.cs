@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using Hail.UI.Common;
 using UI;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Events;
 using BELNEZA.FTE;

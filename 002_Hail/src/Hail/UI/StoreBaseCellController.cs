@@ -3,7 +3,7 @@ namespace Hail.UI
 	using System;
 	using System.Collections.Generic;
 	using BELNEZA.Client;
-	using BELNEZA.Client.Consumables;
+	using static BELNEZA.Client.Consumables;
 	using BELNEZA.Client.Utility;
     using BELNEZA.Events;
 	using BELNEZA.Keystone.UI;

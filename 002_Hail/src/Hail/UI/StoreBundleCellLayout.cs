@@ -3,7 +3,7 @@ namespace Hail.UI
     using System.Collections.Generic;
     using UnityEngine;
     using BELNEZA.Client;
-    using BELNEZA.Client.Consumables;
+    using static BELNEZA.Client.Consumables;
     using BELNEZA.Keystone.UI;
 
     /// <summary>

@@ -7,7 +7,7 @@ using BELNEZA.Keystone.Services;
 using UnityEngine;
 using Newtonsoft.Json;
 using BELNEZA.Client;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 
 namespace Hail.UI
 {

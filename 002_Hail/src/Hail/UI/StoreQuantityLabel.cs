@@ -1,4 +1,4 @@
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Model;
 using TMPro;
 using UI;

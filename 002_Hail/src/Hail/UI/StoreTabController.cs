@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Client;

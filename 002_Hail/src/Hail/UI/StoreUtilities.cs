@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using BELNEZA.Client;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.Services;
 using BELNEZA.Keystone.UI;

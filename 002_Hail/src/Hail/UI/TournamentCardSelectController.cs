@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Keystone.UI;
 using TMPro;
 

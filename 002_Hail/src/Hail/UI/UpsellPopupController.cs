@@ -1,5 +1,5 @@
 using System;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Services;
 using BELNEZA.Keystone.Services;
 using UnityEngine;
