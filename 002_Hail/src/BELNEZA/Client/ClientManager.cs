@@ -13,6 +13,7 @@ using GooglePlayGames.BasicApi.SavedGame;
 using Adjust = com.adjust.sdk.Adjust;
 using com.adjust.sdk;
 using BestHTTP.SocketIO;
+using BestHTTP.SocketIO.Events;
 using BELNEZA.Keystone.Services;
 using Hail.UI;
 using BestHTTP;
@@ -437,9 +438,9 @@ namespace BELNEZA.Client
                 
                 if (res.Quests!=null && res.Quests.Count > 0 )
                 {
-                    if (BELNEZA.Hail.QuestManager.Instance != null)
+                    if (Hail.QuestManager.Instance != null)
                     {
-                        BELNEZA.Hail.QuestManager.Instance.UpdateActiveQuest(res.Quests[0], false);
+                        Hail.QuestManager.Instance.UpdateActiveQuest(res.Quests[0], false);
                     }
                     GameEventsManager.Instance.BroadcastMessage("QUEST_UPDATED");
                 }
@@ -1409,9 +1410,9 @@ namespace BELNEZA.Client
                         return;
                     }
 
-                    BELNEZA.Hail.UserQuest latestQuest = BELNEZA.Hail.QuestManager.Instance.GetActiveQuest(false);
+                    Hail.UserQuest latestQuest = Hail.QuestManager.Instance.GetActiveQuest(false);
                     if (latestQuest != null) {
-                        BELNEZA.Hail.QuestManager.SetQuestProgress(latestQuest.ID, latestQuest.Progress);
+                        Hail.QuestManager.SetQuestProgress(latestQuest.ID, latestQuest.Progress);
                     }
                 });
 

@@ -406,7 +406,7 @@ namespace BELNEZA.Client
             // nested objects are written out by ToString.
             if (_method == GET && _body != null) {
                 var str = JsonConvert.SerializeObject(_body);
-                var bodyDict = JsonConvert.DeserializeObject<Dictionary<String, Object>>(str);
+                var bodyDict = JsonConvert.DeserializeObject<Dictionary<String, object>>(str);
                 foreach (KeyValuePair<string, object> left in bodyDict)
                 {
                     if (!uri.Contains("?"))

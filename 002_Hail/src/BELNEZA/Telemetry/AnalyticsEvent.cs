@@ -1,6 +1,5 @@
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Gamedata.Dungeon;
 using UnityEngine;
 
 namespace BELNEZA.Telemetry

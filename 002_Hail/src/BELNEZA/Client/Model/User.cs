@@ -103,7 +103,7 @@ namespace BELNEZA.Client.Model
 		[JsonIgnore]
 		public string GuestToken;
 
-		public Client.Service.GameCenterInfo _gcInfo;
+		public Service.GameCenterInfo _gcInfo;
 			
 		public string _gpToken;
 
