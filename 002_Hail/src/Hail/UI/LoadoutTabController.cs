@@ -199,7 +199,7 @@ namespace Hail.UI
 
 			if(_cardMenuController == null)
 			{
-				_cardMenuController = UIPrefabsManager.Load<CardMenuController>(CARD_MENU_PREFAB, resetZ: false);
+				_cardMenuController = UIPrefabsManager.Load<CardMenuController>(CARD_MENU_PREFAB);
 			}
 
 			_cardMenuController.gameObject.SetActive(true);

@@ -238,7 +238,7 @@ namespace Hail.UI
             // create lose pips
             for (int i = 0; i < data.MaxLosses; i++)
             {
-                TournamentLossPipController pip = UIPrefabsManager.Load<TournamentLossPipController>("Hail/10.0_Tournament/LossPip", keepPrefabInMemory: false, returnFirstComponent: false);
+                TournamentLossPipController pip = UIPrefabsManager.Load<TournamentLossPipController>("Hail/10.0_Tournament/LossPip", permanentLoad: false);
                 pip.transform.SetParent(_LossContainer, false);
                 pip.ToggleIcon(i < losses);
                 _lossPips.Add(pip);
@@ -249,7 +249,7 @@ namespace Hail.UI
             // create pips
             for (int i = 0; i < data.MaxWins; i++)
             {
-                ProgressPipController pip = UIPrefabsManager.Load<ProgressPipController>("Hail/10.0_Tournament/ProgressPip", keepPrefabInMemory: false, returnFirstComponent: false);
+                ProgressPipController pip = UIPrefabsManager.Load<ProgressPipController>("Hail/10.0_Tournament/ProgressPip", permanentLoad: false);
                 pip.transform.SetParent(_ProgressContainer, false);
                 pip.ToggleBar(i < wins);
                 _progressPips.Add(pip);
@@ -407,7 +407,7 @@ namespace Hail.UI
             {
                 if (HasOneTimeRewardAtWins(i + 1))
                 {
-                    OneTimeRewardPip pip = UIPrefabsManager.Load<OneTimeRewardPip>("Hail/10.0_Tournament/OneTimeRewardPip", keepPrefabInMemory: false, returnFirstComponent: false);
+                    OneTimeRewardPip pip = UIPrefabsManager.Load<OneTimeRewardPip>("Hail/10.0_Tournament/OneTimeRewardPip", permanentLoad: false);
                     pip.transform.SetParent(_OneTimeContainer, false);
                     pip.Index = i;
 

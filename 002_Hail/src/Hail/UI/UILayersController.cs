@@ -126,11 +126,13 @@ namespace Hail.UI
 		public void CloseAllOnLayer(UILayer layer)
 		{
 			Transform tLayer = GetLayer(layer);
-			// Walks backwards because closing or removing can destroy children while the loop
-			// runs.
-			for(int i = tLayer.childCount - 1; i >= 0; i--)
+			// Walks a copy taken first, because closing destroys children and reorders the rest
+			// (RefreshDimmer) while the loop runs.
+			Transform[] children = new Transform[tLayer.childCount];
+			for(int i = 0; i < children.Length; i++) children[i] = tLayer.GetChild(i);
+			for(int i = children.Length - 1; i >= 0; i--)
 			{
-				Transform childTransform = tLayer.GetChild(i);
+				Transform childTransform = children[i];
 				WindowController windowController = childTransform.GetComponent<WindowController>();
 				if(windowController != null)
 				{

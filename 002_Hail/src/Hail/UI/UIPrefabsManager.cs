@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using BELNEZA;
+using static BELNEZA.AssetManager;
 
 namespace Hail.UI {
 	[ExecuteInEditMode]

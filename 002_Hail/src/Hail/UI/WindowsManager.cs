@@ -314,7 +314,7 @@ namespace Hail.UI
 
         public bool IsFading()
         {
-            if(FaderController && FaderController.CurrentState != FaderController.FadeState.NONE)
+            if(FaderController && FaderController.CurrentState != FaderController.FaderState.IDLE)
             {
                 return true;
             }
@@ -327,7 +327,7 @@ namespace Hail.UI
             if(Input.GetKeyUp(KeyCode.Escape))
             {
                 // A back press is dropped during fades and while a loading view shows.
-                if(FaderController.CurrentState != FaderController.FadeState.NONE || LoadingLayerController.Showing)
+                if(FaderController.CurrentState != FaderController.FaderState.IDLE || LoadingLayerController.Showing)
                 {
                     return;
                 }

@@ -1,22 +1,25 @@
 using System;
 
-namespace BELNEZA.Keystone.UI
+namespace Hail.UI
 {
 	/// <summary>
-	/// Implicit values run from NONE = 0 to CRITICAL = 7 in declared order.
+	/// Implicit values run from BATTLE = 0 to CRITICAL = 6 in declared order; NUM_UILayer counts them.
 	/// </summary>
 	public enum UILayer
 	{
-		NONE,
 		BATTLE,
 		SCREEN,
 		OVERLAY,
 		POPUP,
 		DIALOGUE,
 		LOADING,
-		CRITICAL
+		CRITICAL,
+		NUM_UILayer
 	}
+}
 
+namespace BELNEZA.Keystone.UI
+{
 	/// <summary>
 	/// These are bit flags. UI | SERVER is 3, and NONE = 0 means no bit is set.
 	/// </summary>

@@ -1,0 +1,9 @@
+namespace BELNEZA
+{
+	/// <summary>
+	/// An item that the editor-style GUIUtils lists can draw.
+	/// </summary>
+	public interface IRenderable
+	{
+	}
+}
