@@ -56,6 +56,8 @@ namespace BELNEZA.Client.Gamedata
 		public ItemTypesWrapper ItemTypes;
 		[JsonProperty("feature_unlock")]
 		public FeatureUnlockWrapper FeatureUnlock;
+		[JsonProperty("families")]
+		public FamilyWrapper Families;
 		[JsonProperty("localization")]
 		public LocalizationWrapper Localization;
 	}
