@@ -77,19 +77,7 @@ namespace UnityEngine
 			this.shader = shader;
 		}
 
-		public Material(Material source)
-		{
-			shader = source.shader;
-			name = source.name;
-			_properties = new Dictionary<string, object>(source._properties);
-		}
-
 		public void SetFloat(string name, float value) { _properties[name] = value; }
-
-		public float GetFloat(string name)
-		{
-			return _properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
-		}
 	}
 
 	public class TextAsset : Object

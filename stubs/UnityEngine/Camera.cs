@@ -1,12 +1,10 @@
 // Stand-in for the Unity engine's Camera: renders nothing, but maps points between the world, the
-// screen and the viewport as a perspective or orthographic camera does.
+// screen and the viewport as a perspective camera does.
 namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
-		public bool orthographic;
-		public float orthographicSize = 5f;
 		public RenderTexture targetTexture;
 
 		public float aspect
@@ -17,7 +15,7 @@ namespace UnityEngine
 		/// <summary>Half the view's height at the given distance in front of the camera.</summary>
 		private float HalfHeight(float distance)
 		{
-			return orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * distance;
+			return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * distance;
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)

@@ -21,6 +21,11 @@ namespace Hail.Tests
 		{
 			get { return _Icon; }
 		}
+
+		public void Rename(string newName)
+		{
+			name = newName;
+		}
 	}
 
 	public class TabRecorder : ITabViewListener
@@ -100,7 +105,8 @@ namespace Hail.Tests
 		{
 			AssetBundle bundle = TestViews.Bundle("test_bundle", new Dictionary<string, string>
 			{
-				["panel"] = "{ 'name': 'Panel', 'components': [ { 'type': 'Hail.Tests.UiPanel', 'Target': 'Body/Inner' } ], 'children': [ { 'name': 'Body', 'children': [ { 'name': 'Inner' } ] } ] }"
+				["panel"] = "{ 'name': 'Panel', 'components': [ { 'type': 'Hail.Tests.UiPanel', 'Target': 'Body/Inner' } ], 'children': [ { 'name': 'Body', 'children': [ { 'name': 'Inner' } ] },"
+					+ "{ 'name': 'Ok', 'components': [ { 'type': 'Button', 'onClick': [ { 'target': '.', 'method': 'Rename', 'argument': 'renamed' } ] } ] } ] }"
 			});
 			GameObject template = (GameObject)bundle.LoadAsset("assets/bundles/test_bundle/panel.prefab");
 			Assert.False(template.activeInHierarchy);
@@ -113,6 +119,9 @@ namespace Hail.Tests
 			Assert.IsType<Image>(panel.Icon);
 			Assert.Same(panel.transform, panel.Icon.transform.parent);
 			Assert.Empty(panel.Names);
+			Pointer.Click(panel.transform.Find("Ok").gameObject);
+			Assert.Equal("renamed", panel.name);
+			Assert.Equal("Panel", template.name);
 			Assert.Null(bundle.LoadAsset("assets/bundles/test_bundle/missing.prefab"));
 			Assert.Null(Resources.Load("Missing/View"));
 			Assert.Equal("icon", Resources.Load<Sprite>("Missing/icon").name);

@@ -77,10 +77,6 @@ namespace UnityEngine.EventSystems
 
 		public InputButton button { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public Vector2 delta { get; set; }
-		public int clickCount { get; set; }
-		public GameObject pointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
 	}
 

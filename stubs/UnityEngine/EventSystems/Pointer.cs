@@ -13,15 +13,15 @@ namespace UnityEngine.Headless
 		public static bool Click(GameObject target)
 		{
 			if (target == null || !target.activeInHierarchy || !Reachable(target)) return false;
-			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
+			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
 			GameObject pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
 			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-			data.pointerPress = pressed ?? clickHandler;
-			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-			if (clickHandler != null && clickHandler == data.pointerPress) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
+			pressed = pressed ?? clickHandler;
+			ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+			if (clickHandler != null && clickHandler == pressed) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
 			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
-			return data.pointerPress != null;
+			return pressed != null;
 		}
 
 		/// <summary>Typing into the object: an input field takes the text and ends editing; anything

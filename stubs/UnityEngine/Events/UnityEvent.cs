@@ -65,11 +65,6 @@ namespace UnityEngine.Events
 			_listeners.Clear();
 		}
 
-		public int GetPersistentEventCount()
-		{
-			return m_PersistentCalls.Count;
-		}
-
 		/// <summary>Runs the view's calls and hands back the listeners to call.</summary>
 		protected Delegate[] Begin(params object[] args)
 		{

@@ -14,8 +14,6 @@ namespace TMPro
 	public abstract class TMP_Text : MaskableGraphic
 	{
 		[SerializeField] private string m_text = string.Empty;
-		public float fontSize = 36f;
-		public TMP_FontAsset font;
 
 		public virtual string text
 		{

@@ -4,12 +4,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode;
-		public Camera worldCamera;
 		public float planeDistance = 100f;
 		public bool overrideSorting;
 		public int sortingOrder;
@@ -57,15 +53,10 @@ namespace UnityEngine.UI
 		{
 			get { return transform as RectTransform; }
 		}
-
-		public virtual void SetAllDirty()
-		{
-		}
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable = true;
 	}
 
 	public class Image : MaskableGraphic
@@ -92,7 +83,6 @@ namespace UnityEngine.UI
 	public class Text : MaskableGraphic
 	{
 		[SerializeField] private string m_Text = string.Empty;
-		public int fontSize = 14;
 
 		public virtual string text
 		{
@@ -103,7 +93,6 @@ namespace UnityEngine.UI
 
 	public class Mask : UIBehaviour
 	{
-		public bool showMaskGraphic = true;
 	}
 
 	public class RectMask2D : UIBehaviour

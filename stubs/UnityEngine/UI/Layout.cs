@@ -35,7 +35,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		public TextAnchor childAlignment;
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -74,6 +73,5 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class CanvasScaler : UIBehaviour
 	{
-		public Vector2 referenceResolution = new Vector2(800f, 600f);
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
 	{
 		[SerializeField] private bool m_Interactable = true;
-		public Graphic targetGraphic;
 
 		public bool interactable
 		{
@@ -67,19 +66,7 @@ namespace UnityEngine.UI
 
 		[SerializeField] private ToggleGroup m_Group;
 		[SerializeField] private bool m_IsOn;
-		public Graphic graphic;
 		public ToggleEvent onValueChanged = new ToggleEvent();
-
-		public ToggleGroup group
-		{
-			get { return m_Group; }
-			set
-			{
-				if (m_Group != null) m_Group.UnregisterToggle(this);
-				m_Group = value;
-				if (m_Group != null && IsActive()) m_Group.RegisterToggle(this);
-			}
-		}
 
 		/// <summary>Turning on tells the group, which turns the others off; the last one on in a group
 		/// that may not be empty stays on.</summary>
@@ -118,7 +105,7 @@ namespace UnityEngine.UI
 		[NonSerialized] private readonly List<Toggle> _toggles = new List<Toggle>();
 		public bool allowSwitchOff;
 
-		public void NotifyToggleOn(Toggle toggle)
+		internal void NotifyToggleOn(Toggle toggle)
 		{
 			foreach (Toggle other in _toggles.ToArray())
 			{
@@ -157,7 +144,6 @@ namespace UnityEngine.UI
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 
 		public bool wasCanceled { get; private set; }
-		public bool isFocused { get; private set; }
 
 		/// <summary>Cut to the character limit; a change shows in the label and raises onValueChanged.</summary>
 		public string text
@@ -174,16 +160,14 @@ namespace UnityEngine.UI
 			}
 		}
 
+		/// <summary>A new edit starts uncancelled; typing here is never cancelled.</summary>
 		public void ActivateInputField()
 		{
-			isFocused = true;
 			wasCanceled = false;
 		}
 
-		/// <summary>Typing ends: the field loses focus and onEndEdit gets the text.</summary>
 		internal void EndEdit()
 		{
-			isFocused = false;
 			onEndEdit.Invoke(m_Text);
 		}
 	}
