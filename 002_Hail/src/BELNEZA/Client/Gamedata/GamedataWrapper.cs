@@ -14,8 +14,6 @@ namespace BELNEZA.Client.Gamedata
 		public CardWrapper Cards;
 		[JsonProperty("units")]
 		public UnitWrapper Units;
-		[JsonProperty("programs")]
-		public ProgramWrapper Programs;
 		[JsonProperty("battle_modes")]
 		public BattleModesWrapper BattleModes;
 		[JsonProperty("fte_battles")]
