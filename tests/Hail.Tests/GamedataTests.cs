@@ -31,7 +31,7 @@ namespace Hail.Tests
 		/// </summary>
 		public GamedataTests()
 		{
-			Scene.Clear();
+			Fresh.Engine();
 			GameObject core = new GameObject("Core");
 			GamedataManager manager = core.AddComponent<GamedataManager>();
 			core.AddComponent<LocalizationManager>();
