@@ -21,7 +21,8 @@ public class GameplayCommon {
         SUPPORT,
         TANK,
         SPAWNER,
-        BUILDING
+        BUILDING,
+        DRONE
     }
 
     public enum CardTypes {
@@ -31,6 +32,12 @@ public class GameplayCommon {
         TOWER,
         SPECIAL,
         SPANWED,
+    }
+
+    public enum MoveTypes {
+        NEUTRAL,
+        GROUND,
+        AIR
     }
 
     public enum MovementTypes {

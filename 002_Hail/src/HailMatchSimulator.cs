@@ -6,7 +6,7 @@ using System;
 using UnityEngine;
 using BELNEZA.Simulation;
 using Newtonsoft.Json;
-using BELNEZA.Simulation.AISystem;
+using static BELNEZA.Simulation.AISystem;
 
 /// <summary>
 /// Replays recorded matches and compares per-tick snapshots between runs, between both players, or

@@ -3,7 +3,7 @@ using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Simulation;
-using BELNEZA.Simulation.AISystem;
+using static BELNEZA.Simulation.AISystem;
 using System.Collections.Generic;
 
 public class HailMatchAction

@@ -12,6 +12,51 @@ namespace BELNEZA.Simulation
             SPAWN,
             ACT,
             DEATH,
+            CUSTOM,
+            PREPARATION,
+            DESTROYED,
+        }
+
+        /// <summary>
+        /// Events a program sends with EVENT; each is the AIEvent.AIEventTypes number it posts.
+        /// </summary>
+        public enum Events
+        {
+            ONDEPLOY = (int)AIEvent.AIEventTypes.DEPLOY,
+            ONSPAWN = (int)AIEvent.AIEventTypes.SPAWN,
+            ONDEATH = (int)AIEvent.AIEventTypes.DEATH,
+            ONIDLE = (int)AIEvent.AIEventTypes.IDLE,
+            ONSPELLIMPACT = (int)AIEvent.AIEventTypes.HIT,
+            ONDEATH_DAMAGE = (int)AIEvent.AIEventTypes.DEATH_DAMAGE,
+            ONSPAWN_DAMAGE = (int)AIEvent.AIEventTypes.SPAWN_DAMAGE,
+        }
+
+        /// <summary>
+        /// When a SPAWN command runs. Each value is the AIData objective, and so the ProgramStates
+        /// spawn list, that the spawn commands map it to.
+        /// </summary>
+        public enum SpawnTrigger
+        {
+            ON_SPAWN = AIData.OBJECTIVE_AGGRO,
+            ON_ACT = AIData.OBJECTIVE_MOVE,
+            IF_DEAD = AIData.OBJECTIVE_DEFEND,
+            LINKED_SPAWNER = AIData.OBJECTIVE_SPAWNER,
+        }
+
+        public enum SpawnLinkTrigger
+        {
+            ON_DEATH = AIData.OBJECTIVE_DEFEND,
+        }
+
+        /// <summary>
+        /// AgentData.TransformationSchedule: the program state whose damage carries the
+        /// transformation; 0 means none.
+        /// </summary>
+        public enum Transformations
+        {
+            ON_SPAWN = (int)ProgramStates.SPAWN,
+            ON_ATTACK = (int)ProgramStates.ACT,
+            ON_DEATH = (int)ProgramStates.DEATH,
         }
 
         public const int AISTATE_SLEEP = 0;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GameplayCommon;
+using static GameplayCommon;
 using BELNEZA.Keystone;
 using BELNEZA.Services;
 using BELNEZA.Services.Analytics;

@@ -173,7 +173,7 @@ namespace BELNEZA.Simulation
       List<string> deck = new List<string>();
       foreach (var card in this.Cards)
       {
-        if (card.Model.CardType != (int) CardTypes.SPECIAL_ATTACK)
+        if (card.Model.CardType != (int) GameplayCommon.CardTypes.SPECIAL)
         {
           deck.Add(card.Model.ID);
         }

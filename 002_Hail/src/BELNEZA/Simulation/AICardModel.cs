@@ -1,4 +1,4 @@
-using GameplayCommon;
+using static GameplayCommon;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

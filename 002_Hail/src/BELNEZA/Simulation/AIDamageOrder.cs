@@ -584,7 +584,7 @@ namespace BELNEZA.Simulation
             }
         }
 
-        public void AdjustTickOnBoost(int attackStartTick, int currentDelay, bool start)
+        public void AdjustTickOnBoost(int attackStartTick, int currentDelay, bool start = true)
         {
             int currentTick = AISystem.Instance.TotalTicks;
             // Only the part before the projectile flies is rescaled; a past attack just records
@@ -615,7 +615,7 @@ namespace BELNEZA.Simulation
             }
         }
 
-        public void AdjustTickOnSlow(int attackStartTick, int currentDelay, bool start)
+        public void AdjustTickOnSlow(int attackStartTick, int currentDelay, bool start = true)
         {
             int currentTick = AISystem.Instance.TotalTicks;
             int finalTick = Tick - ProjectileTick;

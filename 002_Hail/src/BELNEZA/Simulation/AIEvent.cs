@@ -94,14 +94,15 @@ namespace BELNEZA.Simulation
             THROW,
             CATCH,
             WEB_START,
-            WEB_END
+            WEB_END,
+            HIT
         }
 
         /// <summary>
         /// Agent may be null for events with no owner, such as the splash indicator; those reach
         /// only all-event listeners.
         /// </summary>
-        public AIEvent(AIAgent agent, AIEventTypes eventType, object arg)
+        public AIEvent(AIAgent agent, AIEventTypes eventType, object arg = null)
         {
             Agent = agent;
             Arg = arg;

@@ -21,6 +21,17 @@ namespace BELNEZA.Simulation
 			SHIELD = 4
 		}
 
+		/// <summary>
+		/// What a move heads for, in Objective numbers: a static point, a side tower or the king
+		/// tower.
+		/// </summary>
+		public enum AIObjectiveTypes
+		{
+			STATIC_COORD = 0,
+			TOWER_LEFT = AISystem.LEFT_TOWER_OBJECTIVE,
+			BASE_MIDDLE = AISystem.KING_TOWER_OBJECTIVE
+		}
+
 		public enum AttackTypes
 		{
 			NONE = 0,
@@ -358,7 +369,7 @@ namespace BELNEZA.Simulation
 			AISystem.Instance.RemoveDamagerOrdersBy(AgentID);
 		}
 
-		public bool RegisterDamage(string agentId, int damage, int tick, bool immune)
+		public bool RegisterDamage(string agentId, int damage, int tick, bool immune = false)
 		{
 			// Damage goes to the shield first; while any registered shield remains, health is not
 			// touched, even when the hit exceeds the shield. For example, a shield of 50 hit for
@@ -427,7 +438,7 @@ namespace BELNEZA.Simulation
 			}
 		}
 
-		public bool ApplyDamage(string agentId, int damage, bool immune)
+		public bool ApplyDamage(string agentId, int damage, bool immune = false)
 		{
 			LastDamagerID = agentId;
 

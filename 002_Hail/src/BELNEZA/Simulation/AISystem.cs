@@ -31,6 +31,21 @@ namespace BELNEZA.Simulation {
 		public const int BOT_AIACTION_target_e_tower = 5;
 		public const int BOT_AIACTION_target_e_unit = 6;
 
+		/// <summary>Team 0, the local player's side at the bottom of the field.</summary>
+		public enum Team {
+			LEFT,
+			RIGHT
+		}
+
+		public const int MOVETYPE_STATIC = 0;
+		/// <summary>Spells: they target themselves and hit around where they land.</summary>
+		public const int MOVETYPE_SPIN = 3;
+
+		public const int AISTATE_IDLE = 0;
+		public const int AISTATE_AGGRO = 1;
+
+		public const float SIMULATION_FREQUENCY_F = 30f;
+
 		public const int KING_TOWER_OBJECTIVE = 4;
 
 		public const int LEFT_TOWER_OBJECTIVE = 1;
@@ -597,6 +612,8 @@ namespace BELNEZA.Simulation {
 
 			AIEvent tickEvent = new AIEvent(null, AIEvent.AIEventTypes.TICK, 0);
 			AIEventManager.Instance.Post(tickEvent);
+
+			SnapshotAISystemProfile();
 
 			// The tick counter increments only after all systems have run, so everything within
 			// one tick sees the same count.

@@ -17,6 +17,21 @@ namespace BELNEZA.Simulation {
     public static class AgentUtility {
 
         /// <summary>
+        /// AgentData.AgentType: a damager (a spell's area) takes no damage and lives out its
+        /// lifetime by count, not by losing health.
+        /// </summary>
+        public enum AgentType {
+            Damager = 2,
+        }
+
+        /// <summary>
+        /// AgentData.MoveType: static agents are buildings and towers.
+        /// </summary>
+        public enum MoveType {
+            Static = AISystem.MOVETYPE_STATIC,
+        }
+
+        /// <summary>
         /// Converts a Damage Curve String to a Dictionary of Attack Counts and Damage
         /// </summary>
         /// <param name="data"></param>

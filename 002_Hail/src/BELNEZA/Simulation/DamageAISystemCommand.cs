@@ -10,7 +10,7 @@ namespace BELNEZA.Simulation
 	{
 		public AIDamageOrder _damageOrder;
 
-		public DamageAISystemCommand(AIDamageOrder damageOrder, int tick, AISystem aiSystem, List<AIEvent> onEnqueueEvents, List<AIEvent> onExecuteEvents) : base(tick, damageOrder.Source.Slot, aiSystem, onEnqueueEvents, onExecuteEvents)
+		public DamageAISystemCommand(AIDamageOrder damageOrder, int tick, AISystem aiSystem, List<AIEvent> onEnqueueEvents = null, List<AIEvent> onExecuteEvents = null) : base(tick, damageOrder.Source.Slot, aiSystem, onEnqueueEvents, onExecuteEvents)
 		{
 			_damageOrder = damageOrder;
 		}
