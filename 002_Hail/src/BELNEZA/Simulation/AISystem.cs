@@ -111,7 +111,7 @@ namespace BELNEZA.Simulation {
 		/// <summary>
 		/// One tick is 1/30 s, so SecondsToTicks(1) is 30 and a 180 s timer becomes 5400 ticks.
 		/// </summary>
-		double _tickRate = 1.0f / 30.0f;
+		double _tickRate = 1.0 / 30.0;
 
 		public bool IncludeAILogs;
 

@@ -1,12 +1,13 @@
 namespace BELNEZA.Keystone.Enums
 {
 	/// <summary>
-	/// Which damage a REG_DAMAGE command registers: the regular hit, on spawn or on death.
+	/// Which damage a REG_DAMAGE command registers. The value is the program state whose damage
+	/// set AIConfig_Damage reads: 1 on spawn, 2 the regular hit while acting, 3 on death.
 	/// </summary>
 	public enum DamageRegisterType
 	{
-		DAMAGE,
-		SPAWN_DAMAGE,
-		DEATH_DAMAGE
+		SPAWN_DAMAGE = 1,
+		DAMAGE = 2,
+		DEATH_DAMAGE = 3
 	}
 }
