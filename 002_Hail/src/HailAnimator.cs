@@ -591,7 +591,7 @@ public class HailAnimator : MonoBehaviour, IAIEventListener
     public bool AgentIsMoving(AIRegisters reg) {
         // A dash with no move damage does not count as moving, so the run animation stays off for
         // it.
-        if(reg.Data.MoveType == (uint)AgentData.MoveTypeFlags.DASH && reg.Data.MoveDamage == 0) {
+        if(reg.Data.MoveType == (int)GameplayCommon.MovementTypes.SPELL && reg.Data.MoveDamage == 0) {
             return false;
         }
 

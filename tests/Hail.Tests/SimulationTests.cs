@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.Simulation;
 using Newtonsoft.Json;
+using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SimulationTests
 {
 	/// <summary>The smallest battle data: a king tower, an arena tower and one melee troop.</summary>
@@ -20,13 +22,13 @@ public class SimulationTests
 			{ "unit_arena", "{\"id\":\"unit_arena\",\"bmv\":0,\"btg\":2,\"bat\":1,\"ssz\":3,\"swt\":10,\"hhp\":1400,\"hhs\":800,\"hrn\":7,\"hsi\":7,\"dbd\":50}" },
 			{ "unit_knight", "{\"id\":\"unit_knight\",\"bmv\":1,\"btg\":1,\"ssz\":2,\"swt\":1,\"sms\":60,\"hhp\":1800,\"hhs\":1200,\"hrn\":1,\"hsi\":5,\"dbd\":120,\"sdt\":1000}" },
 		};
-		readonly Dictionary<string, string> _cards = new Dictionary<string, string>
+		public readonly Dictionary<string, string> Cards = new Dictionary<string, string>
 		{
 			{ "card_tower_king", "{\"id\":\"card_tower_king\",\"c\":0,\"r\":0,\"un\":[\"unit_king\"],\"ct\":[1],\"of\":[0],\"lo\":\"\",\"t\":\"TOWER\",\"airoles\":[],\"aiact\":[]}" },
 			{ "card_tower_arena", "{\"id\":\"card_tower_arena\",\"c\":0,\"r\":0,\"un\":[\"unit_arena\"],\"ct\":[1],\"of\":[0],\"lo\":\"\",\"t\":\"TOWER\",\"airoles\":[],\"aiact\":[]}" },
 			{ "card_knight", "{\"id\":\"card_knight\",\"c\":3,\"r\":0,\"un\":[\"unit_knight\"],\"ct\":[1],\"of\":[0],\"lo\":\"\",\"t\":\"TROOP\",\"airoles\":[\"TANK\"],\"aiact\":[\"play_bridge\"]}" },
 		};
-		readonly Dictionary<string, string> _constants = new Dictionary<string, string>
+		public readonly Dictionary<string, string> Constants = new Dictionary<string, string>
 		{
 			{ "ms_json", "{\"ms_json\":[{\"id\":60,\"ms\":50,\"lc\":\"medium\"}]}" },
 			{ "battle_special_cooldown_objective", "20" },
@@ -44,8 +46,8 @@ public class SimulationTests
 		public int GetEscalationTimer() { return EscalationTimer; }
 		public int GetOvertimeLength() { return Overtime; }
 		public Dictionary<string, string> GetUnitJSONDictionary() { return _units; }
-		public string GetConstant(string id) { return _constants.TryGetValue(id, out var v) ? v : null; }
-		public AICardModel GetCardModel(string id) { return JsonConvert.DeserializeObject<AICardModel>(_cards[id]); }
+		public string GetConstant(string id) { return Constants.TryGetValue(id, out var v) ? v : null; }
+		public AICardModel GetCardModel(string id) { return JsonConvert.DeserializeObject<AICardModel>(Cards[id]); }
 		public AIUnitModel GetUnitModel(string id) { return new AIUnitModel { ID = id, StatsJSON = _units[id] }; }
 		public List<IntVector2> GetAILayout(string id) { return new List<IntVector2>(); }
 		public AIBotBehaviourData GetBotData() { return new AIBotBehaviourData { Id = "bot", ActionFrequency = 1f }; }
@@ -62,7 +64,7 @@ public class SimulationTests
 	}
 
 	/// <summary>Sets up a match as HailGame does: both loadouts, then both sides' towers, then tick 0.</summary>
-	static AISystem NewBattle(string matchId, Provider provider = null, bool bot = false)
+	static AISystem NewBattle(string matchId, IGameDataProvider provider = null, bool bot = false)
 	{
 		var ai = new AISystem(provider ?? new Provider(), false, false, matchId);
 		ai.LocalPriority = 0;
@@ -240,5 +242,26 @@ public class SimulationTests
 		Assert.True(ai.MatchOver);
 		Assert.Equal(180, ai.CurrentState.MatchEndedTick);
 		Assert.Equal(ai.CurrentState.players[0].score, ai.CurrentState.players[1].score);
+	}
+
+	[Fact]
+	public void BattleRunsOnTheClientGameDataTables()
+	{
+		UnityEngine.Headless.Scene.Clear();
+		var tables = new Provider();
+		string json = "{\"battle_modes\":[{\"id\":0,\"im\":4,\"rt\":180,\"et\":60,\"mif\":60,\"eif\":30,\"ol\":60}],\"programs\":[],\"layouts\":[]"
+			+ ",\"units\":" + JsonConvert.SerializeObject(tables.GetUnitJSONDictionary().Select(u => new { id = u.Key, stats = u.Value }))
+			+ ",\"cards\":[" + string.Join(",", tables.Cards.Values).Replace("\"r\":", "\"rarity\":") + "]"
+			+ ",\"constants\":" + JsonConvert.SerializeObject(tables.Constants.Select(c => new { id = c.Key, value = c.Value })) + "}";
+		var manager = new GameObject("GamedataManager").AddComponent<BELNEZA.Client.GamedataManager>();
+		typeof(BELNEZA.Client.GamedataManager).GetProperty("Gamedata").SetValue(manager, JsonConvert.DeserializeObject<BELNEZA.Client.Gamedata.GamedataWrapper>(json));
+
+		var ai = NewBattle("battle-client", new AISystemClientGameDataProvider());
+		Assert.Equal(5, ai.GetEnergy(0));
+		ai.AddAISystemCommand(new UseCardAISystemCommand(0, 1, "card_knight", ai.TotalTicks, 0, 3500, 12000, ai));
+		Run(ai, 400);
+
+		Assert.Equal(5 - 3 + 6, ai.GetEnergy(0));
+		Assert.True(Tower(ai, 1, 1).Health < 1400);
 	}
 }

@@ -16,6 +16,8 @@ namespace BELNEZA.Client.Gamedata
 		public UnitWrapper Units;
 		[JsonProperty("programs")]
 		public ProgramWrapper Programs;
+		[JsonProperty("layouts")]
+		public LayoutWrapper Layouts;
 		[JsonProperty("battle_modes")]
 		public BattleModesWrapper BattleModes;
 		[JsonProperty("fte_battles")]
