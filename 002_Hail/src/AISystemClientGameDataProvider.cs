@@ -10,11 +10,6 @@ using BELNEZA.Simulation;
 /// </summary>
 public class AISystemClientGameDataProvider : IGameDataProvider
 {
-	/// <summary>The mana bar's size, ManaController.MAX_MANA.</summary>
-	private const int MAX_MANA = 10;
-	/// <summary>Milliseconds between a card's use and the next card entering the tray.</summary>
-	private const int USE_CARD_COOLDOWN = 2000;
-
 	private readonly Dictionary<string, AICardModel> _cards = new Dictionary<string, AICardModel>();
 	private Dictionary<string, string> _unitJson;
 
@@ -30,8 +25,8 @@ public class AISystemClientGameDataProvider : IGameDataProvider
 
 	public int GetInitialManaForPlayer() { return Mode.InitialMana; }
 	public int GetManaInterval() { return Mode.ManaInterval; }
-	public int GetMaxMana() { return MAX_MANA; }
-	public int GetUseCardCooldown() { return USE_CARD_COOLDOWN; }
+	public int GetMaxMana() { return Gamedata.Constants.GetConstantIntByID("max_mana"); }
+	public int GetUseCardCooldown() { return Gamedata.Constants.GetConstantIntByID("use_card_cooldown_ms"); }
 	public int GetEscalationMultiplier() { return Mode.EscalationInterval; }
 	public int GetRegularTimer() { return Mode.RegularTimer; }
 	public int GetEscalationTimer() { return Mode.EscalationTimer; }
