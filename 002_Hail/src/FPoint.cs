@@ -42,7 +42,7 @@ public static class FPoint
 		}
 	}
 
-	/// <summary>The same root as Sqrt, for callers that already hold a non-negative value.</summary>
+	/// <summary>The same root as Sqrt.</summary>
 	public static FInt Sqrt2(FInt f)
 	{
 		return Sqrt(f);
