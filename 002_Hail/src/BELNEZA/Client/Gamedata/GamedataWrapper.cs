@@ -14,6 +14,10 @@ namespace BELNEZA.Client.Gamedata
 		public CardWrapper Cards;
 		[JsonProperty("units")]
 		public UnitWrapper Units;
+		[JsonProperty("programs")]
+		public ProgramWrapper Programs;
+		[JsonProperty("layouts")]
+		public LayoutWrapper Layouts;
 		[JsonProperty("battle_modes")]
 		public BattleModesWrapper BattleModes;
 		[JsonProperty("fte_battles")]
