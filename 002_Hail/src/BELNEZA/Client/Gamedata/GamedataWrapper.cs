@@ -16,6 +16,8 @@ namespace BELNEZA.Client.Gamedata
 		public UnitWrapper Units;
 		[JsonProperty("programs")]
 		public ProgramWrapper Programs;
+		[JsonProperty("layouts")]
+		public LayoutWrapper Layouts;
 		[JsonProperty("battle_modes")]
 		public BattleModesWrapper BattleModes;
 		[JsonProperty("fte_battles")]
@@ -56,8 +58,6 @@ namespace BELNEZA.Client.Gamedata
 		public ItemTypesWrapper ItemTypes;
 		[JsonProperty("feature_unlock")]
 		public FeatureUnlockWrapper FeatureUnlock;
-		[JsonProperty("families")]
-		public FamilyWrapper Families;
 		[JsonProperty("localization")]
 		public LocalizationWrapper Localization;
 	}
