@@ -6,7 +6,7 @@ using UnityEngine;
 using BELNEZA;
 using BELNEZA.Simulation;
 using BELNEZA.Gadget;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 public class HailAnimator : MonoBehaviour, IAIEventListener
 {

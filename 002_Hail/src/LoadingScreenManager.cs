@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using System;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using Hail.UI;
 using UI;
 

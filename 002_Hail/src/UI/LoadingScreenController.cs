@@ -3,7 +3,8 @@ using System;
 using System.Collections;
 using Hail.UI;
 using TMPro;
-using BELNEZA.AssetManager;
+using BELNEZA;
+using static BELNEZA.AssetManager;
 using UnityEngine.UI;
 
 namespace UI
