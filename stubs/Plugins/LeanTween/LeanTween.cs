@@ -60,6 +60,13 @@ public class LTDescr
 		return this;
 	}
 
+	/// <summary>Eases along the curve: its value at the fraction of the time passed.</summary>
+	public LTDescr setEase(AnimationCurve easeCurve)
+	{
+		_ease = easeCurve.Evaluate;
+		return this;
+	}
+
 	public LTDescr setEaseOutBack()
 	{
 		_ease = t => 1f + (t - 1f) * (t - 1f) * (2.70158f * (t - 1f) + 1.70158f);
@@ -130,6 +137,13 @@ public static class LeanTween
 		Vector3 from = Vector3.zero;
 		return Push(gameObject, time, () => from = gameObject.transform.localScale,
 			r => gameObject.transform.localScale = from + (to - from) * r);
+	}
+
+	public static LTDescr alphaCanvas(CanvasGroup canvasGroup, float to, float time)
+	{
+		float from = 0f;
+		return Push(canvasGroup.gameObject, time, () => from = canvasGroup.alpha,
+			r => canvasGroup.alpha = from + (to - from) * r);
 	}
 
 	public static LTDescr value(GameObject gameObject, Action<float> callOnUpdate, float from, float to, float time)
