@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Hail;
-using Core;
 using OZ;
 using BELNEZA;
 using BELNEZA.Client;

@@ -8,7 +8,6 @@ using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Pvp;
-using BELNEZA.Client.User;
 using BELNEZA.Simulation;
 using BELNEZA.Simulation.AI;
 using BELNEZA.Simulation.Ref.Analysis;

@@ -2,7 +2,6 @@ using Packages.UITween.Scripts;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BELNEZA.Utils;
 using BELNEZA.Keystone.UI;
 
 namespace Hail.UI {

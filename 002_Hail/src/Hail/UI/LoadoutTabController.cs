@@ -6,7 +6,6 @@ using UnityEngine;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Keystone.Services;
 using BELNEZA.Client.Data;
-using BELNEZA.Client.UI;
 using BELNEZA.Client.Model;
 using BELNEZA.Events;
 using GameplayCommon;

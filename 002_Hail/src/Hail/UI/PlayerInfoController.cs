@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BELNEZA.Client;
-using BELNEZA.Client.Debug;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;

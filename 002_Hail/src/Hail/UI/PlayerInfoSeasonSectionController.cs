@@ -1,5 +1,4 @@
 using BELNEZA.Client;
-using BELNEZA.Client.Debug;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;

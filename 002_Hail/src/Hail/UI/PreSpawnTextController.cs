@@ -1,7 +1,6 @@
 using BELNEZA;
 using BELNEZA.Events;
 using BELNEZA.Simulation;
-using BELNEZA.Utils;
 using TMPro;
 using UnityEngine;
 

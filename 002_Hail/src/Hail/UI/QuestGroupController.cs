@@ -1,4 +1,3 @@
-using Hail.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using BELNEZA.Keystone.Services;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Keystone.UI.UnityCanvas;
 using BELNEZA.Tracking;
-using BELNEZA.Utils;
 using TMPro;
 using UI;
 using UnityEngine;

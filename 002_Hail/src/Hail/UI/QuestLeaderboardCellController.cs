@@ -1,6 +1,5 @@
 using BELNEZA.Client.Service;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Utils;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DeviceAnalytics;
-using Hail.Utils;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;

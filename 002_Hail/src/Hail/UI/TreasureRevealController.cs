@@ -14,7 +14,6 @@ using BELNEZA.Keystone;
 
 using UI;
 
-using Hail.Utils;
 
 using Gameplay;
 

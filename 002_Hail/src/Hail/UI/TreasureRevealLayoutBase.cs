@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using TMPro;
-using Hail.Utils;
 using Hail.Audio;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone;

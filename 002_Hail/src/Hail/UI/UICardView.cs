@@ -1,4 +1,3 @@
-using UI.Hail.WinterSeason;
 using BELNEZA.Keystone.UI;
 using UnityEngine;
 using UnityEngine.UI;

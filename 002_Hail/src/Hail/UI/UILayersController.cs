@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using BELNEZA.Utils;
 using BELNEZA.Framework.Util;
 
 namespace Hail.UI

@@ -1,11 +1,9 @@
-using Hail.Utils;
 using System.Collections.Generic;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
 using BELNEZA.Keystone.Services;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Utils;
 using TMPro;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Hail.Utils;
 using TMPro;
 using UnityEngine;
 

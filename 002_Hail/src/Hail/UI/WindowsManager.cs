@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using BELNEZA.Keystone.Services;
-using BELNEZA.Utils;
 
 namespace Hail.UI
 {

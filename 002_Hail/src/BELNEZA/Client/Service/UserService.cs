@@ -11,7 +11,6 @@ using BELNEZA.Client.Gamedata;
 
 using BELNEZA.Telemetry;
 
-using Fyber;
 
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
