@@ -13,6 +13,7 @@ namespace BELNEZA.Client.Core.FTE.BattleFTE { }
 namespace BELNEZA.Client.Core.FTE.MagentaFTE { }
 namespace BELNEZA.Client.Core.FTE.PeanutFTE { }
 namespace BELNEZA.Client.Data { }
+namespace BELNEZA.Client.DebugUtils { }
 namespace BELNEZA.Client.HTTP { }
 namespace BELNEZA.Client.Messages.Models { }
 namespace BELNEZA.Client.Modifier { }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BELNEZA.Client;
+using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Externals.Logger;
 using BELNEZA.Keystone.Services;

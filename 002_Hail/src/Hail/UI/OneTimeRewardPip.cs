@@ -208,7 +208,7 @@ namespace Hail.UI
                 TournamentOneTimeRewardTooltipController tooltip = UIPrefabsManager.Load<TournamentOneTimeRewardTooltipController>("Hail/10.0_Tournament/TournamentOneTimeRewardTooltip");
                 GlobalTooltipController tooltipController = tooltip.GetComponent<GlobalTooltipController>();
                 tooltipController.CloseOnTap = true;
-                GlobalTooltipController.ShowTooltip(tooltipController, transform.position, BELNEZA.Keystone.UI.UILayer.DIALOGUE);
+                GlobalTooltipController.ShowTooltip(tooltipController, transform.position, UILayer.DIALOGUE);
 
                 TournamentOneTimeRewardTooltipController.Config config = new TournamentOneTimeRewardTooltipController.Config();
                 config.Wins = Index + 1;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Hail.UI;
+using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
 using UnityEngine;

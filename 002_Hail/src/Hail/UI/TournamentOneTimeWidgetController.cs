@@ -7,7 +7,6 @@ using UnityEngine;
 using UI;
 using UnityEngine.UI;
 using BELNEZA.Keystone.UI;
-using GameplayCommon;
 
 namespace Hail.UI
 {
