@@ -61,7 +61,7 @@ namespace UI
 
             // Players below the league from gamedata constant rma_min_league are not asked; it
             // defaults to 0.
-            if (ClientManager.Instance.UserStat.League < (eLeagueRanks)GamedataManager.Instance.Gamedata.Constants.GetIntConstant("rma_min_league", 0))
+            if (ClientManager.Instance.UserStat.League < (int)GamedataManager.Instance.Gamedata.Constants.GetIntConstant("rma_min_league", 0))
             {
                 return false;
             }

@@ -80,7 +80,7 @@ namespace UnityEngine.UI
 		public Texture texture;
 	}
 
-	public class Text : MaskableGraphic
+	public partial class Text : MaskableGraphic
 	{
 		[SerializeField] private string m_Text = string.Empty;
 

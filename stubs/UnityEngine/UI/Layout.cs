@@ -33,7 +33,7 @@ namespace UnityEngine.UI
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public abstract class LayoutGroup : UIBehaviour
+	public abstract partial class LayoutGroup : UIBehaviour
 	{
 	}
 
@@ -50,7 +50,7 @@ namespace UnityEngine.UI
 	{
 	}
 
-	public class GridLayoutGroup : LayoutGroup
+	public partial class GridLayoutGroup : LayoutGroup
 	{
 		public Vector2 cellSize = new Vector2(100f, 100f);
 		public Vector2 spacing;

@@ -5,6 +5,7 @@ using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Presenter;
 using BELNEZA.Client.Service;
+using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using TMPro;
 using UnityEngine;

@@ -144,7 +144,7 @@ namespace Hail.UI
                     var storeItemCellPath = "Hail/4.0_Store/ItemLayouts/pf_store_item_" + layout;
                     StoreItemCell c = UIPrefabsManager.Load<StoreItemCell>(storeItemCellPath);
                     c.transform.SetParent(_LevelRewardsContainer, false);
-                    c.Init(consumables[i]);
+                    c.Init(consumables[i], null);
                 }
             }
         }

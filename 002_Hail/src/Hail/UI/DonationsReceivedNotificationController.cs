@@ -55,7 +55,7 @@ namespace Hail.UI
 			// keeps its current count.
 			UserCard prevCard = BELNEZA.Client.Model.UserCard.CopyCard(_userCard);
 			prevCard.Accumulated = _previousAccumulated;
-			_CardController.Init(prevCard);
+			_CardController.Init(prevCard, null);
 		}
 
 		protected override void OnWindowIntroComplete ()

@@ -91,7 +91,7 @@ namespace Hail.UI
             int playerLeagueNum = (int)ClientManager.Instance.UserStat.League;
 
             // the stage selector should only allow you to pick PVP stages from leagues that the player is in or has played in the past
-            List<Gamedata.PvpLeagueData> gamedataPvpLeagues = GamedataManager.Instance.Gamedata.PvpLeaguesData.Items;
+            List<BELNEZA.Client.Gamedata.PvpLeagueData> gamedataPvpLeagues = GamedataManager.Instance.Gamedata.PvpLeaguesData.Items;
             List<string> leagueNames = new List<string>();
             List<string> leagueNumbers = new List<string>();
 

@@ -526,9 +526,8 @@ namespace Hail.UI
             {
 	            if (_chatMessages[i].MessageType == GuildMessageTypes.ASK_DONATION)
 	            {
-					// Only requests whose limit status is CARDS_NOT_NEEDED are counted for the
-					// donation badges.
-					if(GuildChatCardRequestController.GetDonationLimitStatus(_chatMessages[i]) == CardDonationLimitReason.CARDS_NOT_NEEDED)
+					// Only requests the player can donate to are counted for the donation badges.
+					if(GuildChatCardRequestController.GetDonationLimitStatus(_chatMessages[i]) == GuildChatCardRequestController.DonationLimitError.None)
 					{
 						outIndexes.Add(i);
 		            }

@@ -175,7 +175,7 @@ namespace Hail.UI {
                 // up with the live one.
                 ClientManager.Instance.HailPVPService.StartTimestamp = res.StartTimestamp;
 
-                LoadingScreenManager.Instance.FadeIn (LoadingScreenManager.LoadingScreenType.HAIL, () => {
+                LoadingScreenManager.Instance.FadeIn (12, () => {
                     GameModeManager.Instance.SetMode (GameModeManager.GameModeType.HailMode, data);
                 }, false, "loading_scientist_spectate");
             });
@@ -260,7 +260,7 @@ namespace Hail.UI {
                 data.HubScreen = MainHubController.HubScreens.Chat;
                 data.BattleMode = DataBattleMode.FRIENDLY;
 
-                LoadingScreenManager.Instance.FadeIn (LoadingScreenManager.LoadingScreenType.HAIL, () => {
+                LoadingScreenManager.Instance.FadeIn (12, () => {
                     GameModeManager.Instance.SetMode (GameModeManager.GameModeType.HailMode, data);
                 });
             });

@@ -197,7 +197,7 @@ namespace Hail.UI
 			};
 			// Public clubs join at once with an empty message; ask-to-join clubs first collect a
 			// request text; other types do nothing.
-			if (_guild.GuildType == BELNEZA.Client.Model.GuildTypes.PUBLIC)
+			if (_guild.GuildType == BELNEZA.Client.Model.GuildTypes.OPEN)
 			{
 				joinAction();
 				return;

@@ -17,6 +17,8 @@ namespace Hail.UI
 	/// </summary>
 	public class GuildLevelUpScreenController : WindowController
 	{
+		public const string PREFAB = Constants.GUILD_LEVEL_UP_POPUP_PREFAB;
+
 		[SerializeField]
 		private Animation _Animation;
 

@@ -303,7 +303,7 @@ namespace Hail.UI {
 				if (guildInfoController != null) {
 					guildInfoController.Init (CurrentGuild);
 
-					ClientManager.Instance.AchievementService.GetAchievements (includeExpired: true, callback: delegate(ResponseError achErr, AchievementsQuestsResponse achRes) {
+					ClientManager.Instance.AchievementService.GetAchievements (isGuild: true, callback: delegate(ResponseError achErr, AchievementsQuestsResponse achRes) {
 						if (achErr != null) {
 							return;
 						}

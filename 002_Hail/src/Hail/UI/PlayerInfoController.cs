@@ -18,6 +18,8 @@ namespace Hail.UI
     /// </summary>
     public class PlayerInfoController : WindowController
     {
+        public const string GUILD_PREFAB_PATH = Constants.PLAYER_INFO_POPUP_PREFAB;
+
         #region Key View Objects
 
         [SerializeField] private Animation _ContentAnim;
@@ -132,7 +134,7 @@ namespace Hail.UI
             }
             else
             {
-                _GuildRank.text = _profile.Stat.GuildUserStatus.GetLocalizedGuildUserStatus();
+                _GuildRank.text = GuildsHelper.GetLocalizedGuildUserStatus(_profile.Stat.GuildUserStatus);
             }
 
             if (_PlayerLevel != null)
@@ -387,7 +389,7 @@ namespace Hail.UI
             }
 
             _InviteButton.gameObject.SetActive(true);
-            _InviteButton.SetState(ButtonState.DISABLED, instant: true);
+            _InviteButton.SetState(ButtonState.DISABLED, true);
             // Interactable stays true even in the disabled state so a tap still reaches
             // OnClickInvite, which explains why inviting is not possible.
             _InviteButton.Interactable = true;
@@ -397,7 +399,7 @@ namespace Hail.UI
                 && !string.IsNullOrEmpty(ClientManager.Instance.UserStat.GuildId)
                 && !_profile.HasInviteFromUserGuild())
             {
-                _InviteButton.SetState(ButtonState.ACTIVE, instant: true);
+                _InviteButton.SetState(ButtonState.ACTIVE, true);
             }
         }
 

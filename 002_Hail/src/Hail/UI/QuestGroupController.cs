@@ -175,11 +175,11 @@ namespace Hail.UI
                                                                flyingIconSpawner.transform.position,
                                                                _ProgressIcon.transform.position, 
                                                                "Hail/CommonIcons/PVP/pf_icon_pvp_star_chest",
-                                                               onReachedTarget: onIconReachedTarget,
+                                                               onObjectAnimationComplete: onIconReachedTarget,
                                                                onComplete: onFlyingRoutineComplete,
-                                                               initialDelay: initialSpawnedDelay,
-                                                               flyInterval: flyInterval,
-                                                               trackingSuffix: "_quest");
+                                                               timeOverride: initialSpawnedDelay,
+                                                               interval: flyInterval,
+                                                               objectType: "_quest");
             }
             else
             {
