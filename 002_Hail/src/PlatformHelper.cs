@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iphone = UnityEngine.iOS;
 using Newtonsoft.Json;
 using UnityEngine;
 using BELNEZA;

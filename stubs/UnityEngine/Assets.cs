@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Texture : Object
+	public partial class Texture : Object
 	{
 		public int width;
 		public int height;

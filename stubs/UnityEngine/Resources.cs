@@ -171,6 +171,7 @@ namespace UnityEngine
 		public static AsyncOperation LoadLevelAsync(string name)
 		{
 			Headless.Scene.UnloadSceneObjects();
+			SceneManagement.SceneManager.SetActive(name);
 			AsyncOperation op = new AsyncOperation();
 			op.Complete();
 			return op;

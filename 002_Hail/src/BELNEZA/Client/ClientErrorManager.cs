@@ -11,7 +11,6 @@ using Hail.UI;
 using BELNEZA.FTE;
 using BELNEZA.Simulation;
 
-using OZE = OZExtensions.OZExtensions;
 using BELNEZA.Keystone.UI;
 using System.Net.NetworkInformation;
 using System.Diagnostics;

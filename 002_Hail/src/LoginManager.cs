@@ -1,0 +1,43 @@
+using System;
+using UnityEngine;
+using BELNEZA.Client;
+
+/// <summary>
+/// Starts the connection to the server and keeps the login steps' log; the callback runs once the
+/// client's data has been downloaded.
+/// </summary>
+public partial class LoginManager : MonoBehaviour
+{
+	public static LoginManager Instance { get; private set; }
+
+	public string Log { get; private set; }
+
+	Action _onLoggedIn;
+
+	void Awake()
+	{
+		Instance = this;
+	}
+
+	public void Login(Action callback = null)
+	{
+		_onLoggedIn = callback;
+		Log = string.Empty;
+		ClientManager.Instance.Connect();
+	}
+
+	public void AppendLog(string log)
+	{
+		Log += log + "\n";
+		Debug.Log("[Login] " + log);
+	}
+
+	void OnClientDataDownloaded()
+	{
+		Action cb = _onLoggedIn;
+		_onLoggedIn = null;
+		if (cb != null) {
+			cb();
+		}
+	}
+}
