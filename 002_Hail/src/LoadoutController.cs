@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GameplayCommon;
+using static GameplayCommon;
 using BELNEZA.Simulation;
 using BELNEZA.Client.Model;
 

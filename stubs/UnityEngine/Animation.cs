@@ -174,7 +174,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Animator : Behaviour
+	public partial class Animator : Behaviour
 	{
 		[NonSerialized] private readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
 		public float speed = 1f;

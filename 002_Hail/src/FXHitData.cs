@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>One target a Move plays on.</summary>
+public class FXHitData
+{
+	public GameObject target;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Hail.UI
+{
+	public class BattleHudSpawnController : MonoBehaviour
+	{
+	}
+}
