@@ -8,7 +8,7 @@ using BELNEZA.Keystone.Services;
 using BELNEZA.Client.Data;
 using BELNEZA.Client.Model;
 using BELNEZA.Events;
-using GameplayCommon;
+using static GameplayCommon;
 
 using WindUIParticles;
 

@@ -1,4 +1,4 @@
-using GameplayCommon;
+using static GameplayCommon;
 using System;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;

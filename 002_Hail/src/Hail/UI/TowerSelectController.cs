@@ -1,4 +1,4 @@
-using GameplayCommon;
+using static GameplayCommon;
 using System;
 using System.Collections.Generic;
 using BELNEZA.Client;

@@ -105,12 +105,12 @@ namespace Hail.UI
             SetupCard(card.Model.Icon, (int)card.Model.Cost, card.Model.RarityType, cardAmount, unlocked);
         }
 
-        private BELNEZA.Client.Gamedata.GameplayCommon.RarityTypes GetRarity()
+        private GameplayCommon.RarityTypes GetRarity()
         {
             return _card.Model.RarityType;
         }
 
-        private void SetupCard(string iconName, int cost, BELNEZA.Client.Gamedata.GameplayCommon.RarityTypes rarity, int amount, bool unlocked = false)
+        private void SetupCard(string iconName, int cost, GameplayCommon.RarityTypes rarity, int amount, bool unlocked = false)
         {
             if (_characterCard == null)
             {

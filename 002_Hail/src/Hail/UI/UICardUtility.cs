@@ -1,7 +1,7 @@
 using BELNEZA.Client.Gamedata;
 using UnityEngine;
 using BELNEZA.Keystone.Services;
-using GameplayCommon;
+using static GameplayCommon;
 
 namespace Hail.UI
 {
