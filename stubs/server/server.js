@@ -6,6 +6,8 @@ const { Server } = require('socket.io');
 const api = require('./api');
 require('./areas/user');
 require('./areas/account');
+require('./areas/cards');
+require('./areas/store');
 
 const app = express();
 app.use(express.json({ strict: false, limit: '10mb' }));

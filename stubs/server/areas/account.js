@@ -1,5 +1,5 @@
 // Stand-in for the game server's per-account data read at login: inventory, achievements, mailbox,
-// settings and tutorial steps, the store, and a match to reconnect to.
+// settings and tutorial steps, and a match to reconnect to.
 const { route } = require('../api');
 const state = require('../state');
 
@@ -30,12 +30,5 @@ function completeSteps(account, ids) {
 route('POST', '/fte/checkpoint', (ctx) => completeSteps(ctx.account, [ctx.body.fte_id]));
 
 route('POST', '/fte/batchUpdateFte', (ctx) => completeSteps(ctx.account, ctx.body.fte_list || []));
-
-/** The products on sale to an account. */
-function products() {
-	return [];
-}
-
-route('GET', '/store', () => ({ result: { products: products(), prism_shop: null, stamp_events: [] } }));
 
 route('GET', '/match/reconnect', (ctx) => ({ result: ctx.account.match }));
