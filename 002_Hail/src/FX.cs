@@ -1,0 +1,23 @@
+using UnityEngine;
+
+/// <summary>
+/// An effect (EC) handed out by FXManager.LoadFX. Once stopped or finished it goes back to the
+/// FX pool (or is destroyed when pooling is off).
+/// </summary>
+public class FX : FXBase
+{
+	public void SetScale(float scale)
+	{
+		transform.localScale = Vector3.one * scale;
+	}
+
+	public override void Stop()
+	{
+		bool wasPlaying = currentState == FXState.PLAYING;
+		base.Stop();
+		if (wasPlaying)
+		{
+			FXManager.Instance.Release(this);
+		}
+	}
+}
