@@ -129,7 +129,7 @@ public class UIPostEffectsController : MonoBehaviour
         {
             if ( matchResult == HailGame.GameResults.PLAYER_WIN )
                 return dimmerColorWin_WithFX;
-            else if ( matchResult == HailGame.GameResults.PLAYER_LOSE )
+            else if ( matchResult == HailGame.GameResults.OPPONENT_WIN )
                 return dimmerColorLose_WithFX;
             else
                 return dimmerColorDraw_WithFX;
@@ -138,7 +138,7 @@ public class UIPostEffectsController : MonoBehaviour
         {
             if ( matchResult == HailGame.GameResults.PLAYER_WIN )
                 return dimmerColorWin_NoFX;
-            else if ( matchResult == HailGame.GameResults.PLAYER_LOSE )
+            else if ( matchResult == HailGame.GameResults.OPPONENT_WIN )
                 return dimmerColorLose_NoFX;
             else
                 return dimmerColorDraw_NoFX;

@@ -33,7 +33,7 @@ namespace UnityEngine
 
 	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
 
-	public class RenderTexture : Texture
+	public partial class RenderTexture : Texture
 	{
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
@@ -67,7 +67,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Keeps the properties set on it by name.</summary>
-	public class Material : Object
+	public partial class Material : Object
 	{
 		private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
 		public Shader shader;

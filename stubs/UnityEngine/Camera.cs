@@ -2,7 +2,7 @@
 // screen and the viewport as a perspective camera does.
 namespace UnityEngine
 {
-	public class Camera : Behaviour
+	public partial class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
 		public RenderTexture targetTexture;

@@ -12,7 +12,7 @@ namespace UnityEngine
 		DontRequireReceiver = 1
 	}
 
-	public sealed class GameObject : Object
+	public sealed partial class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeSelfValue = true;

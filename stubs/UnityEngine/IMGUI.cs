@@ -7,7 +7,7 @@ namespace UnityEngine
 		public Texture2D background;
 	}
 
-	public sealed class GUIStyle
+	public sealed partial class GUIStyle
 	{
 		public GUIStyle(string styleName)
 		{
@@ -17,7 +17,7 @@ namespace UnityEngine
 		public GUIStyleState normal = new GUIStyleState();
 	}
 
-	public sealed class GUISkin
+	public sealed partial class GUISkin
 	{
 		public GUIStyle label = new GUIStyle("label");
 	}
@@ -32,7 +32,7 @@ namespace UnityEngine
 		public static GUISkin skin = new GUISkin();
 	}
 
-	public static class GUILayout
+	public static partial class GUILayout
 	{
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }

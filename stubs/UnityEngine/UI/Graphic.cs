@@ -25,7 +25,7 @@ namespace UnityEngine.UI
 	public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
 
 	[RequireComponent(typeof(RectTransform))]
-	public abstract class Graphic : UIBehaviour
+	public abstract partial class Graphic : UIBehaviour
 	{
 		[SerializeField] private Color m_Color = Color.white;
 		[SerializeField] private bool m_RaycastTarget = true;
