@@ -4,7 +4,7 @@ using System;
 /// Holds only nested enums. Each member's value follows its position, starting at zero, so
 /// inserting or reordering members changes the number behind every name after it.
 /// </summary>
-public class GameplayCommon {
+public partial class GameplayCommon {
     public enum BotAIActions {
         play_next_f_unit,
         play_next_f_tower,

@@ -36,7 +36,7 @@ public class HailObjectivesManager : MonoBehaviour {
 			HailGameObjective obj = go.AddComponent<HailGameObjective>();
 
 			HailGame.PlayerTags tag = (i < 3) ? HailGame.PlayerTags.PLAYER : HailGame.PlayerTags.OPPONENT;
-			HailGameObjective.ObjectivePriority priority = (i % 3 == 0) ? HailGameObjective.ObjectivePriority.MAIN : HailGameObjective.ObjectivePriority.SECOND;
+			HailGameObjective.ObjectivePriority priority = (i % 3 == 0) ? HailGameObjective.ObjectivePriority.PRIMARY : HailGameObjective.ObjectivePriority.SECONDARY;
 
 			obj.Init(tag, priority);
 			
@@ -60,7 +60,7 @@ public class HailObjectivesManager : MonoBehaviour {
 			}
 
 			// Only losing a MAIN tower ends the match; sandbox games keep going after it.
-			if (e.Objective.Priority == HailGameObjective.ObjectivePriority.MAIN && !HailGame.Instance.GameData.SandboxMode && _onObjectivesComplete != null)
+			if (e.Objective.Priority == HailGameObjective.ObjectivePriority.PRIMARY && !HailGame.Instance.GameData.SandboxMode && _onObjectivesComplete != null)
 				_onObjectivesComplete(e.Objective.Owner);
 			break;
 		}

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The levels by name and what each one holds.
 /// </summary>
-public class LevelInfoList : MonoBehaviour
+public partial class LevelInfoList : MonoBehaviour
 {
 	public static LevelInfoList Instance { get; private set; }
 
@@ -25,7 +25,7 @@ public class LevelInfoList : MonoBehaviour
 	}
 }
 
-public class LevelInfo
+public partial class LevelInfo
 {
 	public bool hasAdditiveScene;
 }

@@ -98,7 +98,6 @@ namespace TalroNor.BELNEZA.CardAssets.Model { }
 namespace TalroNor.Tiltago.Core { }
 namespace UI.Buttons { }
 namespace UI.LibraryDetail { }
-namespace UI.UIColorsHelper { }
 namespace UI.UIWindowBlock { }
 namespace UnityEngine.Assertions { }
 namespace UnityEngine.Sprites { }

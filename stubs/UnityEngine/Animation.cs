@@ -69,7 +69,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Animation : Behaviour, IEnumerable
+	public partial class Animation : Behaviour, IEnumerable
 	{
 		[SerializeField] private AnimationClip m_Animation;
 		[SerializeField] private AnimationClip[] clips = new AnimationClip[0];

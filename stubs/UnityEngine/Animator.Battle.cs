@@ -17,6 +17,7 @@ namespace UnityEngine
 
 		public void SetBool(int id, bool value) { _parameters["#" + id] = value; }
 		public void SetTrigger(int id) { _parameters["#" + id] = true; }
+		public void ResetTrigger(string name) { _parameters.Remove(name); }
 		public void SetInteger(int id, int value) { _parameters["#" + id] = value; }
 		public void SetInteger(string name, int value) { _parameters[name] = value; }
 		public void SetFloat(string name, float value) { _parameters[name] = value; }

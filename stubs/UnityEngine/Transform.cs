@@ -12,7 +12,7 @@ namespace UnityEngine
 		Self = 1
 	}
 
-	public class Transform : Component, IEnumerable
+	public partial class Transform : Component, IEnumerable
 	{
 		[NonSerialized] internal Transform parentValue;
 		[NonSerialized] internal readonly List<Transform> children = new List<Transform>();

@@ -11,7 +11,7 @@ namespace TMPro
 	{
 	}
 
-	public abstract class TMP_Text : MaskableGraphic
+	public abstract partial class TMP_Text : MaskableGraphic
 	{
 		[SerializeField] private string m_text = string.Empty;
 

@@ -59,7 +59,7 @@ namespace UnityEngine.UI
 	{
 	}
 
-	public class Image : MaskableGraphic
+	public partial class Image : MaskableGraphic
 	{
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
 

@@ -14,7 +14,7 @@ namespace BELNEZA.Simulation {
 	/// command queues and the damage orders, and it advances them once per Tick(). It also acts as
 	/// the K-D tree delegate, so the trees use its validity, distance and tie-break rules.
 	/// </summary>
-	public class AISystem : IKDTreeDelegate<AIRegisters>, IAIEventListener {
+	public partial class AISystem : IKDTreeDelegate<AIRegisters>, IAIEventListener {
 
 		public const int BOT_AIROLE_OFFENSIVE = 0;
 		public const int BOT_AIROLE_DEFENSIVE = 1;

@@ -107,7 +107,7 @@ namespace Hail.UI
             UpdateSpectators(ClientManager.Instance.HailPVPService.Spectators);
 
             // Trophies are shown only for PVP, FRIENDLY and FTE modes.
-            if (_modeData.Mode == DataBattleMode.PVP || _modeData.Mode == DataBattleMode.FRIENDLY || _modeData.Mode == DataBattleMode.FTE) {
+            if (_modeData.Mode == DataBattleMode.REGULAR || _modeData.Mode == DataBattleMode.FRIENDLY || _modeData.Mode == DataBattleMode.FTE) {
                 ToggleTrophies(true);
             } else {
                 ToggleTrophies(false);

@@ -47,7 +47,7 @@ namespace Hail.UI
                 SeasonTiersData tier = null;
                 // Only PVP battles show a tier; a tier hides the mode icons and shows the tier
                 // prefab.
-                if (data.BattleMode == DataBattleMode.PVP) {
+                if (data.BattleMode == DataBattleMode.REGULAR) {
                     tier = GamedataProvider.Gamedata.SeasonTiersData.GetTierByTrophies(data.Player.Trophies);
                 }
 
@@ -55,7 +55,7 @@ namespace Hail.UI
                     if (tier == null) {
                         Sprite icon = null;
                         Sprite bg_icon = null;
-                        if (data.BattleMode == DataBattleMode.PVP || data.BattleMode == DataBattleMode.FTE ) {
+                        if (data.BattleMode == DataBattleMode.REGULAR || data.BattleMode == DataBattleMode.FTE ) {
                             icon = HailSpriteManager.Instance.GetSprite("HailAtlas_Global", "icon_battletype_fight");
                         } else if (data.BattleMode == DataBattleMode.FRIENDLY) {
                             icon = HailSpriteManager.Instance.GetSprite("HailAtlas_Global", "icon_friendlybattle");

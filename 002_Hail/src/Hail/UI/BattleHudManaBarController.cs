@@ -7,8 +7,8 @@ namespace Hail.UI
 		public class UpdateConfig
 		{
 			public HailGame.PlayerTags owner;
-			public int currentMana;
-			public int ticksPerMana;
+			public float currentMana;
+			public float ticksPerMana;
 		}
 	}
 }

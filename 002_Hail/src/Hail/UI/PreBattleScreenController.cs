@@ -394,7 +394,7 @@ namespace Hail.UI
 			else
 			{
 				ArenaListPopupController popup = WindowsManager.Open<ArenaListPopupController>("Hail/2.0_MainHub/2.3.1_SearchArenaList", UILayer.POPUP, false);
-				popup.Init(_currentLeague);
+				popup.Init(_currentLeague, GamedataProvider.Gamedata.SeasonTiersData.GetPlayerTierId());
 			}
 		}
 

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using UI.UIColorsHelper;
+using static UI.UIColorsHelper;
 using UI.UIWindowBlock;
 using UnityEngine.UI;
 
