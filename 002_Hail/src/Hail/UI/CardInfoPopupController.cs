@@ -254,7 +254,7 @@ namespace Hail.UI
 				_Card.Init(new UserCard() {
 					ID = _cardModel.ID,
 					Level = tournamentCapLevelForCard,
-				}, null, _forceActive, isTournament: true);
+				}, null, _forceActive, tournamentView: true);
 
 				_Card.ToggleProgressBar(false);
 			}

@@ -6,13 +6,14 @@ using UnityEngine;
 namespace Hail.UI
 {
 	/// <summary>
-	/// A collection row: one card slot per card of its config, the spare slots hidden.
+	/// A collection row: one card slot per card of its config, from the config's slot prefab.
 	/// </summary>
 	public class LoadoutCardRowController : ScrollViewCell
 	{
 		public class Config : CardCollectionScrollViewController.CellConfig
 		{
 			public List<UserCard> CardConfigs = new List<UserCard>();
+			public string CardSlotPrefabPath = "Hail/Cards/CharacterCardSlot";
 
 			public Config()
 			{
@@ -20,18 +21,19 @@ namespace Hail.UI
 			}
 		}
 
-		[SerializeField] private LoadoutSlotController[] _Slots;
+		[SerializeField] private Transform _Container;
 
 		public void Init(Config config, LoadoutSlotController.ISlotEventListener listener)
 		{
-			for (int i = 0; i < _Slots.Length; i++)
+			for (int i = _Container.childCount - 1; i >= 0; i--)
 			{
-				bool used = i < config.CardConfigs.Count;
-				_Slots[i].gameObject.SetActive(used);
-				if (used)
-				{
-					_Slots[i].Init(config.CardConfigs[i], listener);
-				}
+				Destroy(_Container.GetChild(i).gameObject);
+			}
+			foreach (UserCard card in config.CardConfigs)
+			{
+				LoadoutSlotController slot = UIPrefabsManager.Load<LoadoutSlotController>(config.CardSlotPrefabPath);
+				slot.transform.SetParent(_Container, false);
+				slot.Init(card, listener);
 			}
 		}
 	}

@@ -488,7 +488,7 @@ namespace Hail.UI
             }
             else
             {
-                if (_card.Model.AvailableDateType == CardModel.AvailableType.Standard || CardManager.Instance.IsCardReleased(_card.ID))
+                if (_card.Model.AvailableDateType == CardModel.AvailableType.Available || CardManager.Instance.IsCardReleased(_card.ID))
                 {
                     if (_slotEventListener != null)
                     {
@@ -498,7 +498,7 @@ namespace Hail.UI
                     CardInfoPopupController controller = WindowsManager.Open<CardInfoPopupController>("Hail/3.0_DeckManagement/3.1_CardInfo", UILayer.POPUP);
                     if (controller != null)
                     {
-                        controller.Init(_card);
+                        controller.Init(_card, null, null);
                     }
 
                 }
@@ -530,7 +530,7 @@ namespace Hail.UI
             }
             else
             {
-                if (_card.Model.AvailableDateType == CardModel.AvailableType.Standard || CardManager.Instance.IsCardReleased(_card.ID))
+                if (_card.Model.AvailableDateType == CardModel.AvailableType.Available || CardManager.Instance.IsCardReleased(_card.ID))
                 {
                     if (_slotEventListener != null)
                     {
@@ -540,7 +540,7 @@ namespace Hail.UI
                     TowerInfoPopupController tcontroller = WindowsManager.Open<TowerInfoPopupController>("Hail/3.0_DeckManagement/3.5_TowerInfo", UILayer.POPUP);
                     if (tcontroller != null)
                     {
-                        tcontroller.Init(_card);
+                        tcontroller.Init(_card, null);
                     }
 
                 }

@@ -141,7 +141,7 @@ namespace Hail.UI
             _ProgressBar.Animate(value, onComplete, timeOverride);
         }
 
-        public void AnimateWithText(int current, int target, int required, BarState state, System.Action onComplete, float timeOverride)
+        public void AnimateWithText(int current, int target, int required, BarState state = BarState.None, System.Action onComplete = null, float timeOverride = 0f)
         {
             if(state != BarState.None)
             {

@@ -33,7 +33,7 @@ namespace Hail.UI {
 			{
 				// Top-bar updates are held while the popup is open; OnClickBuy relocks with true
 				// when the purchase starts.
-				_TopBarContainer.LockUpdates();
+				_TopBarContainer.LockUpdates(true);
 			}
 		}
 		

@@ -252,7 +252,7 @@ namespace Hail.UI
                     var max = _cardMenuSize + pos;
                     if (!_ScrollView.IsRangeVisible(pos, max))
                     {
-                        _ScrollView.ScrollToRange(pos, max);
+                        _ScrollView.ScrollToRange(pos, max, false);
                     }
                 }
 

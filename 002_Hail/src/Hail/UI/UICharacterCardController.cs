@@ -275,7 +275,7 @@ namespace Hail.UI {
                     userCard.ID = _card.ID;
                     userCard.Level = _level > 0 ? _level : 1;
                     userCard.Accumulated = 0;
-                    popup.Init(userCard);
+                    popup.Init(userCard, null);
                 }
             }
             else

@@ -32,6 +32,10 @@ namespace Hail.UI
 		{
 			ACTIVE, 
 			INACTIVE, 
+			LOCKED,
+			NOT_FOUND,
+			Mask,
+			Default,
 		}
 
 		public PulseTextController PulseText { get { return _MainText; } }

@@ -101,7 +101,7 @@ namespace Hail.UI
                         string iconLayout = "Hail/4.0_Store/ItemLayouts/pf_store_item_" + layout;
                         StoreItemCell cell = UIPrefabsManager.Load<StoreItemCell>(iconLayout);
                         cell.transform.SetParent(_GuildGiftsContainer, false);
-                        cell.Init(rewards[i]);
+                        cell.Init(rewards[i], null);
                     }
                 }
             }

@@ -11,7 +11,7 @@ namespace BELNEZA.Keystone.UI
 	/// The game's button. Its state only picks which state view shows; whether a click reaches
 	/// onClick is Interactable alone, so a DISABLED button can still answer a click.
 	/// </summary>
-	public class ButtonBaseController : UIMonoBehaviour, IPointerClickHandler
+	public partial class ButtonBaseController : UIMonoBehaviour, IPointerClickHandler
 	{
 		[Serializable]
 		public class StateView
