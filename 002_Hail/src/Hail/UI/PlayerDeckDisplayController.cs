@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UI;
+using static GameplayCommon;
 
 namespace Hail.UI
 {

@@ -6,7 +6,7 @@ namespace BELNEZA.Client.Gamedata
 	/// Every game data table, each read from the JSON array of the same name in the game data
 	/// file. Localization is filled from the language file.
 	/// </summary>
-	public class GamedataWrapper
+	public partial class GamedataWrapper
 	{
 		[JsonProperty("constants")]
 		public ConstantsWrapper Constants;
