@@ -1,12 +1,16 @@
 using UnityEngine;
 using BELNEZA.Client;
+using BELNEZA.Telemetry;
 
 /// <summary>
-/// Reports the player's id and a few player events to the crash and attribution services.
+/// Reports the player's events (chat messages, nickname changes) to the game's analytics, under
+/// the player's id once it is known.
 /// </summary>
 public partial class AnalyticsManager : MonoBehaviour
 {
 	public static AnalyticsManager Instance { get; private set; }
+
+	string _userId;
 
 	void Awake()
 	{
@@ -15,18 +19,23 @@ public partial class AnalyticsManager : MonoBehaviour
 
 	public void SetupUserId()
 	{
-		if (ClientManager.Instance != null && ClientManager.Instance.User != null) {
-			Fabric.Crashlytics.Crashlytics.SetUserIdentifier(ClientManager.Instance.User.ID);
-		}
+		_userId = ClientManager.Instance.User.Id;
 	}
 
 	public void ReportUserEvent(string nickname)
 	{
-		Fabric.Crashlytics.Crashlytics.SetKeyValue("nickname", nickname);
+		Report("user_nickname", nickname);
 	}
 
 	public void ReportChatEvent(string channel, string channelId, int length)
 	{
-		Debug.Log(string.Format("[Analytics] chat {0} {1} {2}", channel, channelId, length));
+		Report("chat_message", channel + ":" + channelId + ":" + length);
+	}
+
+	void Report(string type, string value)
+	{
+		if (TelemetryManager.Instance != null) {
+			TelemetryManager.Instance.Send(new AnalyticsEvent { eventType = type, e_user_id = _userId, e_object = value });
+		}
 	}
 }

@@ -328,7 +328,8 @@ public partial class CardManager : MonoBehaviour
 		}
 	}
 
-	void SaveDecks()
+	/// <summary>Sends the decks to the server; the screens showing decks refresh.</summary>
+	public void CallUpdateDecks()
 	{
 		ClientManager.Instance.CardService.UpdateUserDecks(_deck, (err) => { });
 		GameEventsManager.Instance.BroadcastMessage("ON_DECKS_UPDATED");
@@ -345,13 +346,13 @@ public partial class CardManager : MonoBehaviour
 	public void EquipCardInDeck(int deckId, int index, string id)
 	{
 		SetSlot(GetDeckById(deckId).Cards, index, id);
-		SaveDecks();
+		CallUpdateDecks();
 	}
 
 	public void EquipAbilityInDeck(int deckId, int index, string id)
 	{
 		SetSlot(GetDeckById(deckId).Abilities, index, id);
-		SaveDecks();
+		CallUpdateDecks();
 	}
 
 	/// <summary>The arena tower stands in both tower slots of the deck.</summary>
@@ -360,7 +361,7 @@ public partial class CardManager : MonoBehaviour
 		UserDeck deck = GetDeckById(deckId);
 		SetSlot(deck.Towers, 0, id);
 		SetSlot(deck.Towers, 1, id);
-		SaveDecks();
+		CallUpdateDecks();
 	}
 
 	List<UserCard> ToCards(List<string> ids)

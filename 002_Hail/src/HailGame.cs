@@ -937,6 +937,7 @@ public class HailGame : MonoBehaviour, IAIEventListener, AISystem.IAISystemProfi
 
     public enum GameResults
     {
+        NULL = -1,
         OPPONENT_WIN = 0,
         PLAYER_WIN = 1,
         DRAW = 2,

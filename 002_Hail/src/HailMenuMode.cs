@@ -97,7 +97,7 @@ public class HailMatchTester : IAIEventListener
 				for (int cardIndex = 0; cardIndex < cardModels.Count; cardIndex++)
 				{
 						// Only character cards with an AvailableDate of 0 are tested, at level 1.
-						if (cardModels[cardIndex].CardType == CardModel.CARD_TYPE.CHARACTER && cardModels[cardIndex].AvailableDate == 0)
+						if (cardModels[cardIndex].CardType == GameplayCommon.CardTypes.TROOP && cardModels[cardIndex].AvailableDate == 0)
 						{
 								cardModel = cardModels[cardIndex];
 								cardData = new CardData(cardModel, 1);
@@ -196,7 +196,7 @@ public class HailMatchTester : IAIEventListener
 
 				for (int cardIndex = 0; cardIndex < cardModels.Count; cardIndex++)
 				{
-						if (cardModels[cardIndex].CardType == CardModel.CARD_TYPE.CHARACTER)
+						if (cardModels[cardIndex].CardType == GameplayCommon.CardTypes.TROOP)
 						{
 								cardModel = cardModels[cardIndex];
 								// Card level is taken from the tournament mode's per-rarity cap,
@@ -278,7 +278,7 @@ public class HailMatchTester : IAIEventListener
 				sb.Append("CHAOS,");
 				for (int indy = 0; indy < cardModels.Count; indy++)
 				{
-						if (cardModels[indy].CardType == CardModel.CARD_TYPE.CHARACTER)
+						if (cardModels[indy].CardType == GameplayCommon.CardTypes.TROOP)
 						{
 								sb.Append(cardModels[indy].GetLocalizedName()).Append(",");
 						}
@@ -287,7 +287,7 @@ public class HailMatchTester : IAIEventListener
 
 				for (int cardXIndex = 0; cardXIndex < cardModels.Count; cardXIndex++)
 				{
-						if (cardModels[cardXIndex].CardType == CardModel.CARD_TYPE.CHARACTER)
+						if (cardModels[cardXIndex].CardType == GameplayCommon.CardTypes.TROOP)
 						{
 								CardModel cardXModel = cardModels[cardXIndex];
 								CardData cardXData = new CardData(cardXModel, BattleModeData.CardLevelMax[(int)cardXModel.Rarity]);
@@ -296,7 +296,7 @@ public class HailMatchTester : IAIEventListener
 
 								for (int cardYIndex = 0; cardYIndex < cardModels.Count; cardYIndex++)
 								{
-										if(cardModels[cardYIndex].CardType == CardModel.CARD_TYPE.CHARACTER)
+										if(cardModels[cardYIndex].CardType == GameplayCommon.CardTypes.TROOP)
 										{
 												CardModel cardYModel = cardModels[cardYIndex];
 												CardData cardYData = new CardData(cardYModel, BattleModeData.CardLevelMax[(int)cardYModel.Rarity]);

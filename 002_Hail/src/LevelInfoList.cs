@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
-/// The levels by name and what each one holds.
+/// The levels by name and what each one holds, read from the Resources file LevelInfoList.
 /// </summary>
 public partial class LevelInfoList : MonoBehaviour
 {
@@ -13,6 +14,11 @@ public partial class LevelInfoList : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
+		TextAsset data = Resources.Load<TextAsset>("LevelInfoList");
+		if (data != null)
+		{
+			levelInfoList = JsonConvert.DeserializeObject<Dictionary<string, LevelInfo>>(data.text);
+		}
 	}
 
 	/// <summary>

@@ -39,7 +39,7 @@ public class ProtoMode : GameMode
     {
         if (hub)
         {
-            hub.GetComponent<BELNEZA.Keystone.UI.WindowController>().Close();
+            hub.GetComponent<Hail.UI.WindowController>().Close();
         }
         
         yield return null;

@@ -10,7 +10,7 @@ namespace UnityEngine
 		public int height;
 	}
 
-	public class Texture2D : Texture
+	public partial class Texture2D : Texture
 	{
 		private Color[] _pixels;
 
@@ -54,7 +54,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Shader : Object
+	public partial class Shader : Object
 	{
 		private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UnityWebRequest (texture downloads): a real HTTP GET or a file
-// read; the picture itself is not decoded, a texture of the right name stands for it.
+// read; the picture is kept as its bytes, not decoded.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -59,7 +59,9 @@ namespace UnityEngine.Networking
 		public static Texture2D GetContent(UnityWebRequest request)
 		{
 			if (request.isError || request.data == null || request.data.Length == 0) return null;
-			return new Texture2D(1, 1) { name = Path.GetFileName(request.url) };
+			Texture2D texture = new Texture2D(1, 1) { name = Path.GetFileName(request.url) };
+			texture.LoadImage(request.data);
+			return texture;
 		}
 	}
 }

@@ -27,6 +27,24 @@ namespace UI
 			label.StartCoroutine(Count(label, startAmount, targetAmount, onComplete, duration, delayStart));
 		}
 
+		/// <summary>
+		/// Writes text into the label a character at a time over duration seconds.
+		/// </summary>
+		public static void Animate(this TextMeshProUGUI label, string text, float duration)
+		{
+			label.StartCoroutine(Write(label, text, duration));
+		}
+
+		private static IEnumerator Write(TextMeshProUGUI label, string text, float duration)
+		{
+			for (float elapsed = 0f; elapsed < duration; elapsed += Time.deltaTime)
+			{
+				label.text = text.Substring(0, (int)(text.Length * elapsed / duration));
+				yield return null;
+			}
+			label.text = text;
+		}
+
 		private static IEnumerator Count(TextMeshProUGUI label, int startAmount, int targetAmount, Action onComplete, float duration, float delayStart)
 		{
 			label.text = startAmount.ToString();

@@ -121,7 +121,7 @@ namespace BELNEZA.Client
 			Setup.menuFlow = false;
             if (SettingsManager.Instance) SettingsManager.Instance.Clear();
            
-            UI.TitleScreenController.autoLogin = true;
+            global::UI.TitleScreenController.autoLogin = true;
 			if (GameModeManager.Instance != null) {
 				// Already on the title screen, so it is told to refresh instead of switching mode.
 				if (GameModeManager.Instance.CurrentModeType != GameModeManager.GameModeType.TitleScreenMode) {
@@ -129,12 +129,12 @@ namespace BELNEZA.Client
 					GameModeManager.Instance.SetMode (GameModeManager.GameModeType.TitleScreenMode);
 				}
 				else {
-					UI.TitleScreenController.autoLogin = true;
+					global::UI.TitleScreenController.autoLogin = true;
 					GameModeManager.Instance.GameModeObject.SendMessage("Refresh", SendMessageOptions.DontRequireReceiver);
 				}
 			}
 			else {
-				UI.TitleScreenController.autoLogin = true;
+				global::UI.TitleScreenController.autoLogin = true;
 			}
 
 			if (ChatManager.Instance != null) {

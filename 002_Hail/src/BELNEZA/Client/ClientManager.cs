@@ -1537,7 +1537,7 @@ namespace BELNEZA.Client
         
         private void BootFyber()
         {
-			if (!UI.FyberUtils.IsFyberEnabled())
+			if (!global::UI.FyberUtils.IsFyberEnabled())
 			    return;
 			
             if (string.IsNullOrEmpty(FYBER_APP_ID))
@@ -1546,7 +1546,7 @@ namespace BELNEZA.Client
             FyberPlugin.Fyber fyberStart = FyberPlugin.Fyber.With(FYBER_APP_ID).WithUserId(User.FyId).WithSecurityToken(FYBER_CLIENT_KEY);
             
             // Manual precaching for some placements should be available
-            if (!UI.FyberUtils.IsFyberPrecachingEnabled())
+            if (!global::UI.FyberUtils.IsFyberPrecachingEnabled())
                 fyberStart.WithManualPrecaching();
             
             _fyberSettings = fyberStart.Start();

@@ -5,7 +5,7 @@ namespace BELNEZA.Client
 	/// <summary>
 	/// The kinds of items and the lookups from an item key to the game data that describes it.
 	/// </summary>
-	public class Consumables
+	public partial class Consumables
 	{
 		/// <summary>
 		/// The numbers are the ones drops, products and the item types table carry.

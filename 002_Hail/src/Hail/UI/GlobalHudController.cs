@@ -199,7 +199,7 @@ namespace Hail.UI
 					var drops = levelData.GetLevelDrops();
 					if (drops != null && drops.Count > 0)
 					{
-						DropFx.ShowFXForDrops(DropFx.CreateFxConfigsForDrops(drops.Cast<IConsumable>().ToList()), pos);
+						DropFx.ShowFXForDrops(DropFx.CreateFxConfigsForDrops(drops.Cast<IConsumable>().ToList()), pos, null);
 					}
 				}
 			});

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace BELNEZA.Client.Gamedata
 {
-	public class FeatureUnlockWrapper : BaseGameData<FeatureData, string>
+	public partial class FeatureUnlockWrapper : BaseGameData<FeatureData, string>
 	{
 		public FeatureData GetFeatureDataForID(string featureId)
 		{

@@ -1,4 +1,5 @@
 using BELNEZA.Keystone;
+using BELNEZA.Keystone.Services;
 using UnityEngine;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ namespace BELNEZA.Client.Model
 	/// <summary>
 	/// The player's progress on one achievement or quest.
 	/// </summary>
-	public class Achievement
+	public partial class Achievement
 	{
 		[JsonProperty("id")]
 		public string ID;
