@@ -19,14 +19,14 @@ public class HailGameObjective : MonoBehaviour
         Owner = owner;
         Priority = priority;
         GameObjectiveEvent te = new GameObjectiveEvent(GameObjectiveEvent.EventTypes.START, this);
-        EventManager.Instance.Post(te);
+        Hail.EventManager.Instance.Post(te);
 
     }
 
     void Complete()
     {
         GameObjectiveEvent te = new GameObjectiveEvent(GameObjectiveEvent.EventTypes.COMPLETE, this);
-        EventManager.Instance.Post(te);
+        Hail.EventManager.Instance.Post(te);
     }
 
     /// <summary>

@@ -2,8 +2,119 @@ using UnityEngine;
 
 namespace Hail.UI
 {
+	/// <summary>
+	/// Owns the battle HUD of the running match: opens the HUD for the game type (live, replay,
+	/// spectate) with its emote layer, passes the battle's HUD events on to it, and returns to the
+	/// menu when the player continues after the end.
+	/// </summary>
 	public class BattleHudManager : MonoBehaviour
 	{
+		public const string HUD_PATH = "Hail/1.0_Battle/BattleHud";
+		public const string HUD_REPLAY_PATH = "Hail/1.0_Battle/BattleHud_Replay";
+		public const string HUD_SPECTATE_PATH = "Hail/1.0_Battle/BattleHud_Spectate";
+
 		public static BattleHudManager Instance { get; private set; }
+
+		public BattleHudController BattleHudController { get; private set; }
+		public bool IntroFinished { get; private set; }
+		public bool BattleEnded { get; private set; }
+
+		private GameObject _emoteLayer;
+
+		void Awake()
+		{
+			Instance = this;
+			EventManager.Instance.RegisterListener<BattleHudEvent>(OnBattleHudEvent);
+		}
+
+		void OnDestroy()
+		{
+			if (Instance == this)
+				Instance = null;
+			if (EventManager.Instance != null)
+				EventManager.Instance.UnRegisterListener<BattleHudEvent>(OnBattleHudEvent);
+		}
+
+		public void OpenBattleHud(HailGame.GameTypes gameType, BattleHudController.Setup setup)
+		{
+			string path = gameType == HailGame.GameTypes.REPLAY ? HUD_REPLAY_PATH : gameType == HailGame.GameTypes.SPECTATE ? HUD_SPECTATE_PATH : HUD_PATH;
+			BattleHudController = WindowsManager.Open<BattleHudController>(path, UILayer.BATTLE);
+			if (BattleHudController == null)
+				return;
+			BattleHudController.Init(setup);
+			_emoteLayer = UIPrefabsManager.Load(BattleHudController.GetEmoteLayerPath(), false, true);
+			if (_emoteLayer != null)
+				WindowsManager.AddToCanvas(_emoteLayer, UILayer.OVERLAY);
+			BattleHudController.PlayHudAnimation(BattleHudController.HUDAnimation.IntroSequence);
+			IntroFinished = true;
+		}
+
+		void OnBattleHudEvent(BattleHudEvent e)
+		{
+			if (BattleHudController == null)
+				return;
+			switch (e.EventType)
+			{
+				case BattleHudEvent.EventTypes.MANA_UPDATE:
+					BattleHudController.UpdateMana(e.Config as BattleHudManaBarController.UpdateConfig);
+					break;
+				case BattleHudEvent.EventTypes.QUEUE_NEXT_CARD:
+					HailGame.CardCooldownConfig next = (HailGame.CardCooldownConfig)e.Config;
+					BattleHudController.AddNextCardToLoadoutQueue(next.Owner, HailGame.Instance.Player.Loadout.GetCardById(next.CardId), next.Cooldown);
+					break;
+				case BattleHudEvent.EventTypes.UPDATE_SPECIAL:
+					HailGame.AbilityCooldownDecreaseConfig special = (HailGame.AbilityCooldownDecreaseConfig)e.Config;
+					BattleHudController.DecreaseAbilityTimer(special.Player, special.TicksDecreased);
+					break;
+				case BattleHudEvent.EventTypes.BATTLE_END:
+					BattleEnded = true;
+					CloseEmoteLayer();
+					BattleHudController.PlayHudAnimation(BattleHudController.HUDAnimation.OutroSequence);
+					break;
+			}
+		}
+
+		public HealthBarBaseController AddHealthBar(HailActor actor, int maxHp, int maxShield, HailGame.PlayerTags owner)
+		{
+			return BattleHudController != null ? BattleHudController.AddHealthBar(actor, maxHp, maxShield, owner) : null;
+		}
+
+		public void IncreaseDropZone(bool left)
+		{
+			if (BattleHudController != null)
+				BattleHudController.IncreaseDropZone(left);
+		}
+
+		public void UpdateSpectators(int count)
+		{
+			if (BattleHudController != null)
+				BattleHudController.UpdateSpectators(count);
+		}
+
+		public void CloseEmoteLayer()
+		{
+			if (_emoteLayer != null)
+				Destroy(_emoteLayer);
+			_emoteLayer = null;
+		}
+
+		public void CloseBattleHud()
+		{
+			CloseEmoteLayer();
+			if (BattleHudController != null)
+			{
+				BattleHudController.CleanUp();
+				BattleHudController.Close();
+			}
+			BattleHudController = null;
+			IntroFinished = false;
+		}
+
+		/// <summary>The player leaves the finished battle for the menu.</summary>
+		public void OnClickContinue()
+		{
+			if (HailGame.Instance != null)
+				HailGame.Instance.ChangeGameMode();
+		}
 	}
 }
