@@ -8,6 +8,8 @@ require('./areas/user');
 require('./areas/account');
 require('./areas/cards');
 require('./areas/store');
+require('./areas/guild');
+require('./areas/mail');
 
 const app = express();
 app.use(express.json({ strict: false, limit: '10mb' }));

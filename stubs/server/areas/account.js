@@ -5,14 +5,14 @@ const state = require('../state');
 
 route('GET', '/inventory', (ctx) => ({ result: ctx.account.inventory }));
 
-route('GET', '/achievements', (ctx) => ({ result: { achievements: ctx.account.achievements, quests: ctx.account.quests } }));
+route('GET', '/achievements', (ctx) => ({ result: require('./mail').achievements(ctx.account, false) }));
 
 route('GET', '/gifts', (ctx) => {
 	const season = state.season();
 	return {
 		result: {
 			gifts: ctx.account.gifts,
-			news: ctx.account.news,
+			news: require('./mail').news(),
 			pvp_info_result: { currentSeason: season.number, start_time: season.start, end_time: season.end, user_rank: state.rank(ctx.account), guild_rank: 0 },
 		},
 	};

@@ -1,0 +1,149 @@
+// Stand-in for the game server's mail and the player's own records: gifts and their claims, guild
+// invites by mail, news, the daily login reward, achievements and quests from the game data, the
+// options and rate-the-app settings, the nickname and a player's profile.
+const { ApiError, route } = require('../api');
+const state = require('../state');
+const cards = require('./cards');
+const guild = require('./guild');
+
+const TYPES = { sc: 0, hc: 1, chest: 2, prism: 4, recipe: 5, gem: 6, xp: 8, gxp: 9 };
+const CARD = 3;
+
+/** Turns reward rows ({key, value}) into drops and gives them to the account. */
+function grant(account, rows) {
+	const gd = cards.gamedata();
+	return (rows || []).map((r) => {
+		const value = Number(r.value !== undefined ? r.value : r.v);
+		const key = r.key !== undefined ? r.key : r.k;
+		const type = gd.cards.some((c) => c.id === key) ? CARD : TYPES[key];
+		if (type === CARD) cards.addCopies(account, key, value);
+		else if (type === TYPES.sc) account.stat.soft += value;
+		else if (type === TYPES.hc) account.stat.premium += value;
+		else if (type === TYPES.prism) account.stat.prism += value;
+		else if (type === TYPES.xp) account.stat.xp += value;
+		else if (type === TYPES.gxp && account.stat.guild_id && guild.guilds.has(account.stat.guild_id)) guild.addXp(guild.guilds.get(account.stat.guild_id), value);
+		return { type, key, value };
+	});
+}
+
+function reply(account, result) {
+	return Object.assign({ result, stat: account.stat, user: account.user, inventory: account.inventory }, cards.envelope(account));
+}
+
+/** The news posts of the game data, newest first. */
+function news() {
+	return (cards.gamedata().news || []).slice().sort((a, b) => b.timestamp - a.timestamp);
+}
+
+const CONDITIONS = { wins: (a) => a.stat.total_wins, battles: (a) => a.stat.battles || 0, donations: (a) => a.stat.donations };
+
+/** The account's achievements and quests from the game data, with progress from its stats. */
+function achievements(account, guildQuests) {
+	const gd = cards.gamedata();
+	account.achievements = account.achievements || [];
+	for (const row of gd.achievements) {
+		let a = account.achievements.find((x) => x.id === row.id);
+		if (!a) account.achievements.push(a = { id: row.id, claimed: false });
+		const [cond, total] = Object.entries(row.conditions || {})[0] || ['', 0];
+		a.total = total;
+		a.progress = Math.min(total, CONDITIONS[cond] ? CONDITIONS[cond](account) : 0);
+		a.completed = a.progress >= total;
+	}
+	const type = guildQuests ? 1 : 0;
+	const list = account.achievements.filter((a) => gd.achievements.find((r) => r.id === a.id).q_type === type);
+	const week = Date.UTC(new Date().getUTCFullYear(), new Date().getUTCMonth(), new Date().getUTCDate() + 7 - new Date().getUTCDay());
+	return { achievements: list, quests: [{ achievements: list.filter((a) => gd.achievements.find((r) => r.id === a.id).reset_freq), expires_at: Math.floor(week / 1000) }] };
+}
+
+function claimAchievement(ctx, guildQuests) {
+	const a = ctx.account;
+	const list = achievements(a, guildQuests);
+	const ach = list.achievements.find((x) => x.id === ctx.body.a_id);
+	if (!ach) throw new ApiError(404, 'ID_ERROR_ACHIEVEMENT_NOT_FOUND');
+	if (!ach.completed) throw new ApiError(400, 'ID_ERROR_ACHIEVEMENT_NOT_COMPLETED');
+	if (ach.claimed) throw new ApiError(400, 'ID_ERROR_ACHIEVEMENT_CLAIMED');
+	ach.claimed = true;
+	const row = cards.gamedata().achievements.find((r) => r.id === ach.id);
+	return reply(a, { rewards: { drops: grant(a, row.rewards) }, achievements: achievements(a, guildQuests) });
+}
+
+route('POST', '/achievements/claim', (ctx) => claimAchievement(ctx, false));
+
+route('POST', '/achievements/guild-claim', (ctx) => claimAchievement(ctx, true));
+
+route('GET', '/achievements/guild', (ctx) => ({ result: achievements(ctx.account, true) }));
+
+function gift(account, uid) {
+	const g = account.gifts.find((x) => x.uid === uid);
+	if (!g) throw new ApiError(404, 'ID_ERROR_GIFT_NOT_FOUND');
+	return g;
+}
+
+route('POST', '/gifts/claim', (ctx) => {
+	const a = ctx.account;
+	const g = gift(a, ctx.body.gift_uid);
+	a.gifts = a.gifts.filter((x) => x !== g);
+	grant(a, g.items);
+	return reply(a, { gift_uid: [g.uid], drops: [] });
+});
+
+route('POST', '/gifts/reply-to-guild-invite', (ctx) => {
+	const a = ctx.account;
+	const g = gift(a, ctx.body.gift_uid);
+	a.gifts = a.gifts.filter((x) => x !== g);
+	const target = guild.guilds.get(g.payload.guild_id);
+	if (ctx.body.accept && String(ctx.body.accept) !== 'false') {
+		if (!target) throw new ApiError(404, 'ID_ERROR_GUILD_NOT_FOUND');
+		if (a.stat.guild_id) throw new ApiError(400, 'ID_ERROR_USER_ALREADY_IN_GUILD');
+		guild.join(target, a);
+	}
+	return { stat: a.stat };
+});
+
+route('GET', '/user/checkDailyRewards', (ctx) => {
+	const a = ctx.account;
+	const today = Math.floor(Date.now() / 86400000);
+	if (Math.floor((a.user.last_login_claimed || 0) / 86400) === today) throw new ApiError(400, 'ID_ERROR_DAILY_REWARD_CLAIMED');
+	const rows = cards.gamedata().daily_login_rewards;
+	const row = rows[(a.user.monthly_logins || 0) % rows.length];
+	a.user.monthly_logins = (a.user.monthly_logins || 0) + 1;
+	a.user.last_login_claimed = Math.floor(Date.now() / 1000);
+	return reply(a, { drops: grant(a, row.daily_reward) });
+});
+
+route('POST', '/settings/options', (ctx) => {
+	Object.assign(ctx.account.settings.options, ctx.body.options || {});
+	return { result: ctx.account.settings };
+});
+
+route('GET', '/settings/rate-my-app', (ctx) => {
+	ctx.account.settings.rate = true;
+	return { result: ctx.account.settings };
+});
+
+route('POST', '/user/set-nickname', (ctx) => {
+	const name = String(ctx.body.nickname || '').trim();
+	if (!name) throw new ApiError(400, 'ID_ERROR_NICKNAME_INVALID');
+	for (const other of state.accounts.values()) if (other !== ctx.account && other.user.nickname === name) throw new ApiError(400, 'ID_ERROR_NICKNAME_TAKEN');
+	ctx.account.user.nickname = name;
+	return { result: ctx.account.user, user: ctx.account.user };
+});
+
+route('POST', '/user/loadout', (ctx) => {
+	let a = ctx.account;
+	if (ctx.body.nickname) {
+		a = [...state.accounts.values()].find((x) => x.user.nickname === ctx.body.nickname);
+		if (!a) throw new ApiError(404, 'ID_ERROR_USER_NOT_FOUND');
+	}
+	cards.ensure(a);
+	const deck = a.deck.decks[a.deck.selected_deck];
+	return {
+		result: {
+			user: a.user, stat: a.stat, pvp: { h_trophies: a.stat.trophies, t_wins: a.stat.total_wins },
+			cards: a.cards, deck, favorite_card: deck.cards[0], rank: state.rank(a),
+			guild_invites: ctx.account.stat.guild_id ? a.gifts.filter((x) => x.type === 'guild_invite').map((x) => x.payload.guild_id) : [],
+		},
+	};
+});
+
+module.exports = { grant, news, achievements };
