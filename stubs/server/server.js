@@ -8,6 +8,9 @@ require('./areas/user');
 require('./areas/account');
 require('./areas/cards');
 require('./areas/store');
+require('./areas/rank');
+require('./areas/events');
+require('./areas/tournament');
 
 const app = express();
 app.use(express.json({ strict: false, limit: '10mb' }));

@@ -279,4 +279,4 @@ route('POST', '/stamp-event/claim', (ctx) => {
 	return { result: { stamp_events: stampEvents(account, gd), drops: productDrops(account, gd, reward) } };
 });
 
-module.exports = { store };
+module.exports = { store, productDrops };

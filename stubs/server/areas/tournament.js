@@ -10,6 +10,7 @@ const OPTIONS = 3;
 const SOFT = 0, HARD = 1;
 
 function tournament(account) {
+	cards.ensure(account);
 	if (!account.tournament) account.tournament = { a_id: null, i_id: null, draft_card_options: [], loadout: [], wins: 0, losses: 0, completed: false, i_wins_claimed: {} };
 	return account.tournament;
 }
