@@ -101,7 +101,7 @@ namespace Hail.UI
                     wins--;
                     animateWin = true;
                 }
-                else if (config.GameResults == HailGame.GameResults.ENEMY_WIN && losses > 0)
+                else if (config.GameResults == HailGame.GameResults.OPPONENT_WIN && losses > 0)
                 {
                     losses--;
                     animateLoss = true;
