@@ -1,5 +1,6 @@
 using UnityEngine;
 using BELNEZA;
+using Debug = UnityEngine.Debug;
 
 [ExecuteInEditMode] 
 public class DebugNormals : MonoBehaviour {

@@ -7,7 +7,7 @@ using BELNEZA.Keystone.Services;
 /// Turns text ids into the player's language from the localization table; an id with no text
 /// comes back as it is.
 /// </summary>
-public class LocalizationManager : MonoBehaviour, ILocalizationProvider
+public partial class LocalizationManager : MonoBehaviour, ILocalizationProvider
 {
 	public static LocalizationManager Instance { get; private set; }
 

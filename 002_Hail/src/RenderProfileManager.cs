@@ -4,7 +4,7 @@ using UnityEngine;
 /// Holds the render profile in force: how much detail cameras and scenes get. ActiveProfile is
 /// null while no profile has been chosen.
 /// </summary>
-public class RenderProfileManager : MonoBehaviour
+public partial class RenderProfileManager : MonoBehaviour
 {
 	public static RenderProfileManager Instance { get; private set; }
 

@@ -16,6 +16,7 @@ using FacebookAccount;
 using HailScreens;
 using SimpleJSON;
 using com.adjust.sdk;
+using Debug = UnityEngine.Debug;
 
 
 #region Classes

@@ -1,7 +1,18 @@
-// Stand-in for the Unity engine's render textures and materials, what the post effects call: a
-// render texture is made on Create (or when drawn into) until Release; a material keeps its values.
+// Stand-in for the Unity engine's render textures, shaders and materials: a render texture is made
+// on Create (or when drawn into) until Release; the global shader keywords and a material's values
+// are kept.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
+	public partial class Shader
+	{
+		private static readonly HashSet<string> _globalKeywords = new HashSet<string>();
+
+		public static void EnableKeyword(string keyword) { _globalKeywords.Add(keyword); }
+		public static void DisableKeyword(string keyword) { _globalKeywords.Remove(keyword); }
+	}
+
 	public partial class RenderTexture
 	{
 		private bool _created;
@@ -31,7 +42,7 @@ namespace UnityEngine
 			shader = source != null ? source.shader : null;
 			if (source != null)
 			{
-				foreach (System.Collections.Generic.KeyValuePair<string, object> p in source._properties) _properties[p.Key] = p.Value;
+				foreach (KeyValuePair<string, object> p in source._properties) _properties[p.Key] = p.Value;
 			}
 		}
 

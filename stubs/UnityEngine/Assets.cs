@@ -54,7 +54,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Shader : Object
+	public partial class Shader : Object
 	{
 		private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
 

@@ -70,6 +70,7 @@ namespace UnityEngine
 		public Color[] colors = new Color[0];
 
 		public int vertexCount { get { return vertices.Length; } }
+		public bool isReadable { get { return true; } }
 
 		internal Mesh Copy()
 		{

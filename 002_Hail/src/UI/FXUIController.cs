@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using BELNEZA.Keystone.UI;
+using Hail.UI;
 using BELNEZA.Keystone;
 using UnityEngine.UI;
 
@@ -72,7 +73,7 @@ namespace UI
                 {
                     // The effect stops during a window fade or while the owning window is not
                     // top-most. _stopped lets it restart once that clears.
-                    if (_window != null && !_window.TopMostWindow || WindowsManager.Instance.Fading())
+                    if (_window != null && !_window.TopMostWindow || WindowsManager.Instance.IsFading())
                     {
                         StopEC();
                         _stopped = true;
@@ -87,7 +88,7 @@ namespace UI
                         }
                     }
                 }
-                else if (WindowsManager.Instance != null && WindowsManager.Instance.Fading())
+                else if (WindowsManager.Instance != null && WindowsManager.Instance.IsFading())
                 {
                     StopEC();
                 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using BELNEZA.Client;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
+using Hail.UI;
 
 namespace UI
 {
@@ -39,7 +40,7 @@ namespace UI
             // space.
             if (!origin.UICanvas)
             {
-                startPos = WindowsManager.Instance.SuperCamToUICam(startPos);
+                startPos = WindowsManager.SuperCamToUICam(startPos);
             }
 
             PlayEC();

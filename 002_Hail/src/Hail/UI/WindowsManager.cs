@@ -9,7 +9,7 @@ namespace Hail.UI
 	/// Static entry point for opening windows, loading and fades, and mapping coordinates between
 	/// the world camera and the interface canvas.
 	/// </summary>
-	public class WindowsManager : MonoBehaviour
+	public partial class WindowsManager : MonoBehaviour
 	{
 		static WindowsManager _instance;
 		RectTransform uiCanvasTranform;
