@@ -8,6 +8,8 @@ require('./areas/user');
 require('./areas/account');
 require('./areas/cards');
 require('./areas/store');
+require('./areas/guild');
+require('./areas/mail');
 require('./areas/rank');
 require('./areas/events');
 require('./areas/tournament');
