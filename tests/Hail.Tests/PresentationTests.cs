@@ -1,0 +1,175 @@
+using BELNEZA;
+using Hail.UI;
+using UnityEngine;
+using UnityEngine.Headless;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Hail.Tests
+{
+	[Collection("Engine")]
+	public class PresentationTests
+	{
+		public PresentationTests()
+		{
+			Fresh.Engine();
+			Setup.fromMenu = false;
+		}
+
+		private static void LoadBundles(params string[] bundles)
+		{
+			AssetManager assets = new GameObject("Setup").AddComponent<AssetManager>();
+			foreach (string bundle in bundles)
+			{
+				assets.StartCoroutine(assets.LoadBundleAsync(bundle));
+			}
+			PlayerLoop.Frame();
+		}
+
+		[Fact]
+		public void AnEffectSpawnsOnItsUnitFromTheFxBundleAndGoesBackToThePoolWhenDone()
+		{
+			LoadBundles("fx_bundle");
+			GameObject unit = new GameObject("unit");
+
+			FX fx = FXManager.Instance.LoadFX("ec_hit_small_default", unit, AssetManager.AssetStorage.TEMPORARY, true);
+			fx.loop = false;
+			fx.Play();
+			Assert.Same(unit.transform, fx.transform.parent);
+			PlayerLoop.Run(0.6f);
+
+			Assert.True(fx.HasFinished());
+			Assert.False(fx.gameObject.activeSelf);
+			Assert.Same(fx, FXManager.Instance.LoadFX("ec_hit_small_default", unit, AssetManager.AssetStorage.TEMPORARY));
+			FXManager.Instance.Enable(false);
+			Assert.Null(FXManager.Instance.LoadFX("ec_hit_small_default", unit, AssetManager.AssetStorage.TEMPORARY));
+			FXManager.Instance.Enable(true);
+		}
+
+		[Fact]
+		public void AUiEffectPlaysForItsControllerAndCallsBackWhenItEnds()
+		{
+			LoadBundles("ui_bundle", "fx_bundle");
+			UIFXController controller = new GameObject("panel").AddComponent<UIFXController>();
+			controller.ECString = "ec_pulse_white_default";
+			bool done = false;
+			controller.RegisterCallback(() => done = true);
+
+			controller.PlayEC();
+			FX fx = Object.FindObjectOfType<FX>();
+			Assert.Equal(FXBase.FXState.PLAYING, fx.currentState);
+			PlayerLoop.Run(0.5f);
+
+			Assert.True(done);
+			Assert.False(fx.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AnAnimationRunsOnlyWhileItsObjectIsSeen()
+		{
+			GameObject badge = new GameObject("badge");
+			Animation animation = badge.AddComponent<Animation>();
+			badge.AddComponent<UIAnimationController>();
+			PlayerLoop.Frame();
+			Assert.False(animation.enabled);
+
+			PlayerLoop.Frame();
+			Assert.True(animation.enabled);
+			badge.SetActive(false);
+			Assert.False(animation.enabled);
+		}
+
+		[Fact]
+		public void APopupGetsTheBlurredSceneBehindItUntilItCloses()
+		{
+			GameObject root = new GameObject("UI");
+			GameObject canvas = new GameObject("MainUICanvas");
+			canvas.transform.SetParent(root.transform, false);
+			GameObject hud = new GameObject("HudLayer");
+			hud.transform.SetParent(canvas.transform, false);
+			GameObject popups = new GameObject("PopupLayer");
+			popups.transform.SetParent(canvas.transform, false);
+			Image dimmer = new GameObject("Dimmer").AddComponent<Image>();
+			dimmer.transform.SetParent(popups.transform, false);
+			GameObject camera = new GameObject("UICamera");
+			camera.transform.SetParent(root.transform, false);
+			UIPostEffectsController blur = camera.AddComponent<UIPostEffectsController>();
+			PlayerLoop.Frame();
+
+			blur.PrepareToBlur(new[] { hud, popups }, 1, dimmer);
+			blur.BlurBackground();
+			PlayerLoop.Run(0.2f);
+
+			Assert.True(dimmer.gameObject.activeSelf);
+			Assert.Equal("Blurred BG Material", dimmer.material.name);
+			Assert.NotNull(dimmer.canvasRenderer.texture);
+			Assert.Equal(0f, hud.GetComponent<CanvasGroup>().alpha);
+			Assert.Null(popups.GetComponent<CanvasGroup>());
+
+			blur.UnBlurBackground();
+			PlayerLoop.Frame();
+			Assert.False(blur.BlurIsOn);
+			Assert.False(dimmer.gameObject.activeSelf);
+			Assert.Null(hud.GetComponent<CanvasGroup>());
+		}
+
+		[Fact]
+		public void TheDebugLauncherStartsTheGameWithTheChoicesMade()
+		{
+			Setup.LoadHail = false;
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			new GameObject("Selector").AddComponent<SelectorMenu>();
+			PlayerLoop.Frame();
+			bool fte = Setup.FTEEnabled;
+
+			Assert.True(GUIEvents.Click("FTE"));
+			Assert.True(GUIEvents.Click("LOCAL"));
+			Assert.True(GUIEvents.Click("HAIL"));
+
+			Assert.Equal(!fte, Setup.FTEEnabled);
+			Assert.Equal(fte ? 0 : 1, PlayerPrefs.GetInt("fte_enabled_pref"));
+			Assert.Equal(3, PlayerPrefs.GetInt("server_pref"));
+			Assert.True(Setup.LoadHail);
+			Assert.True(Setup.fromMenu);
+			Assert.Equal("Boot", SceneManager.GetActiveScene().name);
+			Assert.False(GUIEvents.Click("NO SUCH BUTTON"));
+		}
+
+		[Fact]
+		public void AButtonSoundIsPlayedThroughAnEmitter()
+		{
+			new GameObject("Audio").AddComponent<AudioManager>();
+			AudioEvent click = new GameObject("ui_click").AddComponent<AudioEvent>();
+			click.m_AudioCategory = new AudioCategory { index = (int)global::AudioType.UI };
+			UIAudioController button = new GameObject("Button").AddComponent<UIAudioController>();
+			button.audioEvent = click;
+
+			button.Play();
+
+			AudioEmitter emitter = Object.FindObjectOfType<AudioEmitter>();
+			Assert.Same(click, emitter.m_AudioEvent);
+			Assert.True(emitter.GetIsPlaying());
+		}
+
+		[Fact]
+		public void UiSoundsAreThrottledAndSilencedByTheSfxSlider()
+		{
+			AudioManager audio = new GameObject("Audio").AddComponent<AudioManager>();
+			SettingsManager settings = new GameObject("Settings").AddComponent<SettingsManager>();
+			AudioEvent hit = new GameObject("ui_hit").AddComponent<AudioEvent>();
+			hit.m_AudioCategory = new AudioCategory { index = (int)global::AudioType.SFX };
+
+			Assert.NotEqual(-1, audio.PlayUI(hit, true));
+			PlayerLoop.Run(0.1f);
+			Assert.Equal(-1, audio.PlayUI(hit, true));
+			PlayerLoop.Run(0.25f);
+			Assert.NotEqual(-1, audio.PlayUI(hit, true));
+
+			settings.Settings.Options.sfxVol = 0f;
+			Assert.Equal(-1, audio.PlayUI(hit));
+		}
+	}
+}
