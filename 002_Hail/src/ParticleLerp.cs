@@ -52,6 +52,7 @@ public class ParticleLerp : MonoBehaviour {
             if(numParticlesAlive == 0) { done = true; }
             yield return null;
         }
+        if (cb != null) { cb(); }
         yield return 0;
     }
 }
