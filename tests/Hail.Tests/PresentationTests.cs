@@ -1,4 +1,5 @@
 using BELNEZA;
+using BELNEZA.Client;
 using Hail.UI;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -132,6 +133,7 @@ namespace Hail.Tests
 			Assert.Equal(!fte, Setup.FTEEnabled);
 			Assert.Equal(fte ? 0 : 1, PlayerPrefs.GetInt("fte_enabled_pref"));
 			Assert.Equal(3, PlayerPrefs.GetInt("server_pref"));
+			Assert.Equal(ClientManager.Servers.LOCAL, ClientManager.GetURI());
 			Assert.True(Setup.LoadHail);
 			Assert.True(Setup.fromMenu);
 			Assert.Equal("Boot", SceneManager.GetActiveScene().name);
