@@ -328,8 +328,7 @@ public partial class CardManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>Sends the decks to the server; the screens showing decks refresh.</summary>
-	public void CallUpdateDecks()
+	void SaveDecks()
 	{
 		ClientManager.Instance.CardService.UpdateUserDecks(_deck, (err) => { });
 		GameEventsManager.Instance.BroadcastMessage("ON_DECKS_UPDATED");
@@ -346,13 +345,13 @@ public partial class CardManager : MonoBehaviour
 	public void EquipCardInDeck(int deckId, int index, string id)
 	{
 		SetSlot(GetDeckById(deckId).Cards, index, id);
-		CallUpdateDecks();
+		SaveDecks();
 	}
 
 	public void EquipAbilityInDeck(int deckId, int index, string id)
 	{
 		SetSlot(GetDeckById(deckId).Abilities, index, id);
-		CallUpdateDecks();
+		SaveDecks();
 	}
 
 	/// <summary>The arena tower stands in both tower slots of the deck.</summary>
@@ -361,7 +360,7 @@ public partial class CardManager : MonoBehaviour
 		UserDeck deck = GetDeckById(deckId);
 		SetSlot(deck.Towers, 0, id);
 		SetSlot(deck.Towers, 1, id);
-		CallUpdateDecks();
+		SaveDecks();
 	}
 
 	List<UserCard> ToCards(List<string> ids)

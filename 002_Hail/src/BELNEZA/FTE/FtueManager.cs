@@ -43,7 +43,7 @@ namespace BELNEZA.FTE
 			if (recordOnStart) {
 				SettingsManager.Instance.AddIdToCompletedFTEs(id);
 			}
-			Debug.Log("[FTE] start " + id);
+			UnityEngine.Debug.Log("[FTE] start " + id);
 			return true;
 		}
 
