@@ -13,6 +13,7 @@ require('./areas/mail');
 require('./areas/rank');
 require('./areas/events');
 require('./areas/tournament');
+require('./areas/match');
 
 const app = express();
 app.use(express.json({ strict: false, limit: '10mb' }));
