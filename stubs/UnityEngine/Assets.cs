@@ -10,7 +10,7 @@ namespace UnityEngine
 		public int height;
 	}
 
-	public class Texture2D : Texture
+	public partial class Texture2D : Texture
 	{
 		private Color[] _pixels;
 
