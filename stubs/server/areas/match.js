@@ -8,6 +8,7 @@ const { ApiError, route, push } = require('../api');
 const state = require('../state');
 const cards = require('./cards');
 const guild = require('./guild');
+const tournament = require('./tournament');
 
 const BOT_WAIT_MS = 3000;
 const START_DELAY_MS = 500;
@@ -213,6 +214,7 @@ function complete(ctx) {
 		}
 		stat.pvp_streak = won ? stat.pvp_streak + 1 : 0;
 	}
+	if (m.mode === 'TOURNAMENT') tournament.recordMatch(ctx.account, won);
 	m.completed[me.slot] = { game_data: b.game_data, result: b.result, stars: b.stars, opp_stars: b.opp_stars, trophyDelta };
 	const opp = m.sides[1 - me.slot];
 	const entry = {
