@@ -17,12 +17,14 @@ function constant(gd, id, fallback) {
 	return row ? Number(row.value) : fallback;
 }
 
-/** Gives a new account its starting currencies, the starter deck's cards and the first league's unlocks. */
+/** Gives a new account its starting currencies, the starter deck, the first league's unlocks and
+ * the cards released for it. */
 function ensure(account) {
 	if (account.cards) return account;
 	const gd = gamedata();
 	const starter = gd.pvp_decks[0];
-	const ids = new Set([...starter.cards, ...starter.towers, ...gd.pvp_leagues[0].unl]);
+	const released = gd.cards.filter((c) => c.d === 0 && c.u <= 1 && c.t !== 'TOWER' && c.t !== 'SPECIAL').map((c) => c.id);
+	const ids = new Set([...starter.cards, ...starter.towers, ...gd.pvp_leagues[0].unl, ...released]);
 	account.cards = [...ids].map((id) => ({ id, level: 1, acc: 0 }));
 	const abilities = gd.pvp_leagues[0].unl.filter((id) => cardType(gd, id) === 'SPECIAL');
 	account.deck = { selected_deck: 0, decks: [] };

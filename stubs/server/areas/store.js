@@ -126,7 +126,7 @@ function chestTimer(account, productId) {
 
 route('GET', '/store', (ctx) => {
 	const gd = cards.gamedata();
-	const list = products(gd).filter((p) => p.category !== 'hidden').map((p) => productView(ctx.account, gd, p));
+	const list = products(gd).map((p) => productView(ctx.account, gd, p));
 	return reply(ctx.account, { products: list, prism_shop: prismShop(ctx.account, gd), stamp_events: stampEvents(ctx.account, gd) });
 });
 

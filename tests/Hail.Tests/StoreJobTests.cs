@@ -1,0 +1,199 @@
+using System;
+using System.Linq;
+using BELNEZA.Client;
+using BELNEZA.Client.Model;
+using BELNEZA.Client.Service;
+using Hail.UI;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Hail.Tests
+{
+	/// <summary>The store, chests, decks and cards: the started client of a new player against the stand-in server.</summary>
+	[Collection("Engine")]
+	public class StoreJobTests : IClassFixture<ServerFixture>
+	{
+		public StoreJobTests(ServerFixture server)
+		{
+			Scene.Clear();
+			PlayerPrefs.DeleteAll();
+			ClientManager.Servers.LOCAL = server.Url;
+			new GameObject("CacheUICamera").AddComponent<Camera>();
+			new GameObject("Setup").AddComponent<Setup>();
+			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
+		}
+
+		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
+		{
+			bool done = false;
+			ResponseError error = null;
+			T result = default(T);
+			send((e, r) => { error = e; result = r; done = true; });
+			Assert.True(ServerFixture.Pump(() => done), "no reply");
+			return (error, result);
+		}
+
+		private static ResponseError Call(Action<Action<ResponseError>> send)
+		{
+			return Call<object>(cb => send(e => cb(e, null))).err;
+		}
+
+		private static ResponseError Buy(string productId)
+		{
+			return Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyProduct(ProductsManager.Instance.GetProductById(productId), cb)).err;
+		}
+
+		private static UserStat Stat { get { return ClientManager.Instance.UserStat; } }
+
+		private static UserCard Card(string id) { return CardManager.Instance.GetUserCardById(id); }
+
+		[Fact]
+		public void StoreTab_ShowsItsSections()
+		{
+			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectsOfType<StoreDisplayController>().Length >= 5, 20), "store sections not shown");
+		}
+
+		[Fact]
+		public void BuyWithGoldAndGems_TheBalanceDropsAndTheItemsArrive_OncePerOneTimeOffer()
+		{
+			int soft = Stat.SoftCurrency, gems = Stat.TotalPremiumCurrency, giants = Card("card_giant").Accumulated;
+
+			Assert.Null(Buy("offer_starter"));
+			Assert.Null(Buy("gold_pack_small"));
+
+			Assert.Equal(soft - 250 + 1000, (int)Stat.SoftCurrency);
+			Assert.Equal(gems + 20 - 60, Stat.TotalPremiumCurrency);
+			Assert.Equal(giants + 4, Card("card_giant").Accumulated);
+			Assert.NotNull(Buy("offer_starter"));
+		}
+
+		[Fact]
+		public void RealMoneyProduct_IsRefusedUnpaid_TooLittleCurrencyToo()
+		{
+			int gems = Stat.TotalPremiumCurrency;
+
+			Assert.NotNull(Buy("gem_pack_small"));
+			Assert.NotNull(Buy("pvp_chest_gold"));
+
+			Assert.Equal(gems, Stat.TotalPremiumCurrency);
+		}
+
+		[Fact]
+		public void CardShop_BuysOneCopyThenAllLeft()
+		{
+			Assert.Null(Call(cb => ProductsManager.Instance.GetStore(cb)));
+			PrismShopItem item = ProductsManager.Instance.PrismShop.Products[0];
+			int left = item.MaxQuantity, copies = Card(item.Key).Accumulated;
+
+			PrismShop one = Call<PrismShop>(cb => ProductsManager.Instance.BuyPrismShopItem(item, cb)).res;
+			PrismShop all = Call<PrismShop>(cb => ProductsManager.Instance.BuyMultiplePrismShopItems(one.Products[0], cb)).res;
+
+			Assert.Equal(left - 1, one.Products[0].MaxQuantity);
+			Assert.Equal(0, all.Products[0].MaxQuantity);
+			Assert.Equal(copies + left, Card(item.Key).Accumulated);
+		}
+
+		[Fact]
+		public void Chests_TimerSpedUpWithGems_FreeChestTwice()
+		{
+			Product chest = ProductsManager.Instance.GetProductById("pvp_chest_silver");
+			int gems = Stat.TotalPremiumCurrency;
+
+			Assert.Null(Call(cb => ProductsManager.Instance.StartPVPChestTimer(chest.RecipeName, chest.ID, cb)));
+			var opened = Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyPVPChestWithTimer(chest, cb));
+			Product free = ProductsManager.Instance.GetProductById("free_chest");
+			var first = Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
+			var second = Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
+			var third = Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
+
+			Assert.NotEmpty(opened.res.Drops);
+			Assert.InRange(gems - Stat.TotalPremiumCurrency, 1, chest.Price);
+			Assert.NotEmpty(first.res.Drops);
+			Assert.Null(second.err);
+			Assert.NotNull(third.err);
+		}
+
+		[Fact]
+		public void Upsell_ConvertsGemsToGold_NotBeyondTheGems()
+		{
+			int soft = Stat.SoftCurrency, gems = Stat.TotalPremiumCurrency;
+
+			Assert.Null(Call(cb => ProductsManager.Instance.PurchaseEssence(95, cb)));
+			Assert.NotNull(Call(cb => ProductsManager.Instance.PurchaseEssence(100000, cb)));
+
+			Assert.Equal(soft + 95, (int)Stat.SoftCurrency);
+			Assert.Equal(gems - 10, Stat.TotalPremiumCurrency);
+		}
+
+		[Fact]
+		public void PurchaseProgression_RewardClaimedOnceWhenReached()
+		{
+			Assert.Null(Buy("offer_starter"));
+			Assert.Null(Buy("pvp_chest_gold"));
+
+			var claim = Call<ClaimStampEventResponse>(cb => ClientManager.Instance.ProductService.ClaimStampEvent("chest_count", "stamp_launch", cb));
+			var again = Call<ClaimStampEventResponse>(cb => ClientManager.Instance.ProductService.ClaimStampEvent("chest_count", "stamp_launch", cb));
+
+			Assert.NotEmpty(claim.res.Drops);
+			Assert.NotNull(again.err);
+		}
+
+		[Fact]
+		public void Decks_SwitchRenameAndSwapACardIn_TheServerKeepsThem()
+		{
+			Assert.Equal(8, CardManager.Instance.SelectedDeck.Cards.Count);
+			Assert.False(CardManager.Instance.IsCardEquipped("card_spear_goblins"));
+
+			CardManager.Instance.ChangeSelectedDeck(1);
+			CardManager.Instance.CallUpdateSelectedDeck(false);
+			CardManager.Instance.GetDeckById(1).Name = "Rush";
+			CardManager.Instance.EquipCardInDeck(1, 0, "card_spear_goblins");
+			CardManager.Instance.EquipAbilityInDeck(1, 0, "card_ability_lightning");
+			Deck server = Call<Deck>(cb => ClientManager.Instance.CardService.GetUserDecks(cb)).res;
+
+			Assert.Equal(1, server.SelectedDeck);
+			Assert.Equal("Rush", server.Decks[1].Name);
+			Assert.Equal("card_spear_goblins", server.Decks[1].Cards[0]);
+			Assert.True(CardManager.Instance.IsCardEquipped("card_spear_goblins"));
+		}
+
+		[Fact]
+		public void Decks_ACardTwiceOrANinthCard_Refused()
+		{
+			Deck deck = Call<Deck>(cb => ClientManager.Instance.CardService.GetUserDecks(cb)).res;
+			deck.Decks[0].Cards[0] = deck.Decks[0].Cards[1];
+			ResponseError twice = Call(cb => ClientManager.Instance.CardService.UpdateUserDecks(deck, cb));
+			deck.Decks[0].Cards[0] = "card_spear_goblins";
+			deck.Decks[0].Cards.Add("card_knight");
+			ResponseError nine = Call(cb => ClientManager.Instance.CardService.UpdateUserDecks(deck, cb));
+
+			Assert.NotNull(twice);
+			Assert.NotNull(nine);
+		}
+
+		[Fact]
+		public void LevelUp_WithCopiesAndGold_RefusedWithout()
+		{
+			Assert.NotNull(Call(cb => CardManager.Instance.LevelUpCard(Card("card_knight"), cb)));
+			Assert.Null(Buy("offer_starter"));
+			int soft = Stat.SoftCurrency;
+			int cost = GamedataManager.Instance.Gamedata.CardCostRequirements.RequiredSoftCurrencyForLevel(2, GameplayCommon.RarityTypes.Rare);
+
+			Assert.Null(Call(cb => CardManager.Instance.LevelUpCard(Card("card_giant"), cb)));
+
+			Assert.Equal(2, (int)Card("card_giant").Level);
+			Assert.Equal(soft - cost, (int)Stat.SoftCurrency);
+		}
+
+		[Fact]
+		public void CardInfo_ShowsTheCardsStats()
+		{
+			CardInfoPopupController info = WindowsManager.Open<CardInfoPopupController>("Hail/3.0_DeckManagement/3.1_CardInfo", UILayer.POPUP);
+			info.Init(Card("card_knight"), null, null);
+
+			string[] values = info.GetComponentsInChildren<StatWidgetController>().Select(w => w.transform.Find("_ValueText").GetComponent<TMPro.TMP_Text>().text).ToArray();
+			Assert.Equal(new[] { "1400", "160" }, values);
+		}
+	}
+}
