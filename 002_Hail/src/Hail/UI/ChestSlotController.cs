@@ -40,12 +40,27 @@ namespace Hail.UI
 		{
 			SlotConfig = config;
 			_onOpen = onOpen;
+			if (config.State == SlotState.OPENING && config.Countdown <= 0)
+			{
+				config.Countdown = TimerEnd(config.Product);
+			}
 			if (config.State == SlotState.OPENING && config.Countdown <= ClientManager.Instance.GetUTCTime())
 			{
 				config.State = SlotState.READY;
 			}
 			_NameText.text = config.Product != null ? config.Product.Name : string.Empty;
 			_StateText.text = config.State.ToString();
+		}
+
+		/// <summary>
+		/// When the chest's unlock timer (an inventory token for its product) ends, in UTC seconds; 0 without one.
+		/// </summary>
+		private static double TimerEnd(Product product)
+		{
+			Inventory inventory = InventoryManager.Instance.Inventory;
+			if (product == null || inventory == null || inventory.Tokens == null) return 0;
+			InventoryToken token = inventory.Tokens.Find(t => t.ReferenceId == product.ID);
+			return token != null ? token.ExpiresAt : 0;
 		}
 
 		private void Update()
