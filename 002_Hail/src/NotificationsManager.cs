@@ -4,17 +4,29 @@ using BELNEZA.Events;
 
 /// <summary>
 /// The badges of new things (mail, news, quests, cards...), by type and id, each with an optional
-/// value; kept for the session.
+/// value; kept for the session. Nothing registers it: it makes its own object when first used.
 /// </summary>
 public partial class NotificationsManager : MonoBehaviour
 {
-	public static NotificationsManager Instance { get; private set; }
+	static NotificationsManager _instance;
+
+	public static NotificationsManager Instance
+	{
+		get
+		{
+			if (_instance == null) {
+				_instance = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
+				DontDestroyOnLoad(_instance.gameObject);
+			}
+			return _instance;
+		}
+	}
 
 	readonly Dictionary<NotificationType, Dictionary<string, object>> _notifications = new Dictionary<NotificationType, Dictionary<string, object>>();
 
 	void Awake()
 	{
-		Instance = this;
+		_instance = this;
 	}
 
 	public void StoreNewNotification(NotificationType type, string id, object value = null)

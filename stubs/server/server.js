@@ -14,6 +14,7 @@ require('./areas/rank');
 require('./areas/events');
 require('./areas/tournament');
 require('./areas/match');
+require('./areas/start');
 
 const app = express();
 app.use(express.json({ strict: false, limit: '10mb' }));

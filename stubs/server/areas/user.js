@@ -3,10 +3,12 @@ const { ApiError, route } = require('../api');
 const state = require('../state');
 
 const MAX_ANALYTICS = 1000;
+/** The store's public key that billing starts with on the device. */
+const BILLING_KEY = process.env.BILLING_KEY || 'stand-in-billing-key';
 const analytics = [];
 
 function loginReply(account) {
-	return { result: { daily_rewards: -1 }, user: account.user, stat: account.stat, headers: { token: account.accessToken } };
+	return { result: { daily_rewards: -1 }, user: account.user, stat: account.stat, headers: { token: account.accessToken, 'android-key': BILLING_KEY } };
 }
 
 route('POST', '/user/guest', (ctx) => ({ result: { token: state.createGuest(ctx.body).guestToken } }), { open: true });
