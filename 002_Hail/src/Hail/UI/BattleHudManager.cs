@@ -1,3 +1,5 @@
+using System.Collections;
+using BELNEZA.Client.Gamedata;
 using UnityEngine;
 
 namespace Hail.UI
@@ -20,6 +22,8 @@ namespace Hail.UI
 		public bool BattleEnded { get; private set; }
 
 		private GameObject _emoteLayer;
+		private BattleHudLoadoutController _loadout;
+		private BattleHudManaBarController _manaBar;
 
 		void Awake()
 		{
@@ -35,6 +39,30 @@ namespace Hail.UI
 				EventManager.Instance.UnRegisterListener<BattleHudEvent>(OnBattleHudEvent);
 		}
 
+		/// <summary>Opens the HUD once the battle's players exist.</summary>
+		IEnumerator Start()
+		{
+			while (HailGame.Instance == null || HailGame.Instance.GameData == null || HailGame.Instance.Player == null || HailGame.Instance.Player.Loadout == null)
+				yield return null;
+			HailGame game = HailGame.Instance;
+			BattleModesData mode = game.BattleModeData;
+			OpenBattleHud(game.GameType, new BattleHudController.Setup {
+				StartMana = mode != null ? mode.InitialMana : 0,
+				MaxMana = BattleHudManaBarController.MAX_MANA,
+				ManaFillTime = mode != null ? mode.ManaInterval / 30f : 1f,
+				LoadoutTraySize = game.Player.Loadout.Tray.Length,
+				PlayerInfo = UserInfo(game.GameData.Player),
+				OpponentInfo = UserInfo(game.GameData.Opponent),
+				PlayerAbilityCard = game.Player.Loadout.SpecialCard,
+				OpponentAbilityCard = game.Opponent != null && game.Opponent.Loadout != null ? game.Opponent.Loadout.SpecialCard : null,
+			});
+		}
+
+		static UserInfoController.Config UserInfo(HailPlayerInfo p)
+		{
+			return p == null ? new UserInfoController.Config() : new UserInfoController.Config { Nickname = p.Nickname, GuildName = p.GuildName, GuildIcon = p.GuildIcon, Trophies = p.Trophies };
+		}
+
 		public void OpenBattleHud(HailGame.GameTypes gameType, BattleHudController.Setup setup)
 		{
 			string path = gameType == HailGame.GameTypes.REPLAY ? HUD_REPLAY_PATH : gameType == HailGame.GameTypes.SPECTATE ? HUD_SPECTATE_PATH : HUD_PATH;
@@ -42,11 +70,24 @@ namespace Hail.UI
 			if (BattleHudController == null)
 				return;
 			BattleHudController.Init(setup);
+			if (gameType == HailGame.GameTypes.PVP || gameType == HailGame.GameTypes.PVE)
+				InitPlayerControls(setup);
 			_emoteLayer = UIPrefabsManager.Load(BattleHudController.GetEmoteLayerPath(), false, true);
 			if (_emoteLayer != null)
 				WindowsManager.AddToCanvas(_emoteLayer, UILayer.OVERLAY);
 			BattleHudController.PlayHudAnimation(BattleHudController.HUDAnimation.IntroSequence);
 			IntroFinished = true;
+		}
+
+		/// <summary>The local player's card tray, its placement on the field and its mana bar.</summary>
+		void InitPlayerControls(BattleHudController.Setup setup)
+		{
+			_loadout = BattleHudController.GetComponentInChildren<BattleHudLoadoutController>(true);
+			_manaBar = BattleHudController.GetComponentInChildren<BattleHudManaBarController>(true);
+			if (_loadout != null)
+				_loadout.Init(HailGame.PlayerTags.PLAYER, BattleHudController.GetComponentInChildren<BattleHudSpawnController>(true), setup.LoadoutTraySize, null, null);
+			if (_manaBar != null)
+				_manaBar.Init(HailGame.PlayerTags.PLAYER, setup.StartMana, setup.MaxMana, setup.ManaFillTime, () => { if (_loadout != null) _loadout.OnManaUpdate(_manaBar.currentMana); });
 		}
 
 		void OnBattleHudEvent(BattleHudEvent e)
@@ -57,10 +98,15 @@ namespace Hail.UI
 			{
 				case BattleHudEvent.EventTypes.MANA_UPDATE:
 					BattleHudController.UpdateMana(e.Config as BattleHudManaBarController.UpdateConfig);
+					if (_manaBar != null)
+						_manaBar.UpdateManaBar(e.Config as BattleHudManaBarController.UpdateConfig);
 					break;
 				case BattleHudEvent.EventTypes.QUEUE_NEXT_CARD:
 					HailGame.CardCooldownConfig next = (HailGame.CardCooldownConfig)e.Config;
-					BattleHudController.AddNextCardToLoadoutQueue(next.Owner, HailGame.Instance.Player.Loadout.GetCardById(next.CardId), next.Cooldown);
+					CardData nextCard = HailGame.Instance.Player.Loadout.GetCardById(next.CardId);
+					BattleHudController.AddNextCardToLoadoutQueue(next.Owner, nextCard, next.Cooldown);
+					if (_loadout != null && next.Owner == HailGame.PlayerTags.PLAYER)
+						_loadout.AddNextCardToQueue(nextCard, next.Cooldown);
 					break;
 				case BattleHudEvent.EventTypes.UPDATE_SPECIAL:
 					HailGame.AbilityCooldownDecreaseConfig special = (HailGame.AbilityCooldownDecreaseConfig)e.Config;
