@@ -85,13 +85,13 @@ namespace Hail.UI
 
 		void OnConnectionSpeedChange(ClientManager.SpeedConnectionStatus status)
 		{
-			if(status == ClientManager.SpeedConnectionStatus.GOOD)
+			if(status == ClientManager.SpeedConnectionStatus.NORMAL)
 			{
 				_LowConnectivityIndicator.SafeSetActive(false);	
 				return;
 			}
 			_LowConnectivityIndicator.SafeSetActive(true);
-			// Any status other than GOOD shows the indicator, but only CRITICAL and SLOW set a
+			// Any status other than NORMAL shows the indicator, but only CRITICAL and SLOW set a
 			// sprite; others keep whatever sprite was last set.
 			if(status == ClientManager.SpeedConnectionStatus.CRITICAL)
 				_LowConnectivityImage.sprite = HailSpriteManager.Instance.GetSprite("HailAtlas_Global", "icon_wifi_1");
