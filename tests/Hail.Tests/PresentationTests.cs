@@ -145,7 +145,7 @@ namespace Hail.Tests
 		{
 			new GameObject("Audio").AddComponent<AudioManager>();
 			AudioEvent click = new GameObject("ui_click").AddComponent<AudioEvent>();
-			click.m_AudioCategory = new AudioCategory { index = (int)global::AudioType.UI };
+			click.m_AudioCategory = new AudioCategory { index = (int)AudioManager.AudioType.UI };
 			UIAudioController button = new GameObject("Button").AddComponent<UIAudioController>();
 			button.audioEvent = click;
 
@@ -162,7 +162,7 @@ namespace Hail.Tests
 			AudioManager audio = new GameObject("Audio").AddComponent<AudioManager>();
 			SettingsManager settings = new GameObject("Settings").AddComponent<SettingsManager>();
 			AudioEvent hit = new GameObject("ui_hit").AddComponent<AudioEvent>();
-			hit.m_AudioCategory = new AudioCategory { index = (int)global::AudioType.SFX };
+			hit.m_AudioCategory = new AudioCategory { index = (int)AudioManager.AudioType.SFX };
 
 			Assert.NotEqual(-1, audio.PlayUI(hit, true));
 			PlayerLoop.Run(0.1f);
