@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// An effect (EC) handed out by FXManager.LoadFX. Once stopped or finished it goes back to the
-/// FX pool (or is destroyed when pooling is off).
+/// FX pool (or is destroyed when pooling is off), whether it was played or not.
 /// </summary>
 public class FX : FXBase
 {
@@ -13,9 +13,9 @@ public class FX : FXBase
 
 	public override void Stop()
 	{
-		bool wasPlaying = currentState == FXState.PLAYING;
+		bool handedOut = currentState != FXState.FINISHED;
 		base.Stop();
-		if (wasPlaying)
+		if (handedOut)
 		{
 			FXManager.Instance.Release(this);
 		}
