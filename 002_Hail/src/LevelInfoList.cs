@@ -1,10 +1,11 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
-/// The levels by name and what each one holds.
+/// The levels by name and what each one holds, read from the Resources file LevelInfoList.
 /// </summary>
-public class LevelInfoList : MonoBehaviour
+public partial class LevelInfoList : MonoBehaviour
 {
 	public static LevelInfoList Instance { get; private set; }
 
@@ -13,6 +14,11 @@ public class LevelInfoList : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
+		TextAsset data = Resources.Load<TextAsset>("LevelInfoList");
+		if (data != null)
+		{
+			levelInfoList = JsonConvert.DeserializeObject<Dictionary<string, LevelInfo>>(data.text);
+		}
 	}
 
 	/// <summary>
@@ -25,7 +31,7 @@ public class LevelInfoList : MonoBehaviour
 	}
 }
 
-public class LevelInfo
+public partial class LevelInfo
 {
 	public bool hasAdditiveScene;
 }

@@ -13,6 +13,7 @@ namespace BELNEZA.Client.Core.FTE.BattleFTE { }
 namespace BELNEZA.Client.Core.FTE.MagentaFTE { }
 namespace BELNEZA.Client.Core.FTE.PeanutFTE { }
 namespace BELNEZA.Client.Data { }
+namespace BELNEZA.Client.DebugUtils { }
 namespace BELNEZA.Client.HTTP { }
 namespace BELNEZA.Client.Messages.Models { }
 namespace BELNEZA.Client.Modifier { }
@@ -98,7 +99,6 @@ namespace TalroNor.BELNEZA.CardAssets.Model { }
 namespace TalroNor.Tiltago.Core { }
 namespace UI.Buttons { }
 namespace UI.LibraryDetail { }
-namespace UI.UIColorsHelper { }
 namespace UI.UIWindowBlock { }
 namespace UnityEngine.Assertions { }
 namespace UnityEngine.Sprites { }

@@ -69,7 +69,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Animation : Behaviour, IEnumerable
+	public partial class Animation : Behaviour, IEnumerable
 	{
 		[SerializeField] private AnimationClip m_Animation;
 		[SerializeField] private AnimationClip[] clips = new AnimationClip[0];
@@ -174,7 +174,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Animator : Behaviour
+	public partial class Animator : Behaviour
 	{
 		[NonSerialized] private readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
 		public float speed = 1f;

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Texture : Object
+	public partial class Texture : Object
 	{
 		public int width;
 		public int height;
 	}
 
-	public class Texture2D : Texture
+	public partial class Texture2D : Texture
 	{
 		private Color[] _pixels;
 
@@ -33,7 +33,7 @@ namespace UnityEngine
 
 	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
 
-	public class RenderTexture : Texture
+	public partial class RenderTexture : Texture
 	{
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
@@ -54,7 +54,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Shader : Object
+	public partial class Shader : Object
 	{
 		private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
 
@@ -67,7 +67,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Keeps the properties set on it by name.</summary>
-	public class Material : Object
+	public partial class Material : Object
 	{
 		private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
 		public Shader shader;

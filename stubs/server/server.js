@@ -6,6 +6,15 @@ const { Server } = require('socket.io');
 const api = require('./api');
 require('./areas/user');
 require('./areas/account');
+require('./areas/cards');
+require('./areas/store');
+require('./areas/guild');
+require('./areas/mail');
+require('./areas/rank');
+require('./areas/events');
+require('./areas/tournament');
+require('./areas/match');
+require('./areas/start');
 
 const app = express();
 app.use(express.json({ strict: false, limit: '10mb' }));

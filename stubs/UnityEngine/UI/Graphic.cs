@@ -25,7 +25,7 @@ namespace UnityEngine.UI
 	public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
 
 	[RequireComponent(typeof(RectTransform))]
-	public abstract class Graphic : UIBehaviour
+	public abstract partial class Graphic : UIBehaviour
 	{
 		[SerializeField] private Color m_Color = Color.white;
 		[SerializeField] private bool m_RaycastTarget = true;
@@ -59,7 +59,7 @@ namespace UnityEngine.UI
 	{
 	}
 
-	public class Image : MaskableGraphic
+	public partial class Image : MaskableGraphic
 	{
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
 
@@ -80,7 +80,7 @@ namespace UnityEngine.UI
 		public Texture texture;
 	}
 
-	public class Text : MaskableGraphic
+	public partial class Text : MaskableGraphic
 	{
 		[SerializeField] private string m_Text = string.Empty;
 

@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+using BELNEZA.Client;
+using BELNEZA.Client.Model;
+
+public partial class RenderProfileManager
+{
+	public static RenderProfile GetActiveProfile()
+	{
+		return Instance != null ? Instance.ActiveProfile : null;
+	}
+
+	/// <summary>Asks the server for this device's profile, makes it the active one and calls back.</summary>
+	public void GetActiveProfile(Action callback)
+	{
+		DeviceConfig device = new DeviceConfig {
+			Model = SystemInfo.deviceModel,
+			GPU = SystemInfo.graphicsDeviceName,
+			CPU = SystemInfo.processorType,
+			OS = SystemInfo.operatingSystem,
+			Ram = SystemInfo.systemMemorySize,
+		};
+		ClientManager.Instance.UserService.GetServerProfile(device, (err, profile) => {
+			if (err == null && profile != null) {
+				ActiveProfile = profile;
+			}
+			callback();
+		});
+	}
+}
