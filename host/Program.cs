@@ -94,16 +94,29 @@ namespace HailHost
 			}
 		}
 
-		/// <summary>The active object with that name, or whose path ends with it; the one drawn on top when several are.</summary>
+		/// <summary>
+		/// The active object with that name, or whose path ends with it: the one drawn on top when
+		/// several are, or the i-th of them (from 0, bottom first) for NAME[i].
+		/// </summary>
 		public static GameObject Find(string name)
 		{
-			GameObject found = null;
+			int index = -1;
+			int open = name.LastIndexOf('[');
+			if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out index)) name = name.Substring(0, open);
+			List<GameObject> found = FindAll(name);
+			if (found.Count == 0) return null;
+			return index < 0 ? found[found.Count - 1] : index < found.Count ? found[index] : null;
+		}
+
+		static List<GameObject> FindAll(string name)
+		{
+			List<GameObject> found = new List<GameObject>();
 			foreach (GameObject root in Scene.Roots())
 			{
 				foreach (GameObject go in Walk(root))
 				{
 					string path = Path(go);
-					if (go.name == name || path == name || path.EndsWith("/" + name)) found = go;
+					if (go.name == name || path == name || path.EndsWith("/" + name)) found.Add(go);
 				}
 			}
 			return found;
@@ -141,11 +154,21 @@ namespace HailHost
 					sb.Append('[').Append(layer.Replace("Layer", "").ToUpperInvariant()).Append("] ").Append(window.name).Append('\n');
 					List<string> texts = Walk(window).SelectMany(Texts).Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
 					if (texts.Count > 0) sb.Append("  texts: ").Append(string.Join(" | ", texts.Select(s => s.Replace("\n", " ")))).Append('\n');
-					List<string> buttons = Walk(window).Where(Clickable).Select(go => go.name).ToList();
+					foreach (BELNEZA.Keystone.UI.TabView tabs in window.GetComponentsInChildren<BELNEZA.Keystone.UI.TabView>())
+					{
+						if (tabs.GetTab(tabs.CurrentTab) != null) sb.Append("  tab: ").Append(tabs.GetTab(tabs.CurrentTab).name).Append('\n');
+					}
+					List<string> buttons = Walk(window).Where(Clickable).Select(ClickName).ToList();
 					if (buttons.Count > 0) sb.Append("  click: ").Append(string.Join(", ", buttons)).Append('\n');
 				}
 			}
 			return sb.Length > 0 ? sb.ToString() : "(nothing open)\n";
+		}
+
+		static string ClickName(GameObject go)
+		{
+			List<GameObject> same = FindAll(go.name);
+			return same.Count > 1 ? go.name + "[" + same.IndexOf(go) + "]" : go.name;
 		}
 
 		static IEnumerable<string> Texts(GameObject go)

@@ -8,6 +8,9 @@ using BELNEZA.Client;
 /// </summary>
 public partial class LocalizationManager
 {
+	/// <summary>The languages the game is translated to, by their file suffix.</summary>
+	public static readonly string[] language_abbr = { "en" };
+
 	/// <summary>The debug choice, else the device's language when translated, else English.</summary>
 	public static string Locale { get; private set; } = "en";
 

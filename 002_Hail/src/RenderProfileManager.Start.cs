@@ -5,6 +5,14 @@ using BELNEZA.Client.Model;
 
 public partial class RenderProfileManager
 {
+	public enum GFXQualitySetting
+	{
+		SERVER,
+	}
+
+	/// <summary>Where the profile comes from: the server picks it for the device.</summary>
+	public static GFXQualitySetting gfxQualitySetting = GFXQualitySetting.SERVER;
+
 	public static RenderProfile GetActiveProfile()
 	{
 		return Instance != null ? Instance.ActiveProfile : null;
