@@ -1,5 +1,6 @@
 // The start: plays Unity's part for the game. It builds the boot scene's objects, runs the player
-// loop at 60 frames a second of real time and takes the player's input as typed lines.
+// loop at 60 frames a second of real time and takes the player's input as typed lines. An argument
+// names the server (http://localhost:3000 by default).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,6 +29,7 @@ namespace HailHost
 			}) { IsBackground = true };
 			reader.Start();
 
+			if (args.Length > 0) BELNEZA.Client.ClientManager.Servers.LOCAL = args[0];
 			Boot();
 			Stopwatch clock = Stopwatch.StartNew();
 			double last = 0, waitUntil = 0;

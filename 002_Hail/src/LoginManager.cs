@@ -4,7 +4,8 @@ using BELNEZA.Client;
 
 /// <summary>
 /// Starts the connection to the server and keeps the login steps' log; the callback runs once the
-/// client's data has been downloaded.
+/// client's data has been downloaded. Calls in one frame make one login (two quits to the title in
+/// one frame each refresh the title, and each refresh logs in).
 /// </summary>
 public partial class LoginManager : MonoBehaviour
 {
@@ -13,6 +14,7 @@ public partial class LoginManager : MonoBehaviour
 	public string Log { get; private set; }
 
 	Action _onLoggedIn;
+	int _loginFrame = -1;
 
 	void Awake()
 	{
@@ -21,7 +23,11 @@ public partial class LoginManager : MonoBehaviour
 
 	public void Login(Action callback = null)
 	{
-		_onLoggedIn = callback;
+		_onLoggedIn = callback ?? _onLoggedIn;
+		if (_loginFrame == Time.frameCount) {
+			return;
+		}
+		_loginFrame = Time.frameCount;
 		Log = string.Empty;
 		ClientManager.Instance.Connect();
 	}

@@ -38,6 +38,7 @@ function gamedataInfo(baseUrl) {
 
 async function handle(routePath, ctx) {
 	const started = Date.now();
+	if (process.env.MAINTENANCE) throw new ApiError(430, 'ID_ERROR_MAINTENANCE_MODE', { fatal: true });
 	const entry = routes.get(routePath);
 	if (!entry) throw new ApiError(404, 'ID_ERROR_NOT_FOUND');
 	const gamedata = gamedataInfo(ctx.baseUrl);

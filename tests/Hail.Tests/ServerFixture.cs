@@ -30,6 +30,7 @@ namespace Hail.Tests
 				UseShellExecute = false,
 			};
 			start.Environment["PORT"] = "0";
+			Configure(start);
 			_node = new Process { StartInfo = start };
 			ManualResetEventSlim listening = new ManualResetEventSlim();
 			_node.OutputDataReceived += (sender, e) =>
@@ -48,6 +49,11 @@ namespace Hail.Tests
 		}
 
 		public string Url { get; private set; }
+
+		/// <summary>Sets what else the server starts with (its environment).</summary>
+		protected virtual void Configure(ProcessStartInfo start)
+		{
+		}
 
 		/// <summary>Runs frames at real pace until the condition holds or the time is up.</summary>
 		public static bool Pump(Func<bool> condition, double seconds = 15)
