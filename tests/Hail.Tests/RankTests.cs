@@ -28,7 +28,19 @@ namespace Hail.Tests
 			ClientManager.Servers.LOCAL = server.Url;
 			new GameObject("CacheUICamera").AddComponent<Camera>();
 			new GameObject("Setup").AddComponent<Setup>();
+			Tap("ConsentToggle");
+			Tap("ConsentButton");
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
+			// A new player is taken into the first tutorial battle, which replaces the screens open before it.
+			Assert.True(ServerFixture.Pump(() => GameModeManager.Instance.CurrentModeType != GameModeManager.GameModeType.TitleScreenMode, 30), "no first battle");
+			ServerFixture.Pump(() => false, 2);
+		}
+
+		private static void Tap(string name)
+		{
+			GameObject target = null;
+			Assert.True(ServerFixture.Pump(() => (target = GameObject.Find(name)) != null, 30), name);
+			Pointer.Click(target);
 		}
 
 		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
@@ -59,7 +71,7 @@ namespace Hail.Tests
 			if (tournament != null) body["tournament"] = tournament;
 			Assert.Null(Call<OZResponseWrapper<MatchRequestResponse>>(cb => At(client, token, "/match/request" + path).Body(body).Post(cb)).err);
 			HailMatchFoundResponse found = null;
-			Assert.True(ServerFixture.Pump(() => (found = Call<OZResponseWrapper<HailMatchFoundResponse>>(cb => At(client, token, "/match/reconnect").Get(cb)).res.result) != null, 20));
+			Assert.True(ServerFixture.Pump(() => (found = Call<OZResponseWrapper<HailMatchFoundResponse>>(cb => At(client, token, "/match/reconnect").Get(cb)).res.result) != null && found.TournamentConfigId == tournament, 20));
 			string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(found.match_id + result + 0 + "{}"))).ToLowerInvariant();
 			var done = new Dictionary<string, object> { { "match_id", found.match_id }, { "result", result }, { "stars", 0 }, { "opp_stars", 0 }, { "cards", new Dictionary<string, int>() }, { "req_hash", hash } };
 			Assert.Null(Call<OZResponseWrapper<PVPMatchCompleteResponse>>(cb => At(client, token, "/match/complete" + path).Body(done).Post(cb)).err);
@@ -73,7 +85,9 @@ namespace Hail.Tests
 			Transform list = board.transform.Find("Board/List/Content");
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
-			Assert.Equal("1", Text(board, "Board/_UserFixedSlot/_PositionText"));
+			var mine = Call<UserSeasonLeaderboard>(cb => ClientManager.Instance.GuildService.GetGlobalUserLeaderboard(cb)).res.Current.User;
+			Assert.Equal(ClientManager.Instance.User.Id, mine.RefId);
+			Assert.Equal(mine.Position.ToString(), Text(board, "Board/_UserFixedSlot/_PositionText"));
 			Pointer.Click(board.transform.Find("Tabs/Guilds").gameObject);
 			Assert.True(ServerFixture.Pump(() => board.transform.Find("Board/_NoLeaderboardInfoMsg").gameObject.activeSelf));
 			var previous = Call<UserLeaderboardResponse>(cb => ClientManager.Instance.GuildService.GetGlobalPreviousSeasonUserLeaderboard(cb));
@@ -91,10 +105,13 @@ namespace Hail.Tests
 
 			var board = Call<UserSeasonLeaderboard>(cb => ClientManager.Instance.GuildService.GetGlobalUserLeaderboard(cb)).res.Current;
 
-			Assert.Equal(1, board.TopLeaderboardList[0].Position);
-			Assert.True(board.TopLeaderboardList[0].Trophies > 0);
-			Assert.Equal(2, board.User.Position);
-			Assert.Equal(ClientManager.Instance.User.Id, board.User.RefId);
+			List<UserLeaderboardInfo> top = board.TopLeaderboardList;
+			Assert.True(top[0].Trophies > board.User.Trophies);
+			for (int i = 0; i < top.Count; i++)
+			{
+				Assert.Equal(i > 0 && top[i].Trophies == top[i - 1].Trophies ? top[i - 1].Position : i + 1, top[i].Position);
+			}
+			Assert.Equal(1 + top.Count(r => r.Trophies > board.User.Trophies), board.User.Position);
 		}
 
 		[Fact]
