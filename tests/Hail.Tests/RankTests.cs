@@ -120,7 +120,8 @@ namespace Hail.Tests
 			ArenaListPopupController arenas = WindowsManager.Open<ArenaListPopupController>("Hail/2.0_MainHub/2.3.1_SearchArenaList");
 			Transform list = arenas.transform.Find("List/Content");
 
-			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<ArenaListCellController>().Length == GamedataManager.Instance.Gamedata.PvpLeaguesData.Items.Count));
+			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<ArenaListCellController>().Length == GamedataManager.Instance.Gamedata.PvpLeaguesData.Items.Count + GamedataManager.Instance.Gamedata.SeasonTiersData.Items.Count
+				&& list.GetComponentsInChildren<ArenaUnlocksCellController>().Length > 0));
 			Pointer.Click(list.GetComponentInChildren<ArenaListCellController>().transform.Find("Info").gameObject);
 			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<ArenaInfoPopupController>() != null));
 		}
@@ -191,8 +192,7 @@ namespace Hail.Tests
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LiveEventsListCell>().Length == 1));
 			Pointer.Click(list.GetComponentInChildren<LiveEventsListCell>().transform.Find("Button").gameObject);
-			Transform board = events.transform.Find("View/Tabs/Leaderboard/Scroll/Content");
-			Assert.True(ServerFixture.Pump(() => board.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
+			Assert.True(ServerFixture.Pump(() => Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText") == "1"));
 			Pointer.Click(events.transform.Find("View/Buttons/Rewards").gameObject);
 			Transform rewards = events.transform.Find("View/Tabs/Rewards/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length > 0));
