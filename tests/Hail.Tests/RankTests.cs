@@ -192,7 +192,9 @@ namespace Hail.Tests
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LiveEventsListCell>().Length == 1));
 			Pointer.Click(list.GetComponentInChildren<LiveEventsListCell>().transform.Find("Button").gameObject);
-			Assert.True(ServerFixture.Pump(() => Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText") == "1"));
+			Transform board = events.transform.Find("View/Tabs/Leaderboard/Scroll/Content");
+			Assert.True(ServerFixture.Pump(() => board.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
+			Assert.Equal("1", Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText"));
 			Pointer.Click(events.transform.Find("View/Buttons/Rewards").gameObject);
 			Transform rewards = events.transform.Find("View/Tabs/Rewards/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length > 0));
