@@ -198,6 +198,10 @@ namespace Hail.Tests
 			Pointer.Click(events.transform.Find("View/Buttons/Rewards").gameObject);
 			Transform rewards = events.transform.Find("View/Tabs/Rewards/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length > 0));
+
+			events.GetComponentInChildren<LiveEventLeaderboardHeader>(true).OnClickInfo();
+			EventInfoPopupController info = UnityEngine.Object.FindObjectOfType<EventInfoPopupController>();
+			Assert.True(ServerFixture.Pump(() => info.GetComponentsInChildren<EventInfoCellController>().Length == 2));
 		}
 	}
 }
