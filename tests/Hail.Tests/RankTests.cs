@@ -88,11 +88,14 @@ namespace Hail.Tests
 			var mine = Call<UserSeasonLeaderboard>(cb => ClientManager.Instance.GuildService.GetGlobalUserLeaderboard(cb)).res.Current.User;
 			Assert.Equal(ClientManager.Instance.User.Id, mine.RefId);
 			Assert.Equal(mine.Position.ToString(), Text(board, "Board/_UserFixedSlot/_PositionText"));
+			GameObject noInfo = board.transform.Find("Board/_NoLeaderboardInfoMsg").gameObject;
+			Pointer.Click(board.transform.Find("Board/SeasonHeader/View").gameObject);
+			Assert.True(ServerFixture.Pump(() => noInfo.activeSelf));
+			Assert.True(board.transform.Find("Back").gameObject.activeSelf);
+			Pointer.Click(board.transform.Find("Back").gameObject);
+			Assert.True(ServerFixture.Pump(() => !noInfo.activeSelf));
 			Pointer.Click(board.transform.Find("Tabs/Guilds").gameObject);
-			Assert.True(ServerFixture.Pump(() => board.transform.Find("Board/_NoLeaderboardInfoMsg").gameObject.activeSelf));
-			var previous = Call<UserLeaderboardResponse>(cb => ClientManager.Instance.GuildService.GetGlobalPreviousSeasonUserLeaderboard(cb));
-			Assert.Null(previous.err);
-			Assert.Empty(previous.res.TopLeaderboardList);
+			Assert.True(ServerFixture.Pump(() => noInfo.activeSelf));
 		}
 
 		[Fact]
