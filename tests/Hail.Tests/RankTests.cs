@@ -23,11 +23,7 @@ namespace Hail.Tests
 		public RankTests(ServerFixture server)
 		{
 			_server = server;
-			Scene.Clear();
-			PlayerPrefs.DeleteAll();
-			ClientManager.Servers.LOCAL = server.Url;
-			new GameObject("CacheUICamera").AddComponent<Camera>();
-			new GameObject("Setup").AddComponent<Setup>();
+			StartTests.Boot(server.Url, StartTests.NewDevice());
 			Tap("ConsentToggle");
 			Tap("ConsentButton");
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");

@@ -54,21 +54,21 @@ namespace Hail.Tests
 			Assert.StartsWith("clicked", output.ToString());
 		}
 
-		private JObject Post(string path, string token, object body, string header = "belneza-token")
+		private static JObject Post(string serverUrl, string path, string token, object body, string header = "belneza-token")
 		{
 			using HttpClient http = new HttpClient();
-			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, _server.Url + path) { Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json") };
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, serverUrl + path) { Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json") };
 			if (token != null) request.Headers.Add(header, token);
 			return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
 		}
 
 		/// <summary>A device that already holds an account whose tutorials are done.</summary>
-		private string DeviceWithVeteran(string nickname)
+		internal static string DeviceWithVeteran(string serverUrl, string nickname)
 		{
-			string guest = (string)Post("/user/guest", null, new { })["result"]["token"];
-			string access = (string)Post("/user/login/guest", guest, new { }, "belneza-guest-token")["headers"]["token"];
-			Post("/fte/batchUpdateFte", access, new { fte_list = new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } });
-			Post("/user/set-nickname", access, new { nickname });
+			string guest = (string)Post(serverUrl, "/user/guest", null, new { })["result"]["token"];
+			string access = (string)Post(serverUrl, "/user/login/guest", guest, new { }, "belneza-guest-token")["headers"]["token"];
+			Post(serverUrl, "/fte/batchUpdateFte", access, new { fte_list = new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } });
+			Post(serverUrl, "/user/set-nickname", access, new { nickname });
 			return NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = guest, ["__access_token__"] = access }.ToString());
 		}
 
@@ -91,7 +91,7 @@ namespace Hail.Tests
 		[Fact]
 		public void PlayerWithTutorialsDone_ReachesTheHub_AndATabSwitches()
 		{
-			Boot(_server.Url, DeviceWithVeteran("Veteran"));
+			Boot(_server.Url, DeviceWithVeteran(_server.Url, "Veteran"));
 
 			Assert.True(Shows("tab: MainHubTab_battle", 60), HailHost.Program.Show());
 			string hud = HailHost.Program.Show();

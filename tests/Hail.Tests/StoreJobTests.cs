@@ -16,11 +16,7 @@ namespace Hail.Tests
 	{
 		public StoreJobTests(ServerFixture server)
 		{
-			Scene.Clear();
-			PlayerPrefs.DeleteAll();
-			ClientManager.Servers.LOCAL = server.Url;
-			new GameObject("CacheUICamera").AddComponent<Camera>();
-			new GameObject("Setup").AddComponent<Setup>();
+			StartTests.Boot(server.Url, StartTests.DeviceWithVeteran(server.Url, "Buyer"));
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
 		}
 
