@@ -178,7 +178,7 @@ namespace Hail.Tests
 				if (refused == null) Call<Tournament>(cb => TournamentManager.Instance.QuitTournament(cb));
 			}
 
-			Assert.True(ClientManager.Instance.UserStat.TotalPremiumCurrency < 10);
+			Assert.True(Call<UserStat>(cb => ClientManager.Instance.UserStatService.UpdateStats(cb)).res.TotalPremiumCurrency < 10);
 			Assert.Equal("ID_ERROR_NOT_ENOUGH_HARD_CURRENCY", refused.message);
 			Assert.Null(TournamentManager.Instance.Tournament.ActiveTournamentId);
 		}
