@@ -29,6 +29,7 @@ route('POST', '/user/consent', (ctx) => {
 route('GET', '/user/heartbeat', () => ({}));
 
 route('GET', '/user/stat', (ctx) => ({ stat: ctx.account.stat }));
+route('GET', '/stats', (ctx) => ({ result: ctx.account.stat, stat: ctx.account.stat }));
 
 route('POST', '/user/set-push', (ctx) => {
 	ctx.account.user.push_token = ctx.body.push_token;
