@@ -18,6 +18,7 @@ namespace Hail.Tests
 		{
 			StartTests.Boot(server.Url, StartTests.DeviceWithVeteran(server.Url, "Buyer"));
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
+			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
 		}
 
 		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
