@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
+	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
 		public float planeDistance = 100f;
