@@ -106,7 +106,10 @@ namespace Hail.UI
 					CardData nextCard = HailGame.Instance.Player.Loadout.GetCardById(next.CardId);
 					BattleHudController.AddNextCardToLoadoutQueue(next.Owner, nextCard, next.Cooldown);
 					if (_loadout != null && next.Owner == HailGame.PlayerTags.PLAYER)
+					{
+						_loadout.OnLoadoutUpdate();
 						_loadout.AddNextCardToQueue(nextCard, next.Cooldown);
+					}
 					break;
 				case BattleHudEvent.EventTypes.UPDATE_SPECIAL:
 					HailGame.AbilityCooldownDecreaseConfig special = (HailGame.AbilityCooldownDecreaseConfig)e.Config;
