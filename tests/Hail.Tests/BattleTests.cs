@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using BELNEZA.Client;
@@ -113,6 +114,30 @@ namespace Hail.Tests
 				body["req_hash"] = Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(id + 1 + 3 + JsonConvert.SerializeObject(cards)))).ToLowerInvariant();
 			Assert.Equal(id, Post<PVPMatchCompleteResponse>(a, "/match/complete", body).result.match_id);
 			Assert.Null(Post<HailMatchFoundResponse>(a, "/match/reconnect", new Dictionary<string, object> { { "match_id", "" } }).result);
+		}
+
+		[Fact]
+		public void ANewPlayersFirstBattleStarts_AndEachCardPlayedFromTheTrayTakesTheField()
+		{
+			StartTests.Boot(_server.Url, StartTests.NewDevice());
+			foreach (string name in new[] { "ConsentToggle", "ConsentButton" })
+			{
+				GameObject consent = null;
+				Assert.True(ServerFixture.Pump(() => (consent = GameObject.Find(name)) != null, 30), name);
+				UnityEngine.Headless.Pointer.Click(consent);
+			}
+			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null && AISystem.Instance != null && !AISystem.Instance.MatchOver, 60), HailHost.Program.Show());
+			Func<int> mine = () => ActorManager.Instance.Actors.Keys.Count(a => AISystem.SlotToTeam(a.Registers.Slot) == 0);
+			for (int play = 0; play < 2; play++)
+			{
+				int before = mine();
+				// The slot is tapped, then the field: the card goes where the pointer is let go.
+				Assert.True(ServerFixture.Pump(() => {
+					UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
+					UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("_InputArea"));
+					return mine() > before;
+				}, 30), "card " + play + " not played");
+			}
 		}
 	}
 }
