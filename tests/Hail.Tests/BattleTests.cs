@@ -9,6 +9,7 @@ using BELNEZA.Simulation;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
+using static Hail.Tests.ServerFixture;
 
 namespace Hail.Tests
 {
@@ -23,16 +24,6 @@ namespace Hail.Tests
 			_server = server;
 			UnityEngine.Headless.Scene.Clear();
 			new GameObject("ClientManager").AddComponent<MainThreadManager>();
-		}
-
-		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
-		{
-			bool done = false;
-			ResponseError error = null;
-			T result = default(T);
-			send((e, r) => { error = e; result = r; done = true; });
-			Assert.True(ServerFixture.Pump(() => done), "no reply");
-			return (error, result);
 		}
 
 		/// <summary>A new guest logged in over the socket, with its pushes of matchFound and pvpAction kept.</summary>

@@ -8,6 +8,7 @@ using BELNEZA.Client;
 using BELNEZA.Client.Service;
 using UnityEngine;
 using Xunit;
+using static Hail.Tests.ServerFixture;
 
 namespace Hail.Tests
 {
@@ -22,16 +23,6 @@ namespace Hail.Tests
 			_server = server;
 			UnityEngine.Headless.Scene.Clear();
 			new GameObject("ClientManager").AddComponent<MainThreadManager>();
-		}
-
-		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
-		{
-			bool done = false;
-			ResponseError error = null;
-			T result = default(T);
-			send((e, r) => { error = e; result = r; done = true; });
-			Assert.True(ServerFixture.Pump(() => done), "no reply");
-			return (error, result);
 		}
 
 		private string NewGuestToken(Client client)

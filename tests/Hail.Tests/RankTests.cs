@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Hail.Tests.ServerFixture;
 
 namespace Hail.Tests
 {
@@ -37,16 +38,6 @@ namespace Hail.Tests
 			GameObject target = null;
 			Assert.True(ServerFixture.Pump(() => (target = GameObject.Find(name)) != null, 30), name);
 			Pointer.Click(target);
-		}
-
-		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
-		{
-			bool done = false;
-			ResponseError error = null;
-			T result = default(T);
-			send((e, r) => { error = e; result = r; done = true; });
-			Assert.True(ServerFixture.Pump(() => done), "no reply");
-			return (error, result);
 		}
 
 		private static string Text(Component root, string path)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using BELNEZA.Client;
 using UnityEngine.Headless;
 
 namespace Hail.Tests
@@ -66,6 +67,17 @@ namespace Hail.Tests
 				Thread.Sleep(5);
 			}
 			return true;
+		}
+
+		/// <summary>Sends a request through the game's code and waits for its reply.</summary>
+		public static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
+		{
+			bool done = false;
+			ResponseError error = null;
+			T result = default(T);
+			send((e, r) => { error = e; result = r; done = true; });
+			Xunit.Assert.True(Pump(() => done), "no reply");
+			return (error, result);
 		}
 
 		public void Dispose()

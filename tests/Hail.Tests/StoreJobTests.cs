@@ -7,6 +7,7 @@ using Hail.UI;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Hail.Tests.ServerFixture;
 
 namespace Hail.Tests
 {
@@ -19,16 +20,6 @@ namespace Hail.Tests
 			StartTests.Boot(server.Url, StartTests.DeviceWithVeteran(server.Url, "Buyer"));
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
-		}
-
-		private static (ResponseError err, T res) Call<T>(Action<Action<ResponseError, T>> send)
-		{
-			bool done = false;
-			ResponseError error = null;
-			T result = default(T);
-			send((e, r) => { error = e; result = r; done = true; });
-			Assert.True(ServerFixture.Pump(() => done), "no reply");
-			return (error, result);
 		}
 
 		private static ResponseError Call(Action<Action<ResponseError>> send)
