@@ -127,17 +127,29 @@ namespace Hail.Tests
 			Assert.NotNull(again.err);
 		}
 
+		/// <summary>Runs the host's lines as the player types them, letting the game run for each wait; each click must find its object.</summary>
+		private static void Play(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				System.IO.StringWriter output = new System.IO.StringWriter();
+				double wait = HailHost.Program.Run(line, output);
+				Assert.False(output.ToString().StartsWith("no active object"), output + HailHost.Program.Show());
+				if (wait > 0) ServerFixture.Pump(() => false, wait);
+			}
+		}
+
 		[Fact]
 		public void Decks_SwitchRenameAndSwapACardIn_TheServerKeepsThem()
 		{
-			Assert.Equal(8, CardManager.Instance.SelectedDeck.Cards.Count);
 			Assert.False(CardManager.Instance.IsCardEquipped("card_spear_goblins"));
 
-			CardManager.Instance.ChangeSelectedDeck(1);
-			CardManager.Instance.CallUpdateSelectedDeck(false);
-			CardManager.Instance.GetDeckById(1).Name = "Rush";
-			CardManager.Instance.EquipCardInDeck(1, 0, "card_spear_goblins");
-			CardManager.Instance.EquipAbilityInDeck(1, 0, "card_ability_lightning");
+			Play("click BtnGlobalMenu_loadout(Clone)[0]");
+			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Play("wait 1", "click Deck2[0]", "wait 1",
+				"click DeckName[0]", "type _InputField Rush", "click Confirm", "wait 1",
+				"click CardRow(Clone)/CharacterCardSlot(Clone)[0]", "click Use[0]", "wait 1",
+				"click Top/Slot/CharacterCardSlot(Clone)[0]", "wait 1", "click BtnGlobalMenu(Clone)[0]", "wait 1");
 			Deck server = Call<Deck>(cb => ClientManager.Instance.CardService.GetUserDecks(cb)).res;
 
 			Assert.Equal(1, server.SelectedDeck);
@@ -168,17 +180,21 @@ namespace Hail.Tests
 			int soft = Stat.SoftCurrency;
 			int cost = GamedataManager.Instance.Gamedata.CardCostRequirements.RequiredSoftCurrencyForLevel(2, GameplayCommon.RarityTypes.Rare);
 
-			Assert.Null(Call(cb => CardManager.Instance.LevelUpCard(Card("card_giant"), cb)));
+			Play("click BtnGlobalMenu_loadout(Clone)[0]");
+			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Play("wait 1", "click Bottom/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1", "click Upgrade[0]");
 
-			Assert.Equal(2, (int)Card("card_giant").Level);
+			Assert.True(ServerFixture.Pump(() => Card("card_giant").Level == 2), "the giant did not level up");
 			Assert.Equal(soft - cost, (int)Stat.SoftCurrency);
 		}
 
 		[Fact]
 		public void CardInfo_ShowsTheCardsStats()
 		{
-			CardInfoPopupController info = WindowsManager.Open<CardInfoPopupController>("Hail/3.0_DeckManagement/3.1_CardInfo", UILayer.POPUP);
-			info.Init(Card("card_knight"), null, null);
+			Play("click BtnGlobalMenu_loadout(Clone)[0]");
+			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Play("wait 1", "click Top/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1");
+			CardInfoPopupController info = UnityEngine.Object.FindObjectOfType<CardInfoPopupController>();
 
 			string[] values = info.GetComponentsInChildren<StatWidgetController>().Select(w => w.transform.Find("_ValueText").GetComponent<TMPro.TMP_Text>().text).ToArray();
 			Assert.Equal(new[] { "1400", "160" }, values);

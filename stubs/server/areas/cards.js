@@ -98,6 +98,8 @@ route('POST', '/user/update-decks', (ctx) => {
 	if (decks.length !== DECK_COUNT) throw new ApiError(400, 'ID_ERROR_DECK_NOT_FOUND');
 	decks.forEach((deck) => checkDeck(gd, account, deck));
 	account.deck.decks = decks.map((d, i) => ({ id: i, name: String(d.name || ''), cards: d.cards || [], towers: d.towers || [], abilities: d.abilities || [] }));
+	// The client posts its whole deck object, the selected deck with it.
+	if (ctx.body.selected_deck >= 0 && ctx.body.selected_deck < DECK_COUNT) account.deck.selected_deck = Number(ctx.body.selected_deck);
 	return { deck: account.deck };
 });
 
