@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using BELNEZA.Client;
+using BELNEZA.Client.Service;
+using BELNEZA.Simulation;
+using Hail.UI;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using static Hail.Tests.ServerFixture;
+
+namespace Hail.Tests
+{
+	/// <summary>Matches between two players and around them: history and replays, spectating, emotes and cheers, revenge.</summary>
+	[Collection("Engine")]
+	public class BattleSocialTests : IClassFixture<ServerFixture>
+	{
+		private readonly ServerFixture _server;
+
+		public BattleSocialTests(ServerFixture server)
+		{
+			_server = server;
+			UnityEngine.Headless.Scene.Clear();
+			new GameObject("ClientManager").AddComponent<MainThreadManager>();
+		}
+
+		/// <summary>The other player: a guest logged in through the game's Client over the socket, its pushes kept.</summary>
+		private class Rival
+		{
+			public Client Client;
+			public string Nickname, GuestToken, Token;
+			public HailMatchFoundResponse Found;
+			public List<HailMatchAction> Actions = new List<HailMatchAction>();
+		}
+
+		private Rival JoinRival(string nickname, int tutorialWins = 0)
+		{
+			Rival p = new Rival { Client = new Client(_server.Url), Nickname = nickname };
+			var guest = Call<OZResponseWrapper<GuestTokenResponse>>(cb => p.Client.At("/user/guest").Body(new Dictionary<string, object>()).Post(cb));
+			var login = Call<OZResponseWrapper<UserLoginResponse>>(cb => p.Client.At("/user/login/guest").Header("belneza-guest-token", guest.res.result.token).Post(cb));
+			p.GuestToken = guest.res.result.token;
+			p.Token = login.res.headers["token"];
+			p.Client.Middleware.BeforeRequest(req => req.Header("belneza-token", p.Token));
+			bool connected = false;
+			p.Client.Connect(null);
+			p.Client.OnConnect((socket, packet, args) => connected = true);
+			Assert.True(Pump(() => connected), "socket did not connect");
+			p.Client.On<HailMatchFoundResponse>("matchFound", (e, r) => p.Found = r);
+			p.Client.On<HailMatchAction>("pvpAction", (e, r) => p.Actions.Add(r));
+			Post<BaseResponseWrapper>(p, "/user/set-nickname", new Dictionary<string, object> { { "nickname", nickname } });
+			Post<BaseResponseWrapper>(p, "/fte/batchUpdateFte", new Dictionary<string, object> { { "fte_list", new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } } });
+			for (int i = 0; i < tutorialWins; i++)
+			{
+				p.Found = null;
+				Post<MatchRequestResponse>(p, "/match/request/fte", new Dictionary<string, object>());
+				Assert.True(Pump(() => p.Found != null), "no tutorial match");
+				Complete(p, 1, 3, 0);
+			}
+			return p;
+		}
+
+		private static OZResponseWrapper<T> Post<T>(Rival p, string path, object body)
+		{
+			var r = Call<OZResponseWrapper<T>>(cb => p.Client.At(path).ForceSocket().Body(body).Post(cb));
+			Assert.Null(r.err);
+			return r.res;
+		}
+
+		/// <summary>Sends the result of the rival's current match, with its hash.</summary>
+		private static void Complete(Rival p, int result, int stars, int oppStars)
+		{
+			var cards = new Dictionary<string, int>();
+			string hash;
+			using (SHA256 sha = SHA256.Create())
+				hash = Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(p.Found.match_id + result + stars + JsonConvert.SerializeObject(cards)))).ToLowerInvariant();
+			Post<PVPMatchCompleteResponse>(p, "/match/complete", new Dictionary<string, object> { { "match_id", p.Found.match_id }, { "result", result }, { "stars", stars }, { "opp_stars", oppStars }, { "cards", cards }, { "game_data", "{}" }, { "req_hash", hash } });
+		}
+
+		/// <summary>Starts the client, as the host does, for a player past the two tutorial battles.</summary>
+		private Rival BootVeteran(string nickname)
+		{
+			Rival me = JoinRival(nickname, 2);
+			me.Client.Disconnect();
+			StartTests.Boot(_server.Url, StartTests.NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = me.GuestToken, ["__access_token__"] = me.Token }.ToString()));
+			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), HailHost.Program.Show());
+			return me;
+		}
+
+		/// <summary>Alice (the started client) asks for a match as the search screen does and goes into it when it is found.</summary>
+		private static void SearchAndEnter()
+		{
+			HailMatchFoundResponse found = null;
+			ClientManager.Instance.HailPVPService.SendMatchRequest((err, res) => found = res, CardManager.Instance.GetEquippedTowers(), CardManager.Instance.GetEquippedAbilities(), CardManager.Instance.GetEquippedCards());
+			Assert.True(Pump(() => found != null), "no match found");
+			GameModeManager.Instance.GameModeObject.GetComponent<HailMenuMode>().LoadIntoHailGameMode(found, MainHubController.HubScreens.Battle);
+		}
+
+		private static int OnField(int team)
+		{
+			return ActorManager.Instance == null ? 0 : ActorManager.Instance.Actors.Keys.Count(a => AISystem.SlotToTeam(a.Registers.Slot) == team);
+		}
+
+		/// <summary>Bob plays his deck's first troop card, a second from now in Alice's clock, in his own half.</summary>
+		private static HailMatchAction Play(Rival p)
+		{
+			string id = p.Found.pc.Cards.First(c => c.Model.Cost <= 3).ID;
+			var command = new UseCardAISystemCommand { TypeName = "BELNEZA.Simulation.UseCardAISystemCommand", CardId = id, Level = 1, SpawnTick = AISystem.Instance.TotalTicks + 30, SpawnDelay = 30, PositionX = 9000, PositionY = 6000 };
+			return Post<HailMatchAction>(p, "/match/act", new HailMatchAction { match_id = p.Found.match_id, Command = command }).result;
+		}
+
+		/// <summary>Alice and Bob search, are matched, and each sees the card the other plays.</summary>
+		private Rival StartMatch(Rival bob)
+		{
+			Post<MatchRequestResponse>(bob, "/match/request", new Dictionary<string, object>());
+			SearchAndEnter();
+			Assert.True(Pump(() => bob.Found != null), "Bob got no match");
+			Post<StartGameMessage>(bob, "/match/ready", new Dictionary<string, object> { { "match_id", bob.Found.match_id } });
+			Assert.True(Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null && ClientManager.Instance.HailPVPService.Ready, 20), HailHost.Program.Show());
+			Assert.Equal(bob.Found.match_id, ClientManager.Instance.HailPVPService.CurrentMatch.match_id);
+			return bob;
+		}
+
+		[Fact]
+		public void TwoPlayersAreMatched_AndEachSeesTheCardsTheOtherPlays()
+		{
+			BootVeteran("Alice");
+			Rival bob = StartMatch(JoinRival("Bob"));
+			Assert.Equal("Bob", HailGame.Instance.GameData.Opponent.Nickname);
+
+			int theirs = OnField(1);
+			Play(bob);
+			Assert.True(Pump(() => OnField(1) > theirs, 10), "Bob's card not on Alice's field");
+
+			Assert.True(Pump(() => {
+				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
+				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("_InputArea"));
+				return bob.Actions.Count > 0;
+			}, 10), "Alice's card did not reach Bob");
+			Assert.Contains(bob.Actions[0].Command.CardId, bob.Found.opponent.Cards.Select(c => c.ID));
+		}
+	}
+}
