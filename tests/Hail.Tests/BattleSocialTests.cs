@@ -9,6 +9,7 @@ using BELNEZA.Simulation;
 using Hail.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 using static Hail.Tests.ServerFixture;
@@ -32,7 +33,7 @@ namespace Hail.Tests
 		private class Rival
 		{
 			public Client Client;
-			public string Nickname, GuestToken, Token;
+			public string Nickname, GuestToken, Token, Device;
 			public HailMatchFoundResponse Found;
 			public List<HailMatchAction> Actions = new List<HailMatchAction>();
 		}
@@ -85,9 +86,23 @@ namespace Hail.Tests
 		{
 			Rival me = JoinRival(nickname, 2);
 			me.Client.Disconnect();
-			StartTests.Boot(_server.Url, StartTests.NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = me.GuestToken, ["__access_token__"] = me.Token }.ToString()));
-			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), HailHost.Program.Show());
+			me.Device = StartTests.NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = me.GuestToken, ["__access_token__"] = me.Token }.ToString());
+			Restart(me);
 			return me;
+		}
+
+		private void Restart(Rival me)
+		{
+			StartTests.Boot(_server.Url, me.Device);
+			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), HailHost.Program.Show());
+		}
+
+		/// <summary>Alice's client sends its result as the end of a match does, with its game data (the replay).</summary>
+		private static void ReportResult(int result, int stars, int oppStars)
+		{
+			bool sent = false;
+			ClientManager.Instance.HailPVPService.SendMatchComplete(result, stars, oppStars, HailGame.Instance.SerializedGameData(), HailGame.Instance.GameEndType, AISystem.Instance.CurrentState, (err, res) => sent = err == null);
+			Assert.True(Pump(() => sent), "result not taken");
 		}
 
 		/// <summary>Alice (the started client) asks for a match as the search screen does and goes into it when it is found.</summary>
@@ -141,6 +156,30 @@ namespace Hail.Tests
 				return bob.Actions.Count > 0;
 			}, 10), "Alice's card did not reach Bob");
 			Assert.Contains(bob.Actions[0].Command.CardId, bob.Found.opponent.Cards.Select(c => c.ID));
+		}
+
+		[Fact]
+		public void HistoryListsThePlayedMatch_AndItsReplayPlaysBothSidesCards()
+		{
+			Rival alice = BootVeteran("Alice");
+			Rival bob = StartMatch(JoinRival("Bob"));
+			Play(bob);
+			Assert.True(Pump(() => {
+				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
+				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("_InputArea"));
+				return bob.Actions.Count > 0;
+			}, 10), "Alice's card did not reach Bob");
+			Assert.True(Pump(() => OnField(0) > 3 && OnField(1) > 3, 10), "cards not on the field");
+			ReportResult(0, 0, 1);
+			Complete(bob, 1, 1, 0);
+
+			Restart(alice);
+			UnityEngine.Object.FindObjectOfType<PreBattleScreenController>().OnClickHistory();
+			MatchHistoryCellController cell = null;
+			Assert.True(Pump(() => (cell = UnityEngine.Object.FindObjectsOfType<MatchHistoryCellController>().FirstOrDefault(c => c.transform.Find("Opponent/Nickname").GetComponent<TMP_Text>().text == "Bob")) != null, 10), HailHost.Program.Show());
+			Console.WriteLine(HailHost.Program.Show());
+			UnityEngine.Headless.Pointer.Click(cell.transform.Find("Watch").gameObject);
+			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.REPLAY && OnField(0) > 3 && OnField(1) > 3, 30), HailHost.Program.Show());
 		}
 	}
 }

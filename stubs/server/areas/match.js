@@ -223,7 +223,7 @@ function complete(ctx) {
 		player_cards: me.loadout.cards, player_towers: me.loadout.towers, player_abilities: me.loadout.specials,
 		opponent_cards: opp.loadout.cards, opponent_towers: opp.loadout.towers, opponent_abilities: opp.loadout.specials,
 		player_trophies: stat.trophies, opponent_trophies: opp.trophies, trophies_awarded: trophyDelta, ts: Math.floor(Date.now() / 1000),
-		tournament_gd_id: m.tournament, game_mode: m.mode,
+		tournament_gd_id: m.tournament, game_mode: m.mode, gameplay_data_version: (gd.constants.find((c) => c.id === 'gameplay_data_version') || {}).value,
 	};
 	ctx.account.matchHistory = [entry, ...(ctx.account.matchHistory || [])].slice(0, HISTORY);
 	finished.set(m.id, m);

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using BELNEZA.Client.Gamedata;
 using UnityEngine;
 
@@ -24,6 +25,8 @@ namespace Hail.UI
 		private GameObject _emoteLayer;
 		private BattleHudLoadoutController _loadout;
 		private BattleHudManaBarController _manaBar;
+		/// <summary>Mana posted by the players' mana controllers before the HUD opened, handed to it when it does.</summary>
+		private readonly List<BattleHudEvent> _manaBeforeHud = new List<BattleHudEvent>();
 
 		void Awake()
 		{
@@ -72,6 +75,9 @@ namespace Hail.UI
 			BattleHudController.Init(setup);
 			if (gameType == HailGame.GameTypes.PVP || gameType == HailGame.GameTypes.PVE)
 				InitPlayerControls(setup);
+			foreach (BattleHudEvent mana in _manaBeforeHud)
+				OnBattleHudEvent(mana);
+			_manaBeforeHud.Clear();
 			_emoteLayer = UIPrefabsManager.Load(BattleHudController.GetEmoteLayerPath(), false, true);
 			if (_emoteLayer != null)
 				WindowsManager.AddToCanvas(_emoteLayer, UILayer.OVERLAY);
@@ -92,6 +98,8 @@ namespace Hail.UI
 
 		void OnBattleHudEvent(BattleHudEvent e)
 		{
+			if (BattleHudController == null && e.EventType == BattleHudEvent.EventTypes.MANA_UPDATE)
+				_manaBeforeHud.Add(e);
 			if (BattleHudController == null)
 				return;
 			switch (e.EventType)
