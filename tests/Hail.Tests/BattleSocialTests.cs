@@ -6,6 +6,7 @@ using System.Text;
 using BELNEZA.Client;
 using BELNEZA.Client.Service;
 using BELNEZA.Simulation;
+using BELNEZA.Client.Model;
 using Hail.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -36,6 +37,7 @@ namespace Hail.Tests
 			public string Nickname, GuestToken, Token, Device;
 			public HailMatchFoundResponse Found;
 			public List<HailMatchAction> Actions = new List<HailMatchAction>();
+			public List<MatchMessage> Messages = new List<MatchMessage>();
 		}
 
 		private Rival JoinRival(string nickname, int tutorialWins = 0)
@@ -52,6 +54,7 @@ namespace Hail.Tests
 			Assert.True(Pump(() => connected), "socket did not connect");
 			p.Client.On<HailMatchFoundResponse>("matchFound", (e, r) => p.Found = r);
 			p.Client.On<HailMatchAction>("pvpAction", (e, r) => p.Actions.Add(r));
+			p.Client.On<MatchMessage>("/match/message", (e, r) => p.Messages.Add(r));
 			Post<BaseResponseWrapper>(p, "/user/set-nickname", new Dictionary<string, object> { { "nickname", nickname } });
 			Post<BaseResponseWrapper>(p, "/fte/batchUpdateFte", new Dictionary<string, object> { { "fte_list", new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } } });
 			for (int i = 0; i < tutorialWins; i++)
@@ -161,8 +164,8 @@ namespace Hail.Tests
 		[Fact]
 		public void HistoryListsThePlayedMatch_AndItsReplayPlaysBothSidesCards()
 		{
-			Rival alice = BootVeteran("Alice");
-			Rival bob = StartMatch(JoinRival("Bob"));
+			Rival alice = BootVeteran("Hana");
+			Rival bob = StartMatch(JoinRival("Hugo"));
 			Play(bob);
 			Assert.True(Pump(() => {
 				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
@@ -176,10 +179,61 @@ namespace Hail.Tests
 			Restart(alice);
 			UnityEngine.Object.FindObjectOfType<PreBattleScreenController>().OnClickHistory();
 			MatchHistoryCellController cell = null;
-			Assert.True(Pump(() => (cell = UnityEngine.Object.FindObjectsOfType<MatchHistoryCellController>().FirstOrDefault(c => c.transform.Find("Opponent/Nickname").GetComponent<TMP_Text>().text == "Bob")) != null, 10), HailHost.Program.Show());
+			Assert.True(Pump(() => (cell = UnityEngine.Object.FindObjectsOfType<MatchHistoryCellController>().FirstOrDefault(c => c.transform.Find("Opponent/Nickname").GetComponent<TMP_Text>().text == "Hugo")) != null, 10), HailHost.Program.Show());
 			Console.WriteLine(HailHost.Program.Show());
 			UnityEngine.Headless.Pointer.Click(cell.transform.Find("Watch").gameObject);
 			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.REPLAY && OnField(0) > 3 && OnField(1) > 3, 30), HailHost.Program.Show());
+		}
+
+		private static string Text(string path)
+		{
+			GameObject go = HailHost.Program.Find(path);
+			return go == null ? null : go.GetComponent<TMP_Text>().text;
+		}
+
+		[Fact]
+		public void APlayerWatchesAGuildMatesLiveMatch_SeesItsCards_AndCheers()
+		{
+			BootVeteran("Sam");
+			Rival bob = JoinRival("Sue"), carol = JoinRival("Sid");
+			Post<MatchRequestResponse>(bob, "/match/request", new Dictionary<string, object>());
+			Post<MatchRequestResponse>(carol, "/match/request", new Dictionary<string, object>());
+			Assert.True(Pump(() => bob.Found != null && carol.Found != null), "no match");
+			foreach (Rival p in new[] { bob, carol }) Post<StartGameMessage>(p, "/match/ready", new Dictionary<string, object> { { "match_id", p.Found.match_id } });
+
+			// The guild's member list: Bob's row, tapped to watch.
+			PlayerCellController row = new GameObject("PlayerCell").AddComponent<PlayerCellController>();
+			row.Init(new GuildLeaderboard { Id = "Sue", _matchStatus = 1 });
+			row.OnClickSpectate();
+			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.SPECTATE && HailGame.Instance.GameState == HailGame.GameStates.RUNNING && HailHost.Program.Find("BtnCheerHome") != null, 20), HailHost.Program.Show());
+			Assert.Equal(1, ClientManager.Instance.HailPVPService.Spectators);
+
+			int bobs = OnField(0);
+			Play(bob);
+			Assert.True(Pump(() => OnField(0) > bobs, 10), "Bob's card not seen by the spectator");
+
+			StartTests.Click("BtnCheerHome");
+			Assert.True(Pump(() => carol.Messages.Any(m => m.Type == MatchMessageType.CHEER)), "no cheer");
+			Assert.Equal(bob.Found.pc.slot, carol.Messages.First(m => m.Type == MatchMessageType.CHEER).Slot);
+
+			Post<BaseResponseWrapper>(bob, "/match/emote", new MatchMessage { MatchId = bob.Found.match_id, EmoteId = "emote_wow" });
+			Assert.True(Pump(() => Text("EmotesLayer_Spectate(Clone)/Player/Text") == LocalizationManager.Instance.Localize("ID_EMOTE_WOW")), HailHost.Program.Show());
+		}
+
+		[Fact]
+		public void EmotesOfEitherPlayer_ShowOnBothSides()
+		{
+			BootVeteran("Amy");
+			Rival bob = StartMatch(JoinRival("Ben"));
+			Assert.True(Pump(() => UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("BtnEmote")) && HailHost.Program.Find("BtnEmoteIcon(Clone)[1]") != null), HailHost.Program.Show());
+			// The panel takes a tap once it has slid in.
+			Assert.True(Pump(() => UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("BtnEmoteIcon(Clone)[1]"))), HailHost.Program.Show());
+			Assert.True(Pump(() => bob.Messages.Any(m => m.Type == MatchMessageType.EMOTE)), "Bob saw no emote");
+			Assert.Equal("emote_wow", bob.Messages.First(m => m.Type == MatchMessageType.EMOTE).EmoteId);
+			Assert.True(Pump(() => Text("EmotesLayer(Clone)/Player/Text") == LocalizationManager.Instance.Localize("ID_EMOTE_WOW")), HailHost.Program.Show());
+
+			Post<BaseResponseWrapper>(bob, "/match/emote", new MatchMessage { MatchId = bob.Found.match_id, EmoteId = "emote_thanks" });
+			Assert.True(Pump(() => Text("EmotesLayer(Clone)/Opponent/Text") == LocalizationManager.Instance.Localize("ID_EMOTE_THANKS")), HailHost.Program.Show());
 		}
 	}
 }
