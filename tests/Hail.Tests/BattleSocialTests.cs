@@ -38,6 +38,7 @@ namespace Hail.Tests
 			public HailMatchFoundResponse Found;
 			public List<HailMatchAction> Actions = new List<HailMatchAction>();
 			public List<MatchMessage> Messages = new List<MatchMessage>();
+			public List<RevengeMessage> Revenge = new List<RevengeMessage>();
 		}
 
 		private Rival JoinRival(string nickname, int tutorialWins = 0)
@@ -55,6 +56,7 @@ namespace Hail.Tests
 			p.Client.On<HailMatchFoundResponse>("matchFound", (e, r) => p.Found = r);
 			p.Client.On<HailMatchAction>("pvpAction", (e, r) => p.Actions.Add(r));
 			p.Client.On<MatchMessage>("/match/message", (e, r) => p.Messages.Add(r));
+			p.Client.On<RevengeMessage>("revengeMessage", (e, r) => p.Revenge.Add(r));
 			Post<BaseResponseWrapper>(p, "/user/set-nickname", new Dictionary<string, object> { { "nickname", nickname } });
 			Post<BaseResponseWrapper>(p, "/fte/batchUpdateFte", new Dictionary<string, object> { { "fte_list", new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } } });
 			for (int i = 0; i < tutorialWins; i++)
@@ -234,6 +236,52 @@ namespace Hail.Tests
 
 			Post<BaseResponseWrapper>(bob, "/match/emote", new MatchMessage { MatchId = bob.Found.match_id, EmoteId = "emote_thanks" });
 			Assert.True(Pump(() => Text("EmotesLayer(Clone)/Opponent/Text") == LocalizationManager.Instance.Localize("ID_EMOTE_THANKS")), HailHost.Program.Show());
+		}
+
+		/// <summary>A match between the started client and a rival that ends with the results screen, as the end of a match shows it.</summary>
+		private Rival EndedMatch(string nickname, string rival, bool won)
+		{
+			BootVeteran(nickname);
+			Rival other = StartMatch(JoinRival(rival));
+			ReportResult(won ? 1 : 0, won ? 1 : 0, won ? 0 : 1);
+			Complete(other, won ? 0 : 1, won ? 0 : 1, won ? 1 : 0);
+			PostBattleScreenController screen = WindowsManager.Open<PostBattleScreenController>("Hail/1.0_Battle/PostBattleScreen", UILayer.POPUP, false);
+			screen.Init(new PostBattleScreenController.BattleResults { GameResult = won ? HailGame.GameResults.PLAYER_WIN : HailGame.GameResults.OPPONENT_WIN, asyncMatch = false, OpponentName = rival }, HailGame.GameTypes.PVP, null);
+			return other;
+		}
+
+		[Fact]
+		public void AfterALoss_TheLoserAsksForARematch_AndItStartsByCodeOnceAccepted()
+		{
+			Rival rex = EndedMatch("Rita", "Rex", false);
+			StartTests.Click("RevengeButton");
+			Assert.True(Pump(() => rex.Revenge.Any(m => m.message == "REQUEST_REVENGE")), "Rex got no request");
+			Post<BaseResponseWrapper>(rex, "/match/revenge", new RevengeMessage { matchId = rex.Found.match_id, message = "RESPONSE_REVENGE_ACCEPT" });
+			// Accepted: the loser picks a deck for the rematch.
+			Assert.True(StartTests.Shows("2.1.1_BattleConfirm", 10), HailHost.Program.Show());
+
+			// The fight the deck pick starts: the loser makes the match and sends its code, the winner joins with it.
+			string code = null;
+			HailMatchFoundResponse rematch = null;
+			ClientManager.Instance.HailPVPService.DirectBattleRequest(CardManager.Instance.SelectedDeck.ID, (err, res) => code = res.matchCode, (err, res) => rematch = res, err => Assert.Fail(err.message));
+			Assert.True(Pump(() => code != null), "no match code");
+			string first = rex.Found.match_id;
+			Post<string>(rex, "/match/direct/accept", new Dictionary<string, object> { { "match_code", code }, { "selected_deck", 0 } });
+			Assert.True(Pump(() => rematch != null && rex.Found.match_id != first), "no rematch");
+			Assert.Equal(rex.Found.match_id, rematch.match_id);
+			Assert.Equal("Rex", rematch.opponent.Nickname);
+			Assert.True(ClientManager.Instance.HailPVPService.IsRevenge);
+		}
+
+		[Fact]
+		public void TheWinnerAcceptsARematch_AndItsOwnAnswerComesBackToOpenTheDeckPick()
+		{
+			Rival wes = EndedMatch("Will", "Wes", true);
+			Post<BaseResponseWrapper>(wes, "/match/revenge", new RevengeMessage { matchId = wes.Found.match_id, message = "REQUEST_REVENGE" });
+			Assert.True(StartTests.Shows("ConfirmRevengePopup", 10), HailHost.Program.Show());
+			StartTests.Click("BtnAccept");
+			Assert.True(Pump(() => wes.Revenge.Any(m => m.message == "RESPONSE_REVENGE_ACCEPT")), "Wes got no answer");
+			Assert.True(StartTests.Shows("2.1.1_BattleConfirm", 10), HailHost.Program.Show());
 		}
 	}
 }

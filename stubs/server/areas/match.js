@@ -320,7 +320,7 @@ route('POST', '/match/replay', (ctx) => {
 route('GET', '/match/history', (ctx) => ({ result: { matches: ctx.account.matchHistory || [] } }));
 route('GET', '/match/latest-matches', (ctx) => ({ result: (ctx.account.matchHistory || []).map((h) => h.id) }));
 
-/** Sends the loser's rematch request (with its code) to the other side of the match. */
+/** Sends a rematch message (request, answer, start with its code) to both sides of the match, the sender too. */
 route('POST', '/match/revenge', (ctx) => {
 	if (ctx.socket) io = ctx.socket.nsp.server;
 	const m = finished.get(ctx.body.match_id) || matches.get(ctx.body.match_id);
@@ -328,7 +328,7 @@ route('POST', '/match/revenge', (ctx) => {
 	if (!me) throw new ApiError(404, 'ID_ERROR_MATCH_NOT_FOUND');
 	const other = m.sides[1 - me.slot];
 	if (other.bot) throw new ApiError(400, 'ID_ERROR_OPPONENT_UNAVAILABLE');
-	send(other.userId, 'revengeMessage', { match_id: m.id, message: ctx.body.message, match_code: ctx.body.match_code || '' });
+	for (const s of m.sides) send(s.userId, 'revengeMessage', { match_id: m.id, message: ctx.body.message, match_code: ctx.body.match_code || '' });
 	return {};
 });
 
