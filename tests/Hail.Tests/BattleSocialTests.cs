@@ -164,7 +164,7 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void HistoryListsThePlayedMatch_AndItsReplayPlaysBothSidesCards()
+		public void HistoryListsThePlayedMatch_AndItsReplayReachesTheSameEnd()
 		{
 			Rival alice = BootVeteran("Hana");
 			Rival bob = StartMatch(JoinRival("Hugo"));
@@ -175,16 +175,39 @@ namespace Hail.Tests
 				return bob.Actions.Count > 0;
 			}, 10), "Alice's card did not reach Bob");
 			Assert.True(Pump(() => OnField(0) > 3 && OnField(1) > 3, 10), "cards not on the field");
+			Pump(() => false, 2);
+			TickWatch end = new TickWatch { Tick = AISystem.Instance.TotalTicks };
+			string live = FieldState();
 			ReportResult(0, 0, 1);
 			Complete(bob, 1, 1, 0);
 
 			Restart(alice);
-			UnityEngine.Object.FindObjectOfType<PreBattleScreenController>().OnClickHistory();
+			StartTests.Click("BtnHistory");
 			MatchHistoryCellController cell = null;
 			Assert.True(Pump(() => (cell = UnityEngine.Object.FindObjectsOfType<MatchHistoryCellController>().FirstOrDefault(c => c.transform.Find("Opponent/Nickname").GetComponent<TMP_Text>().text == "Hugo")) != null, 10), HailHost.Program.Show());
-			Console.WriteLine(HailHost.Program.Show());
 			UnityEngine.Headless.Pointer.Click(cell.transform.Find("Watch").gameObject);
-			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.REPLAY && OnField(0) > 3 && OnField(1) > 3, 30), HailHost.Program.Show());
+			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.REPLAY && AISystem.Instance != null, 30), HailHost.Program.Show());
+			AIEventManager.Instance.RegisterForAllEvents(end);
+			Assert.True(Pump(() => end.State != null, 30), "the replay did not reach tick " + end.Tick);
+			Assert.Equal(live, end.State);
+		}
+
+		/// <summary>Every unit of the simulation: what it is, whose, its health and place.</summary>
+		private static string FieldState()
+		{
+			return string.Join(" ", AISystem.Instance.Agents.Values.Select(a => a.Registers.DataID + ":" + a.Registers.Slot + ":" + a.Registers.Health + ":" + a.Registers.PosX + "," + a.Registers.PosY).OrderBy(a => a, StringComparer.Ordinal));
+		}
+
+		/// <summary>Takes the field's state at the end of one tick.</summary>
+		private class TickWatch : IAIEventListener
+		{
+			public int Tick;
+			public string State;
+
+			public void OnAIEvent(AIEvent e)
+			{
+				if (e.EventType == AIEvent.AIEventTypes.TICK && AISystem.Instance.TotalTicks + 1 == Tick) State = FieldState();
+			}
 		}
 
 		private static string Text(string path)
