@@ -217,7 +217,7 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void APlayerWatchesAGuildMatesLiveMatch_SeesItsCards_AndCheers()
+		public void APlayerWatchesAGuildMatesLiveMatch_SeesItsCards_Cheers_AndLeaves()
 		{
 			BootVeteran("Sam");
 			Rival bob = JoinRival("Sue"), carol = JoinRival("Sid");
@@ -243,6 +243,13 @@ namespace Hail.Tests
 
 			Post<BaseResponseWrapper>(bob, "/match/emote", new MatchMessage { MatchId = bob.Found.match_id, EmoteId = "emote_wow" });
 			Assert.True(Pump(() => Text("EmotesLayer_Spectate(Clone)/Player/Text") == LocalizationManager.Instance.Localize("ID_EMOTE_WOW")), HailHost.Program.Show());
+
+			// Leaving: the players are told that nobody watches any more.
+			StartTests.Click("ViewControls/Close");
+			StartTests.Click("ID_QUITGAME_QUIT");
+			Assert.True(Pump(() => carol.Messages.Count(m => m.Type == MatchMessageType.SPECTATE_COUNT) == 2, 20), HailHost.Program.Show());
+			Assert.Equal(0, carol.Messages.Last(m => m.Type == MatchMessageType.SPECTATE_COUNT).Spectators);
+			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 30), HailHost.Program.Show());
 		}
 
 		[Fact]

@@ -293,8 +293,9 @@ route('GET', '/match/spectate', (ctx) => {
 	return { result: { create_tower_commands: towerCommands(m), use_card_commands: m.actions.map((a) => a.command), match: found(m, watched), slot: watched.slot, start_ts: m.start, spectators: m.spectators.size, game_mode: m.mode } };
 });
 
+/** The client sends the id it kept, which its mode's unload has cleared by then: the match the caller watches is found by the caller. */
 route('POST', '/match/leave-spectate', (ctx) => {
-	const m = matches.get(ctx.body.match_id);
+	const m = matches.get(ctx.body.match_id) || [...matches.values()].find((w) => w.spectators.has(ctx.account.user._id));
 	if (m && m.spectators.delete(ctx.account.user._id)) broadcast(m, { type: SPECTATE_COUNT, match_id: m.id, slot: 0, emote_id: null, spectators: m.spectators.size });
 	return {};
 });
