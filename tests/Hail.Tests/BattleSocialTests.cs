@@ -132,7 +132,17 @@ namespace Hail.Tests
 			return Post<HailMatchAction>(p, "/match/act", new HailMatchAction { match_id = p.Found.match_id, Command = command }).result;
 		}
 
-		/// <summary>Alice and Bob search, are matched, and each sees the card the other plays.</summary>
+		/// <summary>Alice taps her tray's first card, then the field; the card reaches Bob.</summary>
+		private static void PlayFromTray(Rival bob)
+		{
+			Assert.True(Pump(() => {
+				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
+				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("_InputArea"));
+				return bob.Actions.Count > 0;
+			}, 10), "Alice's card did not reach Bob");
+		}
+
+		/// <summary>Bob waits for a match, Alice searches; both are in it and ready.</summary>
 		private Rival StartMatch(Rival bob)
 		{
 			Post<MatchRequestResponse>(bob, "/match/request", new Dictionary<string, object>());
@@ -155,11 +165,7 @@ namespace Hail.Tests
 			Play(bob);
 			Assert.True(Pump(() => OnField(1) > theirs, 10), "Bob's card not on Alice's field");
 
-			Assert.True(Pump(() => {
-				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
-				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("_InputArea"));
-				return bob.Actions.Count > 0;
-			}, 10), "Alice's card did not reach Bob");
+			PlayFromTray(bob);
 			Assert.Contains(bob.Actions[0].Command.CardId, bob.Found.opponent.Cards.Select(c => c.ID));
 		}
 
@@ -169,11 +175,7 @@ namespace Hail.Tests
 			Rival alice = BootVeteran("Hana");
 			Rival bob = StartMatch(JoinRival("Hugo"));
 			Play(bob);
-			Assert.True(Pump(() => {
-				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("LoadoutSlot(Clone)[0]"));
-				UnityEngine.Headless.Pointer.Click(HailHost.Program.Find("_InputArea"));
-				return bob.Actions.Count > 0;
-			}, 10), "Alice's card did not reach Bob");
+			PlayFromTray(bob);
 			Assert.True(Pump(() => OnField(0) > 3 && OnField(1) > 3, 10), "cards not on the field");
 			Pump(() => false, 2);
 			TickWatch end = new TickWatch { Tick = AISystem.Instance.TotalTicks };
