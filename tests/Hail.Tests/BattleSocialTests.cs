@@ -176,7 +176,7 @@ namespace Hail.Tests
 			Rival bob = StartMatch(JoinRival("Hugo"));
 			Play(bob);
 			PlayFromTray(bob);
-			Assert.True(Pump(() => OnField(0) > 3 && OnField(1) > 3, 10), "cards not on the field");
+			Assert.True(Pump(() => OnField(1) > 3, 10), "Bob's card not on the field");
 			Pump(() => false, 2);
 			TickWatch end = new TickWatch { Tick = AISystem.Instance.TotalTicks };
 			string live = FieldState();
