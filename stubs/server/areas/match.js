@@ -223,7 +223,7 @@ function complete(ctx) {
 		player_cards: me.loadout.cards, player_towers: me.loadout.towers, player_abilities: me.loadout.specials,
 		opponent_cards: opp.loadout.cards, opponent_towers: opp.loadout.towers, opponent_abilities: opp.loadout.specials,
 		player_trophies: stat.trophies, opponent_trophies: opp.trophies, trophies_awarded: trophyDelta, ts: Math.floor(Date.now() / 1000),
-		tournament_gd_id: m.tournament, game_mode: m.mode,
+		tournament_gd_id: m.tournament, game_mode: m.mode, gameplay_data_version: (gd.constants.find((c) => c.id === 'gameplay_data_version') || {}).value,
 	};
 	ctx.account.matchHistory = [entry, ...(ctx.account.matchHistory || [])].slice(0, HISTORY);
 	finished.set(m.id, m);
@@ -293,8 +293,9 @@ route('GET', '/match/spectate', (ctx) => {
 	return { result: { create_tower_commands: towerCommands(m), use_card_commands: m.actions.map((a) => a.command), match: found(m, watched), slot: watched.slot, start_ts: m.start, spectators: m.spectators.size, game_mode: m.mode } };
 });
 
+/** The client sends the id it kept, which its mode's unload has cleared by then: the match the caller watches is found by the caller. */
 route('POST', '/match/leave-spectate', (ctx) => {
-	const m = matches.get(ctx.body.match_id);
+	const m = matches.get(ctx.body.match_id) || [...matches.values()].find((w) => w.spectators.has(ctx.account.user._id));
 	if (m && m.spectators.delete(ctx.account.user._id)) broadcast(m, { type: SPECTATE_COUNT, match_id: m.id, slot: 0, emote_id: null, spectators: m.spectators.size });
 	return {};
 });
@@ -320,7 +321,7 @@ route('POST', '/match/replay', (ctx) => {
 route('GET', '/match/history', (ctx) => ({ result: { matches: ctx.account.matchHistory || [] } }));
 route('GET', '/match/latest-matches', (ctx) => ({ result: (ctx.account.matchHistory || []).map((h) => h.id) }));
 
-/** Sends the loser's rematch request (with its code) to the other side of the match. */
+/** Sends a rematch message (request, answer, start with its code) to both sides of the match, the sender too. */
 route('POST', '/match/revenge', (ctx) => {
 	if (ctx.socket) io = ctx.socket.nsp.server;
 	const m = finished.get(ctx.body.match_id) || matches.get(ctx.body.match_id);
@@ -328,7 +329,7 @@ route('POST', '/match/revenge', (ctx) => {
 	if (!me) throw new ApiError(404, 'ID_ERROR_MATCH_NOT_FOUND');
 	const other = m.sides[1 - me.slot];
 	if (other.bot) throw new ApiError(400, 'ID_ERROR_OPPONENT_UNAVAILABLE');
-	send(other.userId, 'revengeMessage', { match_id: m.id, message: ctx.body.message, match_code: ctx.body.match_code || '' });
+	for (const s of m.sides) send(s.userId, 'revengeMessage', { match_id: m.id, message: ctx.body.message, match_code: ctx.body.match_code || '' });
 	return {};
 });
 
