@@ -9,12 +9,19 @@ function newToken() {
 	return crypto.randomBytes(24).toString('hex');
 }
 
-/** The PVP season is the calendar month (UTC); season 1 is the month the server started in. */
+/** The PVP season is the calendar month (UTC); season 1 is the month the server started in. With
+ * SEASON_SECONDS set, a season lasts that many seconds from the server's start instead. */
 const firstMonth = monthIndex(new Date());
+const started = Math.floor(Date.now() / 1000);
+const SEASON_SECONDS = Number(process.env.SEASON_SECONDS || 0);
 function monthIndex(date) {
 	return date.getUTCFullYear() * 12 + date.getUTCMonth();
 }
 function season(now = new Date()) {
+	if (SEASON_SECONDS > 0) {
+		const n = Math.floor((now.getTime() / 1000 - started) / SEASON_SECONDS);
+		return { number: n + 1, start: started + n * SEASON_SECONDS, end: started + (n + 1) * SEASON_SECONDS };
+	}
 	const m = monthIndex(now);
 	return {
 		number: m - firstMonth + 1,

@@ -11,7 +11,7 @@ route('GET', '/gifts', (ctx) => {
 	const season = state.season();
 	return {
 		result: {
-			gifts: ctx.account.gifts,
+			gifts: require('./mail').mailbox(ctx.account),
 			news: require('./mail').news(),
 			pvp_info_result: { currentSeason: season.number, start_time: season.start, end_time: season.end, user_rank: state.rank(ctx.account), guild_rank: 0 },
 		},

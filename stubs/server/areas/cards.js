@@ -126,7 +126,7 @@ route('POST', '/user/cards/level-up', (ctx) => {
 	card.acc -= copies;
 	card.level = next;
 	account.stat.soft -= cost;
-	account.stat.xp += xpRow ? xpRow['xp_' + RARITY[rarity]] : 0;
+	require('./mail').levelUp(account, xpRow ? xpRow['xp_' + RARITY[rarity]] : 0);
 	return Object.assign({ result: card, stat: account.stat }, envelope(account));
 });
 

@@ -1,10 +1,12 @@
 // Stand-in for the game server's mail and the player's own records: gifts and their claims, guild
 // invites by mail, news, the daily login reward, achievements and quests from the game data, the
-// options and rate-the-app settings, the nickname and a player's profile.
+// options and rate-the-app settings, the nickname and a player's profile; the letters of the game
+// data reach every account once, and the end of a season sends its results with a reward chest.
 const { ApiError, route } = require('../api');
 const state = require('../state');
 const cards = require('./cards');
 const guild = require('./guild');
+const store = require('./store');
 
 const TYPES = { sc: 0, hc: 1, chest: 2, prism: 4, recipe: 5, gem: 6, xp: 8, gxp: 9 };
 const CARD = 3;
@@ -20,10 +22,52 @@ function grant(account, rows) {
 		else if (type === TYPES.sc) account.stat.soft += value;
 		else if (type === TYPES.hc) account.stat.premium += value;
 		else if (type === TYPES.prism) account.stat.prism += value;
-		else if (type === TYPES.xp) account.stat.xp += value;
+		else if (type === TYPES.xp) levelUp(account, value);
 		else if (type === TYPES.gxp && account.stat.guild_id && guild.guilds.has(account.stat.guild_id)) guild.addXp(guild.guilds.get(account.stat.guild_id), value);
 		return { type, key, value };
 	});
+}
+
+/** Adds XP: each level reached takes the next level's XP from the game data and gives its rewards. */
+function levelUp(account, xp) {
+	const gd = cards.gamedata();
+	account.stat.xp += xp;
+	for (let next; (next = gd.player_experience.find((r) => r.level === account.stat.level + 1)) && account.stat.xp >= next.xp_req;) {
+		account.stat.xp -= next.xp_req;
+		account.stat.level = next.level;
+		grant(account, next.rewards);
+	}
+}
+
+/** The reward chest of a season's result: the tier's product, else the chest of the player's league. */
+function seasonProduct(gd, stat) {
+	const tier = gd.season_tiers.slice().reverse().find((t) => stat.trophies >= t.req);
+	const chest = (p) => p.payload && p.payload.chest && p.payload.league === stat.league;
+	return (tier && gd.products.find((p) => p._id === tier.product_reward)) || gd.products.find(chest) || null;
+}
+
+/** The account's letters: the game data's letters not yet sent, and the results of a season that ended. */
+function mailbox(account) {
+	const gd = cards.gamedata();
+	account.mailSent = account.mailSent || [];
+	for (const letter of gd.mail || []) {
+		if (account.mailSent.includes(letter.uid)) continue;
+		account.mailSent.push(letter.uid);
+		account.gifts.push(Object.assign({}, letter, { ts: Date.now() }));
+	}
+	const season = state.season().number;
+	account.mailSeason = account.mailSeason || season;
+	if (account.mailSeason < season) {
+		const s = account.stat;
+		const product = seasonProduct(gd, s);
+		account.gifts.push({
+			uid: 'season_' + (season - 1), type: 'pvp_season', from: 'The Team', subject: 'Season ' + (season - 1) + ' results', msg: '', ts: Date.now(),
+			product_id: product ? product._id : '', items: [],
+			payload: { season: season - 1, trophies: s.trophies, h_trophies: Math.max(s.trophies, s.h_trophies || 0), user_rank: state.rank(account) },
+		});
+		account.mailSeason = season;
+	}
+	return account.gifts;
 }
 
 function reply(account, result) {
@@ -35,7 +79,7 @@ function news() {
 	return (cards.gamedata().news || []).slice().sort((a, b) => b.timestamp - a.timestamp);
 }
 
-const CONDITIONS = { wins: (a) => a.stat.total_wins, battles: (a) => a.stat.battles || 0, donations: (a) => a.stat.donations };
+const CONDITIONS = { wins: (a) => a.stat.total_wins, battles: (a) => a.stat.battles || 0, donations: (a) => a.stat.donations, daily_rewards: (a) => a.user.monthly_logins || 0 };
 
 /** The account's achievements and quests from the game data, with progress from its stats. */
 function achievements(account, guildQuests) {
@@ -84,7 +128,9 @@ route('POST', '/gifts/claim', (ctx) => {
 	const g = gift(a, ctx.body.gift_uid);
 	a.gifts = a.gifts.filter((x) => x !== g);
 	grant(a, g.items);
-	return reply(a, { gift_uid: [g.uid], drops: [] });
+	const gd = cards.gamedata();
+	const product = g.product_id && gd.products.find((p) => p._id === g.product_id);
+	return reply(a, { gift_uid: [g.uid], drops: product ? store.productDrops(a, gd, product) : [] });
 });
 
 route('POST', '/gifts/reply-to-guild-invite', (ctx) => {
@@ -146,4 +192,4 @@ route('POST', '/user/loadout', (ctx) => {
 	};
 });
 
-module.exports = { grant, news, achievements };
+module.exports = { grant, news, achievements, mailbox, levelUp };
