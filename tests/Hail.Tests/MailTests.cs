@@ -31,7 +31,7 @@ namespace Hail.Tests
 		private static void ToTheNews()
 		{
 			StartTests.Click("13.0_DailyLogin/Close");
-			Assert.True(StartTests.Shows("[POPUP] Hail/5.0_Messaging/5.0_MOTD_v2"), HailHost.Program.Show());
+			Assert.True(StartTests.Shows("tab: News"), HailHost.Program.Show());
 		}
 
 		private static T Open<T>() where T : Component
@@ -83,7 +83,8 @@ namespace Hail.Tests
 		public void DailyLogin_TodaysRewardIsClaimed_NotTwice()
 		{
 			int soft = Stat.SoftCurrency;
-			DailyLoginCellController day1 = Object.FindObjectsOfType<DailyLoginCellController>().First(c => c.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Day 1");
+			DailyLoginCellController day1 = null;
+			Assert.True(Pump(() => (day1 = Object.FindObjectsOfType<DailyLoginCellController>().FirstOrDefault(c => c.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Day 1")) != null), HailHost.Program.Show());
 
 			UnityEngine.Headless.Pointer.Click(day1.gameObject);
 
@@ -99,7 +100,6 @@ namespace Hail.Tests
 			Assert.Null(Call<CheckLoginRewardResponse>(cb => ClientManager.Instance.UserService.CheckLoginRewards(cb)).err);
 			var quests = Call<AchievementsQuestsResponse>(cb => ClientManager.Instance.AchievementService.GetAchievements(false, cb)).res;
 			Assert.Contains(quests.Achievements, a => a.ID == "ach_win_1" && !a.Completed);
-			ClientManager.Instance.UserService.GetUserStat(e => { });
 			Assert.True(Pump(() => HailHost.Program.Show().Contains("Daily Visit") && QuestManager.Instance.GetActiveQuest().Completed));
 			StartTests.Click("13.0_DailyLogin/Close");
 			int soft = Stat.SoftCurrency;
@@ -152,16 +152,17 @@ namespace Hail.Tests
 		public void LevelUp_CardUpgradesReachLevelTwo_TheLevelUpScreenShows_ThenTheAppIsRated()
 		{
 			Assert.Null(Call<ClaimGiftResponse>(cb => ClientManager.Instance.GiftService.ClaimGift(ClientManager.Instance.GiftService.Gifts.First(g => g.UID == "welcome"), cb)).err);
-			UserCard knight = CardManager.Instance.GetUserCardById("card_knight");
-			Assert.Null(Call<object>(cb => CardManager.Instance.LevelUpCard(knight, e => cb(e, null))).err);
 			Assert.Null(Call<object>(cb => CardManager.Instance.LevelUpCard(CardManager.Instance.GetUserCardById("card_knight"), e => cb(e, null))).err);
-			Assert.Equal(2, (int)Stat.Level);
 			StartTests.Click("13.0_DailyLogin/Close");
 			Assert.True(StartTests.Shows("5.0_MOTD_v2"));
 			StartTests.Click("5.0_MOTD_v2/Close");
 
-			WindowsManager.GetLayerComponent<GlobalHudController>(UILayer.OVERLAY).AddLevelUpConfig(new PlayerLevelUpController.Config { OldLevel = 1, NewLevel = 2 });
-			Open<PlayerLevelUpController>();
+			Object.FindObjectOfType<LoadoutTabController>().CardPopupStartUpgrade(CardManager.Instance.GetUserCardById("card_knight"));
+			CardLevelUpScreenController screen = Open<CardLevelUpScreenController>();
+			Assert.True(Pump(() => (int)Stat.Level == 2));
+			Assert.True(Pump(() => { screen.Close(); return screen == null; }, 20), HailHost.Program.Show());
+			PlayerLevelUpController levelUp = Open<PlayerLevelUpController>();
+			Assert.Contains("1", levelUp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 
 			StartTests.Click("3.2_PlayerLevelUp/Close");
 			global::UI.RateMyAppUtil.Flag();
@@ -214,6 +215,7 @@ namespace Hail.Tests
 			Assert.True(ClientManager.Instance.UserStat.SoftCurrency > soft);
 			Assert.Null(Call<GetGiftsResponse>(cb => ClientManager.Instance.GiftService.GetGiftsAndNews(cb)).err);
 			Assert.Empty(ClientManager.Instance.GiftService.GetSortedPlayerSeasonRewards());
+			Assert.True(Call<UserProfileResponse>(cb => ClientManager.Instance.UserService.GetUserProfile("Seasoned", cb)).res.UserPVP.LastSeasonRank > 0);
 		}
 	}
 

@@ -65,6 +65,7 @@ function mailbox(account) {
 			product_id: product ? product._id : '', items: [],
 			payload: { season: season - 1, trophies: s.trophies, h_trophies: Math.max(s.trophies, s.h_trophies || 0), user_rank: state.rank(account) },
 		});
+		account.seasonResults = (account.seasonResults || []).concat([{ season: season - 1, trophies: s.trophies, rank: state.rank(account) }]);
 		account.mailSeason = season;
 	}
 	return account.gifts;
@@ -183,9 +184,16 @@ route('POST', '/user/loadout', (ctx) => {
 	}
 	cards.ensure(a);
 	const deck = a.deck.decks[a.deck.selected_deck];
+	const seasons = a.seasonResults || [];
+	const last = seasons[seasons.length - 1] || {};
+	const best = seasons.reduce((b, r) => (r.trophies > (b.trophies || 0) ? r : b), {});
 	return {
 		result: {
-			user: a.user, stat: a.stat, pvp: { h_trophies: a.stat.trophies, t_wins: a.stat.total_wins },
+			user: a.user, stat: a.stat,
+			pvp: {
+				h_trophies: a.stat.trophies, t_wins: a.stat.total_wins, c_s_h_trophies: a.stat.trophies,
+				l_s_trophies: last.trophies || 0, l_s_rank: last.rank || 0, b_s_trophies: best.trophies || 0, b_s_rank: best.rank || 0,
+			},
 			cards: a.cards, deck, favorite_card: deck.cards[0], rank: state.rank(a),
 			guild_invites: ctx.account.stat.guild_id ? a.gifts.filter((x) => x.type === 'guild_invite').map((x) => x.payload.guild_id) : [],
 		},
