@@ -58,14 +58,14 @@ function mailbox(account) {
 	const season = state.season().number;
 	account.mailSeason = account.mailSeason || season;
 	if (account.mailSeason < season) {
-		const s = account.stat;
-		const product = seasonProduct(gd, s);
+		const result = { season: season - 1, trophies: account.stat.trophies, rank: state.rank(account) };
+		const product = seasonProduct(gd, account.stat);
 		account.gifts.push({
-			uid: 'season_' + (season - 1), type: 'pvp_season', from: 'The Team', subject: 'Season ' + (season - 1) + ' results', msg: '', ts: Date.now(),
+			uid: 'season_' + result.season, type: 'pvp_season', from: 'The Team', subject: 'Season ' + result.season + ' results', msg: '', ts: Date.now(),
 			product_id: product ? product._id : '', items: [],
-			payload: { season: season - 1, trophies: s.trophies, h_trophies: Math.max(s.trophies, s.h_trophies || 0), user_rank: state.rank(account) },
+			payload: { season: result.season, trophies: result.trophies, h_trophies: result.trophies, user_rank: result.rank },
 		});
-		account.seasonResults = (account.seasonResults || []).concat([{ season: season - 1, trophies: s.trophies, rank: state.rank(account) }]);
+		account.seasonResults = (account.seasonResults || []).concat([result]);
 		account.mailSeason = season;
 	}
 	return account.gifts;
