@@ -97,10 +97,11 @@ namespace Hail.Tests
 		[Fact]
 		public void Quests_TheDailyRewardFinishesTheActiveQuest_WhichTheHubClaims()
 		{
+			Assert.True(StartTests.Shows("Daily Visit | 0/1"), HailHost.Program.Show());
 			Assert.Null(Call<CheckLoginRewardResponse>(cb => ClientManager.Instance.UserService.CheckLoginRewards(cb)).err);
+			Assert.True(Pump(() => QuestManager.Instance.GetActiveQuest().Completed), "no quest update pushed");
 			var quests = Call<AchievementsQuestsResponse>(cb => ClientManager.Instance.AchievementService.GetAchievements(false, cb)).res;
 			Assert.Contains(quests.Achievements, a => a.ID == "ach_win_1" && !a.Completed);
-			Assert.True(Pump(() => HailHost.Program.Show().Contains("Daily Visit") && QuestManager.Instance.GetActiveQuest().Completed));
 			StartTests.Click("13.0_DailyLogin/Close");
 			int soft = Stat.SoftCurrency;
 

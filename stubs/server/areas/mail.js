@@ -2,7 +2,7 @@
 // invites by mail, news, the daily login reward, achievements and quests from the game data, the
 // options and rate-the-app settings, the nickname and a player's profile; the letters of the game
 // data reach every account once, and the end of a season sends its results with a reward chest.
-const { ApiError, route } = require('../api');
+const { ApiError, route, push } = require('../api');
 const state = require('../state');
 const cards = require('./cards');
 const guild = require('./guild');
@@ -155,7 +155,10 @@ route('GET', '/user/checkDailyRewards', (ctx) => {
 	const row = rows[(a.user.monthly_logins || 0) % rows.length];
 	a.user.monthly_logins = (a.user.monthly_logins || 0) + 1;
 	a.user.last_login_claimed = Math.floor(Date.now() / 1000);
-	return reply(a, { drops: grant(a, row.daily_reward) });
+	const drops = grant(a, row.daily_reward);
+	// The claim counts toward the daily quests; their progress reaches the player's sockets.
+	if (ctx.socket) push(ctx.socket.nsp.server, a.user._id, 'achievementUpdate', achievements(a, false));
+	return reply(a, { drops });
 });
 
 route('POST', '/settings/options', (ctx) => {
