@@ -54,7 +54,7 @@ namespace Hail.Tests
 			Assert.StartsWith("clicked", output.ToString());
 		}
 
-		private static JObject Post(string serverUrl, string path, string token, object body, string header = "belneza-token")
+		internal static JObject Post(string serverUrl, string path, string token, object body, string header = "belneza-token")
 		{
 			using HttpClient http = new HttpClient();
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, serverUrl + path) { Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json") };
@@ -65,11 +65,18 @@ namespace Hail.Tests
 		/// <summary>A device that already holds an account whose tutorials are done.</summary>
 		internal static string DeviceWithVeteran(string serverUrl, string nickname)
 		{
+			(string guest, string access) = Veteran(serverUrl, nickname);
+			return NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = guest, ["__access_token__"] = access }.ToString());
+		}
+
+		/// <summary>An account whose tutorials are done: its guest token and its access token.</summary>
+		internal static (string guest, string access) Veteran(string serverUrl, string nickname)
+		{
 			string guest = (string)Post(serverUrl, "/user/guest", null, new { })["result"]["token"];
 			string access = (string)Post(serverUrl, "/user/login/guest", guest, new { }, "belneza-guest-token")["headers"]["token"];
 			Post(serverUrl, "/fte/batchUpdateFte", access, new { fte_list = new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } });
 			Post(serverUrl, "/user/set-nickname", access, new { nickname });
-			return NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = guest, ["__access_token__"] = access }.ToString());
+			return (guest, access);
 		}
 
 		[Fact]

@@ -208,8 +208,9 @@ route('GET', '/leaderboards/quest', (ctx) => {
 
 route('POST', '/guild/search', (ctx) => {
 	const q = ctx.body;
-	const found = [...guilds.values()].filter((g) => (!q.name || g.name.toLowerCase().includes(String(q.name).toLowerCase()))
-		&& (!q.region || g.region === q.region) && g.members.length >= (q.min_members || 0) && (!q.max_members || g.members.length <= q.max_members)
+	const any = (v) => !v || v === '*';
+	const found = [...guilds.values()].filter((g) => (any(q.name) || g.name.toLowerCase().includes(String(q.name).toLowerCase()))
+		&& (any(q.region) || g.region === q.region) && (q.g_type == null || g.g_type === Number(q.g_type)) && g.members.length >= (q.min_members || 0) && (!q.max_members || g.members.length <= q.max_members)
 		&& g.min_points >= (q.min_points || 0) && g.level >= (q.level || 0)
 		&& (!q.can_join || (g.members.length < g.max_users && ctx.account.stat.trophies >= g.min_points)));
 	return { result: { guilds: found.map(view) } };

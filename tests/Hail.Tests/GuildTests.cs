@@ -1,0 +1,210 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using BELNEZA.Client;
+using BELNEZA.Client.Model;
+using BELNEZA.Keystone.UI;
+using Hail.UI;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+using static Hail.Tests.ServerFixture;
+
+namespace Hail.Tests
+{
+	/// <summary>
+	/// The server for the guild tests. The game data opens guilds at player level 3, and the stand-in server
+	/// never raises a level, so its new accounts start at level 3.
+	/// </summary>
+	public class GuildServerFixture : ServerFixture
+	{
+		protected override void Configure(ProcessStartInfo start)
+		{
+			start.Arguments = "-e \"const s = require('./state'), c = s.createGuest; s.createGuest = (b) => { const a = c(b); a.stat.level = 3; return a; }; require('./server.js');\"";
+		}
+	}
+
+	/// <summary>Guilds and guild chat: a veteran's started client, clicking the chat tab, with other players over HTTP.</summary>
+	[Collection("Engine")]
+	public class GuildTests : IClassFixture<GuildServerFixture>
+	{
+		private const string NoGuild = "MainHubTab_chat(Clone)/MainHubTab_NoGuilds(Clone)/";
+		private const string InGuild = "MainHubTab_chat(Clone)/MainHubTab_Guilds(Clone)/";
+		private const int OPEN = 0, ASK_TO_JOIN = 1;
+
+		private readonly string _url;
+		private readonly string _device;
+
+		public GuildTests(GuildServerFixture server)
+		{
+			_url = server.Url;
+			_device = StartTests.DeviceWithVeteran(_url, "Me" + System.Guid.NewGuid().ToString("N").Substring(0, 6));
+			BootAtChatTab();
+		}
+
+		private void BootAtChatTab()
+		{
+			StartTests.Boot(_url, _device);
+			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
+			StartTests.Click("BtnGlobalMenu(Clone)[2]");
+			Assert.True(StartTests.Shows("tab: MainHubTab_chat"));
+		}
+
+		private static UserStat Stat { get { return ClientManager.Instance.UserStat; } }
+
+		private static void Click(string name)
+		{
+			Assert.True(Pump(() => HailHost.Program.Find(name) != null), name + " not in\n" + HailHost.Program.Show());
+			StartTests.Click(name);
+		}
+
+		private static void Type(string name, string text)
+		{
+			Assert.True(Pump(() => HailHost.Program.Find(name) != null), name);
+			StringWriter output = new StringWriter();
+			HailHost.Program.Run("type " + name + " " + text, output);
+			Assert.StartsWith("typed", output.ToString());
+		}
+
+		private JObject Post(string token, string path, object body = null)
+		{
+			return StartTests.Post(_url, path, token, body ?? new { });
+		}
+
+		/// <summary>Another veteran, over HTTP: its access token.</summary>
+		private string Other(string nickname)
+		{
+			return StartTests.Veteran(_url, nickname).access;
+		}
+
+		/// <summary>A guild that another player leads, paid with gold bought with gems: its id.</summary>
+		private string OthersGuild(string token, string name, int type)
+		{
+			using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+			{
+				// The first read of its cards hands a new account its starting cards and currencies, as a login does.
+				http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, _url + "/user/cards") { Headers = { { "belneza-token", token } } });
+			}
+			Post(token, "/products/essence", new { qty = 500 });
+			return (string)Post(token, "/guild", new { name, g_type = type })["result"]["guild"]["_id"];
+		}
+
+		private JObject LastMessage(string token, int type)
+		{
+			JToken found = null;
+			Assert.True(Pump(() => (found = Post(token, "/chat/connect")["result"]["last_msgs"].LastOrDefault(m => (int)m["type"] == type)) != null), "no message of type " + type);
+			return (JObject)found;
+		}
+
+		/// <summary>Creates a guild through the no-guild view, paying the rest of its cost with gems.</summary>
+		private void CreateGuild(string name)
+		{
+			Type(NoGuild + "Create/Name", name);
+			Click(NoGuild + "Create/CreateButton");
+			Click("4.3_Upsell/Convert/Button");
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Input") != null), "no guild view");
+		}
+
+		private void JoinFromSearch(string guild)
+		{
+			Type(NoGuild + "Search/Name", guild);
+			Click(NoGuild + "Search/SearchButton");
+			string cell = NoGuild + "Search/List/Content/GuildCell(Clone)";
+			Assert.True(Pump(() => HailHost.Program.Find(cell) != null && HailHost.Program.Find(cell).transform.Find("_GuildName").GetComponent<UnityEngine.UI.Text>().text == guild));
+			Click(cell);
+			Click("6.6_GuildInfo/Join");
+		}
+
+		[Fact]
+		public void CreateAGuild_WithBadgeRegionAndType_TakesItsCost()
+		{
+			int soft = Stat.SoftCurrency, gems = Stat.TotalPremiumCurrency;
+
+			Click(NoGuild + "Create/Badge");
+			Click("GuildBadgeCell(Clone)[1]");
+			Click(NoGuild + "Create/Location");
+			Click("GuildLocationCell(Clone)");
+			Click(NoGuild + "Create/Type/Right");
+			CreateGuild("Founders");
+
+			Guild guild = GuildTabController.CurrentGuild;
+			Assert.Equal("Founders", guild.Name);
+			Assert.Equal("pf_guild_icon_02", guild.Icon);
+			Assert.Contains(GamedataManager.Instance.Gamedata.GuildLocations.Items, l => l.ID == guild.Region);
+			Assert.Equal(GuildTypes.ASK_TO_JOIN, guild.GuildType);
+			Assert.Equal(0, (int)Stat.SoftCurrency);
+			Assert.Equal(gems - (1000 - soft) / 10, Stat.TotalPremiumCurrency);
+			Assert.Equal(GuildUserStatus.LEADER, Stat.GuildUserStatus);
+		}
+
+		[Fact]
+		public void SearchAnOpenGuild_SeeItsInfo_Join_ThenLeave()
+		{
+			string leader = Other("OpenLead");
+			OthersGuild(leader, "Open Doors", OPEN);
+
+			JoinFromSearch("Open Doors");
+
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "GuildInfoGroup/Members/Content/PlayerCell(Clone)[1]") != null), "members not shown");
+			Assert.Equal("Open Doors", GuildTabController.CurrentGuild.Name);
+			Click(InGuild + "GuildInfoGroup/Leave");
+			Click("ID_BUTTON_CONFIRM");
+			Assert.True(Pump(() => HailHost.Program.Find(NoGuild + "Create/Name") != null), "still in the guild");
+			Assert.True(string.IsNullOrEmpty(Stat.GuildId));
+		}
+
+		[Fact]
+		public void ChatMessages_ReachTheOtherMember_BothWays()
+		{
+			string other = Other("Chatter");
+			OthersGuild(other, "Talkers", OPEN);
+			JoinFromSearch("Talkers");
+
+			Type(InGuild + "Chat/Input", "hello guild");
+			Assert.Equal("hello guild", (string)LastMessage(other, 1)["msg"]);
+			Post(other, "/guild/message/send", new { msg = "welcome" });
+
+			Assert.True(Pump(() => HailHost.Program.Show().Contains("welcome")), "the other's message not shown");
+		}
+
+		[Fact]
+		public void ACardRequest_IsDonated_TheCellCountsIt_AndTheToastShowsOnReturn()
+		{
+			string donor = Other("Donor");
+			OthersGuild(donor, "Givers", OPEN);
+			Post(donor, "/products/buy", new { productId = "offer_starter" });
+			JoinFromSearch("Givers");
+			int giants = CardManager.Instance.GetUserCardById("card_giant").Accumulated;
+
+			Click(InGuild + "Chat/RequestCards");
+			Assert.True(Pump(() => Object.FindObjectsOfType<LoadoutSlotController>().Any(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)")));
+			Pointer.Click(Object.FindObjectsOfType<LoadoutSlotController>().First(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)").gameObject);
+			Click("6.1.1_RequestCards/Cards/CharacterCardMenuNoCanvas(Clone)/Request");
+			long ts = (long)LastMessage(donor, 2)["_t"];
+			Post(donor, "/guild/donation/send", new { messageId = ts });
+
+			Assert.True(Pump(() => HailHost.Program.Show().Contains("1/1")), "the donation not counted");
+			BootAtChatTab();
+			Assert.True(Pump(() => Object.FindObjectOfType<DonationsReceivedNotificationController>() != null), "no donation toast");
+			Assert.Equal(giants + 1, CardManager.Instance.GetUserCardById("card_giant").Accumulated);
+			Assert.True(GuildTabController.GetGuildXp() > 0);
+		}
+
+		[Fact]
+		public void AFriendlyBattleRequestedInChat_AcceptedByAMember_StartsTheMatch()
+		{
+			string other = Other("Sparring");
+			OthersGuild(other, "Sparrers", OPEN);
+			JoinFromSearch("Sparrers");
+
+			Click(InGuild + "Chat/FriendlyBattle");
+			Click("6.1.2.1_FriendlyBattlePopup_v2/Fight");
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") != null));
+			long ts = (long)LastMessage(other, 7)["_t"];
+			Post(other, "/guild/friendly/accept", new { message_id = ts, selected_deck = 0 });
+
+			Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.HailMode, 30), "no match");
+		}
+	}
+}
