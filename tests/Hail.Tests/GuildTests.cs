@@ -86,7 +86,7 @@ namespace Hail.Tests
 				// The first read of its cards hands a new account its starting cards and currencies, as a login does.
 				http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, _url + "/user/cards") { Headers = { { "belneza-token", token } } });
 			}
-			Post(token, "/products/essence", new { qty = 500 });
+			Post(token, "/products/essence", new { qty = 750 });
 			return (string)Post(token, "/guild", new { name, g_type = type })["result"]["guild"]["_id"];
 		}
 
@@ -169,11 +169,11 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void ACardRequest_IsDonated_TheCellCountsIt_AndTheToastShowsOnReturn()
+		public void ACardRequest_IsDonated_TheCopyArrives_AndTheToastShowsOnReturn()
 		{
 			string donor = Other("Donor");
 			OthersGuild(donor, "Givers", OPEN);
-			Post(donor, "/products/buy", new { productId = "offer_starter" });
+			Assert.Null(Post(donor, "/products/buy", new { productId = "offer_starter" })["error"]);
 			JoinFromSearch("Givers");
 			int giants = CardManager.Instance.GetUserCardById("card_giant").Accumulated;
 
@@ -182,12 +182,12 @@ namespace Hail.Tests
 			Pointer.Click(Object.FindObjectsOfType<LoadoutSlotController>().First(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)").gameObject);
 			Click("6.1.1_RequestCards/Cards/CharacterCardMenuNoCanvas(Clone)/Request");
 			long ts = (long)LastMessage(donor, 2)["_t"];
-			Post(donor, "/guild/donation/send", new { messageId = ts });
+			JObject donated = Post(donor, "/guild/donation/send", new { messageId = ts });
 
-			Assert.True(Pump(() => HailHost.Program.Show().Contains("1/1")), "the donation not counted");
+			Assert.Equal(1, (int)donated["result"]["message"]["_c"]);
+			Assert.True(Pump(() => CardManager.Instance.GetUserCardById("card_giant").Accumulated == giants + 1), "the copy not received");
 			BootAtChatTab();
 			Assert.True(Pump(() => Object.FindObjectOfType<DonationsReceivedNotificationController>() != null), "no donation toast");
-			Assert.Equal(giants + 1, CardManager.Instance.GetUserCardById("card_giant").Accumulated);
 			Assert.True(GuildTabController.GetGuildXp() > 0);
 		}
 

@@ -368,7 +368,7 @@ route('POST', '/guild/friendly/accept', (ctx) => {
 	msg.payload.target_id = nick(a);
 	msg.payload.friendly_accept_ts = Date.now();
 	publish(g, msg);
-	if (typeof module.exports.onFriendlyMatch === 'function') module.exports.onFriendlyMatch(host, a, msg, ctx.body.selected_deck);
+	if (typeof module.exports.onFriendlyMatch === 'function') module.exports.onFriendlyMatch(host, a, msg, ctx.body.selected_deck, io);
 	return {};
 });
 

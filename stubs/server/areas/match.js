@@ -348,8 +348,9 @@ route('POST', '/match/direct/accept', (ctx) => {
 	return { result: m.id };
 });
 
-/** A guild friendly battle accepted in chat starts a friendly match between its two members. */
-guild.onFriendlyMatch = (host, guest, msg, selectedDeck) => {
+/** A guild friendly battle accepted in chat starts a friendly match between its two members (told through the chat's sockets). */
+guild.onFriendlyMatch = (host, guest, msg, selectedDeck, server) => {
+	if (server) io = server;
 	createMatch(side(host, {}, null, host.friendly ? host.friendly.deck : null), side(guest, {}, null, selectedDeck), { mode: 'FRIENDLY' });
 };
 
