@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
+using BELNEZA.Client.Service;
 using BELNEZA.Keystone.UI;
 using Hail.UI;
 using Newtonsoft.Json.Linq;
@@ -72,6 +73,14 @@ namespace Hail.Tests
 			return StartTests.Post(_url, path, token, body ?? new { });
 		}
 
+		private JObject Get(string token, string path)
+		{
+			using System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+			System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, _url + path);
+			request.Headers.Add("belneza-token", token);
+			return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+		}
+
 		/// <summary>Another veteran, over HTTP: its access token.</summary>
 		private string Other(string nickname)
 		{
@@ -81,11 +90,8 @@ namespace Hail.Tests
 		/// <summary>A guild that another player leads, paid with gold bought with gems: its id.</summary>
 		private string OthersGuild(string token, string name, int type)
 		{
-			using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-			{
-				// The first read of its cards hands a new account its starting cards and currencies, as a login does.
-				http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, _url + "/user/cards") { Headers = { { "belneza-token", token } } });
-			}
+			// The first read of its cards hands a new account its starting cards and currencies, as a login does.
+			Get(token, "/user/cards");
 			Post(token, "/products/essence", new { qty = 750 });
 			return (string)Post(token, "/guild", new { name, g_type = type })["result"]["guild"]["_id"];
 		}
@@ -103,7 +109,7 @@ namespace Hail.Tests
 			Type(NoGuild + "Create/Name", name);
 			Click(NoGuild + "Create/CreateButton");
 			Click("4.3_Upsell/Convert/Button");
-			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Input") != null), "no guild view");
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Input") != null && ChatManager.Instance.Messages.Count > 0), "no guild chat");
 		}
 
 		private void JoinFromSearch(string guild)
@@ -205,6 +211,57 @@ namespace Hail.Tests
 			Post(other, "/guild/friendly/accept", new { message_id = ts, selected_deck = 0 });
 
 			Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.HailMode, 30), "no match");
+		}
+
+		private static GuildUserStatus Status(string nickname)
+		{
+			var board = Call<GuildLeaderboardResponse>(cb => ClientManager.Instance.GuildService.GetGuildLeaderboard(Stat.GuildId, cb)).res;
+			return board.Leaderboard.First(m => m.Id == nickname).GuildStatus;
+		}
+
+		[Fact]
+		public void TheLeader_ChangesSettings_PromotesDemotesKicks_InvitesAndMailsTheMembers()
+		{
+			CreateGuild("Keepers");
+			string member = Other("Keeper2"), outsider = Other("Outsider");
+			Post(member, "/guild/join", new { guild = Stat.GuildId });
+
+			Click(InGuild + "GuildInfoGroup/Settings");
+			Type("6.6.1_GuildSettings/Description", "New rules");
+			Click("6.6.1_GuildSettings/Type/Right");
+			Click("6.6.1_GuildSettings/Update");
+			Click(InGuild + "GuildInfoGroup/Message");
+			Type("GuildInboxMessagePopup/Message", "Meet at eight");
+			Click("GuildInboxMessagePopup/Confirm");
+			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.PromoteUser("Keeper2", e => cb(e, null))).err);
+			GuildUserStatus promoted = Status("Keeper2");
+			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.DemoteUser("Keeper2", e => cb(e, null))).err);
+			GuildUserStatus demoted = Status("Keeper2");
+			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.InviteUser("Outsider", e => cb(e, null))).err);
+			Assert.Null(Call<ChatMessage>(cb => ClientManager.Instance.GuildService.KickUser("Keeper2", cb)).err);
+
+			Guild guild = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetGuildInfo(Stat.GuildId, cb)).res.Guild;
+			Assert.Equal("New rules", guild.Message);
+			Assert.Equal(GuildTypes.ASK_TO_JOIN, guild.GuildType);
+			Assert.Equal(GuildUserStatus.ELDER, promoted);
+			Assert.Equal(GuildUserStatus.MEMBER, demoted);
+			Assert.Equal(1, guild.TotalUsers);
+			Assert.Contains(Get(member, "/gifts")["result"]["gifts"], g => (string)g["msg"] == "Meet at eight");
+			Assert.Contains(Get(outsider, "/gifts")["result"]["gifts"], g => (string)g["type"] == "guild_invite" && (string)g["payload"]["guild_id"] == guild.ID);
+		}
+
+		[Fact]
+		public void AReplaySharedInChat_TheWeeklyBoard_AndThePerks_AreShown()
+		{
+			CreateGuild("Watchers");
+			MatchInfo match = new MatchInfo { MatchId = "m1", PlayerName = ClientManager.Instance.User.Nickname, OpponentName = "Rival" };
+
+			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.ShareReplay("watch this", match, e => cb(e, null))).err);
+
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Messages/Content/ChatShare(Clone)") != null), "no shared replay in chat");
+			Assert.NotNull(HailHost.Program.Find(InGuild + "Weekly/List/Content/GuildQuestCell(Clone)"));
+			Assert.Equal(GamedataManager.Instance.Gamedata.GuildPerks.Items.Count, HailHost.Program.Find(InGuild + "Perks/List/Content").GetComponentsInChildren<GuildPerkCellController>().Length);
+			Assert.Contains("0/500", HailHost.Program.Show());
 		}
 	}
 }
