@@ -75,14 +75,12 @@ public class ChatManager : MonoBehaviour
             return;
         }
             
-        // Set before the clan check, so with no clan _connecting stays true and every later
-        // Connect returns early until it is cleared elsewhere.
-        _connecting = true;
-
         _guildId = ClientManager.Instance.UserStat.GuildId;
 
         if (String.IsNullOrEmpty(_guildId))
             return;
+
+        _connecting = true;
 
         _friendlyTimeout = GamedataManager.Instance.Gamedata.Constants.GetPVPFriendlyBattleTimeout();
         var fb = GamedataManager.Instance.Gamedata.BattleModes.FindByPK(DataBattleMode.FRIENDLY);

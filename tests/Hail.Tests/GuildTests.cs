@@ -46,6 +46,8 @@ namespace Hail.Tests
 
 		private void BootAtChatTab()
 		{
+			// A fresh start of the program: no guild held from the run before.
+			GuildTabController.CurrentGuild = null;
 			StartTests.Boot(_url, _device);
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
 			StartTests.Click("BtnGlobalMenu(Clone)[2]");
@@ -262,6 +264,85 @@ namespace Hail.Tests
 			Assert.NotNull(HailHost.Program.Find(InGuild + "Weekly/List/Content/GuildQuestCell(Clone)"));
 			Assert.Equal(GamedataManager.Instance.Gamedata.GuildPerks.Items.Count, HailHost.Program.Find(InGuild + "Perks/List/Content").GetComponentsInChildren<GuildPerkCellController>().Length);
 			Assert.Contains("0/500", HailHost.Program.Show());
+		}
+
+		[Fact]
+		public void Joining_AFullGuildIsRefused_AClosedGuildWaitsForTheLeadersYes()
+		{
+			string crowded = OthersGuild(Other("Crowd0"), "Crowded", OPEN);
+			for (int i = 1; i < 50; i++) Post(Other("Crowd" + i), "/guild/join", new { guild = crowded });
+			string gatekeeper = Other("Gatekeeper");
+			string gated = OthersGuild(gatekeeper, "Gated", ASK_TO_JOIN);
+
+			var full = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.JoinGuild(crowded, "", cb));
+			JoinFromSearch("Gated");
+			Type("AskToJoinMessagePopup/Message", "let me in");
+			Click("AskToJoinMessagePopup/Confirm");
+			JObject ask = LastMessage(gatekeeper, 3);
+			bool inBeforeAnswer = !string.IsNullOrEmpty(Stat.GuildId);
+			Post(gatekeeper, "/guild/deny", new { messageId = (long)ask["_t"] });
+			Guild afterNo = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetUserGuildInfo(cb)).res.Guild;
+			Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.JoinGuild(gated, "again", cb));
+			Post(gatekeeper, "/guild/approve", new { messageId = (long)LastMessage(gatekeeper, 3)["_t"] });
+			Guild afterYes = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetUserGuildInfo(cb)).res.Guild;
+
+			Assert.Equal("ID_ERROR_GUILD_FULL", full.err.message);
+			Assert.Equal("let me in", (string)ask["msg"]);
+			Assert.False(inBeforeAnswer);
+			Assert.Null(afterNo);
+			Assert.Equal(gated, afterYes.ID);
+		}
+
+		[Fact]
+		public void OnlyCoLeadersAndLeadersKick()
+		{
+			CreateGuild("Strict");
+			string elder = Other("Elder"), member = Other("Plain");
+			Post(elder, "/guild/join", new { guild = Stat.GuildId });
+			Post(member, "/guild/join", new { guild = Stat.GuildId });
+			Call<object>(cb => ClientManager.Instance.GuildService.PromoteUser("Elder", e => cb(e, null)));
+
+			JObject byMember = Post(member, "/guild/kick", new { targetId = "Elder" });
+			JObject byElder = Post(elder, "/guild/kick", new { targetId = "Plain" });
+			var byLeader = Call<ChatMessage>(cb => ClientManager.Instance.GuildService.KickUser("Plain", cb));
+
+			Assert.NotNull(byMember["error"]);
+			Assert.NotNull(byElder["error"]);
+			Assert.Null(byLeader.err);
+		}
+
+		[Fact]
+		public void Donations_StopAtTheDailyLimit()
+		{
+			string guild = OthersGuild(Other("Host"), "Generous", OPEN);
+			JoinFromSearch("Generous");
+
+			// Copies to give: the gems left buy silver chests; each request of another member takes what the league allows.
+			while (Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyProduct(ProductsManager.Instance.GetProductById("pvp_chest_silver"), cb)).err == null) { }
+			int max = GamedataManager.Instance.Gamedata.PvpLeaguesData.GetPlayerLeague().GuildMaxDailyDonationsAmount;
+			int given = 0, asker = 0;
+			ResponseError refused = null;
+			foreach (string id in CardManager.Instance.GetCardCollection().Where(c => (int)c.Model.Rarity <= 1).Select(c => c.ID).ToList())
+			{
+				while (refused == null && CardManager.Instance.GetUserCardById(id).Accumulated > 0)
+				{
+					string token = Other("Asker" + asker++);
+					Post(token, "/guild/join", new { guild });
+					long ts = (long)Post(token, "/guild/donation/ask", new { itemId = id })["result"]["message"]["_t"];
+					ResponseError err = null;
+					while (err == null && CardManager.Instance.GetUserCardById(id).Accumulated > 0)
+					{
+						err = Call<ChatMessage>(cb => ClientManager.Instance.GuildService.SendDonation(ts, cb)).err;
+						if (err == null) given++;
+						else if (err.message == "ID_ERROR_DAILY_DONATIONS_MAX") refused = err;
+						else Assert.Contains(err.message, new[] { "ID_ERROR_DONATION_MAX_PER_REQUEST", "ID_ERROR_DONATION_COMPLETE" });
+					}
+				}
+			}
+
+			Assert.NotNull(refused);
+			Assert.Equal(max, given);
+			Assert.Equal(max, ClientManager.Instance.GuildService.DailyDonations);
 		}
 	}
 }
