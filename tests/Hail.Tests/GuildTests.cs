@@ -340,7 +340,7 @@ namespace Hail.Tests
 				}
 			}
 
-			Assert.NotNull(refused);
+			Assert.True(refused != null, given + " donations, none refused");
 			Assert.Equal(max, given);
 			Assert.Equal(max, ClientManager.Instance.GuildService.DailyDonations);
 		}
