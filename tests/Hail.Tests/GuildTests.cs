@@ -317,7 +317,10 @@ namespace Hail.Tests
 			string guild = OthersGuild(Other("Host"), "Generous", OPEN);
 			JoinFromSearch("Generous");
 
-			// Copies to give: the gems left buy silver chests; each request of another member takes what the league allows.
+			// Copies to give: the free chest twice, and silver chests for the gems; each request of another member takes what the league allows.
+			Product free = ProductsManager.Instance.GetProductById("free_chest");
+			Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
+			Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
 			while (Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyProduct(ProductsManager.Instance.GetProductById("pvp_chest_silver"), cb)).err == null) { }
 			int max = GamedataManager.Instance.Gamedata.PvpLeaguesData.GetPlayerLeague().GuildMaxDailyDonationsAmount;
 			int given = 0, asker = 0;
