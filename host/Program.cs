@@ -71,8 +71,15 @@ namespace HailHost
 			{
 				case "click":
 				{
+					// An optional screen position (x y, in pixels from the bottom left) ends the line.
+					string[] words = rest.Split(' ');
+					Vector2 at = default(Vector2);
+					if (words.Length > 2 && float.TryParse(words[words.Length - 2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out at.x) && float.TryParse(words[words.Length - 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out at.y))
+						rest = string.Join(" ", words, 0, words.Length - 2);
+					else
+						at = default(Vector2);
 					GameObject target = Find(rest);
-					output.WriteLine(target == null ? "no active object " + rest : Pointer.Click(target) ? "clicked " + Path(target) : "nothing takes a click on " + Path(target));
+					output.WriteLine(target == null ? "no active object " + rest : Pointer.Click(target, at) ? "clicked " + Path(target) : "nothing takes a click on " + Path(target));
 					return 0;
 				}
 				case "type":
@@ -91,7 +98,7 @@ namespace HailHost
 				case "quit":
 					return -1;
 				default:
-					output.WriteLine("commands: click NAME | type NAME TEXT | wait SECONDS | show | quit");
+					output.WriteLine("commands: click NAME [X Y] | type NAME TEXT | wait SECONDS | show | quit");
 					return 0;
 			}
 		}

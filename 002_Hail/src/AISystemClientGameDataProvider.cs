@@ -6,7 +6,8 @@ using BELNEZA.Simulation;
 
 /// <summary>
 /// The client's game data for the battle simulation, read from GamedataManager's tables: the
-/// regular battle mode's mana and timers, cards, units, layouts, AI programs and constants.
+/// running game's battle mode (else the regular one) for mana and timers, the bot's pacing, cards,
+/// units, layouts, AI programs and constants.
 /// </summary>
 public class AISystemClientGameDataProvider : IGameDataProvider
 {
@@ -20,7 +21,7 @@ public class AISystemClientGameDataProvider : IGameDataProvider
 
 	private static BattleModesData Mode
 	{
-		get { return Gamedata.BattleModes.FindByPK(DataBattleMode.REGULAR); }
+		get { return HailGame.Instance != null && HailGame.Instance.BattleModeData != null ? HailGame.Instance.BattleModeData : Gamedata.BattleModes.FindByPK(DataBattleMode.REGULAR); }
 	}
 
 	public int GetInitialManaForPlayer() { return Mode.InitialMana; }
@@ -97,10 +98,15 @@ public class AISystemClientGameDataProvider : IGameDataProvider
 		return Gamedata.Layouts.GetLayoutByID(id);
 	}
 
-	/// <summary>The bot's pacing: zero frequency, so the bot falls back to pvp_bot_action_frequency.</summary>
+	/// <summary>
+	/// The bot's pacing: the tutorial battle's own bot, else the one for the player's wins; with
+	/// none, zero frequency, so the bot falls back to pvp_bot_action_frequency.
+	/// </summary>
 	public AIBotBehaviourData GetBotData()
 	{
-		return new AIBotBehaviourData();
+		bool fte = HailGame.Instance != null && HailGame.Instance.BattleModeType == DataBattleMode.FTE;
+		BotBehaviourData bot = Gamedata.BotBehaviours == null ? null : fte ? Gamedata.BotBehaviours.GetCurrentFteBot() : Gamedata.BotBehaviours.GetCurrentBotByWins();
+		return bot == null ? new AIBotBehaviourData() : new AIBotBehaviourData { Id = bot.Id, ActionFrequency = bot.ActionFrequency, InitialCardWait = bot.InitialCardWait };
 	}
 
 	public List<AIProgramData> GetAIPrograms()

@@ -569,7 +569,7 @@ public class HailMenuMode : GameMode
 
 		LoadingScreenManager.Instance.Progress();
 
-        var controller = WindowsManager.Open<Hail.UI.GlobalHudController>("Hail/0.0_Global/GlobalHudController");
+        var controller = WindowsManager.Open<Hail.UI.GlobalHudController>("Hail/0.0_Global/GlobalHudController", UILayer.OVERLAY);
         controller.Init(_data);
         
         if(ClientManager.Instance.GiftService.CurrentSeason != null) {

@@ -32,6 +32,10 @@ public partial class SuperCamManager : MonoBehaviour
 	{
 		GameObject go = new GameObject("SuperCam");
 		go.transform.SetParent(stage, false);
+		// With no level scene to frame it, the camera looks straight down on the 18 x 32 board
+		// (the local side at the bottom) from where its 60 degree view just covers it.
+		go.transform.localPosition = new Vector3(0f, 16f / Mathf.Tan(30f * Mathf.Deg2Rad), 0f);
+		go.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
 		Instance.MainCamera = go.AddComponent<SuperCamera>();
 		Instance.MainCamera.Cam = go.AddComponent<Camera>();
 		Instance._idleSequenceID = idleSequenceID;

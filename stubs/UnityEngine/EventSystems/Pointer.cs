@@ -9,11 +9,12 @@ namespace UnityEngine.Headless
 	{
 		/// <summary>A tap: enter, down, up, click and exit reach the object's handlers (the nearest up its
 		/// parents for down and click) as a touch would. Nothing happens on an inactive object or under
-		/// a CanvasGroup that blocks no raycasts; tells whether a handler got the tap.</summary>
-		public static bool Click(GameObject target)
+		/// a CanvasGroup that blocks no raycasts; tells whether a handler got the tap, made at the
+		/// given screen position.</summary>
+		public static bool Click(GameObject target, Vector2 position = default(Vector2))
 		{
 			if (target == null || !target.activeInHierarchy || !Reachable(target)) return false;
-			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = position };
 			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
 			GameObject pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
 			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);

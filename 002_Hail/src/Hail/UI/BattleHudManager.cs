@@ -6,8 +6,8 @@ namespace Hail.UI
 {
 	/// <summary>
 	/// Owns the battle HUD of the running match: opens the HUD for the game type (live, replay,
-	/// spectate) with its emote layer, passes the battle's HUD events on to it, and returns to the
-	/// menu when the player continues after the end.
+	/// spectate) with its emote layer, passes the battle's HUD events on to it, shows the results
+	/// at the end and returns to the menu when the player continues from them.
 	/// </summary>
 	public class BattleHudManager : MonoBehaviour
 	{
@@ -92,7 +92,8 @@ namespace Hail.UI
 
 		void OnBattleHudEvent(BattleHudEvent e)
 		{
-			if (BattleHudController == null)
+			// The HUD is closed when the match ends; the end's results come after that.
+			if (BattleHudController == null && e.EventType != BattleHudEvent.EventTypes.BATTLE_END)
 				return;
 			switch (e.EventType)
 			{
@@ -118,9 +119,30 @@ namespace Hail.UI
 				case BattleHudEvent.EventTypes.BATTLE_END:
 					BattleEnded = true;
 					CloseEmoteLayer();
-					BattleHudController.PlayHudAnimation(BattleHudController.HUDAnimation.OutroSequence);
+					if (BattleHudController != null)
+						BattleHudController.PlayHudAnimation(BattleHudController.HUDAnimation.OutroSequence);
+					OpenPostBattleScreen(e.Config as PVPMatchCompleteResponse);
 					break;
 			}
+		}
+
+		/// <summary>The results of the ended match, with the server's trophies and drops when it answered.</summary>
+		void OpenPostBattleScreen(PVPMatchCompleteResponse response)
+		{
+			HailGame game = HailGame.Instance;
+			PostBattleScreenController screen = game != null ? WindowsManager.Open<PostBattleScreenController>(Constants.POST_BATTLE_SCREEN_PREFAB, UILayer.SCREEN) : null;
+			if (screen == null)
+				return;
+			HailPlayerInfo player = game.GameData.Player ?? new HailPlayerInfo(), opponent = game.GameData.Opponent ?? new HailPlayerInfo();
+			screen.Init(new PostBattleScreenController.BattleResults {
+				PlayerName = player.Nickname, PlayerGuildName = player.GuildName, PlayerGuildIcon = player.GuildIcon, PlayerScore = (int)game.Player.Score,
+				OpponentName = opponent.Nickname, OpponentGuildName = opponent.GuildName, OpponentGuildIcon = opponent.GuildIcon, OpponentScore = game.Opponent != null ? (int)game.Opponent.Score : 0,
+				TrophyDelta = response != null ? response.TrophyDelta : 0,
+				Drops = response != null && response.Drops != null ? response.Drops : new System.Collections.Generic.List<IConsumable>(),
+				GameResult = game.GameResult,
+				asyncMatch = game.GameData.IsAsync,
+				oneTimeMatch = game.GameData.OneTimeMatch,
+			}, game.GameType, OnClickContinue);
 		}
 
 		public HealthBarBaseController AddHealthBar(HailActor actor, int maxHp, int maxShield, HailGame.PlayerTags owner)

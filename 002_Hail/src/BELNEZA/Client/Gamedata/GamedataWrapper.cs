@@ -22,6 +22,8 @@ namespace BELNEZA.Client.Gamedata
 		public BattleModesWrapper BattleModes;
 		[JsonProperty("fte_battles")]
 		public FTEBattleWrapper FTEBattles;
+		[JsonProperty("bot_behaviours")]
+		public BotBehaviourWrapper BotBehaviours;
 		[JsonProperty("pvp_decks")]
 		public PvpDecksDataWrapper PvpDecksData;
 		[JsonProperty("pvp_emotes")]
