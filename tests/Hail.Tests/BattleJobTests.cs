@@ -82,7 +82,8 @@ namespace Hail.Tests
 			Assert.Contains("Trainer", results);
 
 			ContinueToTheHub("MainHubTab_battle");
-			Assert.Contains("fte_battle_01", SettingsManager.Instance.GetCompletedFteIds());
+			// Recorded as done once the hub's mode is ready, so the next start does not go back to it.
+			Assert.True(ServerFixture.Pump(() => SettingsManager.Instance.GetCompletedFteIds().Contains("fte_battle_01"), 30));
 		}
 
 		[Fact]
