@@ -286,7 +286,7 @@ namespace Hail.Tests
 		public void AfterALoss_TheLoserAsksForARematch_AndItStartsByCodeOnceAccepted()
 		{
 			Rival rex = EndedMatch("Rita", "Rex", false);
-			StartTests.Click("RevengeButton");
+			StartTests.Click("Revenge");
 			Assert.True(Pump(() => rex.Revenge.Any(m => m.message == "REQUEST_REVENGE")), "Rex got no request");
 			Post<BaseResponseWrapper>(rex, "/match/revenge", new RevengeMessage { matchId = rex.Found.match_id, message = "RESPONSE_REVENGE_ACCEPT" });
 			// Accepted: the loser picks a deck for the rematch.
