@@ -289,19 +289,18 @@ namespace Hail.Tests
 			StartTests.Click("Revenge");
 			Assert.True(Pump(() => rex.Revenge.Any(m => m.message == "REQUEST_REVENGE")), "Rex got no request");
 			Post<BaseResponseWrapper>(rex, "/match/revenge", new RevengeMessage { matchId = rex.Found.match_id, message = "RESPONSE_REVENGE_ACCEPT" });
-			// Accepted: the loser picks a deck for the rematch.
+			// Accepted: the loser picks a deck and confirms; it makes the match and sends its code with its start.
 			Assert.True(StartTests.Shows("2.1.1_BattleConfirm", 10), HailHost.Program.Show());
+			StartTests.Click("Confirm");
+			Assert.True(Pump(() => rex.Revenge.Any(m => m.message == "START_REVENGE" && !string.IsNullOrEmpty(m.matchCode))), "no start with a match code");
+			string code = rex.Revenge.First(m => m.message == "START_REVENGE" && !string.IsNullOrEmpty(m.matchCode)).matchCode;
 
-			// The fight the deck pick starts: the loser makes the match and sends its code, the winner joins with it.
-			string code = null;
-			HailMatchFoundResponse rematch = null;
-			ClientManager.Instance.HailPVPService.DirectBattleRequest(CardManager.Instance.SelectedDeck.ID, (err, res) => code = res.matchCode, (err, res) => rematch = res, err => Assert.Fail(err.message));
-			Assert.True(Pump(() => code != null), "no match code");
+			// The winner sends its own start and joins with the code; both are in the same new match.
 			string first = rex.Found.match_id;
+			Post<BaseResponseWrapper>(rex, "/match/revenge", new RevengeMessage { matchId = first, message = "START_REVENGE" });
 			Post<string>(rex, "/match/direct/accept", new Dictionary<string, object> { { "match_code", code }, { "selected_deck", 0 } });
-			Assert.True(Pump(() => rematch != null && rex.Found.match_id != first), "no rematch");
-			Assert.Equal(rex.Found.match_id, rematch.match_id);
-			Assert.Equal("Rex", rematch.opponent.Nickname);
+			Assert.True(Pump(() => rex.Found.match_id != first && HailGame.Instance != null && HailGame.Instance.GameData != null && HailGame.Instance.GameData.MatchId == rex.Found.match_id, 30), HailHost.Program.Show());
+			Assert.Equal("Rex", HailGame.Instance.GameData.Opponent.Nickname);
 			Assert.True(ClientManager.Instance.HailPVPService.IsRevenge);
 		}
 
