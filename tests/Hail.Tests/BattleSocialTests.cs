@@ -305,7 +305,7 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void TheWinnerAcceptsARematch_AndItsOwnAnswerComesBackToOpenTheDeckPick()
+		public void TheWinnerAcceptsARematch_AndJoinsTheLosersNewMatchByItsCode()
 		{
 			Rival wes = EndedMatch("Will", "Wes", true);
 			Post<BaseResponseWrapper>(wes, "/match/revenge", new RevengeMessage { matchId = wes.Found.match_id, message = "REQUEST_REVENGE" });
@@ -313,6 +313,16 @@ namespace Hail.Tests
 			StartTests.Click("BtnAccept");
 			Assert.True(Pump(() => wes.Revenge.Any(m => m.message == "RESPONSE_REVENGE_ACCEPT")), "Wes got no answer");
 			Assert.True(StartTests.Shows("2.1.1_BattleConfirm", 10), HailHost.Program.Show());
+
+			// The winner confirms its deck and sends a start without a code; the loser makes the match and sends its code.
+			StartTests.Click("Confirm");
+			Assert.True(Pump(() => wes.Revenge.Any(m => m.message == "START_REVENGE")), "Wes got no start");
+			string first = wes.Found.match_id;
+			string code = Post<DirectMatchRequestResponse>(wes, "/match/direct/request", new Dictionary<string, object> { { "selected_deck", 0 } }).result.matchCode;
+			Post<BaseResponseWrapper>(wes, "/match/revenge", new RevengeMessage { matchId = first, message = "START_REVENGE", matchCode = code });
+			// With both starts in, the winner joins with the code: both are in the same new match.
+			Assert.True(Pump(() => wes.Found.match_id != first && HailGame.Instance != null && HailGame.Instance.GameData != null && HailGame.Instance.GameData.MatchId == wes.Found.match_id, 30), HailHost.Program.Show());
+			Assert.Equal("Wes", HailGame.Instance.GameData.Opponent.Nickname);
 		}
 	}
 }
