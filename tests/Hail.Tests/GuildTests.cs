@@ -186,8 +186,8 @@ namespace Hail.Tests
 			int giants = CardManager.Instance.GetUserCardById("card_giant").Accumulated;
 
 			Click(InGuild + "Chat/RequestCards");
-			Assert.True(Pump(() => Object.FindObjectsOfType<LoadoutSlotController>().Any(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)")));
-			Pointer.Click(Object.FindObjectsOfType<LoadoutSlotController>().First(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)").gameObject);
+			Assert.True(Pump(() => Object.FindObjectsOfType<LoadoutSlotController>().Any(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)" && s.GetComponentInParent<GuildRequestCardController>() != null)));
+			Pointer.Click(Object.FindObjectsOfType<LoadoutSlotController>().First(s => s.Card != null && s.Card.ID == "card_giant" && s.name == "CharacterCardSlot(Clone)" && s.GetComponentInParent<GuildRequestCardController>() != null).gameObject);
 			Click("6.1.1_RequestCards/Cards/CharacterCardMenuNoCanvas(Clone)/Request");
 			long ts = (long)LastMessage(donor, 2)["_t"];
 			JObject donated = Post(donor, "/guild/donation/send", new { messageId = ts });
