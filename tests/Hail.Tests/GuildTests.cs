@@ -195,7 +195,12 @@ namespace Hail.Tests
 			Assert.Equal(1, (int)donated["result"]["message"]["_c"]);
 			Assert.True(Pump(() => CardManager.Instance.GetUserCardById("card_giant").Accumulated == giants + 1), "the copy not received");
 			BootAtChatTab();
-			Assert.True(Pump(() => Object.FindObjectOfType<DonationsReceivedNotificationController>() != null), "no donation toast");
+			// The toast follows the login's own popups, today's reward and the news, once they are closed.
+			Assert.True(Pump(() => {
+				GameObject close = HailHost.Program.Find("13.0_DailyLogin/Close") ?? HailHost.Program.Find("5.0_MOTD_v2/Close");
+				if (close != null) Pointer.Click(close);
+				return Object.FindObjectOfType<DonationsReceivedNotificationController>() != null;
+			}, 30), "no donation toast");
 			Assert.True(GuildTabController.GetGuildXp() > 0);
 		}
 
