@@ -43,16 +43,8 @@ namespace Hail.Tests
 
 		private Rival JoinRival(string nickname, int tutorialWins = 0)
 		{
-			Rival p = new Rival { Client = new Client(_server.Url), Nickname = nickname };
-			var guest = Call<OZResponseWrapper<GuestTokenResponse>>(cb => p.Client.At("/user/guest").Body(new Dictionary<string, object>()).Post(cb));
-			var login = Call<OZResponseWrapper<UserLoginResponse>>(cb => p.Client.At("/user/login/guest").Header("belneza-guest-token", guest.res.result.token).Post(cb));
-			p.GuestToken = guest.res.result.token;
-			p.Token = login.res.headers["token"];
-			p.Client.Middleware.BeforeRequest(req => req.Header("belneza-token", p.Token));
-			bool connected = false;
-			p.Client.Connect(null);
-			p.Client.OnConnect((socket, packet, args) => connected = true);
-			Assert.True(Pump(() => connected), "socket did not connect");
+			Rival p = new Rival { Nickname = nickname };
+			p.Client = BattleTests.ConnectedGuest(_server.Url, out p.GuestToken, out p.Token);
 			p.Client.On<HailMatchFoundResponse>("matchFound", (e, r) => p.Found = r);
 			p.Client.On<HailMatchAction>("pvpAction", (e, r) => p.Actions.Add(r));
 			p.Client.On<MatchMessage>("/match/message", (e, r) => p.Messages.Add(r));

@@ -34,16 +34,26 @@ namespace Hail.Tests
 			public HailMatchAction Received;
 		}
 
+		/// <summary>The game's Client of a new guest, logged in and connected over the socket; its two tokens come back too.</summary>
+		internal static Client ConnectedGuest(string url, out string guestToken, out string token)
+		{
+			Client client = new Client(url);
+			var guest = Call<OZResponseWrapper<GuestTokenResponse>>(cb => client.At("/user/guest").Body(new Dictionary<string, object>()).Post(cb));
+			var login = Call<OZResponseWrapper<UserLoginResponse>>(cb => client.At("/user/login/guest").Header("belneza-guest-token", guest.res.result.token).Post(cb));
+			string access = login.res.headers["token"];
+			client.Middleware.BeforeRequest(req => req.Header("belneza-token", access));
+			bool connected = false;
+			client.Connect(null);
+			client.OnConnect((socket, packet, args) => connected = true);
+			Assert.True(ServerFixture.Pump(() => connected), "socket did not connect");
+			guestToken = guest.res.result.token;
+			token = access;
+			return client;
+		}
+
 		private Player Join()
 		{
-			Player p = new Player { Client = new Client(_server.Url) };
-			var guest = Call<OZResponseWrapper<GuestTokenResponse>>(cb => p.Client.At("/user/guest").Body(new Dictionary<string, object>()).Post(cb));
-			var login = Call<OZResponseWrapper<UserLoginResponse>>(cb => p.Client.At("/user/login/guest").Header("belneza-guest-token", guest.res.result.token).Post(cb));
-			p.Client.Middleware.BeforeRequest(req => req.Header("belneza-token", login.res.headers["token"]));
-			bool connected = false;
-			p.Client.Connect(null);
-			p.Client.OnConnect((socket, packet, args) => connected = true);
-			Assert.True(ServerFixture.Pump(() => connected), "socket did not connect");
+			Player p = new Player { Client = ConnectedGuest(_server.Url, out _, out _) };
 			p.Client.On<HailMatchFoundResponse>("matchFound", (e, r) => p.Found = r);
 			p.Client.On<HailMatchAction>("pvpAction", (e, r) => p.Received = r);
 			return p;
