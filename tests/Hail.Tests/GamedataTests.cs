@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
@@ -108,6 +109,29 @@ namespace Hail.Tests
 			Assert.Equal(Consumables.Types.SoftCurrency, Consumables.FindItemByKey("sc").ConsumableType());
 			Assert.Null(Consumables.FindItemByKey("not_there"));
 			Assert.Equal(GameplayCommon.RarityTypes.Rare, new UserCard { ID = "card_giant" }.Model.RarityType);
+		}
+
+		/// <summary>
+		/// Every text id that the code or a view names as a literal has a text, so no screen shows a
+		/// raw id. A prefix (an id ending in _) counts with the values its callers complete it with,
+		/// where they come from an enum or the game data; the others are left to the literal ids.
+		/// </summary>
+		[Fact]
+		public void EveryTextIdTheCodeOrAViewShowsHasAText()
+		{
+			string root = Path.GetFullPath(Path.Combine(DataDir, "..", "..", ".."));
+			var files = new[] { "001_part", "002_Hail" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, d, "src"), "*.cs", SearchOption.AllDirectories))
+				.Concat(Directory.GetFiles(Path.Combine(root, "002_Hail", "Assets"), "*.json", SearchOption.AllDirectories).Where(f => !f.StartsWith(DataDir)));
+			var ids = files.SelectMany(f => Regex.Matches(File.ReadAllText(f), "\"(ID_[A-Z0-9_]+)\"").Select(m => m.Groups[1].Value))
+				.Where(id => !id.EndsWith("_"))
+				// named but never shown: a culture name, and error keys whose callers only test for an error
+				.Except(new[] { "ID_TIME_CULTURE_INFO", "ID_MATCH_ID_EMPTY", "ID_VIDEO_NOT_AVAILABLE" })
+				.Concat(Enum.GetNames(typeof(GuildTypes)).Select(n => "ID_GUILD_TYPE_" + n))
+				.Concat(Enum.GetNames(typeof(GuildUserStatus)).Select(n => "ID_GUILD_USER_STATUS_" + n))
+				.Concat(Enum.GetNames(typeof(Hail.UI.CardCollectionAdapter.SortMode)).Select(n => "ID_SORT_" + n))
+				.Concat(Enum.GetNames(typeof(Hail.UI.GuildChatCardRequestController.DonationLimitError)).Where(n => n != "None").Select(n => "ID_DONATION_CALLOUT_LIMIT_" + n.ToUpper()))
+				.Concat(_gd.Cards.Items.SelectMany(c => new[] { c.StatsToShow, c.StatsToShowPopup, c.StatsToShowPreview }).Where(l => l != null).SelectMany(l => l).Select(s => "ID_STAT_" + s.ToUpper()));
+			Assert.Empty(ids.Distinct().Where(id => LocalizationManager.Instance.Localize(id) == id));
 		}
 
 		private static string FindDataDir()
