@@ -240,7 +240,7 @@ namespace Hail.Tests
 
 			// Leaving: the players are told that nobody watches any more.
 			StartTests.Click("ViewControls/Close");
-			StartTests.Click("ID_QUITGAME_QUIT");
+			StartTests.Click("Quit");
 			Assert.True(Pump(() => carol.Messages.Count(m => m.Type == MatchMessageType.SPECTATE_COUNT) == 2, 20), HailHost.Program.Show());
 			Assert.Equal(0, carol.Messages.Last(m => m.Type == MatchMessageType.SPECTATE_COUNT).Spectators);
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 30), HailHost.Program.Show());

@@ -157,7 +157,7 @@ namespace Hail.Tests
 			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "GuildInfoGroup/Members/Content/PlayerCell(Clone)[1]") != null), "members not shown");
 			Assert.Equal("Open Doors", GuildTabController.CurrentGuild.Name);
 			Click(InGuild + "GuildInfoGroup/Leave");
-			Click("ID_BUTTON_CONFIRM");
+			Click("Confirm");
 			Assert.True(Pump(() => HailHost.Program.Find(NoGuild + "Create/Name") != null), "still in the guild");
 			Assert.True(string.IsNullOrEmpty(Stat.GuildId));
 		}

@@ -120,7 +120,7 @@ namespace Hail.Tests
 
 			StartTests.Click("GlobalTopBar(Clone)/PlayerInfo");
 			PlayerInfoController own = Open<PlayerInfoController>();
-			Assert.True(StartTests.Shows("ID_PLAYER_STATS_CARDS_FOUND"), HailHost.Program.Show());
+			Assert.True(StartTests.Shows("Cards found"), HailHost.Program.Show());
 			Assert.NotEmpty(own.GetComponentInChildren<PlayerDeckDisplayController>().GetComponentsInChildren<UICharacterCardController>());
 			own.Close();
 			Assert.True(Pump(() => own == null));
