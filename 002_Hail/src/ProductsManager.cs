@@ -186,12 +186,23 @@ public partial class ProductsManager : MonoBehaviour
 
 	public void BuyPrismShopItem(PrismShopItem item, Action<ResponseError, PrismShop> callback)
 	{
-		Service.BuyPrismShopItem(item, callback);
+		Service.BuyPrismShopItem(item, KeepingPrismShop(callback));
 	}
 
 	public void BuyMultiplePrismShopItems(PrismShopItem item, Action<ResponseError, PrismShop> callback)
 	{
-		Service.BuyMultiplePrismShopItems(item, callback);
+		Service.BuyMultiplePrismShopItems(item, KeepingPrismShop(callback));
+	}
+
+	/// <summary>The shop a purchase answers with replaces the store's, which the card checkout is refreshed from.</summary>
+	Action<ResponseError, PrismShop> KeepingPrismShop(Action<ResponseError, PrismShop> callback)
+	{
+		return (err, shop) => {
+			if (err == null && shop != null) {
+				PrismShop = shop;
+			}
+			callback(err, shop);
+		};
 	}
 
 	public void PurchaseEssence(int quantity, Action<ResponseError> callback)
