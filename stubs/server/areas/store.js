@@ -276,7 +276,7 @@ route('POST', '/stamp-event/claim', (ctx) => {
 	if (!(config[counter] > 0) || state[counter] < config[counter]) throw new ApiError(400, 'ID_ERROR_REWARD_NOT_READY');
 	state[counter] -= config[counter];
 	const reward = product(gd, config[counter.replace('_count', '_reward')]);
-	return { result: { stamp_events: stampEvents(account, gd), drops: productDrops(account, gd, reward) } };
+	return reply(account, { stamp_events: stampEvents(account, gd), drops: productDrops(account, gd, reward) });
 });
 
 module.exports = { store, productDrops };
