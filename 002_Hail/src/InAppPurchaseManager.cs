@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -31,7 +30,6 @@ public partial class InAppPurchaseManager : MonoBehaviour
 	public bool _isBillingInitialized = false;
 
 	string _publicKey;
-	readonly HashSet<string> _paid = new HashSet<string>();
 
 	void Awake()
 	{
@@ -52,20 +50,10 @@ public partial class InAppPurchaseManager : MonoBehaviour
 
 	/// <summary>
 	/// Asks billing for a product: the callback gets the purchase's receipt, or null when it was not
-	/// paid, which here is always unless a test marked the product paid first.
+	/// paid, which here is always.
 	/// </summary>
 	public void Purchase(string productId, Action<string> callback)
 	{
-		string receipt = null;
-		if (_isBillingInitialized && _paid.Remove(productId)) {
-			receipt = Guid.NewGuid().ToString("N");
-		}
-		callback(receipt);
-	}
-
-	/// <summary>For tests only: the next purchase of the product is paid.</summary>
-	public void MarkPaid(string productId)
-	{
-		_paid.Add(productId);
+		callback(null);
 	}
 }
