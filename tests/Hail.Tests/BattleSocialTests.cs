@@ -204,7 +204,7 @@ namespace Hail.Tests
 			}
 		}
 
-		private static string Text(string path)
+		internal static string Text(string path)
 		{
 			GameObject go = HailHost.Program.Find(path);
 			return go == null ? null : go.GetComponent<TMP_Text>().text;

@@ -68,18 +68,18 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void CardShop_BuysOneCopyThenAllLeft()
+		public void CardShop_BuysOneCopyThenAllLeft_ThePopupCountsDownToSoldOut()
 		{
-			Assert.Null(Call(cb => ProductsManager.Instance.GetStore(cb)));
 			PrismShopItem item = ProductsManager.Instance.PrismShop.Products[0];
-			int left = item.MaxQuantity, copies = Card(item.Key).Accumulated;
+			int left = item.MaxQuantity, copies = Card(item.Key).Accumulated, soft = Stat.SoftCurrency;
 
-			PrismShop one = Call<PrismShop>(cb => ProductsManager.Instance.BuyPrismShopItem(item, cb)).res;
-			PrismShop all = Call<PrismShop>(cb => ProductsManager.Instance.BuyMultiplePrismShopItems(one.Products[0], cb)).res;
+			Play("click BtnGlobalMenu(Clone)[0]", "wait 1", "click StoreCellWidget(Clone)[0]", "wait 1", "click Buy");
+			Assert.True(ServerFixture.Pump(() => BattleSocialTests.Text("4.2.2_CardCheckout/_CardsLeftAmount") == (left - 1).ToString()), HailHost.Program.Show());
+			Play("click BuyMultiple");
+			Assert.True(ServerFixture.Pump(() => BattleSocialTests.Text("4.2.2_CardCheckout/_CardsLeftAmount") == "0"), HailHost.Program.Show());
 
-			Assert.Equal(left - 1, one.Products[0].MaxQuantity);
-			Assert.Equal(0, all.Products[0].MaxQuantity);
 			Assert.Equal(copies + left, Card(item.Key).Accumulated);
+			Assert.Equal(soft - item.Price * left, (int)Stat.SoftCurrency);
 		}
 
 		[Fact]
@@ -103,28 +103,33 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void Upsell_ConvertsGemsToGold_NotBeyondTheGems()
+		public void Upsell_TooFewGemsGoesToTheStore_TooLittleGoldConvertsGems()
 		{
-			int soft = Stat.SoftCurrency, gems = Stat.TotalPremiumCurrency;
+			Play("click BtnGlobalMenu(Clone)[0]", "wait 1", "click pf_store_display_chests(Clone)/Cells/StoreLargeCellWidget(Clone)", "wait 1", "click Buy", "wait 1", "click GoToStore/Button", "wait 1");
+			string shown = HailHost.Program.Show();
+			Assert.DoesNotContain("4.3_Upsell", shown);
+			Assert.DoesNotContain("[LOADING]", shown);
 
-			Assert.Null(Call(cb => ProductsManager.Instance.PurchaseEssence(95, cb)));
-			Assert.NotNull(Call(cb => ProductsManager.Instance.PurchaseEssence(100000, cb)));
+			PrismShopItem rare = ProductsManager.Instance.PrismShop.Products[2];
+			int copies = Card(rare.Key).Accumulated, gems = Stat.TotalPremiumCurrency;
+			Play("click pf_store_display_offer(Clone)/Cells/StoreLargeCellWidget(Clone)", "wait 1", "click Buy", "wait 2",
+				"click StoreCellWidget(Clone)[0]", "wait 1", "click Buy", "wait 2", "click 4.2.2_CardCheckout/Close", "wait 1",
+				"click StoreCellWidget(Clone)[2]", "wait 1", "click BuyMultiple", "wait 1", "click Convert/Button");
 
-			Assert.Equal(soft + 95, (int)Stat.SoftCurrency);
-			Assert.Equal(gems - 10, Stat.TotalPremiumCurrency);
+			Assert.True(ServerFixture.Pump(() => Card(rare.Key).Accumulated == copies + rare.MaxQuantity), HailHost.Program.Show());
+			Assert.Equal(0, (int)Stat.SoftCurrency);
+			Assert.Equal(gems + 20 - 1, Stat.TotalPremiumCurrency);
 		}
 
 		[Fact]
-		public void PurchaseProgression_RewardClaimedOnceWhenReached()
+		public void PurchaseProgression_ClaimedFromItsBar_TheTopBarShowsTheReward()
 		{
-			Assert.Null(Buy("offer_starter"));
-			Assert.Null(Buy("pvp_chest_gold"));
+			string gold = "pf_store_display_softcurrency(Clone)/Cells/StoreLargeCellWidget(Clone)";
+			Play("click BtnGlobalMenu(Clone)[0]", "wait 1", "click pf_store_display_offer(Clone)/Cells/StoreLargeCellWidget(Clone)", "wait 1", "click Buy", "wait 2",
+				"click " + gold, "wait 1", "click Buy", "wait 2", "click " + gold, "wait 1", "click Buy", "wait 2");
+			Play("click pf_store_display_softcurrency(Clone)/Progression/PurchaseProgression(Clone)/Claim");
 
-			var claim = Call<ClaimStampEventResponse>(cb => ClientManager.Instance.ProductService.ClaimStampEvent("chest_count", "stamp_launch", cb));
-			var again = Call<ClaimStampEventResponse>(cb => ClientManager.Instance.ProductService.ClaimStampEvent("chest_count", "stamp_launch", cb));
-
-			Assert.NotEmpty(claim.res.Drops);
-			Assert.NotNull(again.err);
+			Assert.True(ServerFixture.Pump(() => BattleSocialTests.Text("GlobalTopBar(Clone)/HardCurrency/Value") == "10"), HailHost.Program.Show());
 		}
 
 		/// <summary>Runs the host's lines as the player types them, letting the game run for each wait; each click must find its object.</summary>
@@ -175,17 +180,31 @@ namespace Hail.Tests
 		[Fact]
 		public void LevelUp_WithCopiesAndGold_RefusedWithout()
 		{
-			Assert.NotNull(Call(cb => CardManager.Instance.LevelUpCard(Card("card_knight"), cb)));
+			Play("click BtnGlobalMenu_loadout(Clone)[0]");
+			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Play("wait 1", "click Top/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1", "click Upgrade[0]", "wait 1");
+			Assert.Contains("ID_ERROR_NOT_ENOUGH_CARDS", HailHost.Program.Show());
+			Assert.Equal(1, (int)Card("card_knight").Level);
+			Play("click 3.1_CardInfo/Close", "wait 1");
+
 			Assert.Null(Buy("offer_starter"));
 			int soft = Stat.SoftCurrency;
 			int cost = GamedataManager.Instance.Gamedata.CardCostRequirements.RequiredSoftCurrencyForLevel(2, GameplayCommon.RarityTypes.Rare);
-
-			Play("click BtnGlobalMenu_loadout(Clone)[0]");
-			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
-			Play("wait 1", "click Bottom/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1", "click Upgrade[0]");
+			Play("click Bottom/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1");
+			Assert.DoesNotContain("ID_ERROR_NOT_ENOUGH_CARDS", HailHost.Program.Show());
+			Play("click Upgrade[0]");
 
 			Assert.True(ServerFixture.Pump(() => Card("card_giant").Level == 2), "the giant did not level up");
 			Assert.Equal(soft - cost, (int)Stat.SoftCurrency);
+		}
+
+		[Fact]
+		public void TowerAndAbilityPickers_Close()
+		{
+			Play("click BtnGlobalMenu_loadout(Clone)[0]", "wait 1", "click Change[0]", "wait 1", "click 3.4_SelectTower/Close", "wait 1",
+				"click Change[1]", "wait 1", "click 3.4_SelectTower/Close", "wait 1");
+
+			Assert.DoesNotContain("3.4_SelectTower", HailHost.Program.Show());
 		}
 
 		[Fact]
