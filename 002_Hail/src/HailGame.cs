@@ -1117,6 +1117,8 @@ public class HailGame : MonoBehaviour, IAIEventListener, AISystem.IAISystemProfi
                 break;
             case AIEvent.AIEventTypes.ON_TICK_HIT_SECOND:
                 int currentTime = (int)e.Arg;
+                if (Hail.UI.BattleHudManager.Instance.BattleHudController != null)
+                    Hail.UI.BattleHudManager.Instance.BattleHudController.SetTimer(currentTime);
                 if (BattleModeData != null)
                 {
                     // Fires once when ten seconds remain before regular time plus overtime is used

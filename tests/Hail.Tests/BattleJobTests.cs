@@ -114,6 +114,8 @@ namespace Hail.Tests
 			StartTests.Click("Training");
 			StartTests.Click("OK");
 			Assert.True(ClientManager.Instance.HailPVPService.IsTraining);
+			// The clock shows the time left, counting down from the mode's three minutes.
+			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("_TimerText") != null && HailHost.Program.Find("_TimerText").GetComponent<TMPro.TMP_Text>().text == "2:55", 60), HailHost.Program.Show());
 
 			string results = PlayToTheResults();
 			Assert.Contains("Trainee", results);
