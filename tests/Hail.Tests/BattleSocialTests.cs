@@ -294,6 +294,15 @@ namespace Hail.Tests
 			Assert.True(Pump(() => rex.Found.match_id != first && HailGame.Instance != null && HailGame.Instance.GameData != null && HailGame.Instance.GameData.MatchId == rex.Found.match_id, 30), HailHost.Program.Show());
 			Assert.Equal("Rex", HailGame.Instance.GameData.Opponent.Nickname);
 			Assert.True(ClientManager.Instance.HailPVPService.IsRevenge);
+
+			// Rex's client unloads its old battle too (leaving the room of the match id it holds by then), loads the new one and is ready.
+			Post<BaseResponseWrapper>(rex, "/match/leave-room", new Dictionary<string, object> { { "match_id", rex.Found.match_id } });
+			Post<StartGameMessage>(rex, "/match/ready", new Dictionary<string, object> { { "match_id", rex.Found.match_id } });
+			Assert.True(Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null && ClientManager.Instance.HailPVPService.Ready, 20), HailHost.Program.Show());
+			int theirs = OnField(1);
+			Play(rex);
+			Assert.True(Pump(() => OnField(1) > theirs, 10), "Rex's card not on Rita's field");
+			PlayFromTray(rex);
 		}
 
 		[Fact]

@@ -241,9 +241,10 @@ function leave(account, m) {
 	if (m.sides.every((s) => s.bot || s.account.match !== m.id)) matches.delete(m.id);
 }
 
+/** A side is in its match's room from its ready on: leaving it ends its part in the match; before (a rematch found while the old battle unloads) it is nothing. */
 route('POST', '/match/leave-room', (ctx) => {
 	const m = matches.get(ctx.body.match_id);
-	if (m && mySide(m, ctx.account)) {
+	if (m && mySide(m, ctx.account) && mySide(m, ctx.account).ready) {
 		leave(ctx.account, m);
 		for (const s of m.sides) if (s.userId !== ctx.account.user._id) send(s.userId, 'oppDisconnected', { match_id: m.id });
 	}
