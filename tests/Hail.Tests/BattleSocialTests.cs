@@ -230,6 +230,8 @@ namespace Hail.Tests
 			int bobs = OnField(0);
 			Play(bob);
 			Assert.True(Pump(() => OnField(0) > bobs, 10), "Bob's card not seen by the spectator");
+			// The trays show the cards played so far; the slots still hidden show no cost.
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<TMP_Text>(), t => t.text == "-1");
 
 			StartTests.Click("BtnCheerHome");
 			Assert.True(Pump(() => carol.Messages.Any(m => m.Type == MatchMessageType.CHEER)), "no cheer");
