@@ -230,6 +230,8 @@ namespace Hail.Tests
 			int bobs = OnField(0);
 			Play(bob);
 			Assert.True(Pump(() => OnField(0) > bobs, 10), "Bob's card not seen by the spectator");
+			// The trays show the cards played so far; the slots still hidden show no cost.
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<TMP_Text>(), t => t.text == "-1");
 
 			StartTests.Click("BtnCheerHome");
 			Assert.True(Pump(() => carol.Messages.Any(m => m.Type == MatchMessageType.CHEER)), "no cheer");
@@ -294,6 +296,15 @@ namespace Hail.Tests
 			Assert.True(Pump(() => rex.Found.match_id != first && HailGame.Instance != null && HailGame.Instance.GameData != null && HailGame.Instance.GameData.MatchId == rex.Found.match_id, 30), HailHost.Program.Show());
 			Assert.Equal("Rex", HailGame.Instance.GameData.Opponent.Nickname);
 			Assert.True(ClientManager.Instance.HailPVPService.IsRevenge);
+
+			// Rex's client unloads its old battle too (leaving the room of the match id it holds by then), loads the new one and is ready.
+			Post<BaseResponseWrapper>(rex, "/match/leave-room", new Dictionary<string, object> { { "match_id", rex.Found.match_id } });
+			Post<StartGameMessage>(rex, "/match/ready", new Dictionary<string, object> { { "match_id", rex.Found.match_id } });
+			Assert.True(Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null && ClientManager.Instance.HailPVPService.Ready, 20), HailHost.Program.Show());
+			int theirs = OnField(1);
+			Play(rex);
+			Assert.True(Pump(() => OnField(1) > theirs, 10), "Rex's card not on Rita's field");
+			PlayFromTray(rex);
 		}
 
 		[Fact]
