@@ -28,7 +28,7 @@ namespace Hail.Tests
 		/// Plays the tray's first card again and again, troops at the left bridge and spells on the
 		/// enemy's left tower, until the match ends and its results show; gives what they show.
 		/// </summary>
-		private static string PlayToTheResults()
+		internal static string PlayToTheResults()
 		{
 			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null, 60), HailHost.Program.Show());
 			bool over = ServerFixture.Pump(() => {
@@ -49,7 +49,7 @@ namespace Hail.Tests
 		}
 
 		/// <summary>Continues from the results (Continue may wait a moment for a rematch offer) until the hub shows the tab.</summary>
-		private static void ContinueToTheHub(string tab)
+		internal static void ContinueToTheHub(string tab)
 		{
 			Assert.True(ServerFixture.Pump(() => {
 				Tap("Continue");

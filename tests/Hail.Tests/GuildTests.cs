@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -169,8 +170,10 @@ namespace Hail.Tests
 			OthersGuild(other, "Talkers", OPEN);
 			JoinFromSearch("Talkers");
 
-			Type(InGuild + "Chat/Input", "hello guild");
-			Assert.Equal("hello guild", (string)LastMessage(other, 1)["msg"]);
+			Type(InGuild + "Chat/Input", "hello");
+			Type(InGuild + "Chat/Input", "guild");
+			// Typed back to back: the first is sent too.
+			Assert.True(Pump(() => string.Join(" ", Post(other, "/chat/connect")["result"]["last_msgs"].Where(m => (int)m["type"] == 1).Select(m => (string)m["msg"])) == "hello guild"), "a message typed right after another is lost");
 			Post(other, "/guild/message/send", new { msg = "welcome" });
 
 			Assert.True(Pump(() => HailHost.Program.Show().Contains("welcome")), "the other's message not shown");
@@ -205,19 +208,24 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void AFriendlyBattleRequestedInChat_AcceptedByAMember_StartsTheMatch()
+		public void AFriendlyBattleRequestedInChat_IsFoughtFromItsFight_ToTheResults_AndWatchedFromItsSpectate()
 		{
-			string other = Other("Sparring");
-			OthersGuild(other, "Sparrers", OPEN);
-			JoinFromSearch("Sparrers");
+			BELNEZA.Client.Client b = BattleTests.ConnectedGuest(_url, out _, out string bToken), c = BattleTests.ConnectedGuest(_url, out _, out string cToken);
+			Post(bToken, "/user/set-nickname", new { nickname = "Duelist" });
+			Post(cToken, "/user/set-nickname", new { nickname = "Second" });
+			string guild = OthersGuild(bToken, "Duelists", OPEN);
+			Post(cToken, "/guild/join", new { guild });
+			JoinFromSearch("Duelists");
+			HailMatchFoundResponse found = null;
+			b.On<HailMatchFoundResponse>("matchFound", (e, r) => found = r);
+			Assert.Null(Call<BaseResponseWrapper>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).err);
 
-			Click(InGuild + "Chat/FriendlyBattle");
-			Click("6.1.2.1_FriendlyBattlePopup_v2/Fight");
-			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") != null));
-			long ts = (long)LastMessage(other, 7)["_t"];
-			Post(other, "/guild/friendly/accept", new { message_id = ts, selected_deck = 0 });
-
-			Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.HailMode, 30), "no match");
+			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Request/Fight");
+			Click("2.1.1_BattleConfirm/Confirm");
+			Assert.True(Pump(() => found != null, 30), "no match for the requester");
+			Call<BaseResponseWrapper>(cb => b.At("/match/ready").ForceSocket().Body(new Dictionary<string, object> { { "match_id", found.match_id } }).Post(cb));
+			Assert.Contains("Duelist", BattleJobTests.PlayToTheResults());
+			BattleJobTests.ContinueToTheHub("MainHubTab_chat");
 		}
 
 		private static GuildUserStatus Status(string nickname)

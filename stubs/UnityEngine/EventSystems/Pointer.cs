@@ -45,6 +45,9 @@ namespace UnityEngine.Headless
 				tmpField.EndEdit();
 				return true;
 			}
+			// A keyboard typed into before is done first, and the game sees it, as the player's done key closes it before the next tap.
+			TouchScreenKeyboard typed = TouchScreenKeyboard.open;
+			while (typed != null && typed.doneAfterFrame != int.MaxValue && !typed.done) PlayerLoop.Frame();
 			TouchScreenKeyboard.open = null;
 			Click(target);
 			TouchScreenKeyboard keyboard = TouchScreenKeyboard.open;
