@@ -234,6 +234,19 @@ namespace Hail.Tests
 			return board.Leaderboard.First(m => m.Id == nickname).GuildStatus;
 		}
 
+		/// <summary>The leader taps the member in the guild's member list, then a button of the member's info, and confirms.</summary>
+		private static void OnMember(string nickname, string button)
+		{
+			PlayerCellController cell = null;
+			Assert.True(Pump(() => (cell = Object.FindObjectsOfType<PlayerCellController>().FirstOrDefault(c => c.transform.Find("_PlayerName").GetComponent<UnityEngine.UI.Text>().text == nickname)) != null), nickname + " not listed");
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo") == null), "the member's info stays open");
+			Pointer.Click(cell.gameObject);
+			// Its buttons act on the member's profile, once it has come.
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo/Guild") != null && HailHost.Program.Find("6.7_PlayerInfo/Guild").GetComponent<UnityEngine.UI.Text>().text == GuildTabController.CurrentGuild.Name), "no profile");
+			Click("6.7_PlayerInfo/" + button);
+			Click("ID_BUTTON_CONFIRM");
+		}
+
 		[Fact]
 		public void TheLeader_ChangesSettings_PromotesDemotesKicks_InvitesAndMailsTheMembers()
 		{
@@ -248,12 +261,13 @@ namespace Hail.Tests
 			Click(InGuild + "GuildInfoGroup/Message");
 			Type("GuildInboxMessagePopup/Message", "Meet at eight");
 			Click("GuildInboxMessagePopup/Confirm");
-			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.PromoteUser("Keeper2", e => cb(e, null))).err);
+			OnMember("Keeper2", "Promote");
 			GuildUserStatus promoted = Status("Keeper2");
-			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.DemoteUser("Keeper2", e => cb(e, null))).err);
+			OnMember("Keeper2", "Demote");
 			GuildUserStatus demoted = Status("Keeper2");
 			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.InviteUser("Outsider", e => cb(e, null))).err);
-			Assert.Null(Call<ChatMessage>(cb => ClientManager.Instance.GuildService.KickUser("Keeper2", cb)).err);
+			OnMember("Keeper2", "Kick");
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo") == null), "the member's info stays open");
 
 			Guild guild = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetGuildInfo(Stat.GuildId, cb)).res.Guild;
 			Assert.Equal("New rules", guild.Message);
