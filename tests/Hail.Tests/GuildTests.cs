@@ -216,16 +216,37 @@ namespace Hail.Tests
 			string guild = OthersGuild(bToken, "Duelists", OPEN);
 			Post(cToken, "/guild/join", new { guild });
 			JoinFromSearch("Duelists");
+			// A request of one's own, cancelled: the wait ends and the request is closed.
+			Click(InGuild + "Chat/FriendlyBattle");
+			Click("6.1.2.1_FriendlyBattlePopup_v2/Fight");
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)") != null), "the request not in chat");
+			Click(InGuild + "Chat/FriendlyWaiting/Cancel");
+			Assert.True(Pump(() => (int)LastMessage(bToken, 7)["_c"] == -1 && HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") == null), "the request not cancelled");
 			HailMatchFoundResponse found = null;
 			b.On<HailMatchFoundResponse>("matchFound", (e, r) => found = r);
-			Assert.Null(Call<BaseResponseWrapper>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).err);
+			Assert.Null(Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).err);
 
 			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Request/Fight");
 			Click("2.1.1_BattleConfirm/Confirm");
 			Assert.True(Pump(() => found != null, 30), "no match for the requester");
-			Call<BaseResponseWrapper>(cb => b.At("/match/ready").ForceSocket().Body(new Dictionary<string, object> { { "match_id", found.match_id } }).Post(cb));
+			System.Action<BELNEZA.Client.Client> ready = p => Call<BaseResponseWrapper>(cb => p.At("/match/ready").ForceSocket().Body(new Dictionary<string, object> { { "match_id", found.match_id } }).Post(cb));
+			ready(b);
 			Assert.Contains("Duelist", BattleJobTests.PlayToTheResults());
 			BattleJobTests.ContinueToTheHub("MainHubTab_chat");
+
+			// Another member takes the next request; the match is watched from the message, and cheered.
+			List<MatchMessage> cheers = new List<MatchMessage>();
+			c.On<MatchMessage>("/match/message", (e, r) => cheers.Add(r));
+			found = null;
+			long ts = Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "again" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).res.result.Message.Timestamp;
+			Post(cToken, "/guild/friendly/accept", new { message_id = ts, selected_deck = 0 });
+			Assert.True(Pump(() => found != null), "no second match");
+			ready(b);
+			ready(c);
+			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Spectate/Spectate");
+			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.SPECTATE && HailHost.Program.Find("BtnCheerHome") != null, 30), HailHost.Program.Show());
+			StartTests.Click("BtnCheerHome");
+			Assert.True(Pump(() => cheers.Any(m => m.Type == MatchMessageType.CHEER)), "no cheer");
 		}
 
 		private static GuildUserStatus Status(string nickname)
