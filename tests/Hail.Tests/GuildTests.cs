@@ -224,7 +224,9 @@ namespace Hail.Tests
 			Assert.True(Pump(() => (int)LastMessage(bToken, 7)["_c"] == -1 && HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") == null), "the request not cancelled");
 			HailMatchFoundResponse found = null;
 			b.On<HailMatchFoundResponse>("matchFound", (e, r) => found = r);
-			Assert.Null(Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).err);
+			// The other member asks over its socket, where its match is found.
+			System.Func<long> request = () => Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).res.result.Message.Timestamp;
+			request();
 
 			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Request/Fight");
 			Click("2.1.1_BattleConfirm/Confirm");
@@ -238,8 +240,7 @@ namespace Hail.Tests
 			List<MatchMessage> cheers = new List<MatchMessage>();
 			c.On<MatchMessage>("/match/message", (e, r) => cheers.Add(r));
 			found = null;
-			long ts = Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "again" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).res.result.Message.Timestamp;
-			Post(cToken, "/guild/friendly/accept", new { message_id = ts, selected_deck = 0 });
+			Post(cToken, "/guild/friendly/accept", new { message_id = request(), selected_deck = 0 });
 			Assert.True(Pump(() => found != null), "no second match");
 			ready(b);
 			ready(c);
