@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -169,8 +170,10 @@ namespace Hail.Tests
 			OthersGuild(other, "Talkers", OPEN);
 			JoinFromSearch("Talkers");
 
-			Type(InGuild + "Chat/Input", "hello guild");
-			Assert.Equal("hello guild", (string)LastMessage(other, 1)["msg"]);
+			Type(InGuild + "Chat/Input", "hello");
+			Type(InGuild + "Chat/Input", "guild");
+			// Typed back to back: the first is sent too.
+			Assert.True(Pump(() => string.Join(" ", Post(other, "/chat/connect")["result"]["last_msgs"].Where(m => (int)m["type"] == 1).Select(m => (string)m["msg"])) == "hello guild"), "a message typed right after another is lost");
 			Post(other, "/guild/message/send", new { msg = "welcome" });
 
 			Assert.True(Pump(() => HailHost.Program.Show().Contains("welcome")), "the other's message not shown");
@@ -205,25 +208,65 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void AFriendlyBattleRequestedInChat_AcceptedByAMember_StartsTheMatch()
+		public void AFriendlyBattleRequestedInChat_IsFoughtFromItsFight_ToTheResults_AndWatchedFromItsSpectate()
 		{
-			string other = Other("Sparring");
-			OthersGuild(other, "Sparrers", OPEN);
-			JoinFromSearch("Sparrers");
-
+			BELNEZA.Client.Client b = BattleTests.ConnectedGuest(_url, out _, out string bToken), c = BattleTests.ConnectedGuest(_url, out _, out string cToken);
+			Post(bToken, "/user/set-nickname", new { nickname = "Duelist" });
+			Post(cToken, "/user/set-nickname", new { nickname = "Second" });
+			string guild = OthersGuild(bToken, "Duelists", OPEN);
+			Post(cToken, "/guild/join", new { guild });
+			JoinFromSearch("Duelists");
+			// A request of one's own, cancelled: the wait ends and the request is closed.
 			Click(InGuild + "Chat/FriendlyBattle");
 			Click("6.1.2.1_FriendlyBattlePopup_v2/Fight");
-			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") != null));
-			long ts = (long)LastMessage(other, 7)["_t"];
-			Post(other, "/guild/friendly/accept", new { message_id = ts, selected_deck = 0 });
+			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)") != null), "the request not in chat");
+			Click(InGuild + "Chat/FriendlyWaiting/Cancel");
+			Assert.True(Pump(() => (int)LastMessage(bToken, 7)["_c"] == -1 && HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") == null), "the request not cancelled");
+			HailMatchFoundResponse found = null;
+			b.On<HailMatchFoundResponse>("matchFound", (e, r) => found = r);
+			// The other member asks over its socket, where its match is found.
+			System.Func<long> request = () => Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).res.result.Message.Timestamp;
+			request();
 
-			Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.HailMode, 30), "no match");
+			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Request/Fight");
+			Click("2.1.1_BattleConfirm/Confirm");
+			Assert.True(Pump(() => found != null, 30), "no match for the requester");
+			System.Action<BELNEZA.Client.Client> ready = p => Call<BaseResponseWrapper>(cb => p.At("/match/ready").ForceSocket().Body(new Dictionary<string, object> { { "match_id", found.match_id } }).Post(cb));
+			ready(b);
+			Assert.Contains("Duelist", BattleJobTests.PlayToTheResults());
+			BattleJobTests.ContinueToTheHub("MainHubTab_chat");
+
+			// Another member takes the next request; the match is watched from the message, and cheered.
+			List<MatchMessage> cheers = new List<MatchMessage>();
+			c.On<MatchMessage>("/match/message", (e, r) => cheers.Add(r));
+			found = null;
+			Post(cToken, "/guild/friendly/accept", new { message_id = request(), selected_deck = 0 });
+			Assert.True(Pump(() => found != null), "no second match");
+			ready(b);
+			ready(c);
+			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Spectate/Spectate");
+			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.SPECTATE && HailHost.Program.Find("BtnCheerHome") != null, 30), HailHost.Program.Show());
+			StartTests.Click("BtnCheerHome");
+			Assert.True(Pump(() => cheers.Any(m => m.Type == MatchMessageType.CHEER)), "no cheer");
 		}
 
 		private static GuildUserStatus Status(string nickname)
 		{
 			var board = Call<GuildLeaderboardResponse>(cb => ClientManager.Instance.GuildService.GetGuildLeaderboard(Stat.GuildId, cb)).res;
 			return board.Leaderboard.First(m => m.Id == nickname).GuildStatus;
+		}
+
+		/// <summary>The leader taps the member in the guild's member list, then a button of the member's info, and confirms.</summary>
+		private static void OnMember(string nickname, string button)
+		{
+			PlayerCellController cell = null;
+			Assert.True(Pump(() => (cell = Object.FindObjectsOfType<PlayerCellController>().FirstOrDefault(c => c.transform.Find("_PlayerName").GetComponent<UnityEngine.UI.Text>().text == nickname)) != null), nickname + " not listed");
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo") == null), "the member's info stays open");
+			Pointer.Click(cell.gameObject);
+			// Its buttons act on the member's profile, once it has come.
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo/Guild") != null && HailHost.Program.Find("6.7_PlayerInfo/Guild").GetComponent<UnityEngine.UI.Text>().text == GuildTabController.CurrentGuild.Name), "no profile");
+			Click("6.7_PlayerInfo/" + button);
+			Click("ID_BUTTON_CONFIRM");
 		}
 
 		[Fact]
@@ -240,12 +283,13 @@ namespace Hail.Tests
 			Click(InGuild + "GuildInfoGroup/Message");
 			Type("GuildInboxMessagePopup/Message", "Meet at eight");
 			Click("GuildInboxMessagePopup/Confirm");
-			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.PromoteUser("Keeper2", e => cb(e, null))).err);
+			OnMember("Keeper2", "Promote");
 			GuildUserStatus promoted = Status("Keeper2");
-			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.DemoteUser("Keeper2", e => cb(e, null))).err);
+			OnMember("Keeper2", "Demote");
 			GuildUserStatus demoted = Status("Keeper2");
 			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.InviteUser("Outsider", e => cb(e, null))).err);
-			Assert.Null(Call<ChatMessage>(cb => ClientManager.Instance.GuildService.KickUser("Keeper2", cb)).err);
+			OnMember("Keeper2", "Kick");
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo") == null), "the member's info stays open");
 
 			Guild guild = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetGuildInfo(Stat.GuildId, cb)).res.Guild;
 			Assert.Equal("New rules", guild.Message);
