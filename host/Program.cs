@@ -90,6 +90,10 @@ namespace HailHost
 					output.WriteLine(target == null ? "no active object " + nameText[0] : Pointer.Type(target, text) ? "typed into " + Path(target) : "no text field at " + Path(target));
 					return 0;
 				}
+				case "back":
+					Pointer.Back();
+					output.WriteLine("pressed back");
+					return 0;
 				case "wait":
 					return double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds) ? seconds : 1;
 				case "show":
@@ -98,7 +102,7 @@ namespace HailHost
 				case "quit":
 					return -1;
 				default:
-					output.WriteLine("commands: click NAME [X Y] | type NAME TEXT | wait SECONDS | show | quit");
+					output.WriteLine("commands: click NAME [X Y] | type NAME TEXT | back | wait SECONDS | show | quit");
 					return 0;
 			}
 		}

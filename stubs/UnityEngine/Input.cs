@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine's Input and TouchScreenKeyboard: no device here, so no key, mouse
-// button or touch is ever down; the keyboard opened by the game is filled by Headless.Pointer.Type.
+// Stand-in for the Unity engine's Input and TouchScreenKeyboard: no device here; a tap of
+// Headless.Pointer.Click is the touch (and the mouse button) down in the next frame, and
+// Headless.Pointer.Back the back key (Escape) up in the next frame; the keyboard opened by the game
+// is filled by Headless.Pointer.Type.
 namespace UnityEngine
 {
 	public enum KeyCode { None = 0, Escape = 27 }
@@ -14,20 +16,24 @@ namespace UnityEngine
 
 	public static class Input
 	{
+		/// <summary>The frame in which the last tap is down, and the one in which the back key comes up.</summary>
+		internal static int tapFrame = -1, backFrame = -1;
+
 		public static bool multiTouchEnabled { get; set; } = true;
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return Time.frameCount == tapFrame ? 1 : 0; }
 		}
 
 		public static Touch GetTouch(int index)
 		{
-			throw new UnityException("Index out of bounds.");
+			if (index >= touchCount) throw new UnityException("Index out of bounds.");
+			return new Touch { phase = TouchPhase.Began };
 		}
 
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetKeyUp(KeyCode key) { return key == KeyCode.Escape && Time.frameCount == backFrame; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == tapFrame; }
 		public static bool GetMouseButtonUp(int button) { return false; }
 	}
 

@@ -8,12 +8,13 @@ namespace UnityEngine.Headless
 	public static class Pointer
 	{
 		/// <summary>A tap: enter, down, up, click and exit reach the object's handlers (the nearest up its
-		/// parents for down and click) as a touch would. Nothing happens on an inactive object or under
+		/// parents for down and click) as a touch would, and Input reports it down in the next frame. Nothing happens on an inactive object or under
 		/// a CanvasGroup that blocks no raycasts; tells whether a handler got the tap, made at the
 		/// given screen position.</summary>
 		public static bool Click(GameObject target, Vector2 position = default(Vector2))
 		{
 			if (target == null || !target.activeInHierarchy || !Reachable(target)) return false;
+			Input.tapFrame = Time.frameCount + 1;
 			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = position };
 			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
 			GameObject pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
@@ -23,6 +24,12 @@ namespace UnityEngine.Headless
 			if (clickHandler != null && clickHandler == pressed) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
 			for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
 			return pressed != null;
+		}
+
+		/// <summary>The device's back key, pressed and let go: it is up in the next frame.</summary>
+		public static void Back()
+		{
+			Input.backFrame = Time.frameCount + 1;
 		}
 
 		/// <summary>Typing into the object: an input field takes the text and ends editing; anything
