@@ -114,6 +114,9 @@ public partial class ProductsManager : MonoBehaviour
 				SaveLocalPurchase(new LocalPurchase(product.ID, receipt), false);
 			}
 			if (err == null) {
+				if (drops != null && drops.Tokens != null) {
+					product.Tokens = drops.Tokens;
+				}
 				GameEventsManager.Instance.BroadcastMessage("PRODUCT_PURCHASE_SUCCESSFUL", product);
 			}
 			if (callback != null) {

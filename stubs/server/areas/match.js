@@ -1,7 +1,8 @@
 // Stand-in for the game server's matches: matchmaking that pairs two waiting players, or after a
 // short wait answers with an opponent the client plays itself (async, PVE); the FTE and training
 // requests always get that opponent. Actions are numbered and relayed between the two sides and
-// to spectators; results are checked by their hash and pay trophies and coins; replays, history,
+// to spectators; results are checked by their hash and pay trophies and coins, and a won match (not a
+// tournament's or a friendly one) a chest while a slot is free; replays, history,
 // emotes and cheers, reconnects, revenge and direct matches by code.
 const crypto = require('crypto');
 const { ApiError, route, push } = require('../api');
@@ -9,6 +10,7 @@ const state = require('../state');
 const cards = require('./cards');
 const guild = require('./guild');
 const tournament = require('./tournament');
+const store = require('./store');
 
 const BOT_WAIT_MS = 3000;
 const START_DELAY_MS = 500;
@@ -211,6 +213,8 @@ function complete(ctx) {
 			if (b.stars === 3) stat.total_three_stars_wins++;
 			stat.soft += league.c_reward || 0;
 			drops.push({ key: 'soft_currency', value: String(league.c_reward || 0) });
+			const chest = m.mode !== 'TOURNAMENT' && store.dropChest(ctx.account);
+			if (chest) drops.push({ key: chest, value: '1' });
 		}
 		stat.pvp_streak = won ? stat.pvp_streak + 1 : 0;
 	}

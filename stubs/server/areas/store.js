@@ -5,12 +5,15 @@ const { ApiError, route } = require('../api');
 const cards = require('./cards');
 
 const DAY = 24 * 3600;
+const CHEST_SLOTS = 4;
+const CHEST_SECONDS = Number(process.env.CHEST_SECONDS || 0);
 const SOFT = 0, HARD = 1, CHEST = 2, CARD = 3, PRISM = 4, IAP = 19;
 const STAMP_COUNTERS = { essence: 'sc_count', vault: 'hc_count', store_chest: 'chest_count' };
 
 const now = () => Math.floor(Date.now() / 1000);
 
-/** The account's store state: bought products, the prism shop, stamp events and the free chest's tokens. */
+/** The account's store state: bought products, the prism shop, stamp events, the free chest's tokens
+ * and the won chests that fill the player's slots. */
 function store(account) {
 	cards.ensure(account);
 	if (!account.store) {
@@ -20,6 +23,7 @@ function store(account) {
 			prism: null,
 			stamps: (gd.stamp_events || []).map((e) => ({ e_id: e._id, hc_count: 0, sc_count: 0, chest_count: 0 })),
 			free: { used: 0, since: now() },
+			chests: [],
 		};
 	}
 	return account.store;
@@ -124,6 +128,22 @@ function chestTimer(account, productId) {
 	return account.inventory.tokens.find((t) => t.ref_id === productId);
 }
 
+/** A chest opened by its timer, run out or paid off in gems, leaves its slot. */
+function takeTimer(account, timer) {
+	account.inventory.tokens.splice(account.inventory.tokens.indexOf(timer), 1);
+	const chests = store(account).chests;
+	if (chests.includes(timer.ref_id)) chests.splice(chests.indexOf(timer.ref_id), 1);
+}
+
+/** A won match's chest: one of the game data's PvP chests of the player's league, while a slot is free. */
+function dropChest(account) {
+	const chests = store(account).chests;
+	const list = products(cards.gamedata()).filter((p) => p._id.startsWith('pvp_chest_') && (p.payload.league || 0) <= account.stat.league);
+	if (chests.length >= CHEST_SLOTS || !list.length) return null;
+	chests.push(pick(list)._id);
+	return chests[chests.length - 1];
+}
+
 route('GET', '/store', (ctx) => {
 	const gd = cards.gamedata();
 	const list = products(gd).map((p) => productView(ctx.account, gd, p));
@@ -135,18 +155,19 @@ route('GET', '/products', (ctx) => {
 	return { result: { products: products(gd).map((p) => productView(ctx.account, gd, p)) } };
 });
 
-/** Buys a product: with free_token a free chest's token or a finished chest timer pays; else its
- * price. A real-money product needs a receipt that a store has paid, which none here can be. */
+/** Buys a product: a free chest's token (the free chest is had by its tokens only) or, with
+ * free_token, a finished chest timer pays; else its price. A real-money product needs a receipt
+ * that a store has paid, which none here can be. */
 route('POST', '/products/buy', (ctx) => {
 	const account = ctx.account;
 	const gd = cards.gamedata();
 	const p = product(gd, ctx.body.productId);
 	const s = store(account);
 	if (p.one_time_only && s.bought.includes(p._id)) throw new ApiError(400, 'ID_STORE_SOLDOUT');
-	if (ctx.body.free_token === true || ctx.body.free_token === 'true') {
+	if (ctx.body.free_token === true || ctx.body.free_token === 'true' || p.category === 'free_chest') {
 		const timer = chestTimer(account, p._id);
 		if (timer && timer.e_at <= now()) {
-			account.inventory.tokens.splice(account.inventory.tokens.indexOf(timer), 1);
+			takeTimer(account, timer);
 		} else if (p.category === 'free_chest' && freeTokens(account, p).inventory > 0) {
 			if (s.free.used === 0) s.free.since = now();
 			s.free.used++;
@@ -166,12 +187,12 @@ route('POST', '/products/buy', (ctx) => {
 	return reply(account, result);
 });
 
-/** Starts a chest's unlock timer: token_refresh hours. */
+/** Starts a chest's unlock timer: token_refresh hours, or CHEST_SECONDS seconds when that is set. */
 route('POST', '/products/timer/start', (ctx) => {
 	const account = ctx.account;
 	const p = product(cards.gamedata(), ctx.body.product_id);
 	if (chestTimer(account, p._id)) throw new ApiError(400, 'ID_ERROR_CHEST_TIMER_RUNNING');
-	account.inventory.tokens.push({ id: ctx.body.recipe_id || p.recipe_name, ref_id: p._id, e_at: now() + Math.round(p.token_refresh * 3600), used_count: 0 });
+	account.inventory.tokens.push({ id: ctx.body.recipe_id || p.recipe_name, ref_id: p._id, e_at: now() + (CHEST_SECONDS || Math.round(p.token_refresh * 3600)), used_count: 0 });
 	return { inventory: account.inventory };
 });
 
@@ -184,7 +205,7 @@ route('POST', '/products/chest/timer/buy', (ctx) => {
 	if (!timer) throw new ApiError(400, 'ID_ERROR_CHEST_TIMER_NOT_STARTED');
 	const left = Math.max(0, timer.e_at - now());
 	pay(account, HARD, Math.min(p.price, Math.ceil(p.price * left / Math.max(1, p.token_refresh * 3600))));
-	account.inventory.tokens.splice(account.inventory.tokens.indexOf(timer), 1);
+	takeTimer(account, timer);
 	return reply(account, { drops: productDrops(account, gd, p) });
 });
 
@@ -279,4 +300,4 @@ route('POST', '/stamp-event/claim', (ctx) => {
 	return { result: { stamp_events: stampEvents(account, gd), drops: productDrops(account, gd, reward) } };
 });
 
-module.exports = { store, productDrops };
+module.exports = { store, productDrops, dropChest };

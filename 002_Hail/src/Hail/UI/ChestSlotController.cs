@@ -48,7 +48,7 @@ namespace Hail.UI
 			{
 				config.State = SlotState.READY;
 			}
-			_NameText.text = config.Product != null ? config.Product.Name : string.Empty;
+			_NameText.text = config.Product != null ? LocalizationManager.Instance.Localize(config.Product.Name) : string.Empty;
 			_StateText.text = config.State.ToString();
 		}
 
