@@ -106,6 +106,27 @@ namespace Hail.Tests
 		}
 
 		[Fact]
+		public void AWonMatchsChest_FillsASlot_WhoseTimerStarts_AndGemsOpenIt()
+		{
+			BootInTheHub("Opener");
+			StartTests.Click("Fight");
+			StartTests.Click("Confirm");
+			PlayToTheResults();
+			Assert.True(ClientManager.Instance.HailPVPService.GetCompletedMatchesList()[0].TrophyDelta > 0, "the match was lost");
+			ContinueToTheHub("MainHubTab_battle");
+			int gems = ClientManager.Instance.UserStat.TotalPremiumCurrency;
+
+			Assert.True(StartTests.Shows("IDLE | Silver Chest"), HailHost.Program.Show());
+			StartTests.Click("ChestSlot(Clone)[0]");
+			Assert.True(StartTests.Shows("OPENING"), HailHost.Program.Show());
+			StartTests.Click("ChestSlot(Clone)[0]");
+
+			Assert.True(StartTests.Shows("2.2.2_ChestOpening"), HailHost.Program.Show());
+			Assert.InRange(gems - ClientManager.Instance.UserStat.TotalPremiumCurrency, 1, 24);
+			Assert.Empty(InventoryManager.Instance.GetPVPChestsConfig().ActiveChests);
+		}
+
+		[Fact]
 		public void ATrainingMatchFromTheDecks_EndsWithoutTrophies_BackOnTheDecks()
 		{
 			BootInTheHub("Trainee");

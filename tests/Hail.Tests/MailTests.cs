@@ -161,11 +161,12 @@ namespace Hail.Tests
 			Object.FindObjectOfType<LoadoutTabController>().CardPopupStartUpgrade(CardManager.Instance.GetUserCardById("card_knight"));
 			CardLevelUpScreenController screen = Open<CardLevelUpScreenController>();
 			Assert.True(Pump(() => (int)Stat.Level == 2));
-			Assert.True(Pump(() => { screen.Close(); return screen == null; }, 20), HailHost.Program.Show());
+			Assert.True(Pump(() => { HailHost.Program.Run("click 3.2_CardLevelUpScreen/Tap", System.IO.TextWriter.Null); return screen == null; }, 20), HailHost.Program.Show());
 			PlayerLevelUpController levelUp = Open<PlayerLevelUpController>();
 			Assert.Contains("1", levelUp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 
-			StartTests.Click("3.2_PlayerLevelUp/Close");
+			HailHost.Program.Run("back", System.IO.TextWriter.Null);
+			Assert.True(Pump(() => levelUp == null), HailHost.Program.Show());
 			global::UI.RateMyAppUtil.Flag();
 			global::UI.RateMyAppUtil.Trigger();
 			Open<RateMyAppController>();

@@ -135,12 +135,13 @@ function takeTimer(account, timer) {
 	if (chests.includes(timer.ref_id)) chests.splice(chests.indexOf(timer.ref_id), 1);
 }
 
-/** A won match's chest: one of the game data's PvP chests of the player's league, while a slot is free. */
+/** A won match's chest while a slot is free: the game data's PvP chests of the player's league in
+ * turn, win after win. */
 function dropChest(account) {
 	const chests = store(account).chests;
 	const list = products(cards.gamedata()).filter((p) => p._id.startsWith('pvp_chest_') && (p.payload.league || 0) <= account.stat.league);
 	if (chests.length >= CHEST_SLOTS || !list.length) return null;
-	chests.push(pick(list)._id);
+	chests.push(list[(account.stat.total_wins - 1) % list.length]._id);
 	return chests[chests.length - 1];
 }
 
