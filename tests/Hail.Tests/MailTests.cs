@@ -165,8 +165,8 @@ namespace Hail.Tests
 			PlayerLevelUpController levelUp = Open<PlayerLevelUpController>();
 			Assert.Contains("1", levelUp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 
-			HailHost.Program.Run("back", System.IO.TextWriter.Null);
-			Assert.True(Pump(() => levelUp == null), HailHost.Program.Show());
+			// A back press is dropped while a loading view shows: pressed again until the popup closes.
+			Assert.True(Pump(() => levelUp == null || HailHost.Program.Run("back", System.IO.TextWriter.Null) < 0), HailHost.Program.Show());
 			global::UI.RateMyAppUtil.Flag();
 			global::UI.RateMyAppUtil.Trigger();
 			Open<RateMyAppController>();
