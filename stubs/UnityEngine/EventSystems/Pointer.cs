@@ -8,9 +8,9 @@ namespace UnityEngine.Headless
 	public static class Pointer
 	{
 		/// <summary>A tap: enter, down, up, click and exit reach the object's handlers (the nearest up its
-		/// parents for down and click) as a touch would, and Input reports it down in the next frame. Nothing happens on an inactive object or under
-		/// a CanvasGroup that blocks no raycasts; tells whether a handler got the tap, made at the
-		/// given screen position.</summary>
+		/// parents for down and click) as a touch would, and Input reports it down in the next frame.
+		/// Nothing happens on an inactive object or under a CanvasGroup that blocks no raycasts; tells
+		/// whether a handler got the tap, made at the given screen position.</summary>
 		public static bool Click(GameObject target, Vector2 position = default(Vector2))
 		{
 			if (target == null || !target.activeInHierarchy || !Reachable(target)) return false;
