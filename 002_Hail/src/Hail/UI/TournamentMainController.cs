@@ -35,8 +35,7 @@ namespace Hail.UI
             
             _tournament = TournamentManager.Instance.Tournament;
             
-            // The deck is set up only once here; OnClickQuit replaces _tournament but refreshes
-            // only the state objects, not the deck.
+            // The deck is set up only once here; after OnClickQuit the tab rebuilds the screen.
             SetUpDeck();
             SetUpState();
         }
@@ -201,9 +200,13 @@ namespace Hail.UI
                     }
 
                     // The server returns the replacement tournament, which drives the state toggle
-                    // that follows.
+                    // that follows; the tab then rebuilds from it (the list once no run is active).
                     _tournament = tournament;
                     SetUpState();
+                    if (_onComplete != null)
+                    {
+                        _onComplete();
+                    }
                 });
             };
             
