@@ -58,9 +58,9 @@ namespace Hail.Tests
 		}
 
 		/// <summary>Boots a player whose tutorials are done and waits for the hub, its loading screen gone and its socket open.</summary>
-		private void BootInTheHub(string nickname)
+		internal static void BootInTheHub(string url, string nickname, System.Action<string> setUp = null)
 		{
-			StartTests.Boot(_server.Url, StartTests.DeviceWithVeteran(_server.Url, nickname));
+			StartTests.Boot(url, StartTests.DeviceWithVeteran(url, nickname, setUp));
 			Assert.True(ServerFixture.Pump(() => {
 				string shown = HailHost.Program.Show();
 				return shown.Contains("click: BtnGlobalMenu(Clone)[0]") && !shown.Contains("[LOADING]") && ClientManager.Instance.Client.Socket.IsOpen;
@@ -89,7 +89,7 @@ namespace Hail.Tests
 		[Fact]
 		public void FromTheBattleTab_AFightAgainstTheOpponentWhoIsThere_PaysTrophiesOnTheResults()
 		{
-			BootInTheHub("Fighter");
+			BootInTheHub(_server.Url, "Fighter");
 			StartTests.Click("Fight");
 			Assert.True(StartTests.Shows("2.1.1_BattleConfirm"), HailHost.Program.Show());
 			StartTests.Click("Confirm");
@@ -108,7 +108,7 @@ namespace Hail.Tests
 		[Fact]
 		public void ATrainingMatchFromTheDecks_EndsWithoutTrophies_BackOnTheDecks()
 		{
-			BootInTheHub("Trainee");
+			BootInTheHub(_server.Url, "Trainee");
 			StartTests.Click("BtnGlobalMenu_loadout(Clone)[0]");
 			Assert.True(StartTests.Shows("Training[0]"), HailHost.Program.Show());
 			StartTests.Click("Training");

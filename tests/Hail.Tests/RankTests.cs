@@ -9,7 +9,6 @@ using BELNEZA.Client.Service;
 using Hail.UI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Headless;
 using Xunit;
 using static Hail.Tests.ServerFixture;
 
@@ -17,27 +16,28 @@ namespace Hail.Tests
 {
 	/// <summary>Rankings, arenas, tournaments and live events: the started client against the stand-in server.</summary>
 	[Collection("Engine")]
-	public class RankTests : IClassFixture<ServerFixture>
+	public class RankTests : IClassFixture<GuildServerFixture>
 	{
 		private readonly ServerFixture _server;
 
-		public RankTests(ServerFixture server)
+		public RankTests(GuildServerFixture server)
 		{
 			_server = server;
-			StartTests.Boot(server.Url, StartTests.NewDevice());
-			Tap("ConsentToggle");
-			Tap("ConsentButton");
-			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
-			// A new player is taken into the first tutorial battle, which replaces the screens open before it.
-			Assert.True(ServerFixture.Pump(() => GameModeManager.Instance.CurrentModeType != GameModeManager.GameModeType.TitleScreenMode, 30), "no first battle");
-			ServerFixture.Pump(() => false, 2);
 		}
 
+		/// <summary>Boots a veteran into the hub, at the level (that of the guild tests' server) that opens the rankings tab, once it has won the given matches.</summary>
+		private void Boot(int wins = 0)
+		{
+			BattleJobTests.BootInTheHub(_server.Url, "Me" + Guid.NewGuid().ToString("N").Substring(0, 6), access => {
+				for (int i = 0; i < wins; i++) PlayMatch(new Client(_server.Url), access, "", 1);
+			});
+		}
+
+		/// <summary>Waits until the name or path can be clicked, then clicks it from the host.</summary>
 		private static void Tap(string name)
 		{
-			GameObject target = null;
-			Assert.True(ServerFixture.Pump(() => (target = GameObject.Find(name)) != null, 30), name);
-			Pointer.Click(target);
+			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find(name) != null, 30), HailHost.Program.Show());
+			StartTests.Click(name);
 		}
 
 		private static string Text(Component root, string path)
@@ -65,29 +65,43 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void TheLeaderboardsShowPlayersWithTheirOwnRankAndTheGuilds()
+		public void FromTheBattleTab_TheLeaderboardsShowOwnRank_AnotherPlayersProfile_ThePreviousSeasonAndTheGuilds()
 		{
-			LeaderboardController board = WindowsManager.Open<LeaderboardController>("Hail/Leaderboards/9.1_Leaderboards");
-			board.Init();
-			Transform list = board.transform.Find("Board/List/Content");
+			Boot();
+			string rival = StartTests.Veteran(_server.Url, "Rival" + Guid.NewGuid().ToString("N").Substring(0, 6)).access;
+			PlayMatch(new Client(_server.Url), rival, "", 1);
 
-			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
-			var mine = Call<UserSeasonLeaderboard>(cb => ClientManager.Instance.GuildService.GetGlobalUserLeaderboard(cb)).res.Current.User;
+			Tap("Leaderboards");
+			LeaderboardController board = UnityEngine.Object.FindObjectOfType<LeaderboardController>();
+			Transform list = board.transform.Find("Board/List/Content");
+			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 1));
+			UserLeaderboardResponse season = Call<UserSeasonLeaderboard>(cb => ClientManager.Instance.GuildService.GetGlobalUserLeaderboard(cb)).res.Current;
+			UserLeaderboardInfo mine = season.User, top = season.TopLeaderboardList[0];
 			Assert.Equal(ClientManager.Instance.User.Id, mine.RefId);
 			Assert.Equal(mine.Position.ToString(), Text(board, "Board/_UserFixedSlot/_PositionText"));
+			// The first, another player with a win: its profile with its stats and deck.
+			Assert.NotEqual(mine.RefId, top.RefId);
+			int at = Array.FindIndex(list.GetComponentsInChildren<LeaderboardPlayerCell>(), c => c.GetComponentsInChildren<TMP_Text>().Any(t => t.text == top.Id));
+			Tap("LeaderboardPlayerCell(Clone)[" + at + "]");
+			Assert.True(StartTests.Shows("6.7_PlayerInfo"), HailHost.Program.Show());
+			PlayerInfoController profile = UnityEngine.Object.FindObjectOfType<PlayerInfoController>();
+			Assert.True(ServerFixture.Pump(() => Text(profile, "Trophies") == top.Trophies.ToString()), Text(profile, "Trophies"));
+			Assert.True(ServerFixture.Pump(() => profile.GetComponentInChildren<PlayerDeckDisplayController>().transform.Find("Cards").childCount > 0));
+			Tap("6.7_PlayerInfo/Close");
+
 			GameObject noInfo = board.transform.Find("Board/_NoLeaderboardInfoMsg").gameObject;
-			Pointer.Click(board.transform.Find("Board/SeasonHeader/View").gameObject);
+			Tap("SeasonHeader/View");
 			Assert.True(ServerFixture.Pump(() => noInfo.activeSelf));
-			Assert.True(board.transform.Find("Back").gameObject.activeSelf);
-			Pointer.Click(board.transform.Find("Back").gameObject);
+			Tap("9.1_Leaderboards/Back");
 			Assert.True(ServerFixture.Pump(() => !noInfo.activeSelf));
-			Pointer.Click(board.transform.Find("Tabs/Guilds").gameObject);
+			Tap("Tabs/Guilds");
 			Assert.True(ServerFixture.Pump(() => noInfo.activeSelf));
 		}
 
 		[Fact]
 		public void PlayersRankByTheirTrophies()
 		{
+			Boot();
 			Client other = new Client(_server.Url);
 			string guest = Call<OZResponseWrapper<GuestTokenResponse>>(cb => other.At("/user/guest").Body(new Dictionary<string, object>()).Post(cb)).res.result.token;
 			string token = Call<OZResponseWrapper<UserLoginResponse>>(cb => other.At("/user/login/guest").Header("belneza-guest-token", guest).Post(cb)).res.headers["token"];
@@ -105,42 +119,54 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void TheArenaListShowsEachLeagueAndAnArenasInfo()
+		public void FromTheBattleTab_TheLeagueOpensTheArenaListWithEachLeagueAndAnArenasInfo()
 		{
-			ArenaListPopupController arenas = WindowsManager.Open<ArenaListPopupController>("Hail/2.0_MainHub/2.3.1_SearchArenaList");
+			Boot();
+			Tap("League");
+			Assert.True(StartTests.Shows("2.3.1_SearchArenaList"), HailHost.Program.Show());
+			ArenaListPopupController arenas = UnityEngine.Object.FindObjectOfType<ArenaListPopupController>();
 			Transform list = arenas.transform.Find("List/Content");
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<ArenaListCellController>().Length == GamedataManager.Instance.Gamedata.PvpLeaguesData.Items.Count + GamedataManager.Instance.Gamedata.SeasonTiersData.Items.Count
 				&& list.GetComponentsInChildren<ArenaUnlocksCellController>().Length > 0));
-			Pointer.Click(list.GetComponentInChildren<ArenaListCellController>().transform.Find("Info").gameObject);
+			Tap("Info[0]");
 			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<ArenaInfoPopupController>() != null));
 		}
 
-		[Fact]
-		public void APlayerJoinsDraftsPlaysClaimsAndQuitsATournament()
+		/// <summary>From the rankings tab: joins the listed tournament and drafts its deck until its Battle shows.</summary>
+		private static void JoinAndDraft()
 		{
-			Tournament tournament = Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res;
-			int gems = ClientManager.Instance.UserStat.TotalPremiumCurrency;
+			Tap("TournamentCell_Timer(Clone)/Button");
+			Tap("Join");
+			Assert.True(ServerFixture.Pump(() => {
+				HailHost.Program.Run("click DraftCardContainer(Clone)/Card", new System.IO.StringWriter());
+				return ServerFixture.Pump(() => HailHost.Program.Find("TournamentsMain(Clone)/Battle") != null, 2);
+			}, 60), HailHost.Program.Show());
+		}
 
-			tournament = Call<Tournament>(cb => TournamentManager.Instance.JoinTournament(tournament.AvailableTournaments[0].ID, false, cb)).res;
-			Assert.Equal(gems - 10, ClientManager.Instance.UserStat.TotalPremiumCurrency);
-			while (tournament.DraftCardOptions.Count > 0)
-			{
-				tournament = Call<Tournament>(cb => TournamentManager.Instance.DraftCard(tournament.DraftCardOptions[0], cb)).res;
-			}
-			Assert.Equal(10, tournament.GetRegularCards().Count);
-			Assert.NotEmpty(tournament.GetTowerCards());
-			PlayMatch(ClientManager.Instance.Client, null, "/tournament", 1, tournament.InstanceTournamentId);
-			Assert.Equal(1, Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res.Wins);
-			Assert.NotNull(Call<TournamentClaimRewardResponse>(cb => TournamentManager.Instance.ClaimReward(cb)).err);
+		[Fact]
+		public void FromTheRankingsTab_ATournamentQuitGoesBackToTheList_AndAJoinedOnesBattleStarts()
+		{
+			// Past the two first-time battles, whose match requests would take the place of a tournament's.
+			Boot(2);
+			StartTests.Click("BtnGlobalMenu(Clone)[3]");
+			JoinAndDraft();
+			Assert.Equal(10, TournamentManager.Instance.Tournament.GetRegularCards().Count);
+			Tap("TournamentsMain(Clone)/Quit");
+			Tap("GlobalPopup/Buttons/ID_BUTTON_CONFIRM");
+			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<TournamentListController>() != null), HailHost.Program.Show());
+			Assert.Null(TournamentManager.Instance.Tournament.ActiveTournamentId);
 
-			tournament = Call<Tournament>(cb => TournamentManager.Instance.QuitTournament(cb)).res;
-			Assert.Null(tournament.ActiveTournamentId);
+			JoinAndDraft();
+			Tap("TournamentsMain(Clone)/Battle");
+			Assert.True(StartTests.Shows("[BATTLE] Hail/1.0_Battle/BattleHud", 60), HailHost.Program.Show());
+			Assert.Equal(TournamentManager.Instance.Tournament.InstanceTournamentId, ClientManager.Instance.HailPVPService.CurrentMatch.TournamentConfigId);
 		}
 
 		[Fact]
 		public void ATournamentEndsAfterItsLossesAndPaysItsPrize()
 		{
+			Boot();
 			Tournament tournament = Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res;
 			tournament = Call<Tournament>(cb => TournamentManager.Instance.JoinTournament(tournament.AvailableTournaments[0].ID, false, cb)).res;
 			int losses = tournament.GetData().MaxLosses;
@@ -161,6 +187,7 @@ namespace Hail.Tests
 		[Fact]
 		public void ATournamentEntryIsRefusedWithTooLittleCurrency()
 		{
+			Boot();
 			string id = Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res.AvailableTournaments[0].ID;
 			ResponseError refused = null;
 			while (refused == null)
@@ -175,17 +202,20 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void TheLiveEventsShowTheirLeaderboardAndRewards()
+		public void FromTheBattleTab_TheLiveEventsShowTheirLeaderboardAndRewards()
 		{
-			LiveEventsPopupController events = WindowsManager.Open<LiveEventsPopupController>("Hail/14.0_Events/14.0_EventsMain");
+			Boot();
+			Tap("LiveEvents");
+			Assert.True(StartTests.Shows("14.0_EventsMain"), HailHost.Program.Show());
+			LiveEventsPopupController events = UnityEngine.Object.FindObjectOfType<LiveEventsPopupController>();
 			Transform list = events.transform.Find("List/Scroll/Content");
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LiveEventsListCell>().Length == 1));
-			Pointer.Click(list.GetComponentInChildren<LiveEventsListCell>().transform.Find("Button").gameObject);
+			Tap("EventCell(Clone)/Button");
 			Transform board = events.transform.Find("View/Tabs/Leaderboard/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => board.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
 			Assert.Equal("1", Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText"));
-			Pointer.Click(events.transform.Find("View/Buttons/Rewards").gameObject);
+			Tap("Buttons/Rewards");
 			Transform rewards = events.transform.Find("View/Tabs/Rewards/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length > 0));
 

@@ -62,10 +62,11 @@ namespace Hail.Tests
 			return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
 		}
 
-		/// <summary>A device that already holds an account whose tutorials are done.</summary>
-		internal static string DeviceWithVeteran(string serverUrl, string nickname)
+		/// <summary>A device that already holds an account whose tutorials are done (set up further with its access token).</summary>
+		internal static string DeviceWithVeteran(string serverUrl, string nickname, Action<string> setUp = null)
 		{
 			(string guest, string access) = Veteran(serverUrl, nickname);
+			setUp?.Invoke(access);
 			return NewDevice(new JObject { ["Consent"] = 1, ["__guest_acount_token__"] = guest, ["__access_token__"] = access }.ToString());
 		}
 
