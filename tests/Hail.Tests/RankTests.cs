@@ -25,12 +25,12 @@ namespace Hail.Tests
 			_server = server;
 		}
 
-		/// <summary>Boots a veteran into the hub, at the level (that of the guild tests' server) that opens the rankings tab, once it has won the given matches.</summary>
-		private void Boot(int wins = 0)
+		/// <summary>Boots a veteran into the hub, at the level (that of the guild tests' server) that opens the rankings tab, once setUp has run for its account (a client and its token).</summary>
+		private void Boot(Action<Client, string> setUp = null)
 		{
-			BattleJobTests.BootInTheHub(_server.Url, "Me" + Guid.NewGuid().ToString("N").Substring(0, 6), access => {
-				for (int i = 0; i < wins; i++) PlayMatch(new Client(_server.Url), access, "", 1);
-			});
+			// A client runs its callbacks through the scene's MainThreadManager, which the boot makes anew.
+			if (MainThreadManager.Instance == null) new GameObject("MainThreadManager").AddComponent<MainThreadManager>();
+			BattleJobTests.BootInTheHub(_server.Url, "Me" + Guid.NewGuid().ToString("N").Substring(0, 6), access => setUp?.Invoke(new Client(_server.Url), access));
 		}
 
 		/// <summary>Waits until the name or path can be clicked, then clicks it from the host.</summary>
@@ -148,7 +148,7 @@ namespace Hail.Tests
 		public void FromTheRankingsTab_ATournamentQuitGoesBackToTheList_AndAJoinedOnesBattleStarts()
 		{
 			// Past the two first-time battles, whose match requests would take the place of a tournament's.
-			Boot(2);
+			Boot((client, access) => { PlayMatch(client, access, "", 1); PlayMatch(client, access, "", 1); });
 			StartTests.Click("BtnGlobalMenu(Clone)[3]");
 			JoinAndDraft();
 			Assert.Equal(10, TournamentManager.Instance.Tournament.GetRegularCards().Count);
@@ -164,23 +164,27 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void ATournamentEndsAfterItsLossesAndPaysItsPrize()
+		public void ATournamentEndsAfterItsLosses_AndItsPrizeIsClaimedFromTheRankingsTab()
 		{
-			Boot();
-			Tournament tournament = Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res;
-			tournament = Call<Tournament>(cb => TournamentManager.Instance.JoinTournament(tournament.AvailableTournaments[0].ID, false, cb)).res;
-			int losses = tournament.GetData().MaxLosses;
+			int losses = 0;
+			Boot((client, access) => {
+				Func<string, Dictionary<string, object>, Tournament> get = (path, body) => Call<OZResponseWrapper<Tournament>>(cb => At(client, access, path).Body(body).Get(cb)).res.result;
+				Tournament tournament = get("/tournament/get", null);
+				string id = tournament.AvailableTournaments[0].ID;
+				tournament = get("/tournament/join", new Dictionary<string, object> { { "tournament_id", id }, { "free_token", false } });
+				while (tournament.DraftCardOptions.Count > 0) tournament = get("/tournament/draft-card", new Dictionary<string, object> { { "card_id", tournament.DraftCardOptions[0] } });
+				for (; !tournament.Completed; losses++, tournament = get("/tournament/get", null)) PlayMatch(client, access, "/tournament", 0, id);
+			});
+			Assert.Equal(GamedataManager.Instance.Gamedata.TournamentData.Items[0].MaxLosses, losses);
 
-			for (int i = 0; i < losses; i++)
-			{
-				Assert.False(Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res.Completed);
-				PlayMatch(ClientManager.Instance.Client, null, "/tournament", 0, tournament.InstanceTournamentId);
-			}
-
-			Assert.True(Call<Tournament>(cb => TournamentManager.Instance.GetTournament(cb)).res.Completed);
-			var prize = Call<TournamentClaimRewardResponse>(cb => TournamentManager.Instance.ClaimReward(cb));
-			Assert.Null(prize.err);
-			Assert.NotEmpty(prize.res.DropWrapper.Drops);
+			StartTests.Click("BtnGlobalMenu(Clone)[3]");
+			int gold = ClientManager.Instance.UserStat.SoftCurrency;
+			Tap("TournamentsMain(Clone)/Claim");
+			Assert.True(ServerFixture.Pump(() => {
+				HailHost.Program.Run("click 2.2.2_ChestOpening/Tap", new System.IO.StringWriter());
+				return UnityEngine.Object.FindObjectOfType<TournamentListController>() != null;
+			}, 60), HailHost.Program.Show());
+			Assert.True(ClientManager.Instance.UserStat.SoftCurrency > gold);
 			Assert.Null(TournamentManager.Instance.Tournament.ActiveTournamentId);
 		}
 
