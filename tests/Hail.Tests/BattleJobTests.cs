@@ -108,7 +108,7 @@ namespace Hail.Tests
 		[Fact]
 		public void AWonMatchsChest_FillsASlot_WhoseTimerStarts_AndGemsOpenIt()
 		{
-			BootInTheHub("Opener");
+			BootInTheHub(_server.Url, "Opener");
 			StartTests.Click("Fight");
 			StartTests.Click("Confirm");
 			PlayToTheResults();
