@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays an AudioEvent. There is no sound output here: a one-shot event has finished by the next
-/// frame; a looping one plays until stopped.
+/// Plays an AudioEvent's first clip through an AudioSource at the event's volume: a one-shot event
+/// has finished by the next frame; a looping one plays until stopped.
 /// </summary>
 public class AudioEmitter : MonoBehaviour
 {
@@ -33,12 +33,26 @@ public class AudioEmitter : MonoBehaviour
 			return;
 		}
 		m_AudioEvent.RefreshAudioVolume();
+		if (m_AudioEvent.m_AudioClips != null && m_AudioEvent.m_AudioClips.Length > 0) {
+			AudioSource source = GetComponent<AudioSource>();
+			if (source == null) {
+				source = gameObject.AddComponent<AudioSource>();
+			}
+			source.clip = m_AudioEvent.m_AudioClips[0];
+			source.volume = m_AudioEvent.Volume;
+			source.loop = m_AudioEvent.m_Loop;
+			source.Play();
+		}
 		_playing = true;
 		_startFrame = Time.frameCount;
 	}
 
 	public void Stop()
 	{
+		AudioSource source = GetComponent<AudioSource>();
+		if (source != null) {
+			source.Stop();
+		}
 		_playing = false;
 	}
 
