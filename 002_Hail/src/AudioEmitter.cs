@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays an AudioEvent's first clip through an AudioSource at the event's volume: a one-shot event
-/// has finished by the next frame; a looping one plays until stopped.
+/// Plays an AudioEvent's first clip through an AudioSource at the event's volume (none at zero
+/// volume): a one-shot event has finished by the next frame; a looping one plays until stopped.
 /// </summary>
 public class AudioEmitter : MonoBehaviour
 {
@@ -33,7 +33,7 @@ public class AudioEmitter : MonoBehaviour
 			return;
 		}
 		m_AudioEvent.RefreshAudioVolume();
-		if (m_AudioEvent.m_AudioClips != null && m_AudioEvent.m_AudioClips.Length > 0) {
+		if (m_AudioEvent.Volume > 0f && m_AudioEvent.m_AudioClips != null && m_AudioEvent.m_AudioClips.Length > 0) {
 			AudioSource source = GetComponent<AudioSource>();
 			if (source == null) {
 				source = gameObject.AddComponent<AudioSource>();

@@ -12,7 +12,7 @@ public class AudioEvent : MonoBehaviour
 	public int m_PoolLimit = -1;
 	public bool destroyClipsOnDelete;
 
-	/// <summary>The linear volume it plays at: its dB level times its category's volume.</summary>
+	/// <summary>The linear volume it plays at: its dB level times its category's volume in the mix.</summary>
 	public float Volume { get; private set; } = 1f;
 
 	void Awake()
@@ -22,7 +22,11 @@ public class AudioEvent : MonoBehaviour
 
 	public void RefreshAudioVolume()
 	{
-		float category = m_AudioCategory != null ? m_AudioCategory.Volume : 1f;
+		AudioCategory mixed = m_AudioCategory;
+		if (mixed != null && AudioMix.Current != null && mixed.index < AudioMix.Current.AudioCategories.Length) {
+			mixed = AudioMix.Current.AudioCategories[mixed.index];
+		}
+		float category = mixed != null ? mixed.Volume : 1f;
 		Volume = Mathf.Pow(10f, m_VolumeDB / 20f) * category;
 	}
 
