@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using BELNEZA.Client;
 using Hail.UI;
@@ -103,6 +104,33 @@ namespace Hail.Tests
 
 			ContinueToTheHub("MainHubTab_battle");
 			Assert.Equal(System.Math.Max(0, trophies), (int)ClientManager.Instance.UserStat.Trophies);
+		}
+
+		[Fact]
+		public void AFightFromTheHub_ClicksAndPlaysItsIntroAndAUnitsSpawnSound()
+		{
+			List<string> sounds = new List<string>();
+			Application.LogCallback heard = (text, stack, type) => { if (text.StartsWith("[Audio] ")) sounds.Add(text.Substring(8)); };
+			Application.logMessageReceived += heard;
+			try
+			{
+				BootInTheHub("Listener");
+				StartTests.Click("Fight");
+				StartTests.Click("Confirm");
+				Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null, 60), HailHost.Program.Show());
+				Assert.True(ServerFixture.Pump(() => {
+					Tap("LoadoutSlot(Clone)[0]");
+					Tap("_InputArea 210 870");
+					ServerFixture.Pump(() => false, 1);
+					return sounds.Exists(s => s.StartsWith("unit_") && s.EndsWith("_spawn"));
+				}, 60), string.Join(", ", sounds));
+				Assert.Contains("ui_click", sounds);
+				Assert.Contains("battle_flyin", sounds);
+			}
+			finally
+			{
+				Application.logMessageReceived -= heard;
+			}
 		}
 
 		[Fact]
