@@ -116,6 +116,7 @@ namespace Hail.Tests
 			{
 				BootInTheHub("Listener");
 				StartTests.Click("Fight");
+				Assert.True(StartTests.Shows("2.1.1_BattleConfirm"), HailHost.Program.Show());
 				StartTests.Click("Confirm");
 				Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("LoadoutSlot(Clone)[0]") != null, 60), HailHost.Program.Show());
 				Assert.True(ServerFixture.Pump(() => {
