@@ -150,7 +150,7 @@ namespace HailHost
 		public static string Show()
 		{
 			StringBuilder sb = new StringBuilder();
-			GameObject canvas = GameObject.Find("MainUI/Canvas");
+			GameObject canvas = GameObject.Find("MainUI/MainUICanvas");
 			if (canvas == null) return "(no interface yet)\n";
 			foreach (string layer in Layers)
 			{

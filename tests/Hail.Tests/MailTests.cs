@@ -150,6 +150,23 @@ namespace Hail.Tests
 		}
 
 		[Fact]
+		public void APopup_BlursAndDimsTheHubBehindIt_UntilItCloses()
+		{
+			ToTheNews();
+			StartTests.Click("5.0_MOTD_v2/Close");
+			GameObject dimmer = WindowsManager.Instance.transform.Find("MainUICanvas/PopupLayer/Dimmer").gameObject;
+			Transform hub = WindowsManager.Instance.transform.Find("MainUICanvas/ScreenLayer");
+			Assert.True(Pump(() => !dimmer.activeSelf && hub.GetComponent<CanvasGroup>() == null));
+
+			StartTests.Click("MainHubTab_battle(Clone)/Settings");
+			Assert.True(Pump(() => dimmer.activeSelf && dimmer.GetComponent<UnityEngine.UI.Image>().material.name == "Blurred BG Material"));
+			Assert.Equal(0f, hub.GetComponent<CanvasGroup>().alpha);
+
+			StartTests.Click("8.0_Settings/Close");
+			Assert.True(Pump(() => !dimmer.activeSelf && hub.GetComponent<CanvasGroup>() == null));
+		}
+
+		[Fact]
 		public void LevelUp_CardUpgradesReachLevelTwo_TheLevelUpScreenShows_ThenTheAppIsRated()
 		{
 			Assert.Null(Call<ClaimGiftResponse>(cb => ClientManager.Instance.GiftService.ClaimGift(ClientManager.Instance.GiftService.Gifts.First(g => g.UID == "welcome"), cb)).err);

@@ -82,40 +82,6 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void APopupGetsTheBlurredSceneBehindItUntilItCloses()
-		{
-			GameObject root = new GameObject("UI");
-			GameObject canvas = new GameObject("MainUICanvas");
-			canvas.transform.SetParent(root.transform, false);
-			GameObject hud = new GameObject("HudLayer");
-			hud.transform.SetParent(canvas.transform, false);
-			GameObject popups = new GameObject("PopupLayer");
-			popups.transform.SetParent(canvas.transform, false);
-			Image dimmer = new GameObject("Dimmer").AddComponent<Image>();
-			dimmer.transform.SetParent(popups.transform, false);
-			GameObject camera = new GameObject("UICamera");
-			camera.transform.SetParent(root.transform, false);
-			UIPostEffectsController blur = camera.AddComponent<UIPostEffectsController>();
-			PlayerLoop.Frame();
-
-			blur.PrepareToBlur(new[] { hud, popups }, 1, dimmer);
-			blur.BlurBackground();
-			PlayerLoop.Run(0.2f);
-
-			Assert.True(dimmer.gameObject.activeSelf);
-			Assert.Equal("Blurred BG Material", dimmer.material.name);
-			Assert.NotNull(dimmer.canvasRenderer.texture);
-			Assert.Equal(0f, hud.GetComponent<CanvasGroup>().alpha);
-			Assert.Null(popups.GetComponent<CanvasGroup>());
-
-			blur.UnBlurBackground();
-			PlayerLoop.Frame();
-			Assert.False(blur.BlurIsOn);
-			Assert.False(dimmer.gameObject.activeSelf);
-			Assert.Null(hud.GetComponent<CanvasGroup>());
-		}
-
-		[Fact]
 		public void TheDebugLauncherStartsTheGameWithTheChoicesMade()
 		{
 			Setup.LoadHail = false;

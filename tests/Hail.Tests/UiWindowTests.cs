@@ -21,7 +21,7 @@ namespace Hail.Tests
 			AssetManager assets = new GameObject("Setup").AddComponent<AssetManager>();
 			assets.StartCoroutine(assets.LoadBundleAsync("ui_bundle"));
 			PlayerLoop.Frame();
-			_popups = WindowsManager.Instance.transform.Find("Canvas/PopupLayer");
+			_popups = WindowsManager.Instance.transform.Find("MainUICanvas/PopupLayer");
 		}
 
 		[Fact]
@@ -30,7 +30,7 @@ namespace Hail.Tests
 			LoadingViewController window = WindowsManager.Open<LoadingViewController>("Hail/Loading/GenericLoadingView", UILayer.DIALOGUE);
 			PlayerLoop.Frame();
 
-			Assert.Same(WindowsManager.Instance.transform.Find("Canvas/DialogueLayer"), window.transform.parent);
+			Assert.Same(WindowsManager.Instance.transform.Find("MainUICanvas/DialogueLayer"), window.transform.parent);
 			Assert.Equal("Hail/Loading/GenericLoadingView", window.name);
 			Assert.True(window.TopMostWindow);
 			Assert.Equal(1, WindowsManager.GetWindowCountForLayer(UILayer.DIALOGUE));
@@ -66,7 +66,7 @@ namespace Hail.Tests
 		{
 			Alert.Show(new Alert.Config { Title = "first" });
 			Alert.Show(new Alert.Config { Title = "second" });
-			Transform dimmer = _popups.Find("PopupDimmer");
+			Transform dimmer = _popups.Find("Dimmer");
 			Assert.Equal(_popups.childCount - 2, dimmer.GetSiblingIndex());
 
 			WindowsManager.CloseAllOnLayer(UILayer.POPUP);
