@@ -1,6 +1,7 @@
 // The start: plays Unity's part for the game. It builds the boot scene's objects, runs the player
 // loop at 60 frames a second of real time and takes the player's input as typed lines. An argument
-// names the server (http://localhost:3000 by default).
+// names the server (http://localhost:3000 by default); the word selector starts the debug launcher's
+// scene instead, whose load of the boot scene builds it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,8 +30,8 @@ namespace HailHost
 			}) { IsBackground = true };
 			reader.Start();
 
-			if (args.Length > 0) BELNEZA.Client.ClientManager.Servers.LOCAL = args[0];
-			Boot();
+			foreach (string arg in args) if (arg != "selector") BELNEZA.Client.ClientManager.Servers.LOCAL = arg;
+			if (Array.IndexOf(args, "selector") >= 0) Selector(); else Boot();
 			Stopwatch clock = Stopwatch.StartNew();
 			double last = 0, waitUntil = 0;
 			while (!Application.quitRequested)
@@ -59,6 +60,21 @@ namespace HailHost
 			};
 			new GameObject("CacheUICamera").AddComponent<Camera>();
 			new GameObject("Setup").AddComponent<Setup>();
+		}
+
+		/// <summary>The debug launcher's scene: its camera and the SelectorMenu; its load of "Boot" builds the boot scene.</summary>
+		public static void Selector()
+		{
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= BootLoaded;
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += BootLoaded;
+			GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
+			camera.AddComponent<Camera>();
+			new GameObject("Selector").AddComponent<SelectorMenu>();
+		}
+
+		static void BootLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+		{
+			if (scene.name == "Boot") Boot();
 		}
 
 		/// <summary>Carries out one input line; gives the seconds to let the game run before the next (-1 to quit).</summary>
@@ -90,6 +106,9 @@ namespace HailHost
 					output.WriteLine(target == null ? "no active object " + nameText[0] : Pointer.Type(target, text) ? "typed into " + Path(target) : "no text field at " + Path(target));
 					return 0;
 				}
+				case "gui":
+					output.WriteLine(GUIEvents.Click(rest.Replace("\\n", "\n")) ? "clicked gui " + rest : "no gui button " + rest);
+					return 0;
 				case "wait":
 					return double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds) ? seconds : 1;
 				case "show":
@@ -151,7 +170,8 @@ namespace HailHost
 		{
 			StringBuilder sb = new StringBuilder();
 			GameObject canvas = GameObject.Find("MainUI/MainUICanvas");
-			if (canvas == null) return "(no interface yet)\n";
+			List<string> gui = canvas == null ? GUIEvents.Buttons() : null;
+			if (canvas == null) return gui.Count > 0 ? "gui: " + string.Join(", ", gui).Replace("\n", "\\n") + "\n" : "(no interface yet)\n";
 			foreach (string layer in Layers)
 			{
 				Transform t = canvas.transform.Find(layer);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's SceneManagement: scenes are not written, so loading one only
-// drops the objects not kept across loads and makes its name the active scene's.
+// drops the objects not kept across loads, makes its name the active scene's and tells sceneLoaded,
+// whose listener (the host) makes that scene's objects.
 namespace UnityEngine.SceneManagement
 {
 	public struct Scene
@@ -7,9 +8,13 @@ namespace UnityEngine.SceneManagement
 		public string name { get; internal set; }
 	}
 
+	public enum LoadSceneMode { Single, Additive }
+
 	public static class SceneManager
 	{
 		static string _active = "Boot";
+
+		public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
 		internal static void SetActive(string name)
 		{
@@ -25,6 +30,7 @@ namespace UnityEngine.SceneManagement
 		{
 			Headless.Scene.UnloadSceneObjects();
 			SetActive(name);
+			sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
 		}
 	}
 }

@@ -1,10 +1,7 @@
 using BELNEZA;
-using BELNEZA.Client;
 using Hail.UI;
 using UnityEngine;
 using UnityEngine.Headless;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Hail.Tests
@@ -79,31 +76,6 @@ namespace Hail.Tests
 			Assert.True(animation.enabled);
 			badge.SetActive(false);
 			Assert.False(animation.enabled);
-		}
-
-		[Fact]
-		public void TheDebugLauncherStartsTheGameWithTheChoicesMade()
-		{
-			Setup.LoadHail = false;
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			new GameObject("Selector").AddComponent<SelectorMenu>();
-			PlayerLoop.Frame();
-			bool fte = Setup.FTEEnabled;
-
-			Assert.True(GUIEvents.Click("FTE"));
-			Assert.True(GUIEvents.Click("LOCAL"));
-			Assert.True(GUIEvents.Click("HAIL"));
-
-			Assert.Equal(!fte, Setup.FTEEnabled);
-			Assert.Equal(fte ? 0 : 1, PlayerPrefs.GetInt("fte_enabled_pref"));
-			Assert.Equal(3, PlayerPrefs.GetInt("server_pref"));
-			Assert.Equal(ClientManager.Servers.LOCAL, ClientManager.GetURI());
-			Assert.True(Setup.LoadHail);
-			Assert.True(Setup.fromMenu);
-			Assert.Equal("Boot", SceneManager.GetActiveScene().name);
-			Assert.False(GUIEvents.Click("NO SUCH BUTTON"));
 		}
 
 		[Fact]

@@ -22,8 +22,8 @@ namespace Hail.Tests
 			_server = server;
 		}
 
-		/// <summary>Boots the host's scene for a device whose saved files are in dir.</summary>
-		internal static void Boot(string serverUrl, string dir)
+		/// <summary>Boots the host's scene (or the one start builds) for a device whose saved files are in dir.</summary>
+		internal static void Boot(string serverUrl, string dir, Action start = null)
 		{
 			UnityEngine.Headless.Scene.Clear();
 			ClientErrorManager.FatalErrorActive = false;
@@ -31,7 +31,7 @@ namespace Hail.Tests
 			FtueManager.ForceCleanUp();
 			Application.persistentDataPath = dir;
 			ClientManager.Servers.LOCAL = serverUrl;
-			HailHost.Program.Boot();
+			(start ?? HailHost.Program.Boot)();
 		}
 
 		internal static string NewDevice(string prefs = null)
@@ -93,6 +93,31 @@ namespace Hail.Tests
 			Assert.NotEmpty(PlayerPrefs.GetString("__guest_acount_token__"));
 			Assert.True(ServerFixture.Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.HailMode, 30));
 			Assert.True(FtueManager.InFteBattles());
+		}
+
+		[Fact]
+		public void TheDebugLauncher_ChoosesLocalAndFte_AndHailStartsTheGameWithThem()
+		{
+			Boot(_server.Url, NewDevice(), HailHost.Program.Selector);
+			UnityEngine.Headless.PlayerLoop.Frame();
+			bool fte = Setup.FTEEnabled;
+			Assert.StartsWith("gui: DEL\\nData, FTE, DEV_1", HailHost.Program.Show());
+
+			foreach (string button in new[] { "FTE", "LOCAL", "HAIL" })
+			{
+				StringWriter output = new StringWriter();
+				HailHost.Program.Run("gui " + button, output);
+				Assert.StartsWith("clicked", output.ToString());
+			}
+
+			Assert.True(Shows("ConsentPopupDialogue"), HailHost.Program.Show());
+			Assert.True(Setup.fromMenu);
+			Assert.Equal(fte ? 0 : 1, PlayerPrefs.GetInt("fte_enabled_pref"));
+			Assert.Equal(3, PlayerPrefs.GetInt("server_pref"));
+			Click("ConsentToggle");
+			Click("ConsentButton");
+			Assert.True(ServerFixture.Pump(() => ClientManager.Instance.HasClientDataDownloaded, 60));
+			Assert.Equal(_server.Url, ClientManager.GetURI());
 		}
 
 		[Fact]

@@ -8,6 +8,7 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	/// <summary>A call a view sets: target.method(), target.method(argument) or target.method(event value).</summary>
 	[Serializable]
