@@ -45,7 +45,7 @@ function createGuest(body) {
 	const account = {
 		guestToken: newToken(),
 		accessToken: null,
-		user: { _id: id, nickname: null, guest: true, require_consent: false, created_at: now, last_login: 0, tags: [], shash: id.slice(0, 8), fy_id: id },
+		user: { _id: id, nickname: 'Player' + id.slice(0, 8), guest: true, require_consent: false, created_at: now, last_login: 0, tags: [], shash: id.slice(0, 8), fy_id: id },
 		stat: {
 			level: 1, xp: 0, soft: 0, premium: 0, iap: 0, prism: 0, v_pts: 0, trophies: 0, league: 1, highest_league: 1,
 			total_wins: 0, total_three_stars_wins: 0, donations: 0, pvp_streak: 0, pvp_season: season().number, guild_level: 1,

@@ -84,6 +84,12 @@ namespace Hail.Tests
 			ContinueToTheHub("MainHubTab_battle");
 			// Recorded as done once the hub's mode is ready, so the next start does not go back to it.
 			Assert.True(ServerFixture.Pump(() => SettingsManager.Instance.GetCompletedFteIds().Contains("fte_battle_01"), 30));
+			// The top bar names the new player; the tutorial star's flying spawner goes once it has flown.
+			ServerFixture.Pump(() => false, 3);
+			Assert.True(ServerFixture.Pump(() => {
+				string hub = HailHost.Program.Show();
+				return hub.Contains("GlobalHudController\n  texts: Player") && !hub.Contains("FlyingObjectSpawner");
+			}, 10), HailHost.Program.Show());
 		}
 
 		[Fact]

@@ -268,7 +268,7 @@ namespace Hail.UI
 							{
 								_FteBattleProgressBar.Text = string.Format(LocalizationProvider.Localize("ID_PROGRESS_WINS"), totalWins, winsNeeded);
 							});
-						}, null, sizeMod, 0f, "_quest");
+						}, () => WindowsManager.RemoveFromCanvas(fs.gameObject), sizeMod, 0f, "_quest");
 					};
 					_FteBattleProgressBar.Set((float)prevTotalWins / (float)winsNeeded, string.Format(LocalizationProvider.Localize("ID_PROGRESS_WINS"), prevTotalWins, winsNeeded));
 				}
