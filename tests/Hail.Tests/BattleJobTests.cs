@@ -57,7 +57,7 @@ namespace Hail.Tests
 			}, 30), HailHost.Program.Show());
 		}
 
-		/// <summary>Boots a player whose tutorials are done and waits for the hub, its loading screen gone and its socket open.</summary>
+		/// <summary>Boots a player whose tutorials are done and waits for the hub, its loading screen gone, its socket open and the login's popups closed.</summary>
 		private void BootInTheHub(string nickname)
 		{
 			StartTests.Boot(_server.Url, StartTests.DeviceWithVeteran(_server.Url, nickname));
@@ -68,6 +68,7 @@ namespace Hail.Tests
 			// The hub's login intro runs its course first: a battle asked for during it stays behind
 			// its loading screen.
 			ServerFixture.Pump(() => false, 8);
+			StartTests.CloseLoginPopups();
 		}
 
 		[Fact]

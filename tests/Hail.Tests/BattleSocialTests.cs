@@ -92,6 +92,7 @@ namespace Hail.Tests
 		{
 			StartTests.Boot(_server.Url, me.Device);
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), HailHost.Program.Show());
+			StartTests.CloseLoginPopups();
 		}
 
 		/// <summary>Alice's client sends its result as the end of a match does, with its game data (the replay).</summary>

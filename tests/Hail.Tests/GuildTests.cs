@@ -46,12 +46,18 @@ namespace Hail.Tests
 
 		private void BootAtChatTab()
 		{
-			// A fresh start of the program: no guild held from the run before.
+			Restart();
+			StartTests.CloseLoginPopups();
+			StartTests.Click("BtnGlobalMenu(Clone)[2]");
+			Assert.True(StartTests.Shows("tab: MainHubTab_chat"));
+		}
+
+		/// <summary>A fresh start of the program, to the hub: no guild held from the run before.</summary>
+		private void Restart()
+		{
 			GuildTabController.CurrentGuild = null;
 			StartTests.Boot(_url, _device);
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
-			StartTests.Click("BtnGlobalMenu(Clone)[2]");
-			Assert.True(StartTests.Shows("tab: MainHubTab_chat"));
 		}
 
 		private static UserStat Stat { get { return ClientManager.Instance.UserStat; } }
@@ -194,7 +200,7 @@ namespace Hail.Tests
 
 			Assert.Equal(1, (int)donated["result"]["message"]["_c"]);
 			Assert.True(Pump(() => CardManager.Instance.GetUserCardById("card_giant").Accumulated == giants + 1), "the copy not received");
-			BootAtChatTab();
+			Restart();
 			// The toast follows the login's own popups, today's reward and the news, once they are closed.
 			Assert.True(Pump(() => {
 				GameObject close = HailHost.Program.Find("13.0_DailyLogin/Close") ?? HailHost.Program.Find("5.0_MOTD_v2/Close");
@@ -279,7 +285,6 @@ namespace Hail.Tests
 			string gatekeeper = Other("Gatekeeper");
 			string gated = OthersGuild(gatekeeper, "Gated", ASK_TO_JOIN);
 
-			var full = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.JoinGuild(crowded, "", cb));
 			JoinFromSearch("Gated");
 			Type("AskToJoinMessagePopup/Message", "let me in");
 			Click("AskToJoinMessagePopup/Confirm");
@@ -287,6 +292,7 @@ namespace Hail.Tests
 			bool inBeforeAnswer = !string.IsNullOrEmpty(Stat.GuildId);
 			Post(gatekeeper, "/guild/deny", new { messageId = (long)ask["_t"] });
 			Guild afterNo = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetUserGuildInfo(cb)).res.Guild;
+			var full = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.JoinGuild(crowded, "", cb));
 			Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.JoinGuild(gated, "again", cb));
 			Post(gatekeeper, "/guild/approve", new { messageId = (long)LastMessage(gatekeeper, 3)["_t"] });
 			Guild afterYes = Call<GuildInfoResponse>(cb => ClientManager.Instance.GuildService.GetUserGuildInfo(cb)).res.Guild;

@@ -102,7 +102,7 @@ namespace Hail.Tests
 			Assert.True(Pump(() => QuestManager.Instance.GetActiveQuest().Completed), "no quest update pushed");
 			var quests = Call<AchievementsQuestsResponse>(cb => ClientManager.Instance.AchievementService.GetAchievements(false, cb)).res;
 			Assert.Contains(quests.Achievements, a => a.ID == "ach_win_1" && !a.Completed);
-			StartTests.Click("13.0_DailyLogin/Close");
+			StartTests.CloseLoginPopups();
 			int soft = Stat.SoftCurrency;
 
 			StartTests.Click("MainHubTab_battle(Clone)/Quest");

@@ -47,10 +47,15 @@ namespace Hail.Tests
 			return ServerFixture.Pump(() => HailHost.Program.Show().Contains(text), seconds);
 		}
 
+		/// <summary>Taps it once it takes a tap (a closing popup still covers what is behind it).</summary>
 		internal static void Click(string name)
 		{
 			StringWriter output = new StringWriter();
-			HailHost.Program.Run("click " + name, output);
+			ServerFixture.Pump(() => {
+				output = new StringWriter();
+				HailHost.Program.Run("click " + name, output);
+				return output.ToString().StartsWith("clicked");
+			}, 10);
 			Assert.StartsWith("clicked", output.ToString());
 		}
 
@@ -60,6 +65,15 @@ namespace Hail.Tests
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, serverUrl + path) { Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json") };
 			if (token != null) request.Headers.Add(header, token);
 			return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+		}
+
+		/// <summary>Closes the login's own popups, today's reward and the news if any: the hub behind them takes no tap while they show.</summary>
+		internal static void CloseLoginPopups()
+		{
+			Assert.True(Shows("[POPUP] Hail/13.0_DailyLogin/13.0_DailyLogin", 60), HailHost.Program.Show());
+			Click("13.0_DailyLogin/Close");
+			if (Shows("5.0_MOTD_v2", 10)) Click("5.0_MOTD_v2/Close");
+			Assert.True(ServerFixture.Pump(() => !HailHost.Program.Show().Contains("13.0_DailyLogin") && !HailHost.Program.Show().Contains("5.0_MOTD_v2")), HailHost.Program.Show());
 		}
 
 		/// <summary>A device that already holds an account whose tutorials are done.</summary>
@@ -130,6 +144,7 @@ namespace Hail.Tests
 			Assert.Contains("texts: Veteran", hud);
 			Assert.Contains("click: BtnGlobalMenu(Clone)[0], BtnGlobalMenu_loadout(Clone)[0]", hud);
 
+			CloseLoginPopups();
 			Click("BtnGlobalMenu(Clone)[0]");
 			Assert.True(Shows("tab: MainHubTab_rewards"), HailHost.Program.Show());
 		}

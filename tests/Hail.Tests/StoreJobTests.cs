@@ -20,6 +20,7 @@ namespace Hail.Tests
 			StartTests.Boot(server.Url, StartTests.DeviceWithVeteran(server.Url, "Buyer"));
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
+			StartTests.CloseLoginPopups();
 		}
 
 		private static ResponseError Call(Action<Action<ResponseError>> send)
@@ -134,7 +135,7 @@ namespace Hail.Tests
 			{
 				System.IO.StringWriter output = new System.IO.StringWriter();
 				double wait = HailHost.Program.Run(line, output);
-				Assert.False(output.ToString().StartsWith("no active object"), output + HailHost.Program.Show());
+				Assert.False(output.ToString().StartsWith("no active object") || output.ToString().StartsWith("nothing takes"), output + HailHost.Program.Show());
 				if (wait > 0) ServerFixture.Pump(() => false, wait);
 			}
 		}
@@ -147,7 +148,7 @@ namespace Hail.Tests
 			Play("click BtnGlobalMenu_loadout(Clone)[0]");
 			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
 			Play("wait 1", "click Deck2[0]", "wait 1",
-				"click DeckName[0]", "type _InputField Rush", "click Confirm", "wait 1",
+				"click DeckName[0]", "wait 1", "type _InputField Rush", "click Confirm", "wait 1",
 				"click CardRow(Clone)/CharacterCardSlot(Clone)[0]", "click Use[0]", "wait 1",
 				"click Top/Slot/CharacterCardSlot(Clone)[0]", "wait 1", "click BtnGlobalMenu(Clone)[0]", "wait 1");
 			Deck server = Call<Deck>(cb => ClientManager.Instance.CardService.GetUserDecks(cb)).res;
@@ -175,7 +176,6 @@ namespace Hail.Tests
 		[Fact]
 		public void LevelUp_WithCopiesAndGold_RefusedWithout()
 		{
-			Assert.NotNull(Call(cb => CardManager.Instance.LevelUpCard(Card("card_knight"), cb)));
 			Assert.Null(Buy("offer_starter"));
 			int soft = Stat.SoftCurrency;
 			int cost = GamedataManager.Instance.Gamedata.CardCostRequirements.RequiredSoftCurrencyForLevel(2, GameplayCommon.RarityTypes.Rare);
@@ -186,6 +186,7 @@ namespace Hail.Tests
 
 			Assert.True(ServerFixture.Pump(() => Card("card_giant").Level == 2), "the giant did not level up");
 			Assert.Equal(soft - cost, (int)Stat.SoftCurrency);
+			Assert.NotNull(Call(cb => CardManager.Instance.LevelUpCard(Card("card_knight"), cb)));
 		}
 
 		[Fact]
