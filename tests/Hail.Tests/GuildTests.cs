@@ -207,7 +207,9 @@ namespace Hail.Tests
 				if (close != null) Pointer.Click(close);
 				return Object.FindObjectOfType<DonationsReceivedNotificationController>() != null;
 			}, 30), "no donation toast");
-			Assert.True(GuildTabController.GetGuildXp() > 0);
+			StartTests.Click("5.0.1_CardReceived/Close");
+			StartTests.Click("BtnGlobalMenu(Clone)[2]");
+			Assert.True(Pump(() => GuildTabController.GetGuildXp() > 0));
 		}
 
 		[Fact]
