@@ -58,7 +58,7 @@ namespace Hail.Tests
 			}, 30), HailHost.Program.Show());
 		}
 
-		/// <summary>Boots a player whose tutorials are done and waits for the hub, its loading screen gone and its socket open.</summary>
+		/// <summary>Boots a player whose tutorials are done and waits for the hub, its loading screen gone, its socket open and the login's popups closed.</summary>
 		internal static void BootInTheHub(string url, string nickname, System.Action<string> setUp = null)
 		{
 			StartTests.Boot(url, StartTests.DeviceWithVeteran(url, nickname, setUp));
@@ -69,6 +69,7 @@ namespace Hail.Tests
 			// The hub's login intro runs its course first: a battle asked for during it stays behind
 			// its loading screen.
 			ServerFixture.Pump(() => false, 8);
+			StartTests.CloseLoginPopups();
 		}
 
 		[Fact]
@@ -85,6 +86,12 @@ namespace Hail.Tests
 			ContinueToTheHub("MainHubTab_battle");
 			// Recorded as done once the hub's mode is ready, so the next start does not go back to it.
 			Assert.True(ServerFixture.Pump(() => SettingsManager.Instance.GetCompletedFteIds().Contains("fte_battle_01"), 30));
+			// The top bar names the new player; the tutorial star's flying spawner goes once it has flown.
+			ServerFixture.Pump(() => false, 3);
+			Assert.True(ServerFixture.Pump(() => {
+				string hub = HailHost.Program.Show();
+				return hub.Contains("GlobalHudController\n  texts: Player") && !hub.Contains("FlyingObjectSpawner");
+			}, 10), HailHost.Program.Show());
 		}
 
 		[Fact]

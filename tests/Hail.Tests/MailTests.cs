@@ -102,7 +102,7 @@ namespace Hail.Tests
 			Assert.True(Pump(() => QuestManager.Instance.GetActiveQuest().Completed), "no quest update pushed");
 			var quests = Call<AchievementsQuestsResponse>(cb => ClientManager.Instance.AchievementService.GetAchievements(false, cb)).res;
 			Assert.Contains(quests.Achievements, a => a.ID == "ach_win_1" && !a.Completed);
-			StartTests.Click("13.0_DailyLogin/Close");
+			StartTests.CloseLoginPopups();
 			int soft = Stat.SoftCurrency;
 
 			StartTests.Click("MainHubTab_battle(Clone)/Quest");
@@ -147,6 +147,23 @@ namespace Hail.Tests
 
 			Assert.Equal(0f, SettingsManager.Instance.Settings.Options.musicVol);
 			Assert.Equal(0f, SettingsManager.Instance.Settings.Options.sfxVol);
+		}
+
+		[Fact]
+		public void APopup_BlursAndDimsTheHubBehindIt_UntilItCloses()
+		{
+			ToTheNews();
+			StartTests.Click("5.0_MOTD_v2/Close");
+			GameObject dimmer = WindowsManager.Instance.transform.Find("MainUICanvas/PopupLayer/Dimmer").gameObject;
+			Transform hub = WindowsManager.Instance.transform.Find("MainUICanvas/ScreenLayer");
+			Assert.True(Pump(() => !dimmer.activeSelf && hub.GetComponent<CanvasGroup>() == null));
+
+			StartTests.Click("MainHubTab_battle(Clone)/Settings");
+			Assert.True(Pump(() => dimmer.activeSelf && dimmer.GetComponent<UnityEngine.UI.Image>().material.name == "Blurred BG Material"));
+			Assert.Equal(0f, hub.GetComponent<CanvasGroup>().alpha);
+
+			StartTests.Click("8.0_Settings/Close");
+			Assert.True(Pump(() => !dimmer.activeSelf && hub.GetComponent<CanvasGroup>() == null));
 		}
 
 		[Fact]

@@ -1,10 +1,7 @@
 using BELNEZA;
-using BELNEZA.Client;
 using Hail.UI;
 using UnityEngine;
 using UnityEngine.Headless;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Hail.Tests
@@ -79,65 +76,6 @@ namespace Hail.Tests
 			Assert.True(animation.enabled);
 			badge.SetActive(false);
 			Assert.False(animation.enabled);
-		}
-
-		[Fact]
-		public void APopupGetsTheBlurredSceneBehindItUntilItCloses()
-		{
-			GameObject root = new GameObject("UI");
-			GameObject canvas = new GameObject("MainUICanvas");
-			canvas.transform.SetParent(root.transform, false);
-			GameObject hud = new GameObject("HudLayer");
-			hud.transform.SetParent(canvas.transform, false);
-			GameObject popups = new GameObject("PopupLayer");
-			popups.transform.SetParent(canvas.transform, false);
-			Image dimmer = new GameObject("Dimmer").AddComponent<Image>();
-			dimmer.transform.SetParent(popups.transform, false);
-			GameObject camera = new GameObject("UICamera");
-			camera.transform.SetParent(root.transform, false);
-			UIPostEffectsController blur = camera.AddComponent<UIPostEffectsController>();
-			PlayerLoop.Frame();
-
-			blur.PrepareToBlur(new[] { hud, popups }, 1, dimmer);
-			blur.BlurBackground();
-			PlayerLoop.Run(0.2f);
-
-			Assert.True(dimmer.gameObject.activeSelf);
-			Assert.Equal("Blurred BG Material", dimmer.material.name);
-			Assert.NotNull(dimmer.canvasRenderer.texture);
-			Assert.Equal(0f, hud.GetComponent<CanvasGroup>().alpha);
-			Assert.Null(popups.GetComponent<CanvasGroup>());
-
-			blur.UnBlurBackground();
-			PlayerLoop.Frame();
-			Assert.False(blur.BlurIsOn);
-			Assert.False(dimmer.gameObject.activeSelf);
-			Assert.Null(hud.GetComponent<CanvasGroup>());
-		}
-
-		[Fact]
-		public void TheDebugLauncherStartsTheGameWithTheChoicesMade()
-		{
-			Setup.LoadHail = false;
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			new GameObject("Selector").AddComponent<SelectorMenu>();
-			PlayerLoop.Frame();
-			bool fte = Setup.FTEEnabled;
-
-			Assert.True(GUIEvents.Click("FTE"));
-			Assert.True(GUIEvents.Click("LOCAL"));
-			Assert.True(GUIEvents.Click("HAIL"));
-
-			Assert.Equal(!fte, Setup.FTEEnabled);
-			Assert.Equal(fte ? 0 : 1, PlayerPrefs.GetInt("fte_enabled_pref"));
-			Assert.Equal(3, PlayerPrefs.GetInt("server_pref"));
-			Assert.Equal(ClientManager.Servers.LOCAL, ClientManager.GetURI());
-			Assert.True(Setup.LoadHail);
-			Assert.True(Setup.fromMenu);
-			Assert.Equal("Boot", SceneManager.GetActiveScene().name);
-			Assert.False(GUIEvents.Click("NO SUCH BUTTON"));
 		}
 
 		[Fact]

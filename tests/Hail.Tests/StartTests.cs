@@ -22,8 +22,8 @@ namespace Hail.Tests
 			_server = server;
 		}
 
-		/// <summary>Boots the host's scene for a device whose saved files are in dir.</summary>
-		internal static void Boot(string serverUrl, string dir)
+		/// <summary>Boots the host's scene (or the one start builds) for a device whose saved files are in dir.</summary>
+		internal static void Boot(string serverUrl, string dir, Action start = null)
 		{
 			UnityEngine.Headless.Scene.Clear();
 			ClientErrorManager.FatalErrorActive = false;
@@ -31,7 +31,7 @@ namespace Hail.Tests
 			FtueManager.ForceCleanUp();
 			Application.persistentDataPath = dir;
 			ClientManager.Servers.LOCAL = serverUrl;
-			HailHost.Program.Boot();
+			(start ?? HailHost.Program.Boot)();
 		}
 
 		internal static string NewDevice(string prefs = null)
@@ -47,10 +47,15 @@ namespace Hail.Tests
 			return ServerFixture.Pump(() => HailHost.Program.Show().Contains(text), seconds);
 		}
 
+		/// <summary>Taps it once it takes a tap (a closing popup still covers what is behind it).</summary>
 		internal static void Click(string name)
 		{
 			StringWriter output = new StringWriter();
-			HailHost.Program.Run("click " + name, output);
+			ServerFixture.Pump(() => {
+				output = new StringWriter();
+				HailHost.Program.Run("click " + name, output);
+				return output.ToString().StartsWith("clicked");
+			}, 10);
 			Assert.StartsWith("clicked", output.ToString());
 		}
 
@@ -60,6 +65,15 @@ namespace Hail.Tests
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, serverUrl + path) { Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json") };
 			if (token != null) request.Headers.Add(header, token);
 			return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+		}
+
+		/// <summary>Closes the login's own popups, today's reward and the news if any: the hub behind them takes no tap while they show.</summary>
+		internal static void CloseLoginPopups()
+		{
+			Assert.True(Shows("[POPUP] Hail/13.0_DailyLogin/13.0_DailyLogin", 60), HailHost.Program.Show());
+			Click("13.0_DailyLogin/Close");
+			if (Shows("5.0_MOTD_v2", 10)) Click("5.0_MOTD_v2/Close");
+			Assert.True(ServerFixture.Pump(() => !HailHost.Program.Show().Contains("13.0_DailyLogin") && !HailHost.Program.Show().Contains("5.0_MOTD_v2")), HailHost.Program.Show());
 		}
 
 		/// <summary>A device that already holds an account whose tutorials are done (set up further with its access token).</summary>
@@ -97,6 +111,31 @@ namespace Hail.Tests
 		}
 
 		[Fact]
+		public void TheDebugLauncher_ChoosesLocalAndFte_AndHailStartsTheGameWithThem()
+		{
+			Boot(_server.Url, NewDevice(), HailHost.Program.Selector);
+			UnityEngine.Headless.PlayerLoop.Frame();
+			bool fte = Setup.FTEEnabled;
+			Assert.StartsWith("gui: DEL\\nData, FTE, DEV_1", HailHost.Program.Show());
+
+			foreach (string button in new[] { "FTE", "LOCAL", "HAIL" })
+			{
+				StringWriter output = new StringWriter();
+				HailHost.Program.Run("gui " + button, output);
+				Assert.StartsWith("clicked", output.ToString());
+			}
+
+			Assert.True(Shows("ConsentPopupDialogue"), HailHost.Program.Show());
+			Assert.True(Setup.fromMenu);
+			Assert.Equal(fte ? 0 : 1, PlayerPrefs.GetInt("fte_enabled_pref"));
+			Assert.Equal(3, PlayerPrefs.GetInt("server_pref"));
+			Click("ConsentToggle");
+			Click("ConsentButton");
+			Assert.True(ServerFixture.Pump(() => ClientManager.Instance.HasClientDataDownloaded, 60));
+			Assert.Equal(_server.Url, ClientManager.GetURI());
+		}
+
+		[Fact]
 		public void PlayerWithTutorialsDone_ReachesTheHub_AndATabSwitches()
 		{
 			Boot(_server.Url, DeviceWithVeteran(_server.Url, "Veteran"));
@@ -106,6 +145,7 @@ namespace Hail.Tests
 			Assert.Contains("texts: Veteran", hud);
 			Assert.Contains("click: BtnGlobalMenu(Clone)[0], BtnGlobalMenu_loadout(Clone)[0]", hud);
 
+			CloseLoginPopups();
 			Click("BtnGlobalMenu(Clone)[0]");
 			Assert.True(Shows("tab: MainHubTab_rewards"), HailHost.Program.Show());
 		}

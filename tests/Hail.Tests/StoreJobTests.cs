@@ -20,6 +20,7 @@ namespace Hail.Tests
 			StartTests.Boot(server.Url, StartTests.DeviceWithVeteran(server.Url, "Buyer"));
 			Assert.True(ServerFixture.Pump(() => ClientManager.Instance != null && ClientManager.Instance.HasClientDataDownloaded, 60), "not logged in");
 			Assert.True(StartTests.Shows("tab: MainHubTab_battle", 60), "not at the hub");
+			StartTests.CloseLoginPopups();
 		}
 
 		private static ResponseError Call(Action<Action<ResponseError>> send)
@@ -139,7 +140,7 @@ namespace Hail.Tests
 			{
 				System.IO.StringWriter output = new System.IO.StringWriter();
 				double wait = HailHost.Program.Run(line, output);
-				Assert.False(output.ToString().StartsWith("no active object"), output + HailHost.Program.Show());
+				Assert.False(output.ToString().StartsWith("no active object") || output.ToString().StartsWith("nothing takes"), output + HailHost.Program.Show());
 				if (wait > 0) ServerFixture.Pump(() => false, wait);
 			}
 		}
@@ -152,7 +153,7 @@ namespace Hail.Tests
 			Play("click BtnGlobalMenu_loadout(Clone)[0]");
 			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
 			Play("wait 1", "click Deck2[0]", "wait 1",
-				"click DeckName[0]", "type _InputField Rush", "click Confirm", "wait 1",
+				"click DeckName[0]", "wait 1", "type _InputField Rush", "click Confirm", "wait 1",
 				"click CardRow(Clone)/CharacterCardSlot(Clone)[0]", "click Use[0]", "wait 1",
 				"click Top/Slot/CharacterCardSlot(Clone)[0]", "wait 1", "click BtnGlobalMenu(Clone)[0]", "wait 1");
 			Deck server = Call<Deck>(cb => ClientManager.Instance.CardService.GetUserDecks(cb)).res;
