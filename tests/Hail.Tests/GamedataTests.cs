@@ -132,6 +132,8 @@ namespace Hail.Tests
 				.Concat(Enum.GetNames(typeof(Hail.UI.GuildChatCardRequestController.DonationLimitError)).Where(n => n != "None").Select(n => "ID_DONATION_CALLOUT_LIMIT_" + n.ToUpper()))
 				.Concat(_gd.Cards.Items.SelectMany(c => new[] { c.StatsToShow, c.StatsToShowPopup, c.StatsToShowPreview }).Where(l => l != null).SelectMany(l => l).Select(s => "ID_STAT_" + s.ToUpper()));
 			Assert.Empty(ids.Distinct().Where(id => LocalizationManager.Instance.Localize(id) == id));
+			// a view's label shows its text through its Localization key, never the id as its text
+			Assert.DoesNotContain(files.Where(f => f.EndsWith(".json")), f => Regex.IsMatch(File.ReadAllText(f), "\"text\": \"ID_"));
 		}
 
 		private static string FindDataDir()

@@ -184,7 +184,7 @@ namespace Hail.Tests
 			Play("click BtnGlobalMenu_loadout(Clone)[0]");
 			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
 			Play("wait 1", "click Top/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1", "click Upgrade[0]", "wait 1");
-			Assert.Contains("ID_ERROR_NOT_ENOUGH_CARDS", HailHost.Program.Show());
+			Assert.Contains("Not enough cards.", HailHost.Program.Show());
 			Assert.Equal(1, (int)Card("card_knight").Level);
 			Play("click 3.1_CardInfo/Close", "wait 1");
 
@@ -192,7 +192,7 @@ namespace Hail.Tests
 			int soft = Stat.SoftCurrency;
 			int cost = GamedataManager.Instance.Gamedata.CardCostRequirements.RequiredSoftCurrencyForLevel(2, GameplayCommon.RarityTypes.Rare);
 			Play("click Bottom/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1");
-			Assert.DoesNotContain("ID_ERROR_NOT_ENOUGH_CARDS", HailHost.Program.Show());
+			Assert.DoesNotContain("Not enough cards.", HailHost.Program.Show());
 			Play("click Upgrade[0]");
 
 			Assert.True(ServerFixture.Pump(() => Card("card_giant").Level == 2), "the giant did not level up");
