@@ -153,7 +153,7 @@ namespace Hail.Tests
 			JoinAndDraft();
 			Assert.Equal(10, TournamentManager.Instance.Tournament.GetRegularCards().Count);
 			Tap("TournamentsMain(Clone)/Quit");
-			Tap("GlobalPopup/Buttons/ID_BUTTON_CONFIRM");
+			Tap("GlobalPopup/Buttons/Confirm");
 			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<TournamentListController>() != null), HailHost.Program.Show());
 			Assert.Null(TournamentManager.Instance.Tournament.ActiveTournamentId);
 
