@@ -270,11 +270,11 @@ namespace Hail.Tests
 			PlayerCellController cell = null;
 			Assert.True(Pump(() => (cell = Object.FindObjectsOfType<PlayerCellController>().FirstOrDefault(c => c.transform.Find("_PlayerName").GetComponent<UnityEngine.UI.Text>().text == nickname)) != null), nickname + " not listed");
 			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo") == null), "the member's info stays open");
-			Pointer.Click(cell.gameObject);
+			Assert.True(Pump(() => Pointer.Click(cell.gameObject)), "the member can't be tapped\n" + HailHost.Program.Show());
 			// Its buttons act on the member's profile, once it has come.
-			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo/Guild") != null && HailHost.Program.Find("6.7_PlayerInfo/Guild").GetComponent<UnityEngine.UI.Text>().text == GuildTabController.CurrentGuild.Name), "no profile");
+			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo/Guild") != null && HailHost.Program.Find("6.7_PlayerInfo/Guild").GetComponent<UnityEngine.UI.Text>().text == GuildTabController.CurrentGuild.Name), "no profile\n" + HailHost.Program.Show());
 			Click("6.7_PlayerInfo/" + button);
-			Click("ID_BUTTON_CONFIRM");
+			Click("Confirm");
 		}
 
 		[Fact]
