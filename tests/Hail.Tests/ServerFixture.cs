@@ -44,7 +44,7 @@ namespace Hail.Tests
 			_node.BeginOutputReadLine();
 			if (!listening.Wait(TimeSpan.FromSeconds(30)))
 			{
-				Dispose();
+				_node.Kill();
 				throw new InvalidOperationException("The server did not start");
 			}
 		}
@@ -80,11 +80,14 @@ namespace Hail.Tests
 			return (error, result);
 		}
 
+		/// <summary>The server stays up until the test run ends: the games of a class that ran before
+		/// may still call it, and a gone server would show their errors in a later class's game.</summary>
 		public void Dispose()
 		{
-			if (!_node.HasExited) _node.Kill();
-			_node.WaitForExit();
-			_node.Dispose();
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+			{
+				if (!_node.HasExited) _node.Kill();
+			};
 		}
 	}
 }
