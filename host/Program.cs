@@ -145,6 +145,8 @@ namespace HailHost
 			List<GameObject> found = new List<GameObject>();
 			foreach (GameObject root in Scene.Roots())
 			{
+				// A UI object left outside any canvas (the battle's preloaded copies) is not drawn.
+				if (root.transform is RectTransform && root.GetComponentInChildren<Canvas>(true) == null) continue;
 				foreach (GameObject go in Walk(root))
 				{
 					string path = Path(go);

@@ -77,9 +77,8 @@ namespace UnityEngine
 			Quaternion worldRot = rotation;
 			Vector3 worldScale = lossyScale;
 			if (parentValue != null) parentValue.children.Remove(this);
-			parentValue = p;
-			if (p != null) p.children.Add(this);
-			else Scene.MakeRoot(gameObject);
+			if (p != null) Scene.AttachChild(this, p);
+			else { parentValue = null; Scene.MakeRoot(gameObject); }
 			if (worldPositionStays)
 			{
 				position = worldPos;

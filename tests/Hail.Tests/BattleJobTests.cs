@@ -154,6 +154,7 @@ namespace Hail.Tests
 					return sounds.Exists(s => s.StartsWith("unit_") && s.EndsWith("_spawn"));
 				}, 60), string.Join(", ", sounds));
 				Assert.Contains("ui_click", sounds);
+				Assert.Contains("ui_popup", sounds);
 				Assert.Contains("battle_flyin", sounds);
 			}
 			finally
@@ -167,7 +168,7 @@ namespace Hail.Tests
 		{
 			BootInTheHub(_server.Url, "Trainee");
 			StartTests.Click("BtnGlobalMenu_loadout(Clone)[0]");
-			Assert.True(StartTests.Shows("Training[0]"), HailHost.Program.Show());
+			Assert.True(StartTests.Shows("Training"), HailHost.Program.Show());
 			StartTests.Click("Training");
 			StartTests.Click("OK");
 			Assert.True(ClientManager.Instance.HailPVPService.IsTraining);

@@ -143,7 +143,7 @@ namespace Hail.Tests
 			Assert.True(Shows("tab: MainHubTab_battle", 60), HailHost.Program.Show());
 			string hud = HailHost.Program.Show();
 			Assert.Contains("texts: Veteran", hud);
-			Assert.Contains("click: BtnGlobalMenu(Clone)[0], BtnGlobalMenu_loadout(Clone)[0]", hud);
+			Assert.Contains("click: BtnGlobalMenu(Clone)[0], BtnGlobalMenu_loadout(Clone), BtnGlobalMenu(Clone)[1]", hud);
 
 			CloseLoginPopups();
 			Click("BtnGlobalMenu(Clone)[0]");

@@ -151,7 +151,7 @@ namespace Hail.Tests
 			Assert.False(CardManager.Instance.IsCardEquipped("card_spear_goblins"));
 
 			Play("click BtnGlobalMenu_loadout(Clone)[0]");
-			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Assert.True(StartTests.Shows("Deck2"), "the decks are not shown");
 			Play("wait 1", "click Deck2[0]", "wait 1",
 				"click DeckName[0]", "wait 1", "type _InputField Rush", "click Confirm", "wait 1",
 				"click CardRow(Clone)/CharacterCardSlot(Clone)[0]", "click Use[0]", "wait 1",
@@ -182,7 +182,7 @@ namespace Hail.Tests
 		public void LevelUp_WithCopiesAndGold_RefusedWithout()
 		{
 			Play("click BtnGlobalMenu_loadout(Clone)[0]");
-			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Assert.True(StartTests.Shows("Deck2"), "the decks are not shown");
 			Play("wait 1", "click Top/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1", "click Upgrade[0]", "wait 1");
 			Assert.Contains("Not enough cards.", HailHost.Program.Show());
 			Assert.Equal(1, (int)Card("card_knight").Level);
@@ -212,7 +212,7 @@ namespace Hail.Tests
 		public void CardInfo_ShowsTheCardsStats()
 		{
 			Play("click BtnGlobalMenu_loadout(Clone)[0]");
-			Assert.True(StartTests.Shows("Deck2[0]"), "the decks are not shown");
+			Assert.True(StartTests.Shows("Deck2"), "the decks are not shown");
 			Play("wait 1", "click Top/Slot/CharacterCardSlot(Clone)[0]", "click Info[0]", "wait 1");
 			CardInfoPopupController info = UnityEngine.Object.FindObjectOfType<CardInfoPopupController>();
 
