@@ -111,15 +111,16 @@ namespace Hail.Tests
 			Assert.DoesNotContain("4.3_Upsell", shown);
 			Assert.DoesNotContain("[LOADING]", shown);
 
+			// The offer's copies of the shop's rare card (when it is the same card) count before the purchase.
+			Play("click pf_store_display_offer(Clone)/Cells/StoreLargeCellWidget(Clone)", "wait 1", "click Buy", "wait 2");
 			PrismShopItem rare = ProductsManager.Instance.PrismShop.Products[2];
 			int copies = Card(rare.Key).Accumulated, gems = Stat.TotalPremiumCurrency;
-			Play("click pf_store_display_offer(Clone)/Cells/StoreLargeCellWidget(Clone)", "wait 1", "click Buy", "wait 2",
-				"click StoreCellWidget(Clone)[0]", "wait 1", "click Buy", "wait 2", "click 4.2.2_CardCheckout/Close", "wait 1",
+			Play("click StoreCellWidget(Clone)[0]", "wait 1", "click Buy", "wait 2", "click 4.2.2_CardCheckout/Close", "wait 1",
 				"click StoreCellWidget(Clone)[2]", "wait 1", "click BuyMultiple", "wait 1", "click Convert/Button");
 
 			Assert.True(ServerFixture.Pump(() => Card(rare.Key).Accumulated == copies + rare.MaxQuantity), HailHost.Program.Show());
 			Assert.Equal(0, (int)Stat.SoftCurrency);
-			Assert.Equal(gems + 20 - 1, Stat.TotalPremiumCurrency);
+			Assert.Equal(gems - 1, Stat.TotalPremiumCurrency);
 		}
 
 		[Fact]
