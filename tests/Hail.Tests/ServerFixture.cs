@@ -81,7 +81,7 @@ namespace Hail.Tests
 		}
 
 		/// <summary>The server stays up until the test run ends: the games of a class that ran before
-		/// may still call it, and a gone server would show their errors in a later class's game.</summary>
+		/// may still retry a request to it.</summary>
 		public void Dispose()
 		{
 			AppDomain.CurrentDomain.ProcessExit += (sender, e) =>

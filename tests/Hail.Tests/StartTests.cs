@@ -25,6 +25,9 @@ namespace Hail.Tests
 		/// <summary>Boots the host's scene (or the one start builds) for a device whose saved files are in dir.</summary>
 		internal static void Boot(string serverUrl, string dir, Action start = null)
 		{
+			// A start stands for a new process: the last game's requests end with it. One still waiting
+			// for its retry (a timer) would else be refused the new device's token, into the new game.
+			if (ClientManager.Instance != null && ClientManager.Instance.Client != null) ClientManager.Instance.Client.CancelPendingRequests();
 			UnityEngine.Headless.Scene.Clear();
 			ClientErrorManager.FatalErrorActive = false;
 			ClientManager.offlineConsentSessionValid = false;
