@@ -26,7 +26,7 @@ namespace Hail.Tests
 		internal static void Boot(string serverUrl, string dir, Action start = null)
 		{
 			// A start stands for a new process: the last game's requests end with it. One still waiting
-			// for its retry (a timer) would else be refused the new device's token, into the new game.
+			// for its retry (a timer) would else be answered, and its errors handled, in the new game.
 			if (ClientManager.Instance != null && ClientManager.Instance.Client != null) ClientManager.Instance.Client.CancelPendingRequests();
 			UnityEngine.Headless.Scene.Clear();
 			ClientErrorManager.FatalErrorActive = false;
