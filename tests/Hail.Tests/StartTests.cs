@@ -215,6 +215,9 @@ namespace Hail.Tests
 			StartTests.Boot(_server.Url, StartTests.NewDevice("{\"Consent\":1}"));
 			Assert.True(StartTests.Shows("ID_ERROR_MAINTENANCE_MODE", 60), HailHost.Program.Show());
 
+			// The back key leaves it (it offers no close): pressed again and again, past any loading view.
+			ServerFixture.Pump(() => HailHost.Program.Run("back", TextWriter.Null) < 0, 3);
+			Assert.Contains("ID_ERROR_MAINTENANCE_MODE", HailHost.Program.Show());
 			StartTests.Click("ID_BUTTON_CONTINUE[0]");
 
 			Assert.True(ServerFixture.Pump(() => !HailHost.Program.Show().Contains("ID_ERROR_MAINTENANCE_MODE"), 5));

@@ -32,6 +32,12 @@ namespace BELNEZA.Keystone.UI
 
 		private Config _config;
 
+		/// <summary>False for an alert shown without its close button (a fatal error): only its buttons close it.</summary>
+		public bool OffersClose
+		{
+			get { return _config == null || _config.ShowClose; }
+		}
+
 		public static void Show(Config config)
 		{
 			Alert alert = WindowsManager.Open<Alert>(config.PrefabName, config.UILayer);
