@@ -124,9 +124,10 @@ namespace Hail.Tests
 			ContinueToTheHub("MainHubTab_battle");
 			int gems = ClientManager.Instance.UserStat.TotalPremiumCurrency;
 
-			Assert.True(StartTests.Shows("IDLE | Silver Chest"), HailHost.Program.Show());
+			Assert.True(StartTests.Shows("Tap to unlock | Silver Chest"), HailHost.Program.Show());
 			StartTests.Click("ChestSlot(Clone)[0]");
-			Assert.True(StartTests.Shows("OPENING"), HailHost.Program.Show());
+			// The silver chest's timer lasts 3 hours: the slot counts them down.
+			Assert.True(StartTests.Shows("Unlocking | Silver Chest | 2h 59m"), HailHost.Program.Show());
 			StartTests.Click("ChestSlot(Clone)[0]");
 
 			Assert.True(StartTests.Shows("2.2.2_ChestOpening"), HailHost.Program.Show());

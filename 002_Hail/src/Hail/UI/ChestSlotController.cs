@@ -7,7 +7,8 @@ using UnityEngine;
 namespace Hail.UI
 {
 	/// <summary>
-	/// One PVP chest slot: shows the chest's state and hands taps to the chest group.
+	/// One PVP chest slot: shows the chest's state in words (and the time left while it opens) and hands
+	/// taps to the chest group.
 	/// </summary>
 	public class ChestSlotController : MonoBehaviour
 	{
@@ -31,6 +32,7 @@ namespace Hail.UI
 
 		[SerializeField] private TextMeshProUGUI _StateText;
 		[SerializeField] private TextMeshProUGUI _NameText;
+		[SerializeField] private global::UI.TimerWidgetController _Timer;
 
 		private Action<Config, Action> _onOpen;
 
@@ -49,7 +51,22 @@ namespace Hail.UI
 				config.State = SlotState.READY;
 			}
 			_NameText.text = config.Product != null ? LocalizationManager.Instance.Localize(config.Product.Name) : string.Empty;
-			_StateText.text = config.State.ToString();
+			_StateText.text = LocalizationManager.Instance.Localize("ID_CHEST_SLOT_" + config.State);
+			// While it opens, the time left (Update turns it READY when the time is up).
+			_Timer.gameObject.SetActive(config.State == SlotState.OPENING);
+			if (config.State == SlotState.OPENING)
+			{
+				_Timer.Init(config.Countdown, null);
+			}
+		}
+
+		/// <summary>A timer stops with its object: it starts again when the slot shows again.</summary>
+		private void OnEnable()
+		{
+			if (SlotConfig != null)
+			{
+				Init(SlotConfig, _onOpen);
+			}
 		}
 
 		/// <summary>
