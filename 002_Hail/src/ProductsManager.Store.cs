@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
+using BELNEZA.Client.Service;
 using BELNEZA.Keystone.Services;
 using Hail.UI;
 
@@ -25,9 +26,7 @@ public partial class ProductsManager : IStoreProvider
 	{
 		ClientManager.Instance.ProductService.GetProductsAndPrismShop((err, store) => {
 			if (err == null && store != null) {
-				Products = store.Products ?? new List<Product>();
-				PrismShop = store.PrismShop;
-				_stampEvents.UpdateEvents(store.UserStampEvents);
+				TakeStore(store);
 			}
 			if (onComplete != null) {
 				onComplete(err);
@@ -36,6 +35,14 @@ public partial class ProductsManager : IStoreProvider
 				callback();
 			}
 		});
+	}
+
+	/// <summary>The products, the prism shop and the stamp events of a /store answer (the login's or a refresh's).</summary>
+	void TakeStore(StoreResponse store)
+	{
+		Products = store.Products ?? new List<Product>();
+		PrismShop = store.PrismShop;
+		_stampEvents.UpdateEvents(store.UserStampEvents);
 	}
 
 	public void RegisterOnGetStoreComplete(Action onComplete)

@@ -52,8 +52,7 @@ public partial class ProductsManager : MonoBehaviour
 	{
 		Service.GetProductsAndPrismShop((err, store) => {
 			if (err == null && store != null && store.Products != null) {
-				Products = store.Products;
-				PrismShop = store.PrismShop;
+				TakeStore(store);
 			}
 			if (callback != null) {
 				callback(err, store);

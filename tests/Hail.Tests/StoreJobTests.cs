@@ -38,9 +38,10 @@ namespace Hail.Tests
 		private static UserCard Card(string id) { return CardManager.Instance.GetUserCardById(id); }
 
 		[Fact]
-		public void StoreTab_ShowsItsSections()
+		public void StoreTab_ShowsItsSections_AndTheStampEventsBarsOfTheLoginsStore()
 		{
 			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectsOfType<StoreDisplayController>().Length >= 5, 20), "store sections not shown");
+			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectsOfType<PurchaseProgression>().Length >= 2, 10), HailHost.Program.Show());
 		}
 
 		[Fact]
