@@ -118,6 +118,9 @@ public partial class CardManager : MonoBehaviour
 	{
 		ClientManager.Instance.CardService.LevelUpCard(card, (err, upgraded) => {
 			if (err == null && upgraded != null) {
+				// The caller's card takes its new level in place: the level-up screen reads it back.
+				card.Level = upgraded.Level;
+				card.Accumulated = upgraded.Accumulated;
 				int index = Cards.FindIndex(c => c.ID == upgraded.ID);
 				if (index >= 0) {
 					Cards[index] = upgraded;

@@ -9,13 +9,13 @@ namespace UnityEngine
 {
 	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
-	public class AnimationClip : Object
+	public partial class AnimationClip : Object
 	{
 		public float length { get; set; }
 		public WrapMode wrapMode;
 	}
 
-	public sealed class AnimationState
+	public sealed partial class AnimationState
 	{
 		private float _startTime;
 		private float _time;
@@ -66,6 +66,7 @@ namespace UnityEngine
 			playing = true;
 			enabled = true;
 			time = 0f;
+			eventsDone = float.NegativeInfinity;
 		}
 	}
 

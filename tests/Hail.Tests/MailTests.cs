@@ -178,9 +178,12 @@ namespace Hail.Tests
 			Object.FindObjectOfType<LoadoutTabController>().CardPopupStartUpgrade(CardManager.Instance.GetUserCardById("card_knight"));
 			CardLevelUpScreenController screen = Open<CardLevelUpScreenController>();
 			Assert.True(Pump(() => (int)Stat.Level == 2));
+			// The screen ends on the card's new level and the copies the next one needs.
+			string next = "0/" + GamedataManager.Instance.Gamedata.CardLevelRequirements.RequiredDuplicatesForLevel(4, CardManager.Instance.GetUserCardById("card_knight").Model.RarityType);
+			Assert.True(Pump(() => screen.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).Intersect(new[] { "Level 3", next }).Count() == 2), HailHost.Program.Show());
 			Assert.True(Pump(() => { HailHost.Program.Run("click 3.2_CardLevelUpScreen/Tap", System.IO.TextWriter.Null); return screen == null; }, 20), HailHost.Program.Show());
 			PlayerLevelUpController levelUp = Open<PlayerLevelUpController>();
-			Assert.Contains("1", levelUp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+			Assert.True(Pump(() => levelUp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "2"), HailHost.Program.Show());
 
 			// A back press is dropped while a loading view shows: pressed again until the popup closes.
 			Assert.True(Pump(() => levelUp == null || HailHost.Program.Run("back", System.IO.TextWriter.Null) < 0), HailHost.Program.Show());
