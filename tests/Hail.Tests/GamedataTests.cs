@@ -114,7 +114,8 @@ namespace Hail.Tests
 		/// <summary>
 		/// Every text id that the code or a view names as a literal has a text, so no screen shows a
 		/// raw id. A prefix (an id ending in _) counts with the values its callers complete it with,
-		/// where they come from an enum or the game data; the others are left to the literal ids.
+		/// where they come from an enum or the game data; the others are left to the literal ids. Every
+		/// id that the stand-in server answers (its errors) has a text too.
 		/// </summary>
 		[Fact]
 		public void EveryTextIdTheCodeOrAViewShowsHasAText()
@@ -126,6 +127,8 @@ namespace Hail.Tests
 				.Where(id => !id.EndsWith("_"))
 				// named but never shown: a culture name, and error keys whose callers only test for an error
 				.Except(new[] { "ID_TIME_CULTURE_INFO", "ID_MATCH_ID_EMPTY", "ID_VIDEO_NOT_AVAILABLE" })
+				.Concat(new[] { "", "areas" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, "stubs", "server", d), "*.js"))
+					.SelectMany(f => Regex.Matches(File.ReadAllText(f), "'(ID_[A-Z0-9_]+)'").Select(m => m.Groups[1].Value)))
 				.Concat(Enum.GetNames(typeof(GuildTypes)).Select(n => "ID_GUILD_TYPE_" + n))
 				.Concat(Enum.GetNames(typeof(GuildUserStatus)).Select(n => "ID_GUILD_USER_STATUS_" + n))
 				.Concat(Enum.GetNames(typeof(Hail.UI.CardCollectionAdapter.SortMode)).Select(n => "ID_SORT_" + n))
