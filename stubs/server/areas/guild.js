@@ -16,7 +16,7 @@ let io = null;
 let lastTs = 0;
 
 function nick(account) {
-	if (!account.user.nickname) account.user.nickname = 'Player' + account.user.shash;
+	if (!account.user.nickname) account.user.nickname = state.nickname('Player' + account.user.shash, account.user.shash);
 	return account.user.nickname;
 }
 
@@ -172,7 +172,7 @@ route('POST', '/guild/join', (ctx) => {
 	if (a.stat.trophies < g.min_points) throw new ApiError(400, 'ID_ERROR_GUILD_NOT_ENOUGH_TROPHIES');
 	if (g.members.length >= g.max_users) throw new ApiError(400, 'ID_ERROR_GUILD_FULL');
 	if (g.g_type === OPEN) join(g, a);
-	else if (!g.messages.some((m) => m.type === ASK_TO_JOIN && m._c === 0 && m.from === nick(a))) post(g, a, ASK_TO_JOIN, { msg: ctx.body.msg || '', status: 0 });
+	else if (!g.messages.some((m) => m.type === ASK_TO_JOIN && m._c === 0 && m.from === nick(a))) post(g, a, ASK_TO_JOIN, { msg: ctx.body.msg || '' });
 	return infoReply(a, g);
 });
 
@@ -334,7 +334,8 @@ route('POST', '/guild/donation/send', (ctx) => {
 	msg.payload.current_donator = nick(a);
 	publish(g, msg);
 	addXp(g, reward ? reward.donation_xp : 1);
-	return Object.assign(messageReply(a, msg), cards.envelope(a));
+	// The client takes the donated copy off its own count (GuildService.SendDonation): no card list in the reply.
+	return messageReply(a, msg);
 });
 
 route('POST', '/guild/share-replay', (ctx) => {
