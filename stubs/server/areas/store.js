@@ -45,7 +45,8 @@ function freeTokens(account, p) {
 	const max = p.tokens ? p.tokens.max : 0;
 	const refill = Math.floor((now() - s.since) / Math.max(1, p.token_refresh * 3600));
 	const left = Math.min(max, max - s.used + refill);
-	return { inventory: left, c: left, e_at: left < max ? s.since + (refill + 1) * p.token_refresh * 3600 : 0, max, used_count: s.used };
+	// inventory: the tokens held in the inventory (none here); c: the free tokens left. The client adds them.
+	return { inventory: 0, c: left, e_at: left < max ? s.since + (refill + 1) * p.token_refresh * 3600 : 0, max, used_count: s.used };
 }
 
 function productView(account, gd, p) {
@@ -169,7 +170,7 @@ route('POST', '/products/buy', (ctx) => {
 		const timer = chestTimer(account, p._id);
 		if (timer && timer.e_at <= now()) {
 			takeTimer(account, timer);
-		} else if (p.category === 'free_chest' && freeTokens(account, p).inventory > 0) {
+		} else if (p.category === 'free_chest' && freeTokens(account, p).c > 0) {
 			if (s.free.used === 0) s.free.since = now();
 			s.free.used++;
 		} else {
