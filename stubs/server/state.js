@@ -38,6 +38,11 @@ function updateProfile(account, body) {
 	}
 }
 
+/** A nickname in the form the client reads: the name, '#' and the account's code (its shash). */
+function nickname(name, shash) {
+	return name + '#' + shash;
+}
+
 /** A new guest account: its user, stats, inventory, settings and mailbox. */
 function createGuest(body) {
 	const id = crypto.randomBytes(12).toString('hex');
@@ -45,7 +50,7 @@ function createGuest(body) {
 	const account = {
 		guestToken: newToken(),
 		accessToken: null,
-		user: { _id: id, nickname: 'Player' + id.slice(0, 8), guest: true, require_consent: false, created_at: now, last_login: 0, tags: [], shash: id.slice(0, 8), fy_id: id },
+		user: { _id: id, nickname: nickname('Player' + id.slice(0, 8), id.slice(0, 8)), guest: true, require_consent: false, created_at: now, last_login: 0, tags: [], shash: id.slice(0, 8), fy_id: id },
 		stat: {
 			level: 1, xp: 0, soft: 0, premium: 0, iap: 0, prism: 0, v_pts: 0, trophies: 0, league: 1, highest_league: 1,
 			total_wins: 0, total_three_stars_wins: 0, donations: 0, pvp_streak: 0, pvp_season: season().number, guild_level: 1,
@@ -87,6 +92,7 @@ module.exports = {
 	accounts,
 	createGuest,
 	login,
+	nickname,
 	rank,
 	season,
 	byGuestToken: (token) => guestTokens.get(token) || null,

@@ -1,5 +1,5 @@
 // Stand-in for the game server's live events: each event of the game data runs a week at a time,
-// players earn points by winning its matches, and its leaderboards rank the accounts (or their
+// players earn a point for each match won while it runs, and its leaderboards rank the accounts (or their
 // guilds) by those points, for this week's run or the one before.
 const crypto = require('crypto');
 const { ApiError, route } = require('../api');
@@ -61,6 +61,12 @@ function currentRun() {
 	return list[0];
 }
 
+/** A won match scores a point in the event running now, if any. */
+function scoreWin(account) {
+	const list = runs();
+	if (list.length) addPoints(account, list[0]._id, 1);
+}
+
 route('GET', '/events/list', () => ({ result: { events: runs().map((r) => ({ _id: r._id, start: r.start_time, end: r.end_time })) } }));
 
 /** An event match: the opponent is the account nearest the caller in event points. */
@@ -93,4 +99,4 @@ route('GET', '/events/leaderboard/current', (ctx) => {
 	return { result: { position: b.user.rank, leaderboards: b.top.map((r) => ({ user_id: r.ref_id, username: r.id, position: r.rank })) } };
 });
 
-module.exports = { run, addPoints, currentRun };
+module.exports = { run, addPoints, currentRun, scoreWin };

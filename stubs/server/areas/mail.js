@@ -173,9 +173,9 @@ route('GET', '/settings/rate-my-app', (ctx) => {
 
 route('POST', '/user/set-nickname', (ctx) => {
 	const name = String(ctx.body.nickname || '').trim();
-	if (!name) throw new ApiError(400, 'ID_ERROR_NICKNAME_INVALID');
-	for (const other of state.accounts.values()) if (other !== ctx.account && other.user.nickname === name) throw new ApiError(400, 'ID_ERROR_NICKNAME_TAKEN');
-	ctx.account.user.nickname = name;
+	if (!name || name.includes('#')) throw new ApiError(400, 'ID_ERROR_NICKNAME_INVALID');
+	// The account's code after the name tells players of one name apart.
+	ctx.account.user.nickname = state.nickname(name, ctx.account.user.shash);
 	return { result: ctx.account.user, user: ctx.account.user };
 });
 
@@ -194,7 +194,7 @@ route('POST', '/user/loadout', (ctx) => {
 		result: {
 			user: a.user, stat: a.stat,
 			pvp: {
-				h_trophies: a.stat.trophies, t_wins: a.stat.total_wins, c_s_h_trophies: a.stat.trophies,
+				h_trophies: Math.max(a.highTrophies || 0, a.stat.trophies), t_wins: a.stat.total_wins, c_s_h_trophies: Math.max(a.highTrophies || 0, a.stat.trophies),
 				l_s_trophies: last.trophies || 0, l_s_rank: last.rank || 0, b_s_trophies: best.trophies || 0, b_s_rank: best.rank || 0,
 			},
 			cards: a.cards, deck, favorite_card: deck.cards[0], rank: state.rank(a),

@@ -11,6 +11,7 @@ const cards = require('./cards');
 const guild = require('./guild');
 const tournament = require('./tournament');
 const store = require('./store');
+const events = require('./events');
 
 const BOT_WAIT_MS = 3000;
 const START_DELAY_MS = 500;
@@ -29,7 +30,7 @@ function newId() {
 }
 
 function nick(account) {
-	if (!account.user.nickname) account.user.nickname = 'Player' + account.user.shash;
+	if (!account.user.nickname) account.user.nickname = state.nickname('Player' + account.user.shash, account.user.shash);
 	return account.user.nickname;
 }
 
@@ -204,6 +205,7 @@ function complete(ctx) {
 	const drops = [];
 	if (m.mode !== 'FRIENDLY') {
 		trophyDelta = won ? cards.constant(gd, 'pvp_trophies_win', 30) : b.result === 0 ? -Math.min(stat.trophies, cards.constant(gd, 'pvp_trophies_loss', 20)) : 0;
+		ctx.account.highTrophies = Math.max(ctx.account.highTrophies || 0, stat.trophies);
 		stat.trophies += trophyDelta;
 		const league = gd.pvp_leagues.filter((l) => l.req <= stat.trophies).pop() || gd.pvp_leagues[0];
 		stat.league = league.num;
@@ -215,6 +217,7 @@ function complete(ctx) {
 			drops.push({ key: 'soft_currency', value: String(league.c_reward || 0) });
 			const chest = m.mode !== 'TOURNAMENT' && store.dropChest(ctx.account);
 			if (chest) drops.push({ key: chest, value: '1' });
+			events.scoreWin(ctx.account);
 		}
 		stat.pvp_streak = won ? stat.pvp_streak + 1 : 0;
 	}
