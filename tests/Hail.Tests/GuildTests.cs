@@ -203,6 +203,12 @@ namespace Hail.Tests
 
 			Assert.Equal(1, (int)donated["result"]["message"]["_c"]);
 			Assert.True(Pump(() => CardManager.Instance.GetUserCardById("card_giant").Accumulated == giants + 1), "the copy not received");
+			// The other way: three copies of a common card of the card shop, which the other member asks for. (The chat
+			// shows another's request to one who joined less than its hours ago only from the history the next start reads.)
+			PrismShopItem common = ProductsManager.Instance.PrismShop.Products[0];
+			for (int i = 0; i < 3; i++) Assert.Null(Call<PrismShop>(cb => ProductsManager.Instance.BuyPrismShopItem(common, cb)).err);
+			int mine = CardManager.Instance.GetUserCardById(common.Key).Accumulated, theirs = Copies(donor, common.Key);
+			Assert.Null(Post(donor, "/guild/donation/ask", new { itemId = common.Key })["error"]);
 			Restart();
 			// The toast follows the login's own popups, today's reward and the news, once they are closed.
 			Assert.True(Pump(() => {
@@ -213,6 +219,24 @@ namespace Hail.Tests
 			StartTests.Click("5.0.1_CardReceived/Close");
 			StartTests.Click("BtnGlobalMenu(Clone)[2]");
 			Assert.True(Pump(() => GuildTabController.GetGuildXp() > 0));
+
+			// Each Donate gives one copy, taken once from the donor's count.
+			for (int i = 1; i <= 2; i++)
+			{
+				GuildChatCardRequestController asked = null;
+				Assert.True(Pump(() => (asked = Object.FindObjectsOfType<GuildChatCardRequestController>().FirstOrDefault(c => c.transform.Find("_Player").GetComponent<UnityEngine.UI.Text>().text == "Donor")) != null), "the request not in chat\n" + HailHost.Program.Show());
+				Assert.True(Pump(() => Pointer.Click(asked.transform.Find("Donate").gameObject)), "Donate can't be tapped");
+				int given = i;
+				Assert.True(Pump(() => Copies(donor, common.Key) == theirs + given && CardManager.Instance.GetUserCardById(common.Key).Accumulated == mine - given),
+					"after " + given + " donations: " + CardManager.Instance.GetUserCardById(common.Key).Accumulated + " of " + mine + " left, " + Copies(donor, common.Key) + " received");
+			}
+			Assert.Equal(mine - 2, (int)Call<OZResponseWrapper<JObject>>(cb => ClientManager.Instance.Client.At("/user/cards").Get(cb)).res.result["cards"].First(c => (string)c["id"] == common.Key)["acc"]);
+		}
+
+		/// <summary>The copies of a card that the server holds for a player.</summary>
+		private int Copies(string token, string card)
+		{
+			return (int)Get(token, "/user/cards")["result"]["cards"].First(c => (string)c["id"] == card)["acc"];
 		}
 
 		[Fact]
