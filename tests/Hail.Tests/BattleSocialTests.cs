@@ -49,7 +49,7 @@ namespace Hail.Tests
 			p.Client.On<HailMatchAction>("pvpAction", (e, r) => p.Actions.Add(r));
 			p.Client.On<MatchMessage>("/match/message", (e, r) => p.Messages.Add(r));
 			p.Client.On<RevengeMessage>("revengeMessage", (e, r) => p.Revenge.Add(r));
-			Post<BaseResponseWrapper>(p, "/user/set-nickname", new Dictionary<string, object> { { "nickname", nickname } });
+			p.Nickname = Post<User>(p, "/user/set-nickname", new Dictionary<string, object> { { "nickname", nickname } }).result.Nickname;
 			Post<BaseResponseWrapper>(p, "/fte/batchUpdateFte", new Dictionary<string, object> { { "fte_list", new[] { "fte_battle_01", "fte_hub", "fte_hub_05" } } });
 			for (int i = 0; i < tutorialWins; i++)
 			{
@@ -152,7 +152,7 @@ namespace Hail.Tests
 		{
 			BootVeteran("Alice");
 			Rival bob = StartMatch(JoinRival("Bob"));
-			Assert.Equal("Bob", HailGame.Instance.GameData.Opponent.Nickname);
+			Assert.Equal(bob.Nickname, HailGame.Instance.GameData.Opponent.Nickname);
 
 			int theirs = OnField(1);
 			Play(bob);
@@ -223,7 +223,7 @@ namespace Hail.Tests
 
 			// The guild's member list: Bob's row, tapped to watch.
 			PlayerCellController row = new GameObject("PlayerCell").AddComponent<PlayerCellController>();
-			row.Init(new GuildLeaderboard { Id = "Sue", _matchStatus = 1 });
+			row.Init(new GuildLeaderboard { Id = bob.Nickname, _matchStatus = 1 });
 			row.OnClickSpectate();
 			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.SPECTATE && HailGame.Instance.GameState == HailGame.GameStates.RUNNING && HailHost.Program.Find("BtnCheerHome") != null, 20), HailHost.Program.Show());
 			Assert.Equal(1, ClientManager.Instance.HailPVPService.Spectators);
@@ -295,7 +295,7 @@ namespace Hail.Tests
 			Post<BaseResponseWrapper>(rex, "/match/revenge", new RevengeMessage { matchId = first, message = "START_REVENGE" });
 			Post<string>(rex, "/match/direct/accept", new Dictionary<string, object> { { "match_code", code }, { "selected_deck", 0 } });
 			Assert.True(Pump(() => rex.Found.match_id != first && HailGame.Instance != null && HailGame.Instance.GameData != null && HailGame.Instance.GameData.MatchId == rex.Found.match_id, 30), HailHost.Program.Show());
-			Assert.Equal("Rex", HailGame.Instance.GameData.Opponent.Nickname);
+			Assert.Equal(rex.Nickname, HailGame.Instance.GameData.Opponent.Nickname);
 			Assert.True(ClientManager.Instance.HailPVPService.IsRevenge);
 
 			// Rex's client unloads its old battle too (leaving the room of the match id it holds by then), loads the new one and is ready.
@@ -326,7 +326,7 @@ namespace Hail.Tests
 			Post<BaseResponseWrapper>(wes, "/match/revenge", new RevengeMessage { matchId = first, message = "START_REVENGE", matchCode = code });
 			// With both starts in, the winner joins with the code: both are in the same new match.
 			Assert.True(Pump(() => wes.Found.match_id != first && HailGame.Instance != null && HailGame.Instance.GameData != null && HailGame.Instance.GameData.MatchId == wes.Found.match_id, 30), HailHost.Program.Show());
-			Assert.Equal("Wes", HailGame.Instance.GameData.Opponent.Nickname);
+			Assert.Equal(wes.Nickname, HailGame.Instance.GameData.Opponent.Nickname);
 		}
 	}
 }

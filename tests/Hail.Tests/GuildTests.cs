@@ -285,7 +285,7 @@ namespace Hail.Tests
 		private static GuildUserStatus Status(string nickname)
 		{
 			var board = Call<GuildLeaderboardResponse>(cb => ClientManager.Instance.GuildService.GetGuildLeaderboard(Stat.GuildId, cb)).res;
-			return board.Leaderboard.First(m => m.Id == nickname).GuildStatus;
+			return board.Leaderboard.First(m => User.GetDisplayName(m.Id) == nickname).GuildStatus;
 		}
 
 		/// <summary>The leader taps the member in the guild's member list, then a button of the member's info, and confirms.</summary>
@@ -319,7 +319,7 @@ namespace Hail.Tests
 			GuildUserStatus promoted = Status("Keeper2");
 			OnMember("Keeper2", "Demote");
 			GuildUserStatus demoted = Status("Keeper2");
-			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.InviteUser("Outsider", e => cb(e, null))).err);
+			Assert.Null(Call<object>(cb => ClientManager.Instance.GuildService.InviteUser(StartTests.Nickname(_url, outsider), e => cb(e, null))).err);
 			OnMember("Keeper2", "Kick");
 			Assert.True(Pump(() => HailHost.Program.Find("6.7_PlayerInfo") == null), "the member's info stays open");
 
@@ -381,11 +381,12 @@ namespace Hail.Tests
 			string elder = Other("Elder"), member = Other("Plain");
 			Post(elder, "/guild/join", new { guild = Stat.GuildId });
 			Post(member, "/guild/join", new { guild = Stat.GuildId });
-			Call<object>(cb => ClientManager.Instance.GuildService.PromoteUser("Elder", e => cb(e, null)));
+			string elderName = StartTests.Nickname(_url, elder), memberName = StartTests.Nickname(_url, member);
+			Call<object>(cb => ClientManager.Instance.GuildService.PromoteUser(elderName, e => cb(e, null)));
 
-			JObject byMember = Post(member, "/guild/kick", new { targetId = "Elder" });
-			JObject byElder = Post(elder, "/guild/kick", new { targetId = "Plain" });
-			var byLeader = Call<ChatMessage>(cb => ClientManager.Instance.GuildService.KickUser("Plain", cb));
+			JObject byMember = Post(member, "/guild/kick", new { targetId = elderName });
+			JObject byElder = Post(elder, "/guild/kick", new { targetId = memberName });
+			var byLeader = Call<ChatMessage>(cb => ClientManager.Instance.GuildService.KickUser(memberName, cb));
 
 			Assert.NotNull(byMember["error"]);
 			Assert.NotNull(byElder["error"]);

@@ -114,7 +114,8 @@ namespace Hail.Tests
 		[Fact]
 		public void Profile_OwnFromTheTopBar_AnothersByNickname_WithStatsSeasonAndDeck()
 		{
-			StartTests.DeviceWithVeteran(_server.Url, "Rival");
+			string rival = null;
+			StartTests.DeviceWithVeteran(_server.Url, "Rival", access => rival = access);
 			ToTheNews();
 			StartTests.Click("5.0_MOTD_v2/Close");
 
@@ -125,7 +126,7 @@ namespace Hail.Tests
 			own.Close();
 			Assert.True(Pump(() => own == null));
 
-			WindowsManager.Open<PlayerInfoController>(PlayerInfoController.GUILD_PREFAB_PATH, UILayer.POPUP, false).Init("Rival");
+			WindowsManager.Open<PlayerInfoController>(PlayerInfoController.GUILD_PREFAB_PATH, UILayer.POPUP, false).Init(StartTests.Nickname(_server.Url, rival));
 			PlayerInfoController other = Open<PlayerInfoController>();
 			Assert.True(Pump(() => other.GetComponentInChildren<PlayerInfoStatsSectionController>().GetComponentsInChildren<NameValueViewController>().Length > 0));
 			Assert.NotEmpty(other.GetComponentInChildren<PlayerDeckDisplayController>().GetComponentsInChildren<UICharacterCardController>());

@@ -97,6 +97,12 @@ namespace Hail.Tests
 			return (guest, access);
 		}
 
+		/// <summary>An account's nickname as the server gives it: its name and its code ("name#code").</summary>
+		internal static string Nickname(string serverUrl, string access)
+		{
+			return (string)Post(serverUrl, "/user/loadout", access, new { })["result"]["user"]["nickname"];
+		}
+
 		[Fact]
 		public void NewPlayer_AcceptsConsent_LogsInAsGuest_DownloadsDataAndStartsTheFirstBattle()
 		{
