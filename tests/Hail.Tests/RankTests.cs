@@ -81,11 +81,16 @@ namespace Hail.Tests
 			Assert.Equal(mine.Position.ToString(), Text(board, "Board/_UserFixedSlot/_PositionText"));
 			// The first, another player with a win: its profile with its stats and deck.
 			Assert.NotEqual(mine.RefId, top.RefId);
-			int at = Array.FindIndex(list.GetComponentsInChildren<LeaderboardPlayerCell>(), c => c.GetComponentsInChildren<TMP_Text>().Any(t => t.text == top.Id));
+			int at = Array.FindIndex(list.GetComponentsInChildren<LeaderboardPlayerCell>(), c => c.GetComponentsInChildren<TMP_Text>().Any(t => t.text == User.GetDisplayName(top.Id)));
 			Tap("LeaderboardPlayerCell(Clone)[" + at + "]");
 			Assert.True(StartTests.Shows("6.7_PlayerInfo"), HailHost.Program.Show());
 			PlayerInfoController profile = UnityEngine.Object.FindObjectOfType<PlayerInfoController>();
 			Assert.True(ServerFixture.Pump(() => Text(profile, "Trophies") == top.Trophies.ToString()), Text(profile, "Trophies"));
+			// Its name and its code, which make its nickname.
+			string name = profile.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text;
+			Assert.NotEmpty(name);
+			Assert.Matches("^#[0-9a-f]{8}$", Text(profile, "Code"));
+			Assert.Equal(top.Id, name + Text(profile, "Code"));
 			Assert.True(ServerFixture.Pump(() => profile.GetComponentInChildren<PlayerDeckDisplayController>().transform.Find("Cards").childCount > 0));
 			Tap("6.7_PlayerInfo/Close");
 
@@ -209,6 +214,9 @@ namespace Hail.Tests
 		public void FromTheBattleTab_TheLiveEventsShowTheirLeaderboardAndRewards()
 		{
 			Boot();
+			// Another player wins a match while the event runs, which scores its point.
+			string name = "Scorer" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			PlayMatch(new Client(_server.Url), StartTests.Veteran(_server.Url, name).access, "", 1);
 			Tap("LiveEvents");
 			Assert.True(StartTests.Shows("14.0_EventsMain"), HailHost.Program.Show());
 			LiveEventsPopupController events = UnityEngine.Object.FindObjectOfType<LiveEventsPopupController>();
@@ -217,8 +225,11 @@ namespace Hail.Tests
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LiveEventsListCell>().Length == 1));
 			Tap("EventCell(Clone)/Button");
 			Transform board = events.transform.Find("View/Tabs/Leaderboard/Scroll/Content");
-			Assert.True(ServerFixture.Pump(() => board.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
-			Assert.Equal("1", Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText"));
+			LeaderboardPlayerCell scorer = null;
+			Assert.True(ServerFixture.Pump(() => (scorer = board.GetComponentsInChildren<LeaderboardPlayerCell>().FirstOrDefault(c => Text(c, "_PlayerInfoWidget/_Nickname") == name)) != null), HailHost.Program.Show());
+			Assert.Equal("1", Text(scorer, "_PlayerInfoWidget/_Trophies"));
+			// The player, with no point yet, comes after it.
+			Assert.True(int.Parse(Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText")) > 1);
 			Tap("Buttons/Rewards");
 			Transform rewards = events.transform.Find("View/Tabs/Rewards/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length > 0));

@@ -92,8 +92,12 @@ namespace Hail.Tests
 			Assert.Null(Call(cb => ProductsManager.Instance.StartPVPChestTimer(chest.RecipeName, chest.ID, cb)));
 			var opened = Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyPVPChestWithTimer(chest, cb));
 			Product free = ProductsManager.Instance.GetProductById("free_chest");
+			// The free chest's count (the view's lit chests): its tokens, 2 at most, one fewer after each open.
+			System.Collections.Generic.List<int> left = new System.Collections.Generic.List<int> { free.Tokens.Total };
 			var first = Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
+			left.Add(free.Tokens.Total);
 			var second = Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
+			left.Add(free.Tokens.Total);
 			var third = Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
 
 			Assert.NotEmpty(opened.res.Drops);
@@ -101,6 +105,7 @@ namespace Hail.Tests
 			Assert.NotEmpty(first.res.Drops);
 			Assert.Null(second.err);
 			Assert.NotNull(third.err);
+			Assert.Equal(new[] { 2, 1, 0 }, left);
 		}
 
 		[Fact]
