@@ -194,7 +194,7 @@ route('POST', '/user/loadout', (ctx) => {
 		result: {
 			user: a.user, stat: a.stat,
 			pvp: {
-				h_trophies: Math.max(a.highTrophies || 0, a.stat.trophies), t_wins: a.stat.total_wins, c_s_h_trophies: Math.max(a.highTrophies || 0, a.stat.trophies),
+				h_trophies: Math.max(a.highTrophies || 0, a.stat.trophies), t_wins: a.stat.total_wins, c_s_h_trophies: a.stat.trophies,
 				l_s_trophies: last.trophies || 0, l_s_rank: last.rank || 0, b_s_trophies: best.trophies || 0, b_s_rank: best.rank || 0,
 			},
 			cards: a.cards, deck, favorite_card: deck.cards[0], rank: state.rank(a),
