@@ -32,6 +32,7 @@ namespace Hail.UI
 		{
 			Instance = this;
 			EventManager.Instance.RegisterListener<BattleHudEvent>(OnBattleHudEvent);
+			EventManager.Instance.RegisterListener<HailGameEvent>(OnHailGameEvent);
 		}
 
 		void OnDestroy()
@@ -39,7 +40,10 @@ namespace Hail.UI
 			if (Instance == this)
 				Instance = null;
 			if (EventManager.Instance != null)
+			{
 				EventManager.Instance.UnRegisterListener<BattleHudEvent>(OnBattleHudEvent);
+				EventManager.Instance.UnRegisterListener<HailGameEvent>(OnHailGameEvent);
+			}
 		}
 
 		/// <summary>Opens the HUD once the battle's players exist.</summary>
@@ -132,6 +136,16 @@ namespace Hail.UI
 					OpenPostBattleScreen(e.Config as PVPMatchCompleteResponse);
 					break;
 			}
+		}
+
+		/// <summary>A side took a tower (the event's source is its player): its crowns on the HUD.</summary>
+		void OnHailGameEvent(HailGameEvent e)
+		{
+			HailPlayer player = e.Source as HailPlayer;
+			if (BattleHudController == null || e.EventType != HailGameEvent.EventTypes.SCORE || player == null)
+				return;
+			HailPlayerInfo info = player.Owner == HailGame.PlayerTags.PLAYER ? HailGame.Instance.GameData.Player : HailGame.Instance.GameData.Opponent;
+			BattleHudController.OnPlayerScored(player.Owner, (int)player.Score, info != null ? info.Nickname : null);
 		}
 
 		/// <summary>The results of the ended match, with the server's trophies and drops when it answered.</summary>
