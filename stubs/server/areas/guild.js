@@ -188,7 +188,7 @@ route('GET', '/guild/user-info', (ctx) => infoReply(ctx.account, ctx.account.sta
 function leaderboard(g, score) {
 	const rows = g.members.map((m) => {
 		const a = state.accounts.get(m.id);
-		return { id: nick(a), trophies: a.stat.trophies, level: a.stat.level, ref_id: a.user._id, status: m.status, donations: m.donations, score: score(a, m), online_status: io && (io.sockets.adapter.rooms.get('user:' + m.id) || new Set()).size > 0 ? 1 : 0, match_status: a.match ? 1 : 0 };
+		return { id: nick(a), trophies: a.stat.trophies, level: a.stat.level, ref_id: a.user._id, status: m.status, donations: m.donations, score: score(a, m), online_status: io && (io.sockets.adapter.rooms.get('user:' + m.id) || new Set()).size > 0 ? 1 : 0, match_status: module.exports.watchable(a) ? 1 : 0 };
 	});
 	rows.sort((x, y) => y.trophies - x.trophies).forEach((r, i) => { r.rank = i + 1; });
 	return { leaderboard: rows, weekly: [{ l_type: 'w_don', items: g.members.map((m) => ({ ref_id: m.id, score: m.donations })) }] };
@@ -372,6 +372,15 @@ route('POST', '/guild/friendly/accept', (ctx) => {
 	return {};
 });
 
+/** A friendly battle's first result finishes its chat message (2) with that side's match, for its Watch. */
+function friendlyResult(msg, matchData) {
+	if (msg._c !== 1) return;
+	msg._c = 2;
+	msg.payload.match_data = matchData;
+	const g = guilds.get(msg.room);
+	if (g) publish(g, msg);
+}
+
 route('POST', '/chat/connect', (ctx) => {
 	if (ctx.socket) io = ctx.socket.nsp.server;
 	const g = guildOf(ctx.account);
@@ -393,4 +402,4 @@ function memberMatchStatus(account, inMatch) {
 	if (g && io) for (const m of g.members) push(io, m.id, '/guild/member-match-status', { nickname: nick(account), status: inMatch ? 1 : 0 });
 }
 
-module.exports = { guilds, join, addXp, memberMatchStatus, onFriendlyMatch: null };
+module.exports = { guilds, join, addXp, memberMatchStatus, friendlyResult, onFriendlyMatch: null, watchable: (account) => !!account.match };

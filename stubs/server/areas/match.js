@@ -39,14 +39,15 @@ function send(userId, event, payload) {
 
 const card = (c) => ({ id: c.id, level: c.level || 1, acc: 0 });
 
-/** A side's loadout: the request's cards, else the account's selected (or given) deck. */
+/** A side's loadout: the request's cards, else the account's selected (or given) deck; its towers at the player's level, as its own client builds them. */
 function loadout(account, body, deckIndex) {
 	cards.ensure(account);
 	const level = (id) => (account.cards.find((c) => c.id === id) || { level: 1 }).level;
 	const decks = account.deck.decks;
 	const deck = decks[deckIndex != null ? deckIndex : account.deck.selected_deck] || decks[0];
 	const pick = (given, ids) => (Array.isArray(given) && given.length ? given.map(card) : ids.map((id) => card({ id, level: level(id) })));
-	return { cards: pick(body.cards, deck.cards), towers: pick(body.tower, deck.towers), specials: pick(body.specials, deck.abilities || []) };
+	const towers = pick(body.tower, deck.towers).map((t) => Object.assign(t, { level: account.stat.level || 1 }));
+	return { cards: pick(body.cards, deck.cards), towers, specials: pick(body.specials, deck.abilities || []) };
 }
 
 /** The opponent the client plays itself: the game data's first deck at level 1. */
@@ -89,7 +90,7 @@ function createMatch(a, b, opts) {
 	for (const s of sides) {
 		if (s.bot) continue;
 		s.account.match = m.id;
-		guild.memberMatchStatus(s.account, true);
+		if (!m.async) guild.memberMatchStatus(s.account, true);
 		send(s.userId, 'matchFound', found(m, s));
 	}
 	return m;
@@ -230,6 +231,7 @@ function complete(ctx) {
 		tournament_gd_id: m.tournament, game_mode: m.mode, gameplay_data_version: (gd.constants.find((c) => c.id === 'gameplay_data_version') || {}).value,
 	};
 	ctx.account.matchHistory = [entry, ...(ctx.account.matchHistory || [])].slice(0, HISTORY);
+	if (m.friendly) guild.friendlyResult(m.friendly, entry);
 	finished.set(m.id, m);
 	leave(ctx.account, m);
 	return { result: { match_id: m.id, drops, daily_rewards: -1, trophy_delta: trophyDelta, received: drops.length > 0, stars_received: b.stars }, stat };
@@ -241,7 +243,7 @@ route('POST', '/match/complete/tournament', complete);
 function leave(account, m) {
 	if (account.match !== m.id) return;
 	account.match = null;
-	guild.memberMatchStatus(account, false);
+	if (!m.async) guild.memberMatchStatus(account, false);
 	if (m.sides.every((s) => s.bot || s.account.match !== m.id)) matches.delete(m.id);
 }
 
@@ -357,7 +359,13 @@ route('POST', '/match/direct/accept', (ctx) => {
 /** A guild friendly battle accepted in chat starts a friendly match between its two members (told through the chat's sockets). */
 guild.onFriendlyMatch = (host, guest, msg, selectedDeck, server) => {
 	if (server) io = server;
-	createMatch(side(host, {}, null, host.friendly ? host.friendly.deck : null), side(guest, {}, null, selectedDeck), { mode: 'FRIENDLY' });
+	createMatch(side(host, {}, null, host.friendly ? host.friendly.deck : null), side(guest, {}, null, selectedDeck), { mode: 'FRIENDLY' }).friendly = msg;
+};
+
+/** Only a match played on the server (not one the client plays alone) can be watched. */
+guild.watchable = (account) => {
+	const m = account.match && matches.get(account.match);
+	return !!m && !m.async;
 };
 
 module.exports = { matches, waiting };
