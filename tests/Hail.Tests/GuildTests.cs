@@ -6,6 +6,7 @@ using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
 using BELNEZA.Keystone.UI;
+using BELNEZA.Simulation;
 using Hail.UI;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -219,7 +220,7 @@ namespace Hail.Tests
 		public void AFriendlyBattleRequestedInChat_IsFoughtFromItsFight_ToTheResults_AndWatchedFromItsSpectate()
 		{
 			BELNEZA.Client.Client b = BattleTests.ConnectedGuest(_url, out _, out string bToken), c = BattleTests.ConnectedGuest(_url, out _, out string cToken);
-			Post(bToken, "/user/set-nickname", new { nickname = "Duelist" });
+			Post(bToken, "/user/set-nickname", new { nickname = "Third" });
 			Post(cToken, "/user/set-nickname", new { nickname = "Second" });
 			string guild = OthersGuild(bToken, "Duelists", OPEN);
 			Post(cToken, "/guild/join", new { guild });
@@ -230,32 +231,84 @@ namespace Hail.Tests
 			Assert.True(Pump(() => HailHost.Program.Find(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)") != null), "the request not in chat");
 			Click(InGuild + "Chat/FriendlyWaiting/Cancel");
 			Assert.True(Pump(() => (int)LastMessage(bToken, 7)["_c"] == -1 && HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") == null), "the request not cancelled");
-			HailMatchFoundResponse found = null;
-			b.On<HailMatchFoundResponse>("matchFound", (e, r) => found = r);
-			// The other member asks over its socket, where its match is found.
-			System.Func<long> request = () => Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).res.result.Message.Timestamp;
-			request();
 
+			// Another member asks from their own client (level 3, as every account here), and plays a few cards of theirs.
+			string device = StartTests.DeviceWithVeteran(_url, "Duelist", t => Post(t, "/guild/join", new { guild }));
+			using SecondClient duelist = new SecondClient(_url, device);
+			Assert.Contains("13.0_DailyLogin", duelist.Shows("13.0_DailyLogin", 90));
+			duelist.Click("13.0_DailyLogin/Close");
+			if (duelist.Shows("5.0_MOTD_v2", 10).Contains("5.0_MOTD_v2")) duelist.Click("5.0_MOTD_v2/Close");
+			duelist.Click("BtnGlobalMenu(Clone)[2]");
+			duelist.Click("Chat/FriendlyBattle");
+			duelist.Click("6.1.2.1_FriendlyBattlePopup_v2/Fight");
 			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Request/Fight");
 			Click("2.1.1_BattleConfirm/Confirm");
-			Assert.True(Pump(() => found != null, 30), "no match for the requester");
-			System.Action<BELNEZA.Client.Client> ready = p => Call<BaseResponseWrapper>(cb => p.At("/match/ready").ForceSocket().Body(new Dictionary<string, object> { { "match_id", found.match_id } }).Post(cb));
-			ready(b);
+			Assert.Contains("1.0_Battle/BattleHud", duelist.Shows("1.0_Battle/BattleHud", 60));
+			CrownsWatch hud = new GameObject("CrownsWatch").AddComponent<CrownsWatch>();
+			// A member watching cheers for this side: its fireworks go up on the players' field.
+			string me = ClientManager.Instance.User.Nickname;
+			Assert.True(Pump(() => ClientManager.Instance.HailPVPService.Ready, 20), "the match did not start");
+			SpectateMatchResponse watched = Call<OZResponseWrapper<SpectateMatchResponse>>(cb => c.At("/match/spectate").ForceSocket().Body(new Dictionary<string, object> { { "nickname", me } }).Get(cb)).res.result;
+			Call<BaseResponseWrapper>(cb => c.At("/match/cheer").ForceSocket().Body(new Dictionary<string, object> { { "match_id", watched.Match.match_id }, { "slot", HailGame.Instance.Player.Slot } }).Post(cb));
+			Assert.True(Pump(() => Object.FindObjectsOfType<ParticleSystem>().Any(p => p.name.StartsWith("ec_cheer_blue") && p.isPlaying)), "no fireworks for the cheer");
+			for (int i = 0; i < 6; i++) duelist.Type("click LoadoutSlot(Clone)[0]\nclick _InputArea 210 870\nwait 4");
 			Assert.Contains("Duelist", BattleJobTests.PlayToTheResults());
+
+			// Both ends saw the same match: the same crowns, counted on the HUD as the towers fell, and the same winner.
+			int mine = HailGame.Instance.Player.Score, theirs = HailGame.Instance.Opponent.Score;
+			Assert.True(mine + theirs > 0, "no tower fell");
+			Assert.Equal(new[] { mine.ToString(), theirs.ToString() }, new[] { hud.Player, hud.Opponent });
+			Assert.Contains(mine == theirs ? "Draw" : (mine > theirs ? me : "Duelist") + " | Winner", duelist.Shows("PostBattleScreen", 60));
+			// What the other's client sent, under the token of its login.
+			string token = (string)JObject.Parse(File.ReadAllText(Path.Combine(device, "playerprefs.json")))["__access_token__"];
+			JToken record = null;
+			Assert.True(Pump(() => (record = Get(token, "/match/history")["result"]["matches"].FirstOrDefault()) != null), "the other's result not recorded");
+			Assert.Equal(new[] { theirs, mine }, new[] { (int)record["player_stars"], (int)record["opponent_stars"] });
+
+			// The request's cell shows the match's two players and its replay.
 			BattleJobTests.ContinueToTheHub("MainHubTab_chat");
+			string cell = InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Results/";
+			Assert.True(Pump(() => HailHost.Program.Find(cell + "Watch") != null), "no result in chat\n" + HailHost.Program.Show());
+			Assert.Equal(new[] { "Duelist", me }, new[] { "Player1", "Player2" }.Select(n => HailHost.Program.Find(cell + n).GetComponent<UnityEngine.UI.Text>().text));
 
 			// Another member takes the next request; the match is watched from the message, and cheered.
+			HailMatchFoundResponse found = null;
+			b.On<HailMatchFoundResponse>("matchFound", (e, r) => found = r);
 			List<MatchMessage> cheers = new List<MatchMessage>();
 			c.On<MatchMessage>("/match/message", (e, r) => cheers.Add(r));
-			found = null;
-			Post(cToken, "/guild/friendly/accept", new { message_id = request(), selected_deck = 0 });
+			long request = Call<OZResponseWrapper<ChatMessageResponseWrapper>>(cb => b.At("/guild/friendly/request").ForceSocket().Body(new Dictionary<string, object> { { "message", "duel" }, { "selected_deck", 0 }, { "level_id", "" } }).Post(cb)).res.result.Message.Timestamp;
+			Post(cToken, "/guild/friendly/accept", new { message_id = request, selected_deck = 0 });
 			Assert.True(Pump(() => found != null), "no second match");
+			System.Action<BELNEZA.Client.Client> ready = p => Call<BaseResponseWrapper>(cb => p.At("/match/ready").ForceSocket().Body(new Dictionary<string, object> { { "match_id", found.match_id } }).Post(cb));
 			ready(b);
 			ready(c);
 			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Spectate/Spectate");
 			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.SPECTATE && HailHost.Program.Find("BtnCheerHome") != null, 30), HailHost.Program.Show());
 			StartTests.Click("BtnCheerHome");
 			Assert.True(Pump(() => cheers.Any(m => m.Type == MatchMessageType.CHEER)), "no cheer");
+
+			// Back in the chat, the first battle's Watch plays its replay.
+			StartTests.Click("ViewControls/Close");
+			StartTests.Click("Quit");
+			Assert.True(StartTests.Shows("tab: MainHubTab_chat", 30), HailHost.Program.Show());
+			Click(cell + "Watch");
+			Assert.True(Pump(() => HailGame.Instance != null && HailGame.Instance.GameType == HailGame.GameTypes.REPLAY && AISystem.Instance != null, 30), HailHost.Program.Show());
+		}
+
+		/// <summary>The crowns the battle HUD shows, read each frame while it is open: the last it showed.</summary>
+		private class CrownsWatch : MonoBehaviour
+		{
+			public string Player, Opponent;
+
+			void LateUpdate()
+			{
+				if (BattleHudManager.Instance == null || BattleHudManager.Instance.BattleHudController == null) return;
+				foreach (PulseTextController text in BattleHudManager.Instance.BattleHudController.GetComponentsInChildren<PulseTextController>(true))
+				{
+					if (text.name == "_PlayerScoreText") Player = text.Text;
+					else if (text.name == "_OpponentScoreText") Opponent = text.Text;
+				}
+			}
 		}
 
 		private static GuildUserStatus Status(string nickname)
