@@ -270,6 +270,14 @@ namespace Hail.Tests
 			string cell = InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Results/";
 			Assert.True(Pump(() => HailHost.Program.Find(cell + "Watch") != null), "no result in chat\n" + HailHost.Program.Show());
 			Assert.Equal(new[] { "Duelist", me }, new[] { "Player1", "Player2" }.Select(n => HailHost.Program.Find(cell + n).GetComponent<UnityEngine.UI.Text>().text));
+			// Its result, as the requester played it.
+			Click(cell + "Info");
+			Assert.True(StartTests.Shows("6.1.2.2_BattleResult", 10), HailHost.Program.Show());
+			string outcome = theirs > mine ? "VICTORY" : theirs < mine ? "DEFEAT" : "DRAW";
+			string popup = HailHost.Program.Show().Substring(HailHost.Program.Show().IndexOf("6.1.2.2_BattleResult"));
+			Assert.Contains("Duelist", popup);
+			Assert.Contains(LocalizationManager.Instance.Localize("ID_GLOBAL_BATTLERESULTS_" + outcome), popup);
+			Click("6.1.2.2_BattleResult/Close");
 
 			// Another member takes the next request; the match is watched from the message, and cheered.
 			HailMatchFoundResponse found = null;

@@ -372,9 +372,9 @@ route('POST', '/guild/friendly/accept', (ctx) => {
 	return {};
 });
 
-/** A friendly battle's first result finishes its chat message (2) with that side's match, for its Watch. */
+/** A friendly battle's first result finishes its chat message (2) with that side's match, for its Watch; the requester's, when it comes, is the one kept. */
 function friendlyResult(msg, matchData) {
-	if (msg._c !== 1) return;
+	if (msg._c !== 1 && !(msg._c === 2 && matchData.player_name === msg.from)) return;
 	msg._c = 2;
 	msg.payload.match_data = matchData;
 	const g = guilds.get(msg.room);
