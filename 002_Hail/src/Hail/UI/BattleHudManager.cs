@@ -138,14 +138,14 @@ namespace Hail.UI
 			}
 		}
 
-		/// <summary>A side took a tower (the event's source is its player): its crowns on the HUD.</summary>
+		/// <summary>A side took a tower (the event's source is its player): its crowns on the HUD, under its name without the code.</summary>
 		void OnHailGameEvent(HailGameEvent e)
 		{
 			HailPlayer player = e.Source as HailPlayer;
 			if (BattleHudController == null || e.EventType != HailGameEvent.EventTypes.SCORE || player == null)
 				return;
 			HailPlayerInfo info = player.Owner == HailGame.PlayerTags.PLAYER ? HailGame.Instance.GameData.Player : HailGame.Instance.GameData.Opponent;
-			BattleHudController.OnPlayerScored(player.Owner, (int)player.Score, info != null ? info.Nickname : null);
+			BattleHudController.OnPlayerScored(player.Owner, (int)player.Score, info != null ? BELNEZA.Client.Model.User.GetDisplayName(info.Nickname) : null);
 		}
 
 		/// <summary>The results of the ended match, with the server's trophies and drops when it answered.</summary>
