@@ -378,7 +378,7 @@ namespace Hail.Tests
 			Product free = ProductsManager.Instance.GetProductById("free_chest");
 			Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
 			Call<ProductDropWrapper>(cb => ProductsManager.Instance.CallBuyProduct(free, true, null, cb));
-			while (Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyProduct(ProductsManager.Instance.GetProductById("pvp_chest_silver"), cb)).err == null) { }
+			while (Call<ProductDropWrapper>(cb => ProductsManager.Instance.BuyProduct(ProductsManager.Instance.GetProductById("pvp_chest_silver_1"), cb)).err == null) { }
 			int max = GamedataManager.Instance.Gamedata.PvpLeaguesData.GetPlayerLeague().GuildMaxDailyDonationsAmount;
 			int given = 0, asker = 0;
 			ResponseError refused = null;

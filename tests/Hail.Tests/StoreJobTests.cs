@@ -63,7 +63,7 @@ namespace Hail.Tests
 			int gems = Stat.TotalPremiumCurrency;
 
 			Assert.NotNull(Buy("gem_pack_small"));
-			Assert.NotNull(Buy("pvp_chest_gold"));
+			Assert.NotNull(Buy("pvp_chest_gold_1"));
 
 			Assert.Equal(gems, Stat.TotalPremiumCurrency);
 		}
@@ -86,7 +86,7 @@ namespace Hail.Tests
 		[Fact]
 		public void Chests_TimerSpedUpWithGems_FreeChestTwice()
 		{
-			Product chest = ProductsManager.Instance.GetProductById("pvp_chest_silver");
+			Product chest = ProductsManager.Instance.GetProductById("pvp_chest_silver_1");
 			int gems = Stat.TotalPremiumCurrency;
 
 			Assert.Null(Call(cb => ProductsManager.Instance.StartPVPChestTimer(chest.RecipeName, chest.ID, cb)));

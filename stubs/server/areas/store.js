@@ -139,7 +139,7 @@ function takeTimer(account, timer) {
  * turn, win after win. */
 function dropChest(account) {
 	const chests = store(account).chests;
-	const list = products(cards.gamedata()).filter((p) => p._id.startsWith('pvp_chest_') && (p.payload.league || 0) <= account.stat.league);
+	const list = products(cards.gamedata()).filter((p) => p._id.startsWith('pvp_chest_') && p.payload.league === account.stat.league);
 	if (chests.length >= CHEST_SLOTS || !list.length) return null;
 	chests.push(list[(account.stat.total_wins - 1) % list.length]._id);
 	return chests[chests.length - 1];
