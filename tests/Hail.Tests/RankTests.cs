@@ -129,8 +129,16 @@ namespace Hail.Tests
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<ArenaListCellController>().Length == GamedataManager.Instance.Gamedata.PvpLeaguesData.Items.Count + GamedataManager.Instance.Gamedata.SeasonTiersData.Items.Count
 				&& list.GetComponentsInChildren<ArenaUnlocksCellController>().Length > 0));
+			// The top row is the highest season tier, shown with the last league: its chests (pvp_chest_silver_2 and
+			// pvp_chest_gold_2) by their cards, and the tier's season_chest_2.
 			Tap("Info[0]");
-			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<ArenaInfoPopupController>() != null));
+			ArenaInfoPopupController info = null;
+			Assert.True(ServerFixture.Pump(() => (info = UnityEngine.Object.FindObjectOfType<ArenaInfoPopupController>()) != null));
+			Assert.Equal(new[] { "6", "16" }, info.transform.Find("Chests").GetComponentsInChildren<ChestInfoButtonController>().Select(c => Text(c, "Amount")));
+			Assert.Equal("30", Text(info, "TierReward/Amount"));
+			Assert.Equal("Season Chest", Text(info, "TierReward/Name"));
+			Tap("2.3.2_ArenaInfo/Close");
+			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<ArenaInfoPopupController>() == null), HailHost.Program.Show());
 		}
 
 		/// <summary>From the rankings tab: joins the listed tournament and drafts its deck until its Battle shows.</summary>
@@ -215,13 +223,18 @@ namespace Hail.Tests
 			Transform list = events.transform.Find("List/Scroll/Content");
 
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LiveEventsListCell>().Length == 1));
+			Assert.Equal(new[] { "100" }, list.GetComponentInChildren<LiveEventRewardsDropWidget>().GetComponentsInChildren<TMP_Text>().Select(t => t.text).Where(t => t != ""));
 			Tap("EventCell(Clone)/Button");
 			Transform board = events.transform.Find("View/Tabs/Leaderboard/Scroll/Content");
 			Assert.True(ServerFixture.Pump(() => board.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 0));
 			Assert.Equal("1", Text(events, "View/Tabs/Leaderboard/_UserFixedSlot/_PositionText"));
 			Tap("Buttons/Rewards");
 			Transform rewards = events.transform.Find("View/Tabs/Rewards/Scroll/Content");
-			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length > 0));
+			Assert.True(ServerFixture.Pump(() => rewards.GetComponentsInChildren<LiveEventRewardsCell>().Length == 3));
+			// Each place shows its own rewards: its chest by name, then its gems or gold.
+			Assert.Equal(new[] { "1 | Gold Chest | 100", "11 - 100 | 500", "2 - 10 | Silver Chest | 50" },
+				rewards.GetComponentsInChildren<LiveEventRewardsCell>().Select(c => string.Join(" | ", c.GetComponentsInChildren<TMP_Text>().Select(t => t.text).Where(t => t != ""))).OrderBy(t => t, StringComparer.Ordinal));
+			Assert.DoesNotContain("{0}", HailHost.Program.Show());
 
 			events.GetComponentInChildren<LiveEventLeaderboardHeader>(true).OnClickInfo();
 			EventInfoPopupController info = UnityEngine.Object.FindObjectOfType<EventInfoPopupController>();
