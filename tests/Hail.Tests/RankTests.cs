@@ -75,6 +75,9 @@ namespace Hail.Tests
 			LeaderboardController board = UnityEngine.Object.FindObjectOfType<LeaderboardController>();
 			Transform list = board.transform.Find("Board/List/Content");
 			Assert.True(ServerFixture.Pump(() => list.GetComponentsInChildren<LeaderboardPlayerCell>().Length > 1));
+			// No "Loading" nor "No rankings yet" under the filled list.
+			GameObject noInfo = board.transform.Find("Board/NoInfo").gameObject;
+			Assert.False(noInfo.transform.Find("Text").gameObject.activeInHierarchy);
 			UserLeaderboardResponse season = Call<UserSeasonLeaderboard>(cb => ClientManager.Instance.GuildService.GetGlobalUserLeaderboard(cb)).res.Current;
 			UserLeaderboardInfo mine = season.User, top = season.TopLeaderboardList[0];
 			Assert.Equal(ClientManager.Instance.User.Id, mine.RefId);
@@ -89,7 +92,6 @@ namespace Hail.Tests
 			Assert.True(ServerFixture.Pump(() => profile.GetComponentInChildren<PlayerDeckDisplayController>().transform.Find("Cards").childCount > 0));
 			Tap("6.7_PlayerInfo/Close");
 
-			GameObject noInfo = board.transform.Find("Board/_NoLeaderboardInfoMsg").gameObject;
 			Tap("SeasonHeader/View");
 			Assert.True(ServerFixture.Pump(() => noInfo.activeSelf));
 			Tap("9.1_Leaderboards/Back");
