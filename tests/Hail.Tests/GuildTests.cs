@@ -270,7 +270,7 @@ namespace Hail.Tests
 			Assert.Contains("1.0_Battle/BattleHud", duelist.Shows("1.0_Battle/BattleHud", 60));
 			CrownsWatch hud = new GameObject("CrownsWatch").AddComponent<CrownsWatch>();
 			// A member watching cheers for this side: its fireworks go up on the players' field.
-			string me = ClientManager.Instance.User.Nickname;
+			string me = ClientManager.Instance.User.Nickname, myName = BELNEZA.Client.Model.User.GetDisplayName(me);
 			Assert.True(Pump(() => ClientManager.Instance.HailPVPService.Ready, 20), "the match did not start");
 			SpectateMatchResponse watched = Call<OZResponseWrapper<SpectateMatchResponse>>(cb => c.At("/match/spectate").ForceSocket().Body(new Dictionary<string, object> { { "nickname", me } }).Get(cb)).res.result;
 			Call<BaseResponseWrapper>(cb => c.At("/match/cheer").ForceSocket().Body(new Dictionary<string, object> { { "match_id", watched.Match.match_id }, { "slot", HailGame.Instance.Player.Slot } }).Post(cb));
@@ -282,7 +282,7 @@ namespace Hail.Tests
 			int mine = HailGame.Instance.Player.Score, theirs = HailGame.Instance.Opponent.Score;
 			Assert.True(mine + theirs > 0, "no tower fell");
 			Assert.Equal(new[] { mine.ToString(), theirs.ToString() }, new[] { hud.Player, hud.Opponent });
-			Assert.Contains(mine == theirs ? "Draw" : (mine > theirs ? me : "Duelist") + " | Winner", duelist.Shows("PostBattleScreen", 60));
+			Assert.Contains(mine == theirs ? "Draw" : (mine > theirs ? myName : "Duelist") + " | Winner", duelist.Shows("PostBattleScreen", 60));
 			// What the other's client sent, under the token of its login.
 			string token = (string)JObject.Parse(File.ReadAllText(Path.Combine(device, "playerprefs.json")))["__access_token__"];
 			JToken record = null;
@@ -293,7 +293,7 @@ namespace Hail.Tests
 			BattleJobTests.ContinueToTheHub("MainHubTab_chat");
 			string cell = InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Results/";
 			Assert.True(Pump(() => HailHost.Program.Find(cell + "Watch") != null), "no result in chat\n" + HailHost.Program.Show());
-			Assert.Equal(new[] { "Duelist", me }, new[] { "Player1", "Player2" }.Select(n => HailHost.Program.Find(cell + n).GetComponent<UnityEngine.UI.Text>().text));
+			Assert.Equal(new[] { "Duelist", myName }, new[] { "Player1", "Player2" }.Select(n => HailHost.Program.Find(cell + n).GetComponent<UnityEngine.UI.Text>().text));
 			// Its result, as the requester played it.
 			Click(cell + "Info");
 			Assert.True(StartTests.Shows("6.1.2.2_BattleResult", 10), HailHost.Program.Show());

@@ -238,7 +238,7 @@ namespace Hail.Tests
 			Assert.True(ClientManager.Instance.UserStat.SoftCurrency > soft);
 			Assert.Null(Call<GetGiftsResponse>(cb => ClientManager.Instance.GiftService.GetGiftsAndNews(cb)).err);
 			Assert.Empty(ClientManager.Instance.GiftService.GetSortedPlayerSeasonRewards());
-			Assert.True(Call<UserProfileResponse>(cb => ClientManager.Instance.UserService.GetUserProfile("Seasoned", cb)).res.UserPVP.LastSeasonRank > 0);
+			Assert.True(Call<UserProfileResponse>(cb => ClientManager.Instance.UserService.GetUserProfile(ClientManager.Instance.User.Nickname, cb)).res.UserPVP.LastSeasonRank > 0);
 		}
 	}
 
