@@ -298,7 +298,7 @@ namespace Hail.Tests
 			Click(cell + "Info");
 			Assert.True(StartTests.Shows("6.1.2.2_BattleResult", 10), HailHost.Program.Show());
 			string outcome = theirs > mine ? "VICTORY" : theirs < mine ? "DEFEAT" : "DRAW";
-			string popup = HailHost.Program.Show().Substring(HailHost.Program.Show().IndexOf("6.1.2.2_BattleResult"));
+			string shown = HailHost.Program.Show(), popup = shown.Substring(shown.IndexOf("6.1.2.2_BattleResult"));
 			Assert.Contains("Duelist", popup);
 			Assert.Contains(LocalizationManager.Instance.Localize("ID_GLOBAL_BATTLERESULTS_" + outcome), popup);
 			Click("6.1.2.2_BattleResult/Close");
