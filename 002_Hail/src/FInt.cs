@@ -41,10 +41,13 @@ public struct FInt : IEquatable<FInt>
 		return Create((long)Math.Round(v * One), false);
 	}
 
-	/// <summary>The whole part, rounded toward negative infinity.</summary>
+	/// <summary>
+	/// The whole part, rounded toward zero as integer division is, so that -x gives the negation
+	/// of x: each end simulates the board mirrored (its own side at the bottom).
+	/// </summary>
 	public int IntValue
 	{
-		get { return (int)(RawValue >> SHIFT_AMOUNT); }
+		get { return (int)(RawValue / One); }
 	}
 
 	public FInt Inverse
@@ -74,7 +77,7 @@ public struct FInt : IEquatable<FInt>
 
 	public static FInt operator *(FInt a, FInt b)
 	{
-		return Create((a.RawValue * b.RawValue) >> SHIFT_AMOUNT, false);
+		return Create((a.RawValue * b.RawValue) / One, false);
 	}
 
 	public static FInt operator /(FInt a, FInt b)

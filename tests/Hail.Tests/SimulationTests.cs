@@ -80,10 +80,10 @@ namespace Hail.Tests
 		}
 
 		/// <summary>Sets up a match as HailGame does: both loadouts, then both sides' towers, then tick 0.</summary>
-		static AISystem NewBattle(string matchId, IGameDataProvider provider = null, bool bot = false)
+		static AISystem NewBattle(string matchId, IGameDataProvider provider = null, bool bot = false, int localSlot = 0)
 		{
 			var ai = new AISystem(provider ?? new Provider(), false, false, matchId);
-			ai.LocalPriority = 0;
+			ai.LocalPriority = localSlot;
 			if (bot)
 			{
 				ai.AddBotForSlot(1);
@@ -125,7 +125,9 @@ namespace Hail.Tests
 			Assert.Equal(6144, FInt.Create(1.5).RawValue);
 			Assert.Equal(FInt.Create(10), FInt.Create(2.5) * 4);
 			Assert.Equal(2, (FInt.Create(7) / 3).IntValue);
-			Assert.Equal(-1, FInt.Create(-0.5).IntValue);
+			// A value and its negation give negated results, as the two ends' mirrored boards need.
+			Assert.Equal(0, FInt.Create(-0.5).IntValue);
+			Assert.Equal(-(FInt.Create(0.3) * FInt.Create(0.3)).RawValue, (FInt.Create(-0.3) * FInt.Create(0.3)).RawValue);
 			Assert.Equal(-3, (-FInt.Create(3)).IntValue);
 			Assert.Equal(24, AIMath.MilisecondsToTicks(800));
 			Assert.Equal(150, AIMath.IntSubtractMult(200, 25));
@@ -154,6 +156,21 @@ namespace Hail.Tests
 			Assert.Equal(1, (int)ai.CurrentState.players[0].score);
 			Assert.Equal(0, (int)ai.CurrentState.players[1].score);
 			Assert.DoesNotContain(ai.Agents.Values, a => a.Registers.Slot == 1 && a.Registers.Objective == 1);
+		}
+
+		/// <summary>Each end of a match simulates it with its own side at the bottom: a troop's walk stands at mirrored points on both.</summary>
+		[Fact]
+		public void BothEndsOfAMatchSimulateTheSameBattle_Mirrored()
+		{
+			var ends = new[] { 0, 1 }.Select(local =>
+			{
+				var ai = NewBattle("battle-mirror", null, false, local);
+				ai.AddAISystemCommand(new UseCardAISystemCommand(0, 1, "card_knight", ai.TotalTicks, 0, 1000, 9000, ai));
+				Run(ai, 300);
+				return ai.Agents.Values.Select(a => a.Registers).OrderBy(r => r.AgentIndex)
+					.Select(r => (r.AgentIndex, r.Health, local == 0 ? r.PosX : AISystem.GetInverseX(r.PosX), local == 0 ? r.PosY : AISystem.GetInverseY(r.PosY))).ToList();
+			}).ToList();
+			Assert.Equal(ends[0], ends[1]);
 		}
 
 		[Fact]
