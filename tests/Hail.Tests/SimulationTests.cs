@@ -173,6 +173,22 @@ namespace Hail.Tests
 			Assert.Equal(ends[0], ends[1]);
 		}
 
+		/// <summary>Plays that share a tick run in their order (SortIndex), whichever reached this end first.</summary>
+		[Fact]
+		public void PlaysSharingATick_RunInTheirOrder_WhicheverCameFirst()
+		{
+			var spawned = new[] { false, true }.Select(reversed =>
+			{
+				var ai = NewBattle("battle-order");
+				var plays = new[] { 0, 1 }.Select(slot => new UseCardAISystemCommand(slot, 1, "card_knight", ai.TotalTicks, 0, 1000, 9000, ai) { ActionIndex = slot + 1 }).ToList();
+				if (reversed) plays.Reverse();
+				plays.ForEach(ai.AddAISystemCommand);
+				Run(ai, 2);
+				return ai.Agents.Values.Select(a => a.Registers).OrderBy(r => r.AgentIndex).Select(r => r.Slot).ToList();
+			}).ToList();
+			Assert.Equal(spawned[0], spawned[1]);
+		}
+
 		[Fact]
 		public void RestoredSnapshotResimulatesToTheSameState()
 		{

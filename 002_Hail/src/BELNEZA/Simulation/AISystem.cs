@@ -693,8 +693,7 @@ namespace BELNEZA.Simulation {
 				return 0;
 			}
 
-			var commands = commandsDictionary[tick];
-			commands.OrderBy(c => c.SortIndex);
+			var commands = commandsDictionary[tick].OrderBy(c => c.SortIndex).ToList();
 
 			int commandCount = 0;
 			for (int c=0; c<commands.Count; c++) {
@@ -1400,7 +1399,8 @@ namespace BELNEZA.Simulation {
         #region REPLAY CODE
 
         public List<BaseAISystemCommand> GetSerializedCommands () {
-			return serializedCommands;
+			// In the order they run, not the order they reached this end, so both ends record alike.
+			return serializedCommands.OrderBy(c => c.Tick).ThenBy(c => c.SortIndex).ToList();
 		}
         #endregion
 
@@ -1742,7 +1742,7 @@ namespace BELNEZA.Simulation {
 		}
 		#region Serialized Restore
 		public void LoadSerializedCommands (List<BaseAISystemCommand> storedSerializedCommands) {
-			storedSerializedCommands.OrderBy(c => c.SortIndex);
+			storedSerializedCommands = storedSerializedCommands.OrderBy(c => c.SortIndex).ToList();
 			for (int i=0; i<storedSerializedCommands.Count; i++) {
 				BaseAISystemCommand command = storedSerializedCommands[i];
 				var derivedCommand = CastToDerivedCommand(command);
