@@ -20,8 +20,10 @@ namespace UnityEngine
 		public static int frameCount { get; private set; }
 		public static float timeSinceLevelLoad { get { return time; } }
 
-		/// <summary>Time since the start, unscaled: it advances with the frames.</summary>
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
+		private static readonly System.Diagnostics.Stopwatch _sinceStart = System.Diagnostics.Stopwatch.StartNew();
+
+		/// <summary>Real time since the start, as the device's clock runs, whatever the frames take.</summary>
+		public static float realtimeSinceStartup { get { return (float)_sinceStart.Elapsed.TotalSeconds; } }
 
 		internal static void Advance(float dt)
 		{
