@@ -85,7 +85,7 @@ function levelFor(account) {
 
 function createMatch(a, b, opts) {
 	const sides = Math.random() < 0.5 ? [a, b] : [b, a];
-	sides.forEach((s, i) => { s.slot = i; });
+	sides.forEach((s, i) => { s.slot = i; s.info = info(s); });
 	const m = { id: newId(), sides, seed: crypto.randomInt(1 << 30), async: !!opts.async, mode: opts.mode || 'REGULAR', tournament: opts.tournament || null, levelId: levelFor((a.account || b.account)), start: 0, actions: [], seq: 0, spectators: new Set(), completed: {} };
 	matches.set(m.id, m);
 	for (const s of sides) {
@@ -228,6 +228,7 @@ function complete(ctx) {
 	const entry = {
 		id: m.id, player_id: ctx.account.user._id, player_stars: b.stars, opponent_stars: b.opp_stars,
 		player_name: me.nickname, opponent_name: opp.nickname,
+		player_guild_name: me.info.guild_name, opponent_guild_name: opp.info.guild_name, player_guild_icon: me.info.guild_icon, opponent_guild_icon: opp.info.guild_icon,
 		player_cards: me.loadout.cards, player_towers: me.loadout.towers, player_abilities: me.loadout.specials,
 		opponent_cards: opp.loadout.cards, opponent_towers: opp.loadout.towers, opponent_abilities: opp.loadout.specials,
 		player_trophies: stat.trophies, opponent_trophies: opp.trophies, trophies_awarded: trophyDelta, ts: Math.floor(Date.now() / 1000),
