@@ -167,6 +167,10 @@ namespace Hail.Tests
 			StartTests.Click("BtnGlobalMenu(Clone)[3]");
 			JoinAndDraft();
 			Assert.Equal(10, TournamentManager.Instance.Tournament.GetRegularCards().Count);
+			// Its prizes: a row for each number of wins, a chest that guarantees no rarity too.
+			Tap("TournamentsMain(Clone)/Prizes");
+			Assert.True(StartTests.Shows("0 wins | 20 | 2") && StartTests.Shows("6 wins | 260 | 14 | Rare | 1 | Epic | 1"), HailHost.Program.Show());
+			Tap("10.2.2_Prizes/Close");
 			Tap("TournamentsMain(Clone)/Quit");
 			Tap("GlobalPopup/Buttons/Confirm");
 			Assert.True(ServerFixture.Pump(() => UnityEngine.Object.FindObjectOfType<TournamentListController>() != null), HailHost.Program.Show());
