@@ -300,6 +300,8 @@ namespace Hail.Tests
 			string outcome = theirs > mine ? "VICTORY" : theirs < mine ? "DEFEAT" : "DRAW";
 			string shown = HailHost.Program.Show(), popup = shown.Substring(shown.IndexOf("6.1.2.2_BattleResult"));
 			Assert.Contains("Duelist", popup);
+			// Both players' guild, as it was in the match.
+			Assert.Equal(2, popup.Split('\n')[1].Split(" | ").Count(t => t == "Duelists"));
 			Assert.Contains(LocalizationManager.Instance.Localize("ID_GLOBAL_BATTLERESULTS_" + outcome), popup);
 			Click("6.1.2.2_BattleResult/Close");
 
