@@ -288,6 +288,10 @@ namespace Hail.Tests
 			JToken record = null;
 			Assert.True(Pump(() => (record = Get(token, "/match/history")["result"]["matches"].FirstOrDefault()) != null), "the other's result not recorded");
 			Assert.Equal(new[] { theirs, mine }, new[] { (int)record["player_stars"], (int)record["opponent_stars"] });
+			// Both ends recorded the same plays, in the same order.
+			string[] plays = new[] { false, true }.Select(other => string.Join(",", Post(token, "/match/replay", new { match_id = (string)record["id"], opponent_team = other })["result"]["commands"].Where(c => c["action_id"] != null).Select(c => c["action_id"] + "@" + c["tick"]))).ToArray();
+			Assert.NotEmpty(plays[0]);
+			Assert.Equal(plays[0], plays[1]);
 
 			// The request's cell shows the match's two players and its replay.
 			BattleJobTests.ContinueToTheHub("MainHubTab_chat");
