@@ -105,7 +105,8 @@ namespace Hail.Tests
 			Assert.NotEqual(-1, audio.PlayUI(hit, true));
 			PlayerLoop.Run(0.1f);
 			Assert.Equal(-1, audio.PlayUI(hit, true));
-			PlayerLoop.Run(0.25f);
+			// The throttle reads the real time.
+			System.Threading.Thread.Sleep(250);
 			Assert.NotEqual(-1, audio.PlayUI(hit, true));
 
 			settings.Settings.Options.sfxVol = 0f;
