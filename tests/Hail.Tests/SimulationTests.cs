@@ -46,7 +46,8 @@ namespace Hail.Tests
 			};
 			public readonly Dictionary<string, string> Constants = new Dictionary<string, string>
 			{
-				{ "ms_json", "{\"ms_json\":[{\"id\":60,\"ms\":50,\"lc\":\"medium\"}]}" },
+				// The game data's: the move speed table is read once a process, and the games of later tests use it too.
+				{ "ms_json", (string)JObject.Parse(File.ReadAllText(GamedataFile))["constants"].First(c => (string)c["id"] == "ms_json")["value"] },
 				{ "battle_special_cooldown_objective", "20" },
 				{ "battle_boost_percentage", "30" },
 				{ "battle_slow_percentage", "30" },
