@@ -14,6 +14,7 @@ namespace Hail.Tests
 	public class SimulationTests
 	{
 		static readonly string GamedataFile = FindGamedataFile(AppContext.BaseDirectory);
+		static readonly JObject Gamedata = JObject.Parse(File.ReadAllText(GamedataFile));
 
 		static string FindGamedataFile(string dir)
 		{
@@ -47,7 +48,7 @@ namespace Hail.Tests
 			public readonly Dictionary<string, string> Constants = new Dictionary<string, string>
 			{
 				// The game data's: the move speed table is read once a process, and the games of later tests use it too.
-				{ "ms_json", (string)JObject.Parse(File.ReadAllText(GamedataFile))["constants"].First(c => (string)c["id"] == "ms_json")["value"] },
+				{ "ms_json", (string)Gamedata["constants"].First(c => (string)c["id"] == "ms_json")["value"] },
 				{ "battle_special_cooldown_objective", "20" },
 				{ "battle_boost_percentage", "30" },
 				{ "battle_slow_percentage", "30" },
@@ -68,7 +69,7 @@ namespace Hail.Tests
 			public AIUnitModel GetUnitModel(string id) { return new AIUnitModel { ID = id, StatsJSON = _units[id] }; }
 			public List<IntVector2> GetAILayout(string id) { return new List<IntVector2>(); }
 			public AIBotBehaviourData GetBotData() { return new AIBotBehaviourData { Id = "bot", ActionFrequency = 1f }; }
-			public List<AIProgramData> GetAIPrograms() { return JObject.Parse(File.ReadAllText(GamedataFile)).Value<JArray>("programs").ToObject<List<AIProgramData>>(); }
+			public List<AIProgramData> GetAIPrograms() { return Gamedata.Value<JArray>("programs").ToObject<List<AIProgramData>>(); }
 		}
 
 		/// <summary>Collects the register dump the system publishes to profilers each tick.</summary>
