@@ -183,20 +183,30 @@ namespace Hail.Tests
 		}
 
 		[Fact]
-		public void ATournamentEndsAfterItsLosses_AndItsPrizeIsClaimedFromTheRankingsTab()
+		public void ATournamentRunEndsByItsLastLoss_AndItsPrizeIsClaimedFromTheRunScreen()
 		{
 			int losses = 0;
 			Boot((client, access) => {
+				PlayMatch(client, access, "", 1);
+				PlayMatch(client, access, "", 1);
 				Func<string, Dictionary<string, object>, Tournament> get = (path, body) => Call<OZResponseWrapper<Tournament>>(cb => At(client, access, path).Body(body).Get(cb)).res.result;
 				Tournament tournament = get("/tournament/get", null);
 				string id = tournament.AvailableTournaments[0].ID;
 				tournament = get("/tournament/join", new Dictionary<string, object> { { "tournament_id", id }, { "free_token", false } });
 				while (tournament.DraftCardOptions.Count > 0) tournament = get("/tournament/draft-card", new Dictionary<string, object> { { "card_id", tournament.DraftCardOptions[0] } });
-				for (; !tournament.Completed; losses++, tournament = get("/tournament/get", null)) PlayMatch(client, access, "/tournament", 0, id);
+				for (; losses < 2; losses++) PlayMatch(client, access, "/tournament", 0, id);
 			});
-			Assert.Equal(GamedataManager.Instance.Gamedata.TournamentData.Items[0].MaxLosses, losses);
+			Assert.Equal(GamedataManager.Instance.Gamedata.TournamentData.Items[0].MaxLosses - 1, losses);
 
+			// The last loss in a battle: the player plays no card and the opponent takes the King Tower.
 			StartTests.Click("BtnGlobalMenu(Clone)[3]");
+			Tap("TournamentsMain(Clone)/Battle");
+			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("PostBattleScreen") != null, 300), HailHost.Program.Show());
+			BattleJobTests.ContinueToTheHub("MainHubTab_rankings");
+			// The run screen comes with the tournament; its start draws the last loss and hides Claim until the result has played.
+			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("TournamentsMain(Clone)") != null, 30), HailHost.Program.Show());
+			ServerFixture.Pump(() => false, 1);
+
 			int gold = ClientManager.Instance.UserStat.SoftCurrency;
 			Tap("TournamentsMain(Clone)/Claim");
 			Assert.True(ServerFixture.Pump(() => {

@@ -1,8 +1,8 @@
 // Stand-in for the game server's matches: matchmaking that pairs two waiting players, or after a
 // short wait answers with an opponent the client plays itself (async, PVE); the FTE and training
 // requests always get that opponent. Actions are numbered and relayed between the two sides and
-// to spectators; results are checked by their hash and pay trophies and coins, and a won match (not a
-// tournament's or a friendly one) a chest while a slot is free; replays, history,
+// to spectators; results are checked by their hash and pay trophies, and a won match (not a tournament's or
+// a friendly one) coins and a chest while a slot is free; replays, history,
 // emotes and cheers, reconnects, revenge and direct matches by code.
 const crypto = require('crypto');
 const { ApiError, route, push } = require('../api');
@@ -214,10 +214,12 @@ function complete(ctx) {
 		if (won) {
 			stat.total_wins++;
 			if (b.stars === 3) stat.total_three_stars_wins++;
-			stat.soft += league.c_reward || 0;
-			drops.push({ key: 'soft_currency', value: String(league.c_reward || 0) });
-			const chest = m.mode !== 'TOURNAMENT' && store.dropChest(ctx.account);
-			if (chest) drops.push({ key: chest, value: '1' });
+			if (m.mode !== 'TOURNAMENT') {
+				stat.soft += league.c_reward || 0;
+				drops.push({ key: 'soft_currency', value: String(league.c_reward || 0) });
+				const chest = store.dropChest(ctx.account);
+				if (chest) drops.push({ key: chest, value: '1' });
+			}
 			events.scoreWin(ctx.account);
 		}
 		stat.pvp_streak = won ? stat.pvp_streak + 1 : 0;
