@@ -198,7 +198,7 @@ namespace Hail.Tests
 			});
 			Assert.Equal(GamedataManager.Instance.Gamedata.TournamentData.Items[0].MaxLosses - 1, losses);
 
-			// The last loss in a battle: the player plays no card and the opponent takes the King Tower.
+			// The last loss in a battle: the player plays no card and the opponent wins it.
 			StartTests.Click("BtnGlobalMenu(Clone)[3]");
 			Tap("TournamentsMain(Clone)/Battle");
 			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("PostBattleScreen") != null, 300), HailHost.Program.Show());
