@@ -1,11 +1,12 @@
-// Stand-in for the Unity engine's animation events: a clip's event names a function and a time; in the
-// frame a playing clip's time passes it, the function is called on the Animation's object as SendMessage
-// calls it (once a play; not by Sample).
+// Stand-in for the Unity engine's animation events: a clip's event names a function, a time and the
+// string it hands on; in the frame a playing clip's time passes it, the function is called on the
+// Animation's object as SendMessage calls it (once a play; not by Sample).
 namespace UnityEngine
 {
 	public sealed class AnimationEvent
 	{
 		public string functionName;
+		public string stringParameter;
 		public float time;
 	}
 
@@ -34,7 +35,7 @@ namespace UnityEngine
 				state.eventsDone = to;
 				foreach (AnimationEvent e in state.clip.events)
 				{
-					if (e.time > from && e.time <= to) gameObject.SendMessage(e.functionName);
+					if (e.time > from && e.time <= to) gameObject.SendMessage(e.functionName, e.stringParameter);
 				}
 			}
 		}

@@ -52,7 +52,7 @@ namespace Hail.Tests
 		}
 
 		/// <summary>Plays a match to its end through a client (with a token unless its middleware sends one): request, the opponent found, the result.</summary>
-		private static void PlayMatch(Client client, string token, string path, int result, string tournament = null)
+		private static PVPMatchCompleteResponse PlayMatch(Client client, string token, string path, int result, string tournament = null)
 		{
 			var body = new Dictionary<string, object> { { "cards", new List<UserCard>() }, { "tower", new List<UserCard>() }, { "specials", new List<UserCard>() }, { "lat", 0 } };
 			if (tournament != null) body["tournament"] = tournament;
@@ -61,7 +61,22 @@ namespace Hail.Tests
 			Assert.True(ServerFixture.Pump(() => (found = Call<OZResponseWrapper<HailMatchFoundResponse>>(cb => At(client, token, "/match/reconnect").Get(cb)).res.result) != null && found.TournamentConfigId == tournament, 20));
 			string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(found.match_id + result + 0 + "{}"))).ToLowerInvariant();
 			var done = new Dictionary<string, object> { { "match_id", found.match_id }, { "result", result }, { "stars", 0 }, { "opp_stars", 0 }, { "cards", new Dictionary<string, int>() }, { "req_hash", hash } };
-			Assert.Null(Call<OZResponseWrapper<PVPMatchCompleteResponse>>(cb => At(client, token, "/match/complete" + path).Body(done).Post(cb)).err);
+			var complete = Call<OZResponseWrapper<PVPMatchCompleteResponse>>(cb => At(client, token, "/match/complete" + path).Body(done).Post(cb));
+			Assert.Null(complete.err);
+			return complete.res.result;
+		}
+
+		/// <summary>Through a client: the two first-time battles, then joins the listed tournament and drafts its deck; its id.</summary>
+		private static string JoinARun(Client client, string access)
+		{
+			PlayMatch(client, access, "", 1);
+			PlayMatch(client, access, "", 1);
+			Func<string, Dictionary<string, object>, Tournament> get = (path, body) => Call<OZResponseWrapper<Tournament>>(cb => At(client, access, path).Body(body).Get(cb)).res.result;
+			Tournament tournament = get("/tournament/get", null);
+			string id = tournament.AvailableTournaments[0].ID;
+			tournament = get("/tournament/join", new Dictionary<string, object> { { "tournament_id", id }, { "free_token", false } });
+			while (tournament.DraftCardOptions.Count > 0) tournament = get("/tournament/draft-card", new Dictionary<string, object> { { "card_id", tournament.DraftCardOptions[0] } });
+			return id;
 		}
 
 		[Fact]
@@ -187,13 +202,7 @@ namespace Hail.Tests
 		{
 			int losses = 0;
 			Boot((client, access) => {
-				PlayMatch(client, access, "", 1);
-				PlayMatch(client, access, "", 1);
-				Func<string, Dictionary<string, object>, Tournament> get = (path, body) => Call<OZResponseWrapper<Tournament>>(cb => At(client, access, path).Body(body).Get(cb)).res.result;
-				Tournament tournament = get("/tournament/get", null);
-				string id = tournament.AvailableTournaments[0].ID;
-				tournament = get("/tournament/join", new Dictionary<string, object> { { "tournament_id", id }, { "free_token", false } });
-				while (tournament.DraftCardOptions.Count > 0) tournament = get("/tournament/draft-card", new Dictionary<string, object> { { "card_id", tournament.DraftCardOptions[0] } });
+				string id = JoinARun(client, access);
 				for (; losses < 2; losses++) PlayMatch(client, access, "/tournament", 0, id);
 			});
 			Assert.Equal(GamedataManager.Instance.Gamedata.TournamentData.Items[0].MaxLosses - 1, losses);
@@ -215,6 +224,19 @@ namespace Hail.Tests
 			}, 60), HailHost.Program.Show());
 			Assert.True(ClientManager.Instance.UserStat.SoftCurrency > gold);
 			Assert.Null(TournamentManager.Instance.Tournament.ActiveTournamentId);
+		}
+
+		[Fact]
+		public void AfterATournamentWin_TheRunScreensWinsLabelReachesTheLiveCountOnceTheResultHasPlayed()
+		{
+			PVPMatchCompleteResponse won = null;
+			Boot((client, access) => won = PlayMatch(client, access, "/tournament", 1, JoinARun(client, access)));
+			// The menu as a won tournament battle leaves it: its match response and result, back on the rankings tab.
+			won.IsTournament = true;
+			HailMenuMode.Config config = new HailMenuMode.Config { MatchResponse = won, GameResults = HailGame.GameResults.PLAYER_WIN, HubScreen = MainHubController.HubScreens.Rankings };
+			GameModeManager.Instance.SetMode(GameModeManager.GameModeType.HailMenuMode, config, null, true);
+			Assert.True(ServerFixture.Pump(() => HailHost.Program.Find("TournamentsMain(Clone)/Wins")?.GetComponent<TMP_Text>().text == "1", 30), HailHost.Program.Show());
+			Assert.Equal(1, TournamentManager.Instance.Tournament.Wins);
 		}
 
 		[Fact]
