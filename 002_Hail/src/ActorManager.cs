@@ -1874,8 +1874,8 @@ public class ActorManager : HailManager, IAIEventListener
 				                            return;
 				                        break;
 				                }
-				                // Add throws if the same damage order already has an entry.
-				                CustomEC.Add(damageOrder, customFxConfig);
+				                // A later config for the same damage order replaces an earlier one.
+				                CustomEC[damageOrder] = customFxConfig;
 				            }
 
 				            if(actor.AnimControl.ScaleUnitOnHit)
