@@ -115,7 +115,7 @@ public class AndroidHelper : PlatformHelper
 		{
 			// Fallback to MAC
 			string MAC = "00000000000000000000000000000000";
-			// Any read failure is swallowed and the placeholder is kept.
+			// On a read failure the platform's device identifier is used instead of the placeholder.
 			try
 			{
 				var addressSourceFile = new StreamReader("/sys/class/net/wlan0/address");
@@ -124,6 +124,7 @@ public class AndroidHelper : PlatformHelper
 			}
 			catch (Exception)
 			{
+				MAC = SystemInfo.deviceUniqueIdentifier;
 			}
 			
 			uniqueid = MAC.Replace(":", string.Empty);
