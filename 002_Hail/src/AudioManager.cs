@@ -88,7 +88,7 @@ public void StopAllActiveEmitters(bool loopOnly = true)
 		{
 			// Looping emitters never finish, so Update would never reap them without an explicit
 			// stop.
-			if(loopOnly && ae.m_AudioEvent.m_Loop)
+			if(!loopOnly || ae.m_AudioEvent.m_Loop)
 				ae.Stop();
 		}
 	}
@@ -618,8 +618,8 @@ public void UnloadAudioBank(string id)
 
 	foreach(string key in registeredAudioBanks.Keys)
 	{
-		// This is a substring match, so unloading "ui" also removes keys such as "menuui_click".
-		if(key.Contains(id + "_"))
+		// This is a prefix match, so only keys that begin with "<bank>_" are removed.
+		if(key.StartsWith(id + "_", StringComparison.Ordinal))
 		{
 			keys.Add(key);	
 		}
