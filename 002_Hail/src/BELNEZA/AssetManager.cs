@@ -206,11 +206,10 @@ namespace BELNEZA
 
         public void LoadBundle(string bundle, System.Action<string> cb = null)
         {
-            // The result string is discarded; callers always receive empty, even after a failed
-            // load.
+            // The result string is passed through; callers receive "error" after a failed load.
             StartCoroutine(LoadBundleAsync(bundle, (string s) => {
                 if(cb != null)
-                    cb(string.Empty);
+                    cb(s);
             }));
         }
 
@@ -282,9 +281,10 @@ namespace BELNEZA
                     yield break;
                 }
 
-                // Add throws on a duplicate key; two overlapping loads of the same bundle both
-                // pass the earlier ContainsKey check before either finishes.
-                assetBundles.Add(bundle, www.assetBundle);
+                // Two overlapping loads of the same bundle both pass the earlier ContainsKey
+                // check before either finishes; only the first to finish is stored.
+                if (!assetBundles.ContainsKey(bundle))
+                    assetBundles.Add(bundle, www.assetBundle);
             }
             
             if (cb != null && assetBundles[bundle] != null) {
@@ -464,6 +464,8 @@ namespace BELNEZA
         {
             if (!useBundles)
                 return;
+
+            bundleId = bundleId.ToLower();
 
             // Runs either after an async load or immediately; a failed load returns early and
             // registers nothing.
