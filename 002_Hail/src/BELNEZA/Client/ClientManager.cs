@@ -1302,6 +1302,7 @@ namespace BELNEZA.Client
             GetFacebookCredentials ((err, token) => {
                 if (err != null) {
                     ClientErrorManager.ShowErrorMessage("ID_ERROR_VALIDATING_FACEBOOK");
+                    callback (ResponseError.Aborted ());
                     return;
                 }
                 _userService.ConnectFacebookAccount (token, callback);
