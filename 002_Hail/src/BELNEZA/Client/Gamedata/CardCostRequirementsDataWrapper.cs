@@ -106,24 +106,24 @@ namespace BELNEZA.Client.Gamedata
       bool foundLegendaryMax = false;
       for (int i = 0; i < Items.Count; ++i)
       {
-        // Only one rarity can be set per row because of the else-if chain; a row marking two
-        // rarities at once sets only the first.
+        // Each rarity is checked on its own, so a row marking several rarities at once sets
+        // each of them.
         if (Items[i].RequiredCurrencyCommon == -1 && !foundCommonMax)
         {
           MaxLevelCommon = i - 1;
           foundCommonMax = true;
         }
-        else if (Items[i].RequiredCurrencyRare == -1 && !foundRareMax)
+        if (Items[i].RequiredCurrencyRare == -1 && !foundRareMax)
         {
           MaxLevelRare = i - 1;
           foundRareMax = true;
         }
-        else if (Items[i].RequiredCurrencyEpic == -1 && !foundEpicMax)
+        if (Items[i].RequiredCurrencyEpic == -1 && !foundEpicMax)
         {
           MaxLevelEpic = i - 1;
           foundEpicMax = true;
         }
-        else if (Items[i].RequiredCurrencyLegendary == -1 && !foundLegendaryMax)
+        if (Items[i].RequiredCurrencyLegendary == -1 && !foundLegendaryMax)
         {
           MaxLevelLegendary = i - 1;
           foundLegendaryMax = true;
