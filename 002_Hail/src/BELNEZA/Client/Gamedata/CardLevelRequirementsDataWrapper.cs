@@ -102,17 +102,17 @@ namespace BELNEZA.Client.Gamedata
           MaxLevelCommon = i - 1;
           foundCommonMax = true;
         }
-        else if (Items[i].RequiredDuplicatesRare == -1 && !foundRareMax)
+        if (Items[i].RequiredDuplicatesRare == -1 && !foundRareMax)
         {
           MaxLevelRare = i - 1;
           foundRareMax = true;
         }
-        else if (Items[i].RequiredDuplicatesEpic == -1 && !foundEpicMax)
+        if (Items[i].RequiredDuplicatesEpic == -1 && !foundEpicMax)
         {
           MaxLevelEpic = i - 1;
           foundEpicMax = true;
         }
-        else if (Items[i].RequiredDuplicatesLegendary == -1 && !foundLegendaryMax)
+        if (Items[i].RequiredDuplicatesLegendary == -1 && !foundLegendaryMax)
         {
           MaxLevelLegendary = i - 1;
           foundLegendaryMax = true;
