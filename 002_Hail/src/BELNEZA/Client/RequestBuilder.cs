@@ -493,7 +493,7 @@ namespace BELNEZA.Client
         private void SendSocketMessage<T>(Action<ResponseError, T> callback) where T : BaseResponseWrapper
         {
             // Checked again here because ForceSocket skips the IsOpen test in Send.
-            if (!_client.Socket.IsOpen)
+            if (_client.Socket == null || !_client.Socket.IsOpen)
             {
                 callback(ResponseError.NoConnection(this.ForceNonFatal), null);
                 return;
