@@ -479,6 +479,11 @@ namespace BELNEZA.Client.Service
 		{
 			ClientManager.Instance.Client.At("/user/getLinkAccountCode")
 				                            .Get<OZResponseWrapper<GetLinkAccountResponse>>((err, res) => {
+				if (err != null)
+				{
+					callback(err, null);
+					return;
+				}
 				
 				callback(err, res.result);
 			});
