@@ -122,12 +122,19 @@ namespace BELNEZA.Keystone
 
         }
 
+        private static readonly Dictionary<Color, Texture2D> bgTextures = new Dictionary<Color, Texture2D>();
+
         /// <summary>
-        /// Creates a new 1x1 texture on every call; must be closed with EndBackgroundColor.
+        /// Reuses one 1x1 texture per colour; must be closed with EndBackgroundColor.
         /// </summary>
         public static void BeginBackgroundColor(Color color)
         {
-            Texture2D bg = MakeTex(color);
+            Texture2D bg;
+            if (!bgTextures.TryGetValue(color, out bg) || bg == null)
+            {
+                bg = MakeTex(color);
+                bgTextures[color] = bg;
+            }
             GUILayout.BeginVertical(new GUIStyle("box") { normal = { background = bg } });
         }
 
