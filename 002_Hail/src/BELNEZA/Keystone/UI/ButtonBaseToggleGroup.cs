@@ -100,7 +100,7 @@ namespace BELNEZA.Keystone.UI
 			var newSelected = _buttons.IndexOf(button);
 			SelectButton(newSelected);
 
-			if (_delegate != null)
+			if (_delegate != null && (_selectedBtn == newSelected || ValidIndex(newSelected) == false))
 			{
 				_delegate.OnButtonSelected(newSelected, button);
 			}
