@@ -322,7 +322,11 @@ namespace BELNEZA.Keystone.UI
 
                 ScrollViewCell cell;
 
-                if (i < firstVisible)
+                if (_visibleCells.TryGetValue(i, out cell))
+                {
+                    // The cell already placed for this index is reused.
+                }
+                else if (i < firstVisible)
                 {
                     cell = GetCell(prefabKey, cellSize, true);
                 }
@@ -521,7 +525,7 @@ namespace BELNEZA.Keystone.UI
         public bool IsCellInView(int index)
         {
             var cellPos = GetCellPosition(index);
-            var end = cellPos + GetCellSize(index);
+            var end = cellPos + Vector2.Scale(GetCellSize(index), new Vector2(1, -1));
 
             return IsRangeVisible(cellPos, end);
         }
@@ -585,24 +589,27 @@ namespace BELNEZA.Keystone.UI
             }
 
             var position = GetCoordinateAbs(_cellPosByIndex[index]);
+            var viewLength = GetCoordinateAbs(_rectTransform.rect.size);
 
             if (center)
             {
-                position += GetCoordinateAbs(GetCellSize(index)) * 0.5f;
+                position += (GetCoordinateAbs(GetCellSize(index)) - viewLength) * 0.5f;
             }
                 
-            // Turns the content offset into a 0..1 fraction. Vertical normalized position is 1 at
-            // the top, so the vertical helper flips it. Example: a cell at 300 in 1200 of content
-            // gives 0.25, which becomes 0.75 vertically and stays 0.25 horizontally.
-            _lerpTarget = _directionHelper.CalculateScrollTarget(position / GetCoordinateAbs(_scrollRect.content.sizeDelta));
+            // Turns the content offset into a 0..1 fraction of content minus view. Vertical
+            // normalized position is 1 at the top, so the vertical helper flips it. Example: a cell
+            // at 300 in 1500 of content with a 300 view gives 0.25, which becomes 0.75 vertically
+            // and stays 0.25 horizontally.
+            var scrollable = GetCoordinateAbs(_scrollRect.content.sizeDelta) - viewLength;
+            _lerpTarget = _directionHelper.CalculateScrollTarget(scrollable > 0 ? position / scrollable : 0);
 
             if (immediate)
             {
-                // For the last index, normalized position 0 is set directly instead of the
-                // computed fraction. For a vertical view 0 is the bottom.
+                // For the last index, the end of the content is set directly instead of the
+                // computed fraction.
                 if (index == cellCount-1)
                 {
-                    _directionHelper.SetNormalizedPosition(0);
+                    _directionHelper.SetNormalizedPosition(_directionHelper.CalculateScrollTarget(1));
                 }
                 else
                 {
@@ -636,8 +643,8 @@ namespace BELNEZA.Keystone.UI
 
         public void ScrollToRange(Vector2 startPos, Vector2 endPos, bool immediate, Action onComplete = null)
         {
-            var min = GetCoordinate(startPos);
-            var max = GetCoordinate(endPos);
+            var min = GetCoordinateAbs(startPos);
+            var max = GetCoordinateAbs(endPos);
             
             
             var contentStartPosition = GetCoordinateAbs(_scrollRect.content.anchoredPosition);
@@ -645,10 +652,10 @@ namespace BELNEZA.Keystone.UI
 
             float distanceFromView = 0;
             
-            var scrollPos = 0f;
+            var scrollPos = contentStartPosition;
 
             // Only the side that is out of view is scrolled toward, with one CellMargins gap
-            // beyond it. If the range is already fully in view, scrollPos stays 0.
+            // beyond it. If the range is already fully in view, scrollPos stays at the current position.
             if (min < contentStartPosition)
             {
                 distanceFromView = contentStartPosition - min;
@@ -686,11 +693,13 @@ namespace BELNEZA.Keystone.UI
             // negative; SetUpScrollView never lets content be shorter.
             var maxTargetPos = GetCoordinateAbs(_scrollRect.content.rect.size) - GetCoordinateAbs(_rectTransform.rect.size);
             targetPos = Mathf.Clamp(targetPos, 0, maxTargetPos);
+            // Horizontal content moves left as it scrolls, so its x is negative.
+            var sign = Direction == ScrollDirection.Horizontal ? -1f : 1f;
             
             if (immediate)
             {
                 var currentPos = _scrollRect.content.anchoredPosition;
-                    currentPos = _directionHelper.SetCoordinate(currentPos, targetPos);
+                    currentPos = _directionHelper.SetCoordinate(currentPos, targetPos * sign);
                 _scrollRect.content.anchoredPosition = currentPos;
                 _scrollRect.onValueChanged.Invoke(_scrollRect.normalizedPosition);
 
@@ -708,7 +717,7 @@ namespace BELNEZA.Keystone.UI
                     var lerpAmount = Mathf.Clamp(t / duration, 0, 1);
                     var pos = Mathf.Lerp(contentStartPosition, targetPos, lerpAmount);
                     var anchoredPos = _scrollRect.content.anchoredPosition;
-                    anchoredPos = _directionHelper.SetCoordinate(anchoredPos, pos);
+                    anchoredPos = _directionHelper.SetCoordinate(anchoredPos, pos * sign);
 
                     _scrollRect.content.anchoredPosition = anchoredPos;
                     yield return null;
