@@ -132,7 +132,12 @@ namespace BELNEZA.Simulation
       {
         if (!string.IsNullOrEmpty(this.AllCardIDs[i]))
         {
-          this.Cards.Add(new AICardData(AISystem.Instance.GameDataProvider.GetCardModel(this.AllCardIDs[i]), this.AllCardLevels[i], 0));
+          var card = new AICardData(AISystem.Instance.GameDataProvider.GetCardModel(this.AllCardIDs[i]), this.AllCardLevels[i], 0);
+          this.Cards.Add(card);
+          if (!this.CardsDict.ContainsKey(this.AllCardIDs[i]))
+          {
+            this.CardsDict.Add(this.AllCardIDs[i], card);
+          }
         }
       }
     }
@@ -249,7 +254,12 @@ namespace BELNEZA.Simulation
         return false;
       }
 
-      // Throws when the slot is null or empty, because neither is a key in CardsDict.
+      // A null or empty slot is not a key in CardsDict, so it cannot be used.
+      if (string.IsNullOrEmpty(this.Tray[selected]))
+      {
+        return false;
+      }
+
       return this.CardsDict[this.Tray[selected]].Model.Cost <= mana;
     }
 
