@@ -133,6 +133,9 @@ namespace BELNEZA.Simulation{
                 if(reg.Data.DivideDamageForTargets==1){
                     order.TargetCount += targets.Count;
                 }
+
+                DamageAISystemCommand command = new DamageAISystemCommand(order, AISystem.Instance.TotalTicks, AISystem.Instance);
+                AISystem.Instance.AddAISystemCommand(command);
             }else{
                 // One order carries all extra targets as secondary IDs, copied from
                 // MultiTargetIDs.
