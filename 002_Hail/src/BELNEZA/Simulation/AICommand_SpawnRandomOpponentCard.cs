@@ -22,7 +22,8 @@ namespace BELNEZA.Simulation{
             }
 
             // AgentIndex modulo the count gives a deterministic choice. An empty filtered list
-            // makes the modulo throw.
+            // spawns nothing.
+            if(cards.Count == 0) return reg;
             int index = AISystem.Instance.AgentIndex % cards.Count;
             if(index>=cards.Count) index = cards.Count - 1;
             AICardData targetCardData = cards[index];
