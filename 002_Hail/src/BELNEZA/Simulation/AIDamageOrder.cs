@@ -208,7 +208,8 @@ namespace BELNEZA.Simulation
         public void RevertDamage()
         {
             DamageOrderReverted = true;
-            RevertDamageFromAgent(Target);
+            if (TargetID != SourceID || CanHitSelf)
+                RevertDamageFromAgent(Target);
             for (int i = 0; i < SecondaryTargetIDs.Count; i++)
             {
                 RevertDamageFromAgent(AISystem.Instance.GetAgentRegFromID(SecondaryTargetIDs[i]));
@@ -498,9 +499,10 @@ namespace BELNEZA.Simulation
                                 var distanceX = targetRegisters.PosX - Source.PosX;
                                 var distanceY = targetRegisters.PosY - Source.PosY;
                                 // This is the squared distance taken as an integer, compared with
-                                // the radius as it is.
+                                // the squared radius.
                                 var distance = System.Math.Abs(FInt.Create(distanceX*distanceX + distanceY*distanceY).IntValue);
-                                if (distance > Source.GetRadius()) 
+                                var radius = Source.GetRadius();
+                                if (distance > radius * radius) 
                                     targetRegisters.SetKnockback(SourceConfig.KnockbackConfig);
                             }
                             else
