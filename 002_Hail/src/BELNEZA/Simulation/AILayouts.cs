@@ -202,7 +202,7 @@ namespace BELNEZA.Simulation
         {
             List<IntVector2> vectors = new List<IntVector2>
             {
-                new IntVector2(0, 2),
+                new IntVector2(0, -2),
                 new IntVector2(3, -2),
                 new IntVector2(-3, -2)
             };
