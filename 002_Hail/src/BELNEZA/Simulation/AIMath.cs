@@ -93,7 +93,7 @@ namespace BELNEZA.Simulation
                     int dX = x - sX;
                     int dY = y - sY;
 
-                    FInt fd = FPoint.Sqrt(FInt.Create((long)(dX * dX + dY * dY), true));
+                    FInt fd = FPoint.Sqrt(FInt.Create((long)dX * dX + (long)dY * dY, true));
                     ticks = GetDistanceProjectileDelay(fd.IntValue, projectileSpeed);
 
                     //add the ticks to this location
@@ -106,7 +106,7 @@ namespace BELNEZA.Simulation
                     int dX = tPx - sX;
                     int dY = tPy - sY;
 
-                    FInt fd = FPoint.Sqrt(FInt.Create((long)(dX * dX + dY * dY), true));
+                    FInt fd = FPoint.Sqrt(FInt.Create((long)dX * dX + (long)dY * dY, true));
                     ticks = GetDistanceProjectileDelay(fd.IntValue, projectileSpeed);
                 }
             }
@@ -172,7 +172,7 @@ namespace BELNEZA.Simulation
             int dX = tX - sX;
             int dY = tY - sY;
 
-            FInt fD = FInt.Create((long)(dX * dX + dY * dY), true);
+            FInt fD = FInt.Create((long)dX * dX + (long)dY * dY, true);
             fD.RawValue = Math.Abs(fD.RawValue);
             FInt Mag = FPoint.Sqrt2(fD);
             FInt fDis = FInt.Create(distance, true);
@@ -185,8 +185,8 @@ namespace BELNEZA.Simulation
             // A zero length or a zero distance leaves the source point unchanged.
             if (Mag.RawValue != 0 && fDis.RawValue != 0)
             {
-                nX.RawValue = fsX.RawValue + ((ftX.RawValue / Mag.RawValue) * fDis.RawValue);
-                nY.RawValue = fsY.RawValue + ((ftY.RawValue / Mag.RawValue) * fDis.RawValue);
+                nX.RawValue = fsX.RawValue + ((ftX.RawValue * fDis.RawValue) / Mag.RawValue);
+                nY.RawValue = fsY.RawValue + ((ftY.RawValue * fDis.RawValue) / Mag.RawValue);
             }
             else
             {
