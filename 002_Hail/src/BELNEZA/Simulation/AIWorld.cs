@@ -541,7 +541,7 @@ namespace BELNEZA.Simulation
                             posY = 22000 - (1 - cardType) * GRID_RESOLUTION;
                         }
                         //can't spawn across
-                        if (posY > SIM_LANE_B_X_RIGHT * GRID_RESOLUTION && posX >= SIM_HALF_WIDTH)
+                        if (posY > GRID_LANE_B_X_RIGHT * GRID_RESOLUTION && posX >= SIM_HALF_WIDTH)
                         {
                             posX = SIM_HALF_WIDTH - (1 - cardType) * GRID_RESOLUTION;
                         }
@@ -586,9 +586,9 @@ namespace BELNEZA.Simulation
                         {
                             posY = 22000 - (1 - cardType) * GRID_RESOLUTION;
                         }
-                        if (posY > SIM_LANE_B_X_RIGHT * GRID_RESOLUTION && posX <= SIM_HALF_WIDTH)
+                        if (posY > GRID_LANE_B_X_RIGHT * GRID_RESOLUTION && posX <= SIM_HALF_WIDTH)
                         {
-                            posX = SIM_HALF_WIDTH - (1 - cardType) * GRID_RESOLUTION;
+                            posX = SIM_HALF_WIDTH + cardType * GRID_RESOLUTION;
                         }
                     }
                     #endregion
