@@ -188,13 +188,17 @@ public class GameModeManager : MonoBehaviour
 
         string gModeString = gt.ToString();
         // Mode prefabs live at Resources/GameMode/ under the exact enum name; a missing prefab
-        // leaves isBusy true.
+        // clears isBusy.
         GameObject go = (GameObject)Resources.Load("GameMode/" + gModeString, typeof(GameObject));
         if (go != null)
         {
             CurrentModeType = gt;
             CurrentModeData = data;
             StartCoroutine(SwitchMode(gt, go, data, forceLoad));
+        }
+        else
+        {
+            isBusy = false;
         }
     }
     #endregion
