@@ -55,7 +55,7 @@ namespace Hail
 			if(!fullPath)
             {
 				// Relative ids are resolved against the CDN base, while the Image variant below
-				// uses the dev base.
+				// uses the dev base only in development builds.
 				url = HAIL_CLOUDFRONT_URL + imageId;
             }
 			
@@ -137,7 +137,7 @@ namespace Hail
 
 			if (!fullPath)
 			{
-				url = HAIL_DEV_URL + imageId;
+				url = (Debug.isDebugBuild ? HAIL_DEV_URL : HAIL_CLOUDFRONT_URL) + imageId;
 			}
 
 			UnityWebRequest request = UnityWebRequest.GetTexture(url);
