@@ -108,7 +108,11 @@ namespace Hail
                 del(e);
 
                 // remove listeners registered as one time events
-                Delegate[] listeners = delegates[e.GetType()].GetInvocationList();
+                if (!delegates.TryGetValue(e.GetType(), out del)) {
+                    return;
+                }
+
+                Delegate[] listeners = del.GetInvocationList();
                 Delegate listener;
 
                 for (int i = 0; i < listeners.Length; i++) {
