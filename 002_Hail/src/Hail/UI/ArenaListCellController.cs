@@ -258,8 +258,7 @@ namespace Hail.UI
 			List<string> unlockIDString = leagueData.CardUnlocks;
 			List<CardModel> unlockID = new List<CardModel>();
 
-			// Unlock cells are created only on the first call and kept in _cells.
-			if (_cells == null || _cells.Count <= 0)
+			// Unlock cells are created when more are needed and kept in _cells.
 			{
 				for (int i = 0; i < unlockIDString.Count; i++)
 				{
@@ -271,21 +270,11 @@ namespace Hail.UI
 					// Special and tower cards go before the others, which are ordered by rarity,
 					// then cost, then localized name.
 					unlockID.Sort(delegate (CardModel a, CardModel b) {
-						if (a.CardType == GameplayCommon.CardTypes.SPECIAL)
+						bool aFirst = a.CardType == GameplayCommon.CardTypes.SPECIAL || a.CardType == GameplayCommon.CardTypes.TOWER;
+						bool bFirst = b.CardType == GameplayCommon.CardTypes.SPECIAL || b.CardType == GameplayCommon.CardTypes.TOWER;
+						if (aFirst != bFirst)
 						{
-							return -1;
-						}
-						else if (a.CardType == GameplayCommon.CardTypes.TOWER)
-						{
-							return -2;
-						}
-						else if (b.CardType == GameplayCommon.CardTypes.SPECIAL)
-						{
-							return 2;
-						}
-						else if (b.CardType == GameplayCommon.CardTypes.TOWER)
-						{
-							return 1;
+							return aFirst ? -1 : 1;
 						}
 						else
 						{
@@ -303,7 +292,7 @@ namespace Hail.UI
 					});
 				}
 
-				for (int i = 0; i < unlockID.Count; i++)
+				for (int i = _cells.Count; i < unlockID.Count; i++)
 				{
 					ArenaUnlocksCellController cell = UIPrefabsManager.Load<ArenaUnlocksCellController>("Hail/2.0_MainHub/ArenaUnlocksCell", false, false, false);
 					cell.transform.SetParent(Unlocks, false);
@@ -318,7 +307,12 @@ namespace Hail.UI
 				{
 					// The unlock cell uses playerLeague to decide whether the card is shown as
 					// unlocked.
+					cell.gameObject.SetActive(true);
 					cell.Init(unlockID[i].ID, playerLeague);
+				}
+				else
+				{
+					cell.gameObject.SetActive(false);
 				}
 			}
 
