@@ -102,9 +102,10 @@ namespace Hail.UI
             }
 
             OpponentConfig = setup.OpponentInfo;
-            // Reads ClientManager.Instance without the null check used above, so Init needs a
-            // client manager.
-            UpdateSpectators(ClientManager.Instance.HailPVPService.Spectators);
+            // Spectators are read only when a client manager exists, matching the check used above.
+            if (ClientManager.Instance != null) {
+                UpdateSpectators(ClientManager.Instance.HailPVPService.Spectators);
+            }
 
             // Trophies are shown only for PVP, FRIENDLY and FTE modes.
             if (_modeData.Mode == DataBattleMode.REGULAR || _modeData.Mode == DataBattleMode.FRIENDLY || _modeData.Mode == DataBattleMode.FTE) {
