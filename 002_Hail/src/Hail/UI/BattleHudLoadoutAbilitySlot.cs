@@ -156,13 +156,13 @@ namespace Hail.UI
         {
 			switch(_currentState)
 			{
-				// Clearing Interactable right after sending the spawn blocks a second tap while
+				// Clearing Interactable before sending the spawn blocks a second tap while
 				// the server reply is pending; a failed reply restores READY.
 				case State.READY:
 					if(Interactable)
 					{
-						UseAbility();
 						Interactable = false;
+						UseAbility();
 					}
 					break;
 				case State.USED:
@@ -200,6 +200,7 @@ namespace Hail.UI
 																							{
 																								_currentState = State.READY;
                                                                     							SetState(ButtonState.ACTIVE);
+																								Interactable = true;
 																							}
 																						});
 		}
@@ -339,9 +340,12 @@ namespace Hail.UI
 				}
 			}
 
-            // After cooldown the slot goes to MANA_COOLDOWN rather than READY, so the next
+            // After cooldown an unused slot goes to MANA_COOLDOWN rather than READY, so the next
             // StateUpdate decides from mana whether it becomes active.
-            _currentState = State.MANA_COOLDOWN;
+            if (_currentState != State.USED)
+            {
+                _currentState = State.MANA_COOLDOWN;
+            }
 
 			if (_CooldownImage != null && _CooldownImage.type == Image.Type.Filled)
 			{
