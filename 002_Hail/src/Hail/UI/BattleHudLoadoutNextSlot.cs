@@ -23,6 +23,7 @@ namespace Hail.UI
 		const string _locSecondsID = "ID_STAT_CARD_SECONDS";
 		string _localizedSeconds = _locSecondsID;
 		int _cooldownFrames;
+		Coroutine _cooldownRoutine;
 
 		WaitForSeconds _waitOneSecond = new WaitForSeconds(1);
 		UICharacterCardView.CharConfig _cardConfig = new UICharacterCardView.CharConfig();
@@ -57,8 +58,12 @@ namespace Hail.UI
 
 			// A zero or negative cooldown activates at once and fires the callback synchronously
 			// inside Init.
+			if (_cooldownRoutine != null) {
+				StopCoroutine(_cooldownRoutine);
+				_cooldownRoutine = null;
+			}
 			if (cooldown > 0) {
-				StartCoroutine(CooldownRoutine());
+				_cooldownRoutine = StartCoroutine(CooldownRoutine());
 			} else {
 				ActivateCard();
 				if (_onCooldownComplete != null) {
