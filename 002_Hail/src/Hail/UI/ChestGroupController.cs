@@ -304,9 +304,12 @@ namespace Hail.UI
 			ProductsManager.Instance.StartPVPChestTimer(product.RecipeName, product.ID, delegate (ResponseError err) 
             {
                 OnProductResponse(err, onComplete);
-                // Unlike the buy paths, this marks the slot OPENING even when the request failed.
-                _currentChestConfig.State = ChestSlotController.SlotState.OPENING;
-                InventoryManager.Instance.SetChestSlotInfo(_currentChestConfig);
+                // Like the buy paths, this marks the slot OPENING only when the request succeeded.
+                if (err == null)
+                {
+                    _currentChestConfig.State = ChestSlotController.SlotState.OPENING;
+                    InventoryManager.Instance.SetChestSlotInfo(_currentChestConfig);
+                }
 			});
 		}
 
