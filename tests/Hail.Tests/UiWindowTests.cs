@@ -75,5 +75,25 @@ namespace Hail.Tests
 			Assert.Equal(0, WindowsManager.GetWindowCountForLayer(UILayer.POPUP));
 			Assert.Same(dimmer, _popups.GetChild(0));
 		}
+
+		[Fact]
+		public void AFadeToWhereTheScreenAlreadyIsRunsItsCallbackAtOnceAndNotAgainAfterTheNextFade()
+		{
+			int fadedIn = 0, fadedOut = 0;
+			bool done = false;
+			WindowsManager.FadeIn(() => fadedIn++);
+			WindowsManager.FadeOut(() => done = true);
+			Assert.True(PlayerLoop.RunUntil(() => done, 5f));
+			WindowsManager.FadeOut(() => fadedOut++);
+
+			done = false;
+			WindowsManager.FadeIn(() => done = true);
+			Assert.True(PlayerLoop.RunUntil(() => done, 5f));
+			done = false;
+			WindowsManager.FadeOut(() => done = true);
+			Assert.True(PlayerLoop.RunUntil(() => done, 5f));
+
+			Assert.Equal((1, 1), (fadedIn, fadedOut));
+		}
 	}
 }

@@ -43,6 +43,7 @@ namespace Hail.UI
 			}
 			else if (this._currentState == FaderState.FADE_IDLE || this._currentState == FaderState.FADING_IN)
 			{
+				this._onFadeOutActions.RemoveAt(this._onFadeOutActions.Count - 1);
 				if (onFadeOut != null)
 					onFadeOut();
 				return;
@@ -74,6 +75,7 @@ namespace Hail.UI
 			}
 			else if (this._currentState == FaderState.IDLE)
 			{
+				this._onFadeInActions.RemoveAt(this._onFadeInActions.Count - 1);
 				if (onFadeIn != null)
 					onFadeIn();
 				return;
