@@ -59,7 +59,11 @@ namespace Hail.UI
 			_freeChest = freeChest[0];
 			bool countdown = false;
 
-			// With null Tokens this takes the ready branch, which then reads Tokens.Total.
+			// Without token data there is nothing to count, so show the cooldown state.
+			if (_freeChest.Tokens == null) {
+				if (_ChestsAnim != null) { _ChestsAnim.Play(ANIM_COOLDOWN); }
+				return;
+			}
 			if (_freeChest.Tokens != null && _freeChest.Tokens.ExpiresAt > ClientManager.Instance.GetUTCTime()) {
 				// on cooldown
 				if (_TimerController != null) {
