@@ -257,13 +257,22 @@ namespace Hail.Tests
 			Assert.True(Pump(() => (int)LastMessage(bToken, 7)["_c"] == -1 && HailHost.Program.Find(InGuild + "Chat/FriendlyWaiting") == null), "the request not cancelled");
 
 			// Another member asks from their own client (level 3, as every account here), and plays a few cards of theirs.
-			string device = StartTests.DeviceWithVeteran(_url, "Duelist", t => Post(t, "/guild/join", new { guild }));
+			// Its selected deck (the first) holds the second's cards in reverse: the second is the one it picks to fight with.
+			JArray chosen = null;
+			string device = StartTests.DeviceWithVeteran(_url, "Duelist", t => {
+				Post(t, "/guild/join", new { guild });
+				JObject decks = (JObject)Get(t, "/user/decks")["result"];
+				chosen = (JArray)decks["decks"][1]["cards"];
+				decks["decks"][0]["cards"] = new JArray(chosen.Reverse());
+				Post(t, "/user/update-decks", decks);
+			});
 			using SecondClient duelist = new SecondClient(_url, device);
 			Assert.Contains("13.0_DailyLogin", duelist.Shows("13.0_DailyLogin", 90));
 			duelist.Click("13.0_DailyLogin/Close");
 			if (duelist.Shows("5.0_MOTD_v2", 10).Contains("5.0_MOTD_v2")) duelist.Click("5.0_MOTD_v2/Close");
 			duelist.Click("BtnGlobalMenu(Clone)[2]");
 			duelist.Click("Chat/FriendlyBattle");
+			duelist.Click("6.1.2.1_FriendlyBattlePopup_v2/Decks/Deck2");
 			duelist.Click("6.1.2.1_FriendlyBattlePopup_v2/Fight");
 			Click(InGuild + "Chat/Messages/Content/ChatFriendlyBattle(Clone)/Request/Fight");
 			Click("2.1.1_BattleConfirm/Confirm");
@@ -273,6 +282,8 @@ namespace Hail.Tests
 			string me = ClientManager.Instance.User.Nickname, myName = BELNEZA.Client.Model.User.GetDisplayName(me);
 			Assert.True(Pump(() => ClientManager.Instance.HailPVPService.Ready, 20), "the match did not start");
 			SpectateMatchResponse watched = Call<OZResponseWrapper<SpectateMatchResponse>>(cb => c.At("/match/spectate").ForceSocket().Body(new Dictionary<string, object> { { "nickname", me } }).Get(cb)).res.result;
+			// The requester plays the deck it picked in the popup, not its selected one.
+			Assert.Equal(chosen.Select(id => (string)id), watched.Match.opponent.Cards.Select(card => card.ID));
 			Call<BaseResponseWrapper>(cb => c.At("/match/cheer").ForceSocket().Body(new Dictionary<string, object> { { "match_id", watched.Match.match_id }, { "slot", HailGame.Instance.Player.Slot } }).Post(cb));
 			Assert.True(Pump(() => Object.FindObjectsOfType<ParticleSystem>().Any(p => p.name.StartsWith("ec_cheer_blue") && p.isPlaying)), "no fireworks for the cheer");
 			for (int i = 0; i < 6; i++) duelist.Type("click LoadoutSlot(Clone)[0]\nclick _InputArea 210 870\nwait 4");

@@ -70,9 +70,9 @@ namespace Hail.UI
 
                 Config config = new Config();
 				config.Message = _BattleMessage.GetCurrentText();
-                // The deck sent is the manager's selected deck, not _selectedDeck from the preview
+                // The deck sent is _selectedDeck, the deck chosen with the preview
                 // toggles.
-                config.SelectedDeck = CardManager.Instance.SelectedDeck.ID;
+                config.SelectedDeck = _selectedDeck;
                 config.LevelId = levelId;
                 _onConfirm(config);
             }
