@@ -44,7 +44,7 @@ namespace Hail.UI
 		{
 			get
 			{
-				return _ToggleGroup.ButtonCount;
+				return ToggleGroup.ButtonCount;
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace Hail.UI
 
 			// The toggle group receives buttons in config order, so its indices match
 			// _buttonConfigs.
-			_ToggleGroup.Init(buttonBaseControllerList, this);
+			ToggleGroup.Init(buttonBaseControllerList, this);
 		}
 
 		/// <summary>
@@ -136,7 +136,7 @@ namespace Hail.UI
 
 		public void SetCurrent(int index)
 		{
-			_ToggleGroup.SelectButton(index);
+			ToggleGroup.SelectButton(index);
 		}
 
 		// IButtonBaseToggleGroupDelegate ---------------------------------------
