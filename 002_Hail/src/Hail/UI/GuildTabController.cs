@@ -42,6 +42,7 @@ namespace Hail.UI {
 		private float _callFrequencySeconds = 60;
 		private WaitForSeconds _oneSecond = new WaitForSeconds(1);
 		private bool _shouldCallServer = true;
+		private float _lastCallTime;
 
 		private GameObject _guildViewObject;
 		private UnityEngine.Animation _contentAnim;
@@ -239,13 +240,18 @@ namespace Hail.UI {
 
 		private void GetGuildInfo()
 		{
+			if (Time.realtimeSinceStartup - _lastCallTime >= _callFrequencySeconds)
+			{
+				_shouldCallServer = true;
+			}
+
 			if (!_shouldCallServer)
 			{
 				return;
 			}
 
 			// The old view is destroyed before the request, so the tab stays empty until the reply
-			// arrives; on error it stays empty.
+			// arrives; on error it stays empty until the next activation asks again.
 			if(_guildViewObject != null)
 			{
 				GameObject.Destroy(_guildViewObject);
@@ -254,20 +260,20 @@ namespace Hail.UI {
 			// Cleared before the request so repeated activations within the minute do not send
 			// duplicate calls.
 			_shouldCallServer = false;
+			_lastCallTime = Time.realtimeSinceStartup;
 			ClientManager.Instance.GuildService.GetUserGuildInfo(
             delegate(ResponseError err, GuildInfoResponse res)
             {             
 				if (err != null)
 				{
+					_shouldCallServer = true;
 					return;
 				}
 
-				// Any level difference, up or down, opens the level-up screen with the level held
+				// A higher level in the reply opens the level-up screen with the level held
 				// before this reply.
-				if(CurrentGuild != null && res != null && res.Guild != null && res.Guild.Level != CurrentGuild.Level)
-				{
-					OnGuildLevelUp((object)CurrentGuild.Level);
-				}
+				bool leveledUp = CurrentGuild != null && res != null && res.Guild != null && res.Guild.Level > CurrentGuild.Level;
+				int previousLevel = leveledUp ? CurrentGuild.Level : 0;
 
 				// Reset first so a reply without a guild switches the tab to the no-guild view.
 				CurrentGuild = null;
@@ -275,6 +281,11 @@ namespace Hail.UI {
 				if(res != null && res.Guild != null)
 				{
 					CurrentGuild = res.Guild;
+				}
+
+				if(leveledUp)
+				{
+					OnGuildLevelUp((object)previousLevel);
 				}
 
 				SetUpGuildView();
