@@ -27,6 +27,7 @@ namespace Hail.UI {
         private float _callFrequencySeconds = 60;
         private WaitForSeconds _oneSecond = new WaitForSeconds(1);
         private bool _shouldCallServer = true;
+        private float _lastCallTime;
 
         private void Awake()
         {
@@ -40,17 +41,24 @@ namespace Hail.UI {
             StopCoroutine(TimerRoutine());
             StartCoroutine(TimerRoutine());
 
+            if (Time.realtimeSinceStartup - _lastCallTime >= _callFrequencySeconds)
+            {
+                _shouldCallServer = true;
+            }
+
             if (!_shouldCallServer)
             {
                 return;
             }
 
             _shouldCallServer = false;
+            _lastCallTime = Time.realtimeSinceStartup;
 
             string guildId = ClientManager.Instance.UserStat.GuildId;
             ClientManager.Instance.GuildService.GetGuildLeaderboard(guildId, delegate (ResponseError err, GuildLeaderboardResponse res) {
                 if(err != null)
                 {
+                    _shouldCallServer = true;
                     return;
                 }
 

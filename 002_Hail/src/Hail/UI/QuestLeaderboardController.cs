@@ -26,10 +26,11 @@ namespace Hail.UI
         private float _callFrequencySeconds = 60f;
         private WaitForSeconds _oneSecond = new WaitForSeconds(1f);
         /// <summary>
-        /// Starts true so the first enable always requests; after that only TimerRoutine sets it
-        /// back to true.
+        /// Starts true so the first enable always requests; after that TimerRoutine, an enable a
+        /// full window after the last request, or a failed request sets it back to true.
         /// </summary>
         private bool _shouldCallServer = true;
+        private float _lastCallTime;
         private Coroutine _timerRoutine;
 
         private void Awake()
@@ -61,6 +62,11 @@ namespace Hail.UI
             _timerRoutine = StartCoroutine(TimerRoutine());
 
             // Load the leaderboard and numbers for the adjacent guilds
+            if (Time.realtimeSinceStartup - _lastCallTime >= _callFrequencySeconds)
+            {
+                _shouldCallServer = true;
+            }
+
             if (!_shouldCallServer)
             {
                 return;
@@ -68,12 +74,13 @@ namespace Hail.UI
             // Cleared before the request so a re-enable during the round trip does not send a
             // second one.
             _shouldCallServer = false;
+            _lastCallTime = Time.realtimeSinceStartup;
             ClientManager.Instance.GuildService.GetGuildQuestLeaderboard(guildId, quest.ID, (err, res) =>
             {
-                // On error the previous list stays on screen and the flag stays false until the
-                // timer re-arms it.
+                // On error the previous list stays on screen and the next enable asks again.
                 if (err != null)
                 {
+                    _shouldCallServer = true;
                     return;
                 }
 
