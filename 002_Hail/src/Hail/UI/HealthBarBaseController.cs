@@ -307,6 +307,11 @@ namespace Hail.UI
 					LevelGroup.SetActive(false);
 				}
 
+				if (_maxShield <= 0)
+				{
+					_maxShield = newShield;
+				}
+
 				CurrentShield = newShield;
 				_currentState = BarState.Undamaged;
 				_currentMode = BarMode.Shield;
