@@ -167,7 +167,7 @@ namespace Hail.UI {
 
 			// offsetMax is the offset of the top right corner, so the negated value moves the top
 			// edge down by the chosen offset, e.g. 165 leaves a 165 unit band.
-			_ScrollViewGroupRect.offsetMax = -topOffset;
+			_ScrollViewGroupRect.offsetMax = new Vector2(topOffset.x, -topOffset.y);
 		}
 	}
 }
