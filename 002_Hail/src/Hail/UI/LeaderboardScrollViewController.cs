@@ -192,6 +192,11 @@ namespace Hail.UI
         /// </summary>
         public void SetMode(LeaderboardController.LeaderboardMode mode, bool global, LeaderboardType leaderboardType)
         {
+            if (_leaderboardType != leaderboardType)
+            {
+                _shouldCallGetUsers = true;
+                _shouldCallGetGuilds = true;
+            }
 			_leaderboardType = leaderboardType;
             _currentMode = mode;
             _global = global;
@@ -213,9 +218,9 @@ namespace Hail.UI
                             if (_globalUserLeaderboards == null || _globalUserLeaderboards.Count <= 0 || _shouldCallGetUsers)
                             {
                                 ToggleLoading(true);
-                                // No global current-season user request is sent for RAINBOW_ROAD,
-                                // yet the loading state stays on and the flag below is still
-                                // cleared.
+                                // No global current-season user request is sent for RAINBOW_ROAD;
+                                // the loading state gives way to the no-info message and the flag
+                                // below is still cleared.
                                 if (_leaderboardType != LeaderboardType.RAINBOW_ROAD)
                                 {
                                     BELNEZA.Client.ClientManager.Instance.GuildService.GetGlobalUserLeaderboard((err, usersLeaderboard) =>
@@ -223,7 +228,7 @@ namespace Hail.UI
                                         ToggleLoading(false);
                                         if (err == null)
                                         {
-                                            _globalUserLeaderboards.Clear();
+                                            _globalUserLeaderboards?.Clear();
                                             // The server's list replaces the field, so the Clear
                                             // above only empties the list being dropped; if the
                                             // response holds null, CellCount treats it as empty.
@@ -244,6 +249,10 @@ namespace Hail.UI
 
                                         ToggleNoInfoMsg(count, global);
                                     });
+                                }
+                                else
+                                {
+                                    ToggleNoInfoMsg(_globalUserLeaderboards == null ? 0 : _globalUserLeaderboards.Count, global);
                                 }
 
                                 // Cleared on send rather than on response, so a failed request is
@@ -268,7 +277,7 @@ namespace Hail.UI
                                     ToggleLoading(false);
                                     if (err == null)
                                     {
-                                        _localUserLeaderboards.Clear();
+                                        _localUserLeaderboards?.Clear();
                                         _localUserLeaderboards = usersLeaderboard.TopLeaderboardList;
                                         _leaderboardDiff.GetChangeForUsers(global, _localUserLeaderboards, leaderboardType);
                                         _LocalUserInfo = usersLeaderboard.User;
@@ -303,7 +312,7 @@ namespace Hail.UI
                                     ToggleLoading(false);
                                     if (err == null)
                                     {
-                                        _globalGuildsLeaderboard.Clear();
+                                        _globalGuildsLeaderboard?.Clear();
                                         _globalGuildsLeaderboard = guildsLeaderboard.TopGuildsLeaderboardList;
                                         _leaderboardDiff.GetChangeForGuilds(global, _globalGuildsLeaderboard, leaderboardType);
 
@@ -344,7 +353,7 @@ namespace Hail.UI
                                     ToggleLoading(false);
                                     if (err == null)
                                     {
-                                        _localGuildsLeaderboard.Clear();
+                                        _localGuildsLeaderboard?.Clear();
                                         _localGuildsLeaderboard = guildsleaderboard.TopGuildsLeaderboardList;
                                         _leaderboardDiff.GetChangeForGuilds(global, _localGuildsLeaderboard, leaderboardType);
 
@@ -380,7 +389,7 @@ namespace Hail.UI
                                     ToggleLoading(false);
                                     if (err == null)
                                     {
-                                        _previousSeasonLeaderboards.Clear();
+                                        _previousSeasonLeaderboards?.Clear();
                                         _previousSeasonLeaderboards = usersLeaderboard.TopLeaderboardList;
 
                                         if (_previousSeasonLeaderboards != null && _previousSeasonLeaderboards.Count > 0)
@@ -414,7 +423,7 @@ namespace Hail.UI
                         {
                             // No local previous-season board is fetched; the mode always shows the
                             // local "no info" text.
-                            _previousSeasonLeaderboards.Clear();
+                            _previousSeasonLeaderboards?.Clear();
                             ToggleNoInfoMsg(0, global);
                         }
 
