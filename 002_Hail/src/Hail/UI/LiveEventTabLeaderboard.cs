@@ -164,14 +164,12 @@ namespace Hail.UI {
 
 			SetTopHeader(true, top);
 			SetFixedSlotInfo(null, false);
+			_guildsLeaderboard = guildLeaderboard;
 			if(guildLeaderboard == null || guildLeaderboard.Count <= 0) {
 				ShowEmptyMessage(true);
 			}
 			else {
 				ShowEmptyMessage(false);
-				// Only a non-empty list is stored, so an empty response leaves earlier rows in
-				// _guildsLeaderboard.
-				_guildsLeaderboard = guildLeaderboard;
 			}
 
 			Refresh();
