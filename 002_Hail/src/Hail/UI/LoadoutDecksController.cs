@@ -296,10 +296,10 @@ namespace Hail.UI
             }
             if (_DeckCostText != null)
             {
-                // With no cards holding a model, totalNumberOfCards is 0 and the float division
-                // gives NaN, which the decimal cast rejects by throwing. Example: costs 3, 4, 4
+                // With no cards holding a model, totalNumberOfCards is 0 and the average is
+                // shown as 0. Example: costs 3, 4, 4
                 // give 11 / 3 = 3.666..., shown as 3.7.
-                decimal costPerCard = (decimal)((float)totalOfCardCosts / (float)totalNumberOfCards);
+                decimal costPerCard = totalNumberOfCards > 0 ? (decimal)((float)totalOfCardCosts / (float)totalNumberOfCards) : 0m;
                 costPerCard = decimal.Round(costPerCard, 1);
                 _DeckCostText.text = string.Format(LocalizationManager.Instance.Localize("ID_CARD_MANAGEMENT_AVERAGECOST"), "<sprite=\"currency\" index=3>", costPerCard.ToString());
             }
