@@ -179,6 +179,11 @@ namespace Hail.UI
         private void OnEnable()
         {
             GameEventsManager.Instance.RegisterListener("ON_CARD_DONATED", OnCardDonated);
+
+            if (_currentState != SlotState.None)
+            {
+                SetSlotState(_currentState, true);
+            }
         }
 
         private void OnDisable()
@@ -421,18 +426,18 @@ namespace Hail.UI
         }
 
         /// <summary>
-        /// Does nothing while the object is inactive in the hierarchy or has no Animation. In that
-        /// case _currentState is not updated, so OnPointerDown and CloseTooltip see the old state.
+        /// Always stores the state, but plays no animation while the object is inactive in the
+        /// hierarchy or has no Animation. OnEnable replays the stored state.
         /// forceUpdate is not read.
         /// </summary>
         private void SetSlotState(SlotState state, bool forceUpdate = false)
         {
+            _currentState = state;
+
             if (!gameObject.activeInHierarchy || _SlotAnimation == null)
             {
                 return;
             }
-
-            _currentState = state;
 
             switch (state)
             {
