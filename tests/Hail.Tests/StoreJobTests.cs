@@ -169,6 +169,10 @@ namespace Hail.Tests
 			Assert.Equal("Rush", server.Decks[1].Name);
 			Assert.Equal("card_spear_goblins", server.Decks[1].Cards[0]);
 			Assert.True(CardManager.Instance.IsCardEquipped("card_spear_goblins"));
+
+			// Back on the decks, the switch back to the first deck is kept too.
+			Play("click BtnGlobalMenu_loadout(Clone)[0]", "wait 1", "click Deck1[0]", "wait 1", "click BtnGlobalMenu(Clone)[0]", "wait 1");
+			Assert.Equal(0, Call<Deck>(cb => ClientManager.Instance.CardService.GetUserDecks(cb)).res.SelectedDeck);
 		}
 
 		[Fact]

@@ -39,8 +39,9 @@ namespace Hail.UI
 		/// </summary>
 		private bool _refreshView = false;
 		/// <summary>
-		/// This deck ID is captured once in Setup. When the tab is left, it is compared with the
-		/// current selection to decide whether a deck update must be pushed.
+		/// This deck ID is captured in Setup and updated whenever a deck update is pushed. When the
+		/// tab is left, it is compared with the current selection to decide whether a deck update
+		/// must be pushed.
 		/// </summary>
 		private int _previousSelectedDeck;
 
@@ -76,8 +77,8 @@ namespace Hail.UI
 
 		private void Setup()
 		{
-			// This comparison uses the deck selected at the time Awake runs, and it is never
-			// refreshed later. After this, every tab exit compares against this original ID.
+			// This comparison starts from the deck selected at the time Awake runs, and it is
+			// updated each time a tab exit pushes a deck update.
 			_previousSelectedDeck = CardManager.Instance.SelectedDeck.ID;
 
 			if(_ScrollViewController != null)
@@ -163,12 +164,15 @@ namespace Hail.UI
 		{
 			base.OnTabDidBecomeInactive();
 			// The menu is released before _inView is cleared. The deck update is pushed only if
-			// the selection differs from the deck recorded in Setup.
+			// the selection differs from the last recorded deck.
 			ReleaseCardMenu();
 			_inView = false;
 
 			if(	_previousSelectedDeck != CardManager.Instance.SelectedDeck.ID)
+			{
 				CardManager.Instance.CallUpdateSelectedDeck(false);
+				_previousSelectedDeck = CardManager.Instance.SelectedDeck.ID;
+			}
 		}
 
 		#endregion // ITabContent
@@ -328,6 +332,10 @@ namespace Hail.UI
 							});
 						
 					});
+			}
+			else
+			{
+				GlobalTopBarController.LockUpdates(false);
 			}
 		}
 
