@@ -152,6 +152,7 @@ namespace Hail.UI
 		{
 			_ScrollView.SetDirty();
 			_NoMailObject.SetActive(Gifts == null || Gifts.Count <= 0);
+			if(_LoadingWidget != null) _LoadingWidget.SetActive(false);
 		}
 		
 		public void OnClickBack()
