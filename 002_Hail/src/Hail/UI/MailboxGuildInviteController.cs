@@ -115,8 +115,8 @@ namespace Hail.UI
         private void ReplyToGuildInvite(bool accept)
         {
             WindowsManager.ShowLoading(LoadingViewType.SERVER);
-            // On error the invite stays in the list; only a success shows the callout and removes
-            // it.
+            // On error the invite stays in the list; only a success removes it, and an accepted
+            // invite also shows the callout.
             ClientManager.Instance.GiftService.ReplyToGuildInvite(accept, _gift, (err) =>
             {
                 WindowsManager.HideLoading(LoadingViewType.SERVER);
@@ -125,7 +125,10 @@ namespace Hail.UI
                     return;
                 }
                 
-                GlobalCalloutsController.ShowCallout(LocalizationProvider.Localize("ID_JOIN_GUILD_COMPLETE"), GlobalCalloutsController.GetPresetPosition(GlobalCalloutsController.PresetPosition.MIDDLE));
+                if (accept)
+                {
+                    GlobalCalloutsController.ShowCallout(LocalizationProvider.Localize("ID_JOIN_GUILD_COMPLETE"), GlobalCalloutsController.GetPresetPosition(GlobalCalloutsController.PresetPosition.MIDDLE));
+                }
                 _onRemoveInvite.Invoke(_gift);
             });
         }
