@@ -55,6 +55,8 @@ namespace Hail.Tests
 			Assert.True(StartTests.Shows("tab: MainHubTab_loadout"), HailHost.Program.Show());
 
 			MessagingPopupController.AutoOpenLatestNewsPost(null);
+			Assert.True(Pump(() => StartTests.Shows("Mix cheap and strong cards")), HailHost.Program.Show());
+			StartTests.Click("Post/Back");
 			NewsCellController store = null;
 			Assert.True(Pump(() => (store = Object.FindObjectsOfType<NewsCellController>().FirstOrDefault(c => c.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == "New in the store"))) != null));
 			UnityEngine.Headless.Pointer.Click(store.gameObject);

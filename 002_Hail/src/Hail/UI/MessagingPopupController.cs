@@ -280,6 +280,7 @@ namespace Hail.UI
         public static void AutoOpenLatestNewsPost(Action onClose) {
             var popup = WindowsManager.Open<MessagingPopupController>("Hail/5.0_Messaging/5.0_MOTD_v2", UILayer.POPUP);
             popup.Init(onClose);
+            popup.OpenOnLatestNewsView();
         }
     }
 }
