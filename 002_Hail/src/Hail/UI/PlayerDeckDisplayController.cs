@@ -83,8 +83,8 @@ namespace Hail.UI
 			UserCard[] sortedDeck = new UserCard[cards.Count];
 			// This index interleaves the cards: even positions fill the first half in order, and
 			// odd positions fill the second half. For 8 cards, i=0,2,4,6 map to slots 0..3 and
-			// i=1,3,5,7 map to slots 4..7. With an odd count, the last slot stays null and is
-			// skipped when rendering.
+			// i=1,3,5,7 map to slots 4..7. With an odd count, the first half holds one extra
+			// slot.
 			int sortedIndex = (int)(cards.Count * 0.5f);
 			for(int i = 0; i < cards.Count; i++)
 			{
@@ -97,7 +97,7 @@ namespace Hail.UI
 				}
 				else // Odd index
 				{
-					deckIdx = (i) + (sortedIndex - i / 2) - 1;
+					deckIdx = (i) + ((cards.Count + 1) / 2 - i / 2) - 1;
 				}
 				
 				if(deckIdx >= 0 && deckIdx < sortedDeck.Length)
@@ -408,9 +408,8 @@ namespace Hail.UI
 
 		private void SetDeckCostText(int cardCostTotal, int cardCount)
 		{
-			// If every card model is null, the count is 0. The float division then gives NaN, and
-			// converting NaN to decimal throws.
-			decimal averageDeckCost = (decimal)((float)cardCostTotal / (float)cardCount);
+			// If every card model is null, the count is 0 and the average is shown as 0.
+			decimal averageDeckCost = cardCount > 0 ? (decimal)((float)cardCostTotal / (float)cardCount) : 0m;
 			// The average is rounded to one decimal. For example, a total of 29 over 8 cards is
 			// 3.625, which displays as 3.6.
 			averageDeckCost = decimal.Round(averageDeckCost, 1);
