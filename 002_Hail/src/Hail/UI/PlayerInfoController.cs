@@ -434,15 +434,15 @@ namespace Hail.UI
             {
                 _KickButton.gameObject.SetActive(true);
 
-                // Promote is offered only strictly between MEMBER and LEADER by numeric value, and
-                // demote only below ELDER, so these bounds depend on the enum order.
-                if (_profile.Stat._guildUserStatus > (int)GuildUserStatus.MEMBER
-                    && _profile.Stat._guildUserStatus < (int)GuildUserStatus.LEADER)
+                // Promote is offered from MEMBER up to CO_LEADER, and demote only above MEMBER,
+                // so these bounds depend on the enum order.
+                if (_profile.Stat._guildUserStatus <= (int)GuildUserStatus.MEMBER
+                    && _profile.Stat._guildUserStatus > (int)GuildUserStatus.LEADER)
                 {
                     _PromoteButton.gameObject.SetActive(true);
                 }
 
-                if (_profile.Stat._guildUserStatus < (int)GuildUserStatus.ELDER)
+                if (_profile.Stat._guildUserStatus < (int)GuildUserStatus.MEMBER)
                 {
                     _DemoteButton.gameObject.SetActive(true);
                 }
