@@ -63,6 +63,7 @@ namespace Hail.UI
         private bool SetUpCurrentSeasonInfo()
         {
             if (_profile == null
+                || _profile.UserPVP == null
                 || ClientManager.Instance == null
                 || ClientManager.Instance.GiftService == null
                 || ClientManager.Instance.GiftService.CurrentSeason == null
