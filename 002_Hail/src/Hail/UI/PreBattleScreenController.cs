@@ -166,6 +166,7 @@ namespace Hail.UI
 			// league up
 			if (_leagueUp)
 			{
+				_leagueUp = false;
 				wait = true;
 				StartLeagueUpFlow(_previousLeague, _currentLeague, () =>
 				{
