@@ -140,11 +140,11 @@ namespace Hail.UI
 
 			float barAnimTime = animTime;
 
-			// When target exceeds max the bar finishes early and the counter keeps running, e.g.
-			// current 5, target 15, max 10, time 1: bar time 1 - 5/10 = 0.5.
+			// When target exceeds max the bar fills up as the counter hits max and the counter
+			// keeps running, e.g. current 5, target 15, max 10, time 1: bar time 1 * (1 - 5/10) = 0.5.
 			if (target - max > 0)
 			{
-				barAnimTime = animTime - (float)Mathf.Abs(target - max) / (float)(target - current);
+				barAnimTime = animTime * (1f - (float)Mathf.Abs(target - max) / (float)(target - current));
 			}
 
 			float elapsed = 0f;
@@ -166,7 +166,7 @@ namespace Hail.UI
 				// Counter truncates toward zero, so it shows whole steps only.
 				currentAmount = (int)Mathf.Lerp(current, target, elapsed / (animTime));
 
-				float localX = Mathf.Lerp(startX, (float)target / (float)max, elapsed / (barAnimTime));
+				float localX = Mathf.Lerp(startX, Mathf.Min((float)target / (float)max, 1f), elapsed / (barAnimTime));
 
 				Set(localX, string.Empty);
 
