@@ -226,7 +226,7 @@ namespace Hail.UI
             }
             
             // current add the ability to animate the fills.
-            for(int i = 0; i < _BarFillContainer.childCount; i++)
+            for(int i = 0; i < max; i++)
             {
                 _BarFillContainer.GetChild(i).gameObject.SafeSetActive(i < max);
                 _BarDivisionContainer.GetChild(i).gameObject.SafeSetActive(i < max);
@@ -275,6 +275,13 @@ namespace Hail.UI
             _originalView = StoreProductView.GetStoreProductViewForKey(productId);
             string dimensionality = StoreUtilities.GetStoreItemLayout(_originalView, 2);
             string path = "Hail/4.0_Store/ItemLayouts/pf_store_item_" + dimensionality + "_bundle";
+            for(int i = _RewardContainer.childCount - 1; i >= 0; i--)
+            {
+                if(_RewardContainer.GetChild(i).GetComponent<StoreItemCell>() != null)
+                {
+                    GameObject.Destroy(_RewardContainer.GetChild(i).gameObject);
+                }
+            }
             StoreItemCell cell = UIPrefabsManager.Load<StoreItemCell>(path);
 			UIUtility.ExpandToParent(_RewardContainer, cell.GetComponent<RectTransform>());
             cell.Init(_originalView);
