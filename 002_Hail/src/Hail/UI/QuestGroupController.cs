@@ -480,6 +480,9 @@ namespace Hail.UI
 
         public void OnClickReward() 
         {
+            if (_activeQuest == null)
+                return;
+
             AchievementData activeQuestData = _activeQuest.GetQuestsData();
 
             int playerLeague = 0;
