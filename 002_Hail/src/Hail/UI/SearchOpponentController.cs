@@ -204,7 +204,7 @@ namespace Hail.UI
             {
                 List<LocalizationData> loadingTips = GamedataProvider.Gamedata.Localization.Items.FindAll(loc => loc.ID.StartsWith(GamedataProvider.Gamedata.Constants.GetNormalBattleLoadingTooltip()));
 
-                for (int i = 0; i < _tips.Length; i++)
+                for (int i = 0; i < _tips.Length && loadingTips.Count > 0; i++)
                 {
                     int randomId = UnityEngine.Random.Range(0, loadingTips.Count);
                     _tips[i] = LocalizationProvider.Localize(loadingTips[randomId].ID);
