@@ -102,7 +102,7 @@ namespace Hail.UI
 
 			if (_ClaimButton != null) {
 				// The button is disabled before the request so a second tap cannot claim twice.
-				// After an error it stays disabled and the popup stays open.
+				// After an error it is enabled again so the claim can be retried.
 				_ClaimButton.SetState(ButtonState.DISABLED);
 			}
 
@@ -119,6 +119,9 @@ namespace Hail.UI
 			{
 				WindowsManager.HideLoading(LoadingViewType.SERVER);
 				if (err != null) {
+					if (_ClaimButton != null) {
+						_ClaimButton.SetState(ButtonState.ACTIVE);
+					}
 					return;
 				}
 
