@@ -15,13 +15,13 @@ namespace Hail.UI
         /// </summary>
         public override void ConfigView(DecoratorConfig decoratorConfig)
         {
-            if (decoratorConfig.ProductView.League >= 0)
+            if (decoratorConfig.ProductView != null && decoratorConfig.ProductView.League >= 0)
             {
                 _Text.text = string.Format(LocalizationProvider.Localize("ID_CHEST_NAME_FORMAT"), decoratorConfig.ProductView.League);
             }
             else
             {
-                string viewId = decoratorConfig.ProductView.ViewId;
+                string viewId = decoratorConfig.ProductView?.ViewId ?? string.Empty;
                 // With no underscore LastIndexOf gives -1, so the whole id is parsed.
                 int num = viewId.LastIndexOf('_');
                 string text = viewId.Substring(num + 1);

@@ -28,6 +28,10 @@ namespace Hail.UI
 
         public override void ConfigView(DecoratorConfig config)
         {
+            if (config.ProductView == null)
+            {
+                return;
+            }
             string cardId = config.ProductView.ViewId;
             // A view id that is not a card id is treated as a product id, and the product's item
             // id names the card.

@@ -12,6 +12,10 @@ namespace Hail.UI
         public override void ConfigView(DecoratorConfig decoratorConfig)
         {
             // Takes the view's description text as given, with no further localization here.
+            if (decoratorConfig.ProductView == null)
+            {
+                return;
+            }
             _Text.text = decoratorConfig.ProductView.DescLoc;
         }
 

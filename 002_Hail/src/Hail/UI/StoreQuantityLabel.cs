@@ -16,6 +16,10 @@ namespace Hail.UI
 
         public override void ConfigView(DecoratorConfig config)
         {
+            if (config.ProductView == null)
+            {
+                return;
+            }
             int num = config.ProductView.Quantity;
             _Text.text = GetFormattedQuantity(num);
             _Text.color = GetTextColor(config.ProductView.ViewId, config.ProductView.ConsumableType);

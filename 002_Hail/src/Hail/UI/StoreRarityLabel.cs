@@ -11,6 +11,10 @@ namespace Hail.UI
 
         public override void ConfigView(DecoratorConfig config)
         {
+            if (config.ProductView == null)
+            {
+                return;
+            }
             // Card ids use the card's rarity; other products take the rarity of their first
             // content card, or Common.
             GameplayCommon.RarityTypes rarityType = GameplayCommon.RarityTypes.Common;

@@ -28,6 +28,10 @@ namespace Hail.UI
         {
             // Active subscriptions show days remaining; inactive ones show the product's full day
             // count, and unknown products show 0.
+            if (decoratorConfig.ProductView == null)
+            {
+                return 0;
+            }
             Product productById = ProductsManager.Instance.GetProductById(decoratorConfig.ProductView.ViewId);
             if (productById != null)
             {
