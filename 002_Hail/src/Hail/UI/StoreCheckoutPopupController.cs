@@ -42,8 +42,8 @@ namespace Hail.UI {
 		protected virtual void SetView(StoreProduct product, DecoratorConfig config) {
 			// Title and description come from the product view looked up by ViewId, so a product
 			// whose ViewId has no view leaves ProductView null here.
-			_TitleText.Text(string.Format(LocalizationProvider.Localize("ID_STORE_CHECKOUT_TITLE_FORMAT"), config.ProductView.NameLoc));
-			_DescriptionText.Text(string.Format(LocalizationProvider.Localize("ID_STORE_CHECKOUT_DESC_FORMAT"), config.ProductView.DescLoc));
+			_TitleText.Text(string.Format(LocalizationProvider.Localize("ID_STORE_CHECKOUT_TITLE_FORMAT"), config.ProductView?.NameLoc));
+			_DescriptionText.Text(string.Format(LocalizationProvider.Localize("ID_STORE_CHECKOUT_DESC_FORMAT"), config.ProductView?.DescLoc));
 			
 			_Button.SetText(StoreUtilities.FormatPrice(product));
 			_Button.SetTextMaterial(StoreUtilities.GetPriceMaterialStyle(product));
