@@ -44,7 +44,7 @@ namespace Hail.UI
 			// products.
 			if (_CellContainer.childCount <= 0)
 			{
-				yield return StartCoroutine(base.InternalInit(config));
+				yield return base.InternalInit(config);
 			}
 			else
 			{

@@ -59,6 +59,8 @@ namespace Hail.UI
         public ViewConfig Config { get { return _config; } }
 
         public bool Initialized { get; private set; }
+
+        private Coroutine _initRoutine;
         
 	    /// <summary>
 	    /// Initialized is reset before the build coroutine starts, so code polling it waits for the
@@ -70,7 +72,11 @@ namespace Hail.UI
             _config = config;
 
             SetView();
-            StartCoroutine(InternalInit(config));
+            if (_initRoutine != null)
+            {
+                StopCoroutine(_initRoutine);
+            }
+            _initRoutine = StartCoroutine(InternalInit(config));
 	    }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Hail.UI
         protected override IEnumerator InternalInit(ViewConfig config)
         {
             // Base init.
-            yield return StartCoroutine(base.InternalInit(config));
+            yield return base.InternalInit(config);
 
             // Set Guild info.
             SetGuildInfo();

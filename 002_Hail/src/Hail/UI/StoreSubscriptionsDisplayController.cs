@@ -65,7 +65,7 @@ namespace Hail.UI
                 }
             }
 
-            yield return StartCoroutine(base.InternalInit(config));
+            yield return base.InternalInit(config);
         }
 
         private bool Claimable()
