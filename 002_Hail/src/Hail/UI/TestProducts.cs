@@ -40,6 +40,14 @@ namespace Hail.UI
             {
                 onComplete(null);
             }
+
+            foreach(Action callback in new List<Action>(_onGetStoreComplete))
+            {
+                if(callback != null)
+                {
+                    callback();
+                }
+            }
         }
 
         public List<Product> Products
