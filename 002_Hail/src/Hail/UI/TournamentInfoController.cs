@@ -272,8 +272,7 @@ namespace Hail.UI
                     if (animateWin)
                     {
                         // The invisible loading view blocks input during the animation. Every
-                        // branch hides it except the completed-without-button-anim path, which
-                        // skips HideLoading.
+                        // branch hides it once the animation ends.
                         WindowsManager.ShowLoading(LoadingViewType.INVISIBLE);
 
                         // Immediately set text and sprite so if player returns to this screen later, correct data is shown
@@ -327,6 +326,8 @@ namespace Hail.UI
                                     {
                                         callback();
                                     }
+
+                                    WindowsManager.HideLoading(LoadingViewType.INVISIBLE);
                                 }
                             }
                             else
@@ -373,6 +374,8 @@ namespace Hail.UI
                                 {
                                     callback();
                                 }
+
+                                WindowsManager.HideLoading(LoadingViewType.INVISIBLE);
                             }
                         }
                         else
