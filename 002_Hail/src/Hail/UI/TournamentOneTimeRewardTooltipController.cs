@@ -104,7 +104,7 @@ namespace Hail.UI
                 
                 // Rewards whose drop id contains "chest" open the chest reveal; everything else
                 // plays drop effects from this tooltip's position.
-                if (_dropViewConfig.Id.Contains("chest"))
+                if (_dropViewConfig != null && _dropViewConfig.Id.Contains("chest"))
                 {
                     GlobalTopBarController.LockUpdates(false);
                     GlobalTopBarController.UpdateValues();
@@ -138,6 +138,8 @@ namespace Hail.UI
                     DropFx.ShowFXForDrops(DropFx.CreateFxConfigsForDrops(response.DropWrapper.Drops), transform.position, () =>
                     {
                         WindowsManager.HideLoading(LoadingViewType.INVISIBLE);
+                        GlobalTopBarController.LockUpdates(false);
+                        GlobalTopBarController.UpdateValues();
                         if (_config.OnComplete != null)
                         {
                             _config.OnComplete();
