@@ -209,8 +209,11 @@ namespace Hail.UI
 
             SetText(_UnitNameText, _card.Model.GetLocalizedName());
 
-            // Unlike Init this reads _UseButton without a null check and uses SafeSetActive.
-            _UseButton.gameObject.SafeSetActive(!CardManager.Instance.IsCardEquipped(_card.ID) && _onUse != null);
+            // Unlike Init this uses SafeSetActive.
+            if (_UseButton != null)
+            {
+                _UseButton.gameObject.SafeSetActive(!CardManager.Instance.IsCardEquipped(_card.ID) && _onUse != null);
+            }
 
             if (_cardView != null)
             {
