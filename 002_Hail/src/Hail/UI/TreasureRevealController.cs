@@ -1010,13 +1010,13 @@ namespace Hail.UI
                     }
                 }
 
-                // Replaces the treasure with a new ProductDrop whose Quantity is the Count from
-                // before the merge, while Count below becomes the merged total. The summary
-                // therefore shows the first drop's quantity plus the merged overflow.
+                // Replaces the treasure with a new ProductDrop whose Quantity is the merged
+                // total, as is Count below. The summary therefore shows the merged quantity
+                // plus the merged overflow.
                 ProductDrop drop = new ProductDrop();
                 drop.Key = _treasures[i].Treasure.GetID();
                 drop.Type = (int)_treasures[i].Treasure.ConsumableType();
-                drop.Quantity = _treasures[i].Count;
+                drop.Quantity = count;
 
                 drop.OverflowQty = overflowQuantity;
                 drop.OverflowCurrency = overflowSoftCurrency;
