@@ -357,7 +357,7 @@ namespace Hail.UI
         {
             if (_AmountText != null)
             {
-                _AmountText.SetText(_config.EndCount.ToString(), false);
+                _AmountText.SetText((_config.CurrentSoftCurrency + _config.OverflowSoftCurrency).ToString(), false);
             }
 
             if (_ConvertedAmountText != null)
