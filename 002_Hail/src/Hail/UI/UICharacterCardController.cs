@@ -143,7 +143,7 @@ namespace Hail.UI {
 
             // The active condition, when given, replaces the unlock check for locked/active
             // display.
-            config.State = state ? UICharacterCardView.State.ACTIVE : UICharacterCardView.State.LOCKED;
+            config.State = state ? UICharacterCardView.State.ACTIVE : UICharacterCardView.State.INACTIVE;
 
             if(!CardManager.Instance.IsCardReleased(_card.ID))
             {
