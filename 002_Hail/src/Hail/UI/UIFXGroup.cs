@@ -13,6 +13,20 @@ namespace Hail.UI
 		
 		private RenderTexture _renderTexture;
 		
+		private void OnDestroy()
+		{
+			if (this._renderTexture != null)
+			{
+				if (this.UIFXCamera != null && this.UIFXCamera.targetTexture == this._renderTexture)
+				{
+					this.UIFXCamera.targetTexture = null;
+				}
+				this._renderTexture.Release();
+				Destroy(this._renderTexture);
+				this._renderTexture = null;
+			}
+		}
+		
 		public GameObject GetFXContainer()
 		{
 			return this.FXContainer;
