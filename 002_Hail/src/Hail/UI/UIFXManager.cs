@@ -206,7 +206,19 @@ namespace Hail.UI
 		            this._fxControllerDict[controller].FX.Stop();
 						Destroy(_fxControllerDict[controller].FXGroup.gameObject);
 						this._fxControllerDict[controller].FXGroup = null;
-		            this._renderFxDict.Remove(controller.ECString + controller.TextureResolution);
+		            string renderKey = null;
+		            foreach (KeyValuePair<string, FXConfig> pair in this._renderFxDict)
+		            {
+		                if (pair.Value == fxConfig)
+		                {
+		                    renderKey = pair.Key;
+		                    break;
+		                }
+		            }
+		            if (renderKey != null)
+		            {
+		                this._renderFxDict.Remove(renderKey);
+		            }
 				}
 			}
 			else
