@@ -201,7 +201,7 @@ namespace Hail.UI
                     HailGame.PositionToWorld(reg.PosX, reg.PosY, out worldPos);
                     Vector3 uiPos = WindowsManager.SuperCamToUICam(worldPos);
                     // Slot team 0 is treated as the local player.
-                    ShowSpellTimer(uiPos, reg.Data.Lifetime, AISystem.SlotToTeam(reg.Slot) == 0);
+                    ShowSpellTimer(uiPos, reg.Data.Lifetime > 0 ? reg.Data.Lifetime : reg.Data.InstantLifetime, AISystem.SlotToTeam(reg.Slot) == 0);
                 }
             }
         }
