@@ -129,8 +129,13 @@ namespace Hail.UI
 
 		private void CreateButtons(List<ButtonConfig> buttonConfigs)
 		{
-			// Buttons are appended to the container on each call, so calling Init twice on one
-			// cell duplicates them.
+			// Buttons from a previous Init are removed before the new ones are appended.
+			if (_ButtonsContainer != null) {
+				for (int c = _ButtonsContainer.childCount - 1; c >= 0; c--) {
+					Destroy(_ButtonsContainer.GetChild(c).gameObject);
+				}
+			}
+
 			for (int i = 0; i < buttonConfigs.Count; i++) {
 				ButtonBaseController buttonController = UIPrefabsManager.Load<ButtonBaseController>("Hail/5.0_Messaging/VisualAdsButton");
 				if (buttonController != null) {
