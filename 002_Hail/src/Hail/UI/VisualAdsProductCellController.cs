@@ -54,9 +54,10 @@ namespace Hail.UI
         protected override void SetTimer(VisualAdConfig config)
         {
             long expires = 0;
-            // Unlike Init, this reads News.Payload with no null check, so a config without a
-            // payload fails here.
-            Product p = ProductsManager.Instance.GetProductById(config.News.Payload.ProductId);
+            // As in Init, a config without news or payload leaves no product.
+            Product p = (config.News != null && config.News.Payload != null)
+                ? ProductsManager.Instance.GetProductById(config.News.Payload.ProductId)
+                : null;
             if (p != null) 
                 expires = p.ExpiresAt;
 
