@@ -313,7 +313,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
         _transform.position += translation;
 
         //if this actor has a rotation object, just rotate it independently of the move direction
-        if (AnimControl.AlwaysRotate && AnimControl.RotationObject != null)
+        if (AnimControl != null && AnimControl.AlwaysRotate && AnimControl.RotationObject != null)
         {
             //0-359
             Vector3 rotation = new Vector3();
@@ -796,7 +796,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
                 }
             case AIEvent.AIEventTypes.IDLE:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         // This is a hack, I know :'(
                         AnimControl.Anim.SetBool("loop", false);
@@ -811,12 +811,18 @@ public class HailActor : MonoBehaviour, IAIEventListener
                 }
             case AIEvent.AIEventTypes.THROW:
                 {
-                    AnimControl.Anim.SetBool("attack_idle", true);
+                    if (AnimControl != null && AnimControl.Anim != null)
+                    {
+                        AnimControl.Anim.SetBool("attack_idle", true);
+                    }
                     break;
                 }
             case AIEvent.AIEventTypes.CATCH:
                 {
-                    AnimControl.Anim.SetBool("attack_idle", false);
+                    if (AnimControl != null && AnimControl.Anim != null)
+                    {
+                        AnimControl.Anim.SetBool("attack_idle", false);
+                    }
                     break;
                 }
             case AIEvent.AIEventTypes.ATTACK_END:
@@ -842,7 +848,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
                 }
             case AIEvent.AIEventTypes.JUMP_START:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetBool("jump", true);
                     }
@@ -850,7 +856,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
                 }
             case AIEvent.AIEventTypes.JUMP_END:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetBool("jump", false);
                     }
@@ -859,7 +865,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
             case AIEvent.AIEventTypes.STEALTH_START:
                 {
                     Moving = true;
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetBool("charge", true);
                         AnimControl.Anim.SetBool("stealth", true);
@@ -869,7 +875,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
 
             case AIEvent.AIEventTypes.STEALTH_END:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetBool("charge", false);
                         AnimControl.Anim.SetBool("stealth", false);
@@ -880,7 +886,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
             case AIEvent.AIEventTypes.CHARGE_START:
                 {
                     Moving = true;
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetBool("charge", true);
                     }
@@ -888,7 +894,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
                 }
             case AIEvent.AIEventTypes.CHARGE_END:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetBool("charge", false);
                     }
@@ -958,7 +964,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
 
             case AIEvent.AIEventTypes.CANCEL_ATTACK:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.StopAllMoves();
                     }
@@ -968,7 +974,7 @@ public class HailActor : MonoBehaviour, IAIEventListener
 
             case AIEvent.AIEventTypes.AWAKE:
                 {
-                    if (AnimControl.Anim != null)
+                    if (AnimControl != null && AnimControl.Anim != null)
                     {
                         AnimControl.Anim.SetTrigger("awake");
                         AnimControl.Anim.SetBool("awake_idle", true);
