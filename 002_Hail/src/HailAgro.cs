@@ -100,9 +100,9 @@ public class HailAgro : MonoBehaviour
 			{
 				Show(false);
 			}
-			if(agroPrefab)
+			if(agroPrefab && healthbarPosition != null)
 			{
-			// Follows the health bar anchor in UI space. It assumes healthbarPosition was found in
+			// Follows the health bar anchor in UI space, when healthbarPosition was found in
 			// Awake.
 			agroPrefab.transform.position = WindowsManager.SuperCamToUICam(healthbarPosition.transform.position) + yVectorOffset;
 			}
