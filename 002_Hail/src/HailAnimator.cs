@@ -82,6 +82,8 @@ public class HailAnimator : MonoBehaviour, IAIEventListener
     public static Dictionary<string, int> anim_Lookup = new Dictionary<string, int>() {
         { ANIM_MOVE_TRIGGER, Animator.StringToHash(ANIM_MOVE_TRIGGER) },
         { ANIM_ABILITY_TRIGGER, Animator.StringToHash(ANIM_ABILITY_TRIGGER) },
+        { "an_chr_ability1_default", Animator.StringToHash("an_chr_ability1_default") },
+        { "an_chr_attack_end", Animator.StringToHash("an_chr_attack_end") },
         { ANIM_MOVE_IDLE, Animator.StringToHash(ANIM_MOVE_IDLE) },
         { "an_chr_move_charge", Animator.StringToHash("an_chr_move_charge") },
         { "an_chr_ability0_special", Animator.StringToHash("an_chr_ability0_special") },
@@ -493,7 +495,7 @@ public class HailAnimator : MonoBehaviour, IAIEventListener
 
         _animator.SetInteger(ANIM_SPECIAL_INDEX, special);
 
-        // Throws if state has no entry in anim_Lookup; "an_chr_attack_end" in ANIM_IDS has none.
+        // Throws if state has no entry in anim_Lookup.
         _animator.SetTrigger(anim_Lookup[state]);
 
         if(state == ANIM_ABILITY_TRIGGER && LoopAttackAnimation) {
