@@ -78,6 +78,7 @@ public class HailFXStateTracker : MonoBehaviour
 		if (currentStateType != s)
         {
 			changed = true;
+			same = true;
 			if (currentFX != null)
 			{
 				currentFX.loop = false;
