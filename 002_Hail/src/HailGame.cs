@@ -647,7 +647,7 @@ public class HailGame : MonoBehaviour, IAIEventListener, AISystem.IAISystemProfi
         float cos = Mathf.Cos(Mathf.Deg2Rad * degrees);
         float sin = Mathf.Sin(Mathf.Deg2Rad * degrees);
 
-        return new Vector3(cos * vector.x - sin * vector.z, sin * vector.x + cos * vector.z);
+        return new Vector3(cos * vector.x - sin * vector.z, vector.y, sin * vector.x + cos * vector.z);
     }
 
     public static int WorldToGridMagnitude(float worldMagnitude)
