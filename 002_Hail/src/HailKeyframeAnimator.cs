@@ -60,31 +60,34 @@ public class HailKeyframeAnimator : MonoBehaviour
     var shortId = id.Replace("unit_", string.Empty);
     var animKey = "an_chr_" + shortId + "_";
 
-    // Clips are appended only when found. A missing clip shifts every later clip down one index,
-    // so that state would play the wrong clip.
+    // A missing clip is stored as null so every later clip keeps the index of its state.
     if (HailKeyframeManager.Instance.KeyframeDB.ContainsKey(animKey + "idle"))
     {
       var anim = HailKeyframeManager.Instance.KeyframeDB[animKey + "idle"];
       animInfo.Add(anim);
     }
+    else animInfo.Add(null);
 
     if (HailKeyframeManager.Instance.KeyframeDB.ContainsKey(animKey + "run"))
     {
       var anim = HailKeyframeManager.Instance.KeyframeDB[animKey + "run"];
       animInfo.Add(anim);
     }
+    else animInfo.Add(null);
 
     if (HailKeyframeManager.Instance.KeyframeDB.ContainsKey(animKey + "attack"))
     {
       var attAnim = HailKeyframeManager.Instance.KeyframeDB[animKey + "attack"];
       animInfo.Add(attAnim);
     }
+    else animInfo.Add(null);
 
     if (HailKeyframeManager.Instance.KeyframeDB.ContainsKey(animKey + "intro"))
     {
       var anim = HailKeyframeManager.Instance.KeyframeDB[animKey + "intro"];
       animInfo.Add(anim);
     }
+    else animInfo.Add(null);
 
     // Initialize runs only once because of the init guard, so this callback is registered a single
     // time.
@@ -95,11 +98,11 @@ public class HailKeyframeAnimator : MonoBehaviour
 
   public bool HasState(KeyframeState ks)
   {
-    // Only checks the count; it does not check that this index holds the clip for ks.
+    // Checks the count and that a clip was found for ks.
     int index = (int)ks;
     if ( index >= animInfo.Count )
       return false;
-    return true;
+    return animInfo[index] != null;
   }
 
   public void PlayState(KeyframeState ks)
@@ -140,6 +143,8 @@ public class HailKeyframeAnimator : MonoBehaviour
         return;
 
       var info = animInfo[index];
+      if (info == null)
+        return;
 
       if (currentFrame >= info.frameInfo.Count)
         currentFrame = 0;
