@@ -157,9 +157,9 @@ public class HailMatchSimulator : IAISystemProfiler, IAIEventListener
         }
 
 
-        // Iterates p1's count only; if p2 holds fewer commands the indexer throws, since a count
-        // mismatch is flagged but does not stop this loop.
-        for (int i=0;i< p1Commands.Count;i++)
+        // Iterates up to the shorter list; a count mismatch is flagged but does not stop this
+        // loop.
+        for (int i=0;i< p1Commands.Count && i < p2Commands.Count;i++)
         {
             UseCardAISystemCommand cmd1 = p1Commands[i] as UseCardAISystemCommand;
             UseCardAISystemCommand cmd2 = p2Commands[i] as UseCardAISystemCommand;
@@ -255,8 +255,9 @@ public class HailMatchSimulator : IAISystemProfiler, IAIEventListener
             if(!snapshotDescriptionsPerTick.ContainsKey(currentTick))
             {
                 snapshotDescriptionsPerTick.Add(currentTick, description);
-                // Throws KeyNotFoundException if the server has no hash for this tick.
-                string serverSnapshot = _serverSimulationHashesPerTick[currentTick];
+                // A tick with no server hash counts as a mismatch.
+                string serverSnapshot;
+                _serverSimulationHashesPerTick.TryGetValue(currentTick, out serverSnapshot);
                 if(!description.snapshotMD5.Equals(serverSnapshot))
                 {
                     _endMatch = true;
@@ -315,8 +316,7 @@ public class HailMatchSimulator : IAISystemProfiler, IAIEventListener
     bool CompareSnapshotAgents(Dictionary <string,AIAgent> prevAgents, Dictionary <string, AIAgent> currentAgents)
     {
         bool equals = true;
-        // A count mismatch is flagged but comparison continues, so the index loop below may go out
-        // of range.
+        // A count mismatch is flagged but comparison continues over the shorter list.
         if (prevAgents.Count != currentAgents.Count)
         {
             FlagDesync("Dsync at " + _aiSys.TotalTicks + " - Agents don't match " + prevAgents.Count + " " + currentAgents.Count);
@@ -343,7 +343,7 @@ public class HailMatchSimulator : IAISystemProfiler, IAIEventListener
             return x.Registers.AgentIndex.CompareTo(y.Registers.AgentIndex);
         });
 
-        for (int i = 0; i < prevOrderedAgents.Count; i++)
+        for (int i = 0; i < prevOrderedAgents.Count && i < curOrderedAgents.Count; i++)
         {
             // Each pair overwrites the result, so only the last pair decides the returned value.
             equals = NormalizeAgentsAndCompare(prevOrderedAgents[i], curOrderedAgents[i]);
