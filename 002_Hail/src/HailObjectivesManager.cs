@@ -52,7 +52,7 @@ public class HailObjectivesManager : MonoBehaviour {
 
 		switch (e.EventType) {
 		case Hail.GameObjectiveEvent.EventTypes.COMPLETE:
-			if (e.Objective.Owner == HailGame.PlayerTags.PLAYER) {
+			if (e.Objective.Owner != HailGame.PlayerTags.PLAYER) {
 				PlayerScore++;
 			}
 			else {
