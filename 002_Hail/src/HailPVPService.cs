@@ -1049,7 +1049,7 @@ public class HailPVPService
 			var aiSystem = new AISystem ( provider, false, false, matchId, false );
 
 			var data = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>> ( res.GameData );
-			var commands = ( List<BaseAISystemCommand> ) data["SerializedCommands"];
+			var commands = ( ( Newtonsoft.Json.Linq.JArray ) data["SerializedCommands"] ).Select ( c => AISystem.GetDeserializedCommand ( c.ToString () ) ).Where ( c => c != null ).ToList ();
 			var slot = Convert.ToInt32 ( data["ClientSlot"] );
 			aiSystem.LocalPriority = slot;
 
