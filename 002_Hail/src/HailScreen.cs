@@ -649,6 +649,12 @@ public class HailScreen : MonoBehaviour
           // mode of FTE battle 1.
           ClientManager.Instance.HailPVPService.SendMatchRequest((BELNEZA.Client.ResponseError err, HailMatchFoundResponse res) =>
           {
+            if (res == null)
+            {
+              Debug.LogWarning("Match request returned no response: " + err);
+              return;
+            }
+
             data.GameType = HailGame.GameTypes.PVE;
             data.MatchId = res.match_id;
             data.Player = res.pc;
@@ -691,6 +697,12 @@ public class HailScreen : MonoBehaviour
     {
       ClientManager.Instance.HailPVPService.SendMatchRequest((err, response) =>
       {
+        if (response == null)
+        {
+          Debug.LogWarning("Match request returned no response: " + err);
+          return;
+        }
+
         // An async match is played locally against the returned opponent, so it runs as PVE.
         if (response.IsAsync)
         {
