@@ -158,7 +158,7 @@ public class MeshBatcher2 : MonoBehaviour
 			
 			if (mf == null || mf.sharedMesh == null) 
 			{
-				break; 
+				continue; 
 			}
 			
 			// 65000 stays under the 65535-vertex limit of 16-bit indices. E.g. 64000 collected
@@ -170,6 +170,15 @@ public class MeshBatcher2 : MonoBehaviour
 				Debug.LogError ("VERT COUNT EXCEEDED..");
 				MakeMeshChild("MeshLightmapIndex_"+lightmapIndex+"_"+vertOff, finalMeshScales.ToArray(), finalMeshVerts.ToArray(), finalMeshNormals.ToArray(), finalMeshTangents.ToArray(), finalMeshUVs.ToArray(), finalMeshUV2s.ToArray(), finalMeshColors.ToArray(), meshStrips.ToArray(), materials.ToArray(), lightmapIndex);
 				materials.Clear ();
+				meshStrips.Clear ();
+				foreach (Material mat in mf.GetComponent<Renderer>().sharedMaterials)
+				{
+					if (!materials.Contains(mat))
+					{
+						materials.Add (mat);
+						meshStrips.Add(new MeshStrip());
+					}
+				}
 				finalMeshScales.Clear ();
 				finalMeshVerts.Clear ();
 				finalMeshNormals.Clear ();
