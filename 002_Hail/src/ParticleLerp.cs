@@ -33,6 +33,7 @@ public class ParticleLerp : MonoBehaviour {
 
     IEnumerator _lerp(Vector3 pos, Action cb) {
         target = pos;
+        currentTime = 0;
 
         bool done = false;
         while(!done) {
