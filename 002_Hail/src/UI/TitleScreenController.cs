@@ -49,6 +49,7 @@ namespace UI
 
         CanvasGroup cg;
         float alpha = 0;
+        bool fadingOut = false;
 
         float currentTime = 0f;
 
@@ -73,6 +74,7 @@ namespace UI
         }
 
         public void StartFadeOut(Action cb) {
+            fadingOut = true;
             StartCoroutine(_fadeOut(cb));
         }
 
@@ -81,6 +83,9 @@ namespace UI
         {
             while (alpha < 1f)
             {
+                if (fadingOut)
+                    yield break;
+
                 alpha += Time.deltaTime * 3;
 
                 yield return null;
@@ -103,6 +108,7 @@ namespace UI
                 yield return null;
             }
             alpha = 0f;
+            fadingOut = false;
 
             if (cb != null)
                 cb();
