@@ -16,10 +16,9 @@ public class UIAnimationController : MonoBehaviour
         GameObject child = GameObject.CreatePrimitive(PrimitiveType.Quad);
         child.transform.SetParent(this.gameObject.transform, false);
         Destroy(child.GetComponent<MeshCollider>());
-        // Mesh and material are cleared so the quad draws nothing. Its renderer is kept for the
+        // Materials are cleared so the quad draws nothing. Its mesh and renderer are kept for the
         // visibility messages UIAnimationVisibilitySupport listens to.
-        child.GetComponent<MeshFilter>().sharedMesh = null;
-        child.GetComponent<MeshRenderer>().sharedMaterial = null;
+        child.GetComponent<MeshRenderer>().sharedMaterials = new Material[0];
         var visibilityScript = child.AddComponent<UIAnimationVisibilitySupport>();
         visibilityScript.Init(this);
 
