@@ -26,6 +26,7 @@ public class UIPostEffectsController : MonoBehaviour
     GameObject[] uiLayerGameObjects;
 
     RenderTexture blurredBackground = null;
+    RenderTexture blurSecondary = null;
 
     PostEffectsController postEffectsController;
     bool disablePFXControllerAfterCopy;
@@ -354,6 +355,12 @@ public class UIPostEffectsController : MonoBehaviour
     {
         if ( blurIsOn )
         {
+            // A capture that has not rendered yet is dropped, so it cannot re-show the backdrop.
+            captureFrame = false;
+            if ( disablePFXControllerAfterCopy )
+                postEffectsController.enabled = false;
+            disablePFXControllerAfterCopy = false;
+
             EnableSuperCam( true );
             // Release frees GPU memory but keeps the object. CreateBlurredBackgroundTexture will
             // therefore reuse it and not allocate a new one.
@@ -467,8 +474,17 @@ public class UIPostEffectsController : MonoBehaviour
 
         float adjustedBlurSize = ( blurSize * 0.6f );
 
-        // Ping-pong target. A new texture is allocated on every blur and is never released here.
-        RenderTexture secondary = new RenderTexture( rtW, rtH, 24, rtFormat );
+        // Ping-pong target. It is reused across blurs and only replaced when the size changes.
+        if ( blurSecondary != null
+            && ( blurSecondary.width != rtW || blurSecondary.height != rtH ) )
+        {
+            blurSecondary.Release();
+            Destroy( blurSecondary );
+            blurSecondary = null;
+        }
+        if ( blurSecondary == null )
+            blurSecondary = new RenderTexture( rtW, rtH, 24, rtFormat );
+        RenderTexture secondary = blurSecondary;
         secondary.filterMode = FilterMode.Bilinear;//iPhone 4 Bad Texure - Fixed.
 
         for ( int i = 0; i < blurIterations; ++i )
@@ -507,10 +523,20 @@ public class UIPostEffectsController : MonoBehaviour
         {
             blurredBackground.Release();
         }
+        if ( blurSecondary != null )
+        {
+            blurSecondary.Release();
+        }
     }
     
     void OnDestroy()
     {
+        if ( blurSecondary != null )
+        {
+            blurSecondary.Release();
+            Destroy( blurSecondary );
+        }
+        blurSecondary = null;
         if ( blurredBackground != null )
         {
             blurredBackground.Release();
