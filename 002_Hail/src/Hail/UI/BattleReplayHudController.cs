@@ -65,8 +65,8 @@ namespace Hail.UI
                 });
             }
 
-            // Closing the menu resumes play and closing the quit prompt pauses it, because
-            // PauseGame takes "is playing", not "is paused".
+            // The quit prompt calls OnCloseMenu as it opens, which pauses play, and OnCloseQuit as
+            // it closes, which resumes it; PauseGame takes "is playing", not "is paused".
             OnCloseMenu = () => PauseGame(false);
             OnCloseQuit = () => PauseGame(true);
         }
