@@ -59,32 +59,32 @@ namespace Hail.UI
 				}
 			}
 			// Levels up to and including the club's current level count as unlocked.
-			bool flag = perk.Level <= currentLevel;
+			bool unlocked = perk.Level <= currentLevel;
 			if (_unlockedSprite != null)
 			{
-				_unlockedSprite.Toggle(flag);
+				_unlockedSprite.Toggle(unlocked);
 			}
 			// The widget conditions here must match GetPerkCount, or the computed cell height will
 			// not fit the widgets.
 			if (perk.XPIncrease != 0f)
 			{
-				AddPerkWidget(flag, perk.XPIncreaseDescription);
+				AddPerkWidget(unlocked, perk.XPIncreaseDescription);
 			}
 			if (perk.SCIncrease != 0f)
 			{
-				AddPerkWidget(flag, perk.SCIncreaseDescription);
+				AddPerkWidget(unlocked, perk.SCIncreaseDescription);
 			}
 			if (perk.QuestItemsIncrease != null && perk.QuestItemsIncrease.Count > 0)
 			{
-				AddPerkWidget(flag, perk.QuestItemsIncreaseDescription);
+				AddPerkWidget(unlocked, perk.QuestItemsIncreaseDescription);
 			}
 			if (perk.FreeChestQty > 0)
 			{
-				AddPerkWidget(flag, perk.FreeChestQtyDescription);
+				AddPerkWidget(unlocked, perk.FreeChestQtyDescription);
 			}
 			if (perk.CardDiscount > 0f)
 			{
-				AddPerkWidget(flag, perk.CardDiscountDescription);
+				AddPerkWidget(unlocked, perk.CardDiscountDescription);
 			}
 			_perk = perk;
 			_onClickPerkCell = onClickPerkCell;
@@ -113,66 +113,66 @@ namespace Hail.UI
 		{
 			Vector2 result = new Vector2(1f, 1f);
 			int perkCount = GetPerkCount(perk);
-			float num = 260f;
-			float num2 = 100f;
-			float num3 = 0f;
-			float num4 = 0f;
-			float num5 = 0.25f;
-			GameObject gameObject = UIPrefabsManager.Load("Hail/2.0_MainHub/Guilds/GuildPerkCell", false, false, false, false);
-			if (gameObject != null)
+			float width = 260f;
+			float height = 100f;
+			float padding = 0f;
+			float spacing = 0f;
+			float widgetHeight = 0.25f;
+			GameObject cellPrefab = UIPrefabsManager.Load("Hail/2.0_MainHub/Guilds/GuildPerkCell", false, false, false, false);
+			if (cellPrefab != null)
 			{
-				RectTransform component = gameObject.GetComponent<RectTransform>();
-				num = component.sizeDelta.x;
-				num2 = component.sizeDelta.y;
-				GuildPerkCellController component2 = gameObject.GetComponent<GuildPerkCellController>();
-				if (component2 != null && component2._verticalGroup != null)
+				RectTransform cellRect = cellPrefab.GetComponent<RectTransform>();
+				width = cellRect.sizeDelta.x;
+				height = cellRect.sizeDelta.y;
+				GuildPerkCellController cellController = cellPrefab.GetComponent<GuildPerkCellController>();
+				if (cellController != null && cellController._verticalGroup != null)
 				{
-					num3 = (float)component2._verticalGroup.padding.top + (float)component2._verticalGroup.padding.bottom;
-					num4 = component2._verticalGroup.spacing;
+					padding = (float)cellController._verticalGroup.padding.top + (float)cellController._verticalGroup.padding.bottom;
+					spacing = cellController._verticalGroup.spacing;
 				}
 				// E.g. 3 perks, widget height 40, spacing 10, padding 20: 20 + 3×40 + 2×10 = 160.
 				if (perkCount > 0)
 				{
-					GameObject gameObject2 = UIPrefabsManager.Load("Hail/2.0_MainHub/Guilds/GuildPerkWidget", false, false, false, false);
-					if (gameObject2 != null)
+					GameObject widgetPrefab = UIPrefabsManager.Load("Hail/2.0_MainHub/Guilds/GuildPerkWidget", false, false, false, false);
+					if (widgetPrefab != null)
 					{
-						RectTransform component3 = gameObject2.GetComponent<RectTransform>();
-						num5 = component3.sizeDelta.y;
+						RectTransform widgetRect = widgetPrefab.GetComponent<RectTransform>();
+						widgetHeight = widgetRect.sizeDelta.y;
 					}
 				}
-				float num6 = (perkCount > 0) ? ((float)perkCount * num5 + (float)(perkCount - 1) * num4) : 0f;
+				float widgetsHeight = (perkCount > 0) ? (perkCount * widgetHeight + (perkCount - 1) * spacing) : 0f;
 				// The prefab's own height is replaced, so a perk with no perks gets just the
 				// padding.
-				num2 = num3 + num6;
-				result = new Vector2(num, num2);
+				height = padding + widgetsHeight;
+				result = new Vector2(width, height);
 			}
 			return result;
 		}
 
 		public static int GetPerkCount(PerksManager.GuildPerks perk)
 		{
-			int num = 0;
+			int count = 0;
 			if (perk.XPIncrease != 0f)
 			{
-				num++;
+				count++;
 			}
 			if (perk.SCIncrease != 0f)
 			{
-				num++;
+				count++;
 			}
 			if (perk.QuestItemsIncrease != null && perk.QuestItemsIncrease.Count > 0)
 			{
-				num++;
+				count++;
 			}
 			if (perk.FreeChestQty > 0)
 			{
-				num++;
+				count++;
 			}
 			if (perk.CardDiscount > 0f)
 			{
-				num++;
+				count++;
 			}
-			return num;
+			return count;
 		}
 	}
 }
