@@ -109,10 +109,10 @@ namespace Hail.UI
                 }
 
                 string name = LocalizationProvider.Localize(league.LocId);
-                string num = string.Format(LocalizationProvider.Localize("ID_GLOBAL_LEAGUE_FORMAT"), league.Number);
+                string number = string.Format(LocalizationProvider.Localize("ID_GLOBAL_LEAGUE_FORMAT"), league.Number);
 
                 leagueNames.Add(name);
-                leagueNumbers.Add(num);
+                leagueNumbers.Add(number);
 
                 _levelIds.Add(league.LevelId);
 
@@ -121,7 +121,7 @@ namespace Hail.UI
                 if (league.Number == playerLeagueNum)
                 {
                     startingName = name;
-                    startingNum = num;
+                    startingNum = number;
                 }
             }
 
