@@ -23,10 +23,10 @@ namespace Hail.UI
             {
                 string viewId = decoratorConfig.ProductView?.ViewId ?? string.Empty;
                 // With no underscore LastIndexOf gives -1, so the whole id is parsed.
-                int num = viewId.LastIndexOf('_');
-                string text = viewId.Substring(num + 1);
+                int underscoreIndex = viewId.LastIndexOf('_');
+                string suffix = viewId.Substring(underscoreIndex + 1);
                 int league = -1;
-                if (int.TryParse(text, out league))
+                if (int.TryParse(suffix, out league))
                 {
                     _Text.text = string.Format(LocalizationProvider.Localize("ID_CHEST_NAME_FORMAT"), league);
                 }
@@ -40,15 +40,14 @@ namespace Hail.UI
         public override void ConfigView(DecoratorConfig decoratorConfig, ProductDrop drop)
         {
             string iD = drop.GetID();
-            int num = iD.LastIndexOf('_');
-            string text = iD.Substring(num + 1);
+            int underscoreIndex = iD.LastIndexOf('_');
+            string suffix = iD.Substring(underscoreIndex + 1);
             int league;
             // A numeric suffix is shown as the chest label; otherwise the drop's product name is
             // used, or empty text if no product exists.
-            bool flag = int.TryParse(text, out league);
-            if (flag)
+            if (int.TryParse(suffix, out league))
             {
-                _Text.text = string.Format(LocalizationProvider.Localize("ID_CHEST_NAME_FORMAT"), text);
+                _Text.text = string.Format(LocalizationProvider.Localize("ID_CHEST_NAME_FORMAT"), suffix);
                 return;
             }
             Product productById = ProductsManager.Instance.GetProductById(drop.Key);
