@@ -155,11 +155,11 @@ namespace Hail.UI
 
         private void UpdateBar(UserCard card, bool animate = false)
         {
-            int num = GamedataProvider.Gamedata.CardLevelRequirements.MaxLevelForRarity(card.Model.RarityType);
+            int maxLevel = GamedataProvider.Gamedata.CardLevelRequirements.MaxLevelForRarity(card.Model.RarityType);
             // The requirement is for the next level, e.g. a level 4 card needs
             // RequiredDuplicatesForLevel(5).
             int required = GamedataProvider.Gamedata.CardLevelRequirements.RequiredDuplicatesForLevel(card.Level + 1, card.Model.RarityType);
-            SetBarState(card.Level, num, card.Accumulated, required, animate);
+            SetBarState(card.Level, maxLevel, card.Accumulated, required, animate);
         }
 
         private void SetBarState(int currentLevel, int maxLevel, int accumulated, int required, bool animate = false)
