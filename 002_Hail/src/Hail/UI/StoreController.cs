@@ -946,24 +946,24 @@ namespace Hail.UI
 			for (int i = 0; i < drops.Count; i++)
 			{
 				Types type = drops[i].ConsumableType();
-				int num = drops[i].GetQuantity();
+				int quantity = drops[i].GetQuantity();
 				switch (type)
 				{
 					case (Types.HardCurrency):
 						{
-							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = num, FxType = GlobalTopBarController.FXStatType.HardCurrency });
+							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = quantity, FxType = GlobalTopBarController.FXStatType.HardCurrency });
 							break;
 						}
 
 					case (Types.SoftCurrency):
 						{
-							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = num, FxType = GlobalTopBarController.FXStatType.SoftCurrency });
+							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = quantity, FxType = GlobalTopBarController.FXStatType.SoftCurrency });
 							break;
 						}
 
 					case (Types.Card):
 						{
-							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = num, cardId = drops[i].GetID() });
+							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = quantity, cardId = drops[i].GetID() });
 							break;
 						}
 					case (Types.Recipe):
@@ -971,11 +971,11 @@ namespace Hail.UI
 							string drop = drops[i].GetID();
 							if (IsTournamentTicket(drop))
 							{
-								configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = num, calloutText = "<sprite=\"currency\" index=4> + " + num + " " + drops[i].GetLocalizedName() });
+								configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = quantity, calloutText = "<sprite=\"currency\" index=4> + " + quantity + " " + drops[i].GetLocalizedName() });
 							}
 							else
 							{
-								configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = num, calloutText = "+ " + num + " " + drops[i].GetLocalizedName() });
+								configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = quantity, calloutText = "+ " + quantity + " " + drops[i].GetLocalizedName() });
 							}
 
 							break;
@@ -983,7 +983,7 @@ namespace Hail.UI
 
 					default:
 						{
-							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = num, calloutText = "+ " + num + " " + drops[i].GetLocalizedName() });
+							configs.Add(new StoreTabController.StoreDropFXConfig() { Amount = quantity, calloutText = "+ " + quantity + " " + drops[i].GetLocalizedName() });
 							break;
 						}
 				}
