@@ -17,46 +17,46 @@ namespace Hail.UI
         /// </summary>
         public override void ConfigView(DecoratorConfig decoratorConfig)
         {
-            string text = string.Empty;
+            string imageName = string.Empty;
             StoreProductView productView = decoratorConfig.ProductView;
             if (productView != null && !string.IsNullOrEmpty(productView.Image))
             {
-                text = productView.Image;
+                imageName = productView.Image;
             }
-            Sprite sprite = HailSpriteManager.Instance.GetSprite(text);
+            Sprite sprite = HailSpriteManager.Instance.GetSprite(imageName);
             if (sprite == null)
             {
-                sprite = UIPrefabsManager.LoadSprite("Hail/CommonIcons/" + text);
+                sprite = UIPrefabsManager.LoadSprite("Hail/CommonIcons/" + imageName);
             }
             if (sprite == null)
             {
                 switch (decoratorConfig.ProductView.ConsumableType)
                 {
                     case Consumables.Types.Card:
-                        text = "CardIcons/pf_icon_card_alchemist";
+                        imageName = "CardIcons/pf_icon_card_alchemist";
                         break;
                     case Consumables.Types.Chest:
-                        text = "PVP/pf_icon_pvp_chest_bronze";
+                        imageName = "PVP/pf_icon_pvp_chest_bronze";
                         break;
                     case Consumables.Types.SoftCurrency:
-                        text = "Currency/pf_icon_sc";
+                        imageName = "Currency/pf_icon_sc";
                         break;
                     case Consumables.Types.HardCurrency:
-                        text = "Currency/pf_icon_hc";
+                        imageName = "Currency/pf_icon_hc";
                         break;
                     default:
                         // Chest-like ids without a known type get an icon derived from the id;
                         // other ids get the default card icon.
-                        text = ((!decoratorConfig.ProductView.ViewId.Contains("chest")) ? "CardIcons/pf_icon_card_default" : GetChestImage(decoratorConfig.ProductView.ViewId));
+                        imageName = ((!decoratorConfig.ProductView.ViewId.Contains("chest")) ? "CardIcons/pf_icon_card_default" : GetChestImage(decoratorConfig.ProductView.ViewId));
                         break;
                 }
                 if (sprite == null)
                 {
-                    sprite = UIPrefabsManager.LoadSprite("Hail/CommonIcons/" + text);
+                    sprite = UIPrefabsManager.LoadSprite("Hail/CommonIcons/" + imageName);
                 }
             }
             // A ".png" name leaves the image as it was, even when a sprite was found.
-            if (text.EndsWith(".png"))
+            if (imageName.EndsWith(".png"))
             {
                 return;
             }
@@ -68,47 +68,47 @@ namespace Hail.UI
 
         public override void ConfigView(DecoratorConfig decoratorConfig, ProductDrop drop)
         {
-            string text = string.Empty;
-            if (string.IsNullOrEmpty(text))
+            string imageName = string.Empty;
+            if (string.IsNullOrEmpty(imageName))
             {
                 switch (drop.ConsumableType())
                 {
                     case Consumables.Types.Card:
-                        text = "CardIcons/pf_icon_card_alchemist";
+                        imageName = "CardIcons/pf_icon_card_alchemist";
                         break;
                     case Consumables.Types.Chest:
-                        text = "PVP/pf_icon_pvp_chest_bronze";
+                        imageName = "PVP/pf_icon_pvp_chest_bronze";
                         break;
                     case Consumables.Types.SoftCurrency:
-                        text = "Currency/pf_icon_sc";
+                        imageName = "Currency/pf_icon_sc";
                         break;
                     case Consumables.Types.HardCurrency:
-                        text = "Currency/pf_icon_hc";
+                        imageName = "Currency/pf_icon_hc";
                         break;
                     case Consumables.Types.Recipe:
-                        text = ((!drop.GetID().Contains("chest") || !string.IsNullOrEmpty(decoratorConfig.ProductView.Image)) ? decoratorConfig.ProductView.Image : GetChestImage(drop.GetID()));
+                        imageName = ((!drop.GetID().Contains("chest") || !string.IsNullOrEmpty(decoratorConfig.ProductView.Image)) ? decoratorConfig.ProductView.Image : GetChestImage(drop.GetID()));
                         break;
                     default:
                         // The view's image wins when set; a chest id without an image uses the
                         // derived chest icon; otherwise the default card icon.
-                        text = ((!decoratorConfig.ProductView.ViewId.Contains("chest") || !string.IsNullOrEmpty(decoratorConfig.ProductView.Image)) ? ((!string.IsNullOrEmpty(decoratorConfig.ProductView.Image)) ? decoratorConfig.ProductView.Image : "CardIcons/pf_icon_card_default") : GetChestImage(decoratorConfig.ProductView.ViewId));
+                        imageName = ((!decoratorConfig.ProductView.ViewId.Contains("chest") || !string.IsNullOrEmpty(decoratorConfig.ProductView.Image)) ? ((!string.IsNullOrEmpty(decoratorConfig.ProductView.Image)) ? decoratorConfig.ProductView.Image : "CardIcons/pf_icon_card_default") : GetChestImage(decoratorConfig.ProductView.ViewId));
                         break;
                 }
             }
-            if (text.EndsWith(".png"))
+            if (imageName.EndsWith(".png"))
             {
                 return;
             }
             if (_Image != null)
             {
-                Sprite sprite = HailSpriteManager.Instance.GetSprite(text);
+                Sprite sprite = HailSpriteManager.Instance.GetSprite(imageName);
                 if (sprite != null)
                 {
                     _Image.sprite = sprite;
                 }
                 else
                 {
-                    _Image.sprite = UIPrefabsManager.LoadSprite("Hail/CommonIcons/" + text);
+                    _Image.sprite = UIPrefabsManager.LoadSprite("Hail/CommonIcons/" + imageName);
                 }
             }
         }
@@ -119,9 +119,9 @@ namespace Hail.UI
         /// </summary>
         private string GetChestImage(string chestId)
         {
-            int num = chestId.LastIndexOf('_');
-            string text = chestId.Substring(0, num);
-            return "PVP/pf_icon_" + text;
+            int underscoreIndex = chestId.LastIndexOf('_');
+            string baseId = chestId.Substring(0, underscoreIndex);
+            return "PVP/pf_icon_" + baseId;
         }
     }
 }

@@ -20,15 +20,13 @@ namespace Hail.UI
             {
                 return;
             }
-            int num = config.ProductView.Quantity;
-            _Text.text = GetFormattedQuantity(num);
+            _Text.text = GetFormattedQuantity(config.ProductView.Quantity);
             _Text.color = GetTextColor(config.ProductView.ViewId, config.ProductView.ConsumableType);
         }
 
         public override void ConfigView(DecoratorConfig decoratorConfig, ProductDrop drop)
         {
-            int num = drop.GetQuantity();
-            _Text.text = GetFormattedQuantity(num);
+            _Text.text = GetFormattedQuantity(drop.GetQuantity());
             _Text.color = GetTextColor(drop.GetID(), drop.ConsumableType());
         }
 
