@@ -1759,13 +1759,13 @@ public class ActorManager : HailManager, IAIEventListener
 			TransformedPool.Add(agent, Actors[agent]);
 			Actors.Remove(agent);
 
-			HailActor actor2 = CreateActor(agent);
+			HailActor newActor = CreateActor(agent);
 
 			AudioManager.Instance.PlaySpawnAudio(agent.DataID);
 			
 
-			actor2.Agent.Registers.ClearDelays();
-			actor2.AnimControl.OnAIEvent(new AIEvent(actor.Agent, AIEvent.AIEventTypes.SPAWN, null));
+			newActor.Agent.Registers.ClearDelays();
+			newActor.AnimControl.OnAIEvent(new AIEvent(actor.Agent, AIEvent.AIEventTypes.SPAWN, null));
 		}
 	}
 
