@@ -479,8 +479,8 @@ namespace Hail.UI
             {
                 // Every screen in the hierarchy list must have a tab, or GetTab returns nothing to
                 // reorder.
-                TabViewCell cell2 = _TabView.GetTab((int)_HierarchyOrder[i]);
-                cell2.transform.SetAsLastSibling();
+                TabViewCell tabCell = _TabView.GetTab((int)_HierarchyOrder[i]);
+                tabCell.transform.SetAsLastSibling();
             }
 
             // Locks are applied before the first tab is selected, so a locked start screen already
