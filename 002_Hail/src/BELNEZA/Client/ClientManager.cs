@@ -1212,12 +1212,12 @@ namespace BELNEZA.Client
             } else {
                 // create guest account for the first time
                 WindowsManager.ShowLoading (LoadingViewType.SERVER, false, false);
-                _userService.CreateGuestAccount ((err, token2) => {
+                _userService.CreateGuestAccount ((err, newToken) => {
                     WindowsManager.HideLoading (LoadingViewType.SERVER);
                     if (err != null) {
                         return;
                     }
-                    SetUserGuestAccessToken (token2);
+                    SetUserGuestAccessToken (newToken);
                     GuestAccountAccessTokenLogin ();
                 });
             }
