@@ -164,9 +164,9 @@ namespace BELNEZA.Simulation
                 var gridSpeed = AgentUtility.MoveSpeed.GetGridSpeed(speed);
                 reg.CurrentGridSpeed = gridSpeed;
                 var mv = movementVector;
-                FInt techmod2 = FInt.Create(gridSpeed);
-                mv.X *= techmod2;
-                mv.Y *= techmod2;
+                FInt fixedGridSpeed = FInt.Create(gridSpeed);
+                mv.X *= fixedGridSpeed;
+                mv.Y *= fixedGridSpeed;
                 mv.X /= movementVectorMagnitude;
                 mv.Y /= movementVectorMagnitude;
                 // Tailwind adds AISystem.Boost to program speed. Each axis is the unit direction
@@ -174,10 +174,10 @@ namespace BELNEZA.Simulation
                 // 10 and program speed 100 gives (6,8).
                 FInt moveSpeed = FInt.Create(reg.GetProgramSpeed() + ((reg.TailwindCount > 0) ? AISystem.Boost : 0));
                 FInt dividend = FInt.Create(100);
-                FInt val = (mv.X * moveSpeed) / (dividend);
-                reg.MoveX = val.IntValue;
-                val = (mv.Y * moveSpeed) / (dividend);
-                reg.MoveY = val.IntValue;
+                FInt axisMove = (mv.X * moveSpeed) / (dividend);
+                reg.MoveX = axisMove.IntValue;
+                axisMove = (mv.Y * moveSpeed) / (dividend);
+                reg.MoveY = axisMove.IntValue;
 
 				// River jumps are applied last and may replace the movement just computed.
 				AdjustMoveForSpecialMoves(reg);

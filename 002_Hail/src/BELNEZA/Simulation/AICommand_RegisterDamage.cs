@@ -297,12 +297,12 @@ namespace BELNEZA.Simulation{
             look.Y = (FInt)(mainTarget.PosY - source.PosY);
             look.Normalize();
 
-            FIntVector2 check2;
-            check2.X = (FInt)(check.PosX - source.PosX);
-            check2.Y = (FInt)(check.PosY - source.PosY);
-            check2.Normalize();
+            FIntVector2 toCheck;
+            toCheck.X = (FInt)(check.PosX - source.PosX);
+            toCheck.Y = (FInt)(check.PosY - source.PosY);
+            toCheck.Normalize();
 
-            FInt dot = FIntVector2.Dot(check2, look);
+            FInt dot = FIntVector2.Dot(toCheck, look);
             FInt degreesDot = FPoint.PI * (FInt)source.Data.DamageFieldOfView / (FInt)180;
 
             return (dot.RawValue >= degreesDot.RawValue);

@@ -2041,8 +2041,8 @@ namespace BELNEZA.Simulation {
 			_aiLogs[reg.AgentID].Append(reg.MoveY).Append(",");
 			foreach (var log in logs) {
 				if (log.GetType() == typeof(AIRegisters)) {
-					AIRegisters reg2 = log as AIRegisters;
-					_aiLogs[reg.AgentID].Append(reg2.AgentID).Append(",");
+					AIRegisters logRegisters = log as AIRegisters;
+					_aiLogs[reg.AgentID].Append(logRegisters.AgentID).Append(",");
 				} else {
 					_aiLogs[reg.AgentID].Append(log).Append(",");
 				}
