@@ -311,7 +311,7 @@ public class TournamentManager : MonoBehaviour
 			return string.Empty;
 		}
 
-		string str = string.Empty;
+		string feeText = string.Empty;
 		int freeTokens = InventoryManager.Instance.GetQuantity(product.RecipeName);
 		if (product.Tokens != null)
 		{
@@ -322,20 +322,20 @@ public class TournamentManager : MonoBehaviour
 		{
 			string spriteText = string.Format("<sprite=\"currency\" index={0}>", 4);
 			spriteText += freeTokens;
-			str = freeTokens == 1 ? string.Format(LocalizationManager.Instance.Localize("ID_TOURNAMENT_1FREE_ENTRTY"), spriteText) : string.Format(LocalizationManager.Instance.Localize("ID_TOURNAMENT_FREE_ENTRIES"), spriteText);
+			feeText = freeTokens == 1 ? string.Format(LocalizationManager.Instance.Localize("ID_TOURNAMENT_1FREE_ENTRTY"), spriteText) : string.Format(LocalizationManager.Instance.Localize("ID_TOURNAMENT_FREE_ENTRIES"), spriteText);
 		}
 		else if (product.GenericProductCurrencyType == BELNEZA.Client.Consumables.Types.SoftCurrency)
 		{
 			var spriteText = string.Format("<sprite=\"currency\" index={0}>", 0);
-			str = spriteText + product.Price;
+			feeText = spriteText + product.Price;
 		}
 		else if (product.GenericProductCurrencyType == BELNEZA.Client.Consumables.Types.HardCurrency)
 		{
 			var spriteText = string.Format("<sprite=\"currency\" index={0}>", 2);
-			str = spriteText + product.Price;
+			feeText = spriteText + product.Price;
 		}
 
-		return str;
+		return feeText;
 	}
 
 	/// <summary>
