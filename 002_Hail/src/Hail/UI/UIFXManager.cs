@@ -288,14 +288,14 @@ namespace Hail.UI
 		/// </summary>
 		private int GetAvailableYPosition()
 		{
-			List<int> list = new List<int>();
+			List<int> usedPositions = new List<int>();
 			List<int> ranking = new List<int>();
 
 			int counter = 1;
 			
 			foreach (FXConfig o in this._renderFxDict.Values)
 			{
-				list.Add(o.YPosition);
+				usedPositions.Add(o.YPosition);
 				ranking.Add(counter * RENDER_CAMERA_OFFSET);
 				
 				counter++;
@@ -307,11 +307,11 @@ namespace Hail.UI
 			}
 			else
 			{
-				list.Sort();
+				usedPositions.Sort();
 			
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < usedPositions.Count; i++)
 				{
-					if (list[i] != ranking[i])
+					if (usedPositions[i] != ranking[i])
 					{
 						return ranking[i];
 					}
