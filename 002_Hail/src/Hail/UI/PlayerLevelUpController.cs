@@ -74,10 +74,10 @@ namespace Hail.UI
 			PlayerExperienceData data = GamedataManager.Instance.Gamedata.PlayerExperience.FindByPK(levelUpConfig.NewLevel);
 			if(data != null)
 			{
-				List<ProductDrop> list = data.GetLevelDrops();
-				if(list != null && list.Count > 0)
+				List<ProductDrop> levelDrops = data.GetLevelDrops();
+				if(levelDrops != null && levelDrops.Count > 0)
 				{
-					_Rewards.Init(list.Cast<IConsumable>().ToList());
+					_Rewards.Init(levelDrops.Cast<IConsumable>().ToList());
 					showRewards = true;
 				}
 			}
