@@ -189,8 +189,8 @@ namespace Hail.UI
 			// replaced only when the id changes.
 			if(_lastViewConfig == null)
 			{
-				var obj = UIPrefabsManager.Load("Hail/4.0_Store/CellBackgrounds/pf_store_cell_background_" + bgId);
-				obj.transform.SetParent(_BackgroundContainer, false);
+				var background = UIPrefabsManager.Load("Hail/4.0_Store/CellBackgrounds/pf_store_cell_background_" + bgId);
+				background.transform.SetParent(_BackgroundContainer, false);
 			}
 			else if(_lastViewConfig != null && !_lastViewConfig.bgId.Equals(bgId))
 			{
@@ -202,8 +202,8 @@ namespace Hail.UI
                     Destroy(_BackgroundContainer.GetChild(0).gameObject);
                 }
 
-				var obj = UIPrefabsManager.Load("Hail/4.0_Store/CellBackgrounds/pf_store_cell_background_" + bgId);
-				obj.transform.SetParent(_BackgroundContainer, false);
+				var background = UIPrefabsManager.Load("Hail/4.0_Store/CellBackgrounds/pf_store_cell_background_" + bgId);
+				background.transform.SetParent(_BackgroundContainer, false);
 			}
 		}
 
