@@ -92,8 +92,8 @@ namespace UI
             RefreshProgress(0);
             
             // load using title manager assetbundle
-            object obj = AssetManager.Instance.LoadAsset(img,AssetStorage.TEMPORARY);
-            Texture2D tex = obj as Texture2D;
+            object asset = AssetManager.Instance.LoadAsset(img,AssetStorage.TEMPORARY);
+            Texture2D tex = asset as Texture2D;
             if(tex) {
                 Rect rect = new Rect(0,0,tex.width,tex.height);
                 Sprite sp = Sprite.Create(tex,rect,new Vector2(0.5f,0.5f));
