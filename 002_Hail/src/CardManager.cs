@@ -204,17 +204,17 @@ public partial class CardManager : MonoBehaviour
 
 	List<UserCard> Owned(Predicate<CardModel> match)
 	{
-		List<UserCard> list = new List<UserCard>();
+		List<UserCard> owned = new List<UserCard>();
 		if (Cards == null) {
-			return list;
+			return owned;
 		}
 		for (int i = 0; i < Cards.Count; i++) {
 			CardModel model = Model(Cards[i].ID);
 			if (model != null && match(model)) {
-				list.Add(Cards[i]);
+				owned.Add(Cards[i]);
 			}
 		}
-		return list;
+		return owned;
 	}
 
 	static List<string> AllOf(Predicate<CardModel> match)
@@ -368,17 +368,17 @@ public partial class CardManager : MonoBehaviour
 
 	List<UserCard> ToCards(List<string> ids)
 	{
-		List<UserCard> list = new List<UserCard>();
+		List<UserCard> cards = new List<UserCard>();
 		if (ids == null) {
-			return list;
+			return cards;
 		}
 		for (int i = 0; i < ids.Count; i++) {
 			UserCard card = GetUserCardById(ids[i]);
 			if (card != null) {
-				list.Add(card);
+				cards.Add(card);
 			}
 		}
-		return list;
+		return cards;
 	}
 
 	public List<UserCard> GetEquippedCardsForDeck(int deckId)
