@@ -219,7 +219,7 @@ public class ChatManager : MonoBehaviour
         // Donation requests from other members are dropped during the first few hours after
         // joining the clan (default 3, i.e. 10800 seconds). Own requests always pass.
         if (message.From != null && !message.From.Equals(ClientManager.Instance.User.Nickname) && message.MessageType == GuildMessageTypes.ASK_DONATION &&
-            ClientManager.Instance.UserStat.GuildJoinAtSeconds != 0 && ClientManager.Instance.UserStat.GuildJoinAtSeconds + guildHelpCooldown * 3600 > ClientManager.Instance.GetUTCTime())
+            ClientManager.Instance.UserStat.GuildJoinAtSeconds != 0 && ClientManager.Instance.UserStat.GuildJoinAtSeconds + guildHelpCooldown * Constants.TimeConstants.SECONDS_IN_HOUR > ClientManager.Instance.GetUTCTime())
             return;
 
         bool addToNotifications = true;

@@ -110,8 +110,7 @@ namespace UI
 
         private static float GetRMACooldownValue()
         {
-            // 3600 seconds in an hour
-            return GamedataManager.Instance.Gamedata.Constants.GetRMATimerAmount() * 3600;
+            return GamedataManager.Instance.Gamedata.Constants.GetRMATimerAmount() * Hail.Constants.TimeConstants.SECONDS_IN_HOUR;
         }
 
         public static bool IsRMAComplete()

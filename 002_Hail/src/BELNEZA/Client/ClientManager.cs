@@ -802,7 +802,7 @@ namespace BELNEZA.Client
         public double GetLocalTime (){
             double deltaRealtime = Time.realtimeSinceStartup - DeltaTS;
             
-            double deltaTimezone = User.TimeZone * 3600;
+            double deltaTimezone = User.TimeZone * Hail.Constants.TimeConstants.SECONDS_IN_HOUR;
             double localTs = ServerTS / 1000 + deltaRealtime + deltaTimezone;
             
             return localTs;

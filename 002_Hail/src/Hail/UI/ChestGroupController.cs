@@ -54,7 +54,7 @@ namespace Hail.UI
             {
                 // A TokenRefresh of 0 makes seconds 0, and the division gives infinity or NaN
                 // before the clamp.
-                int seconds = (int)(chest.Product.TokenRefresh * 3600.0f);
+                int seconds = (int)(chest.Product.TokenRefresh * Constants.TimeConstants.SECONDS_IN_HOUR);
                 TimeSpan ts = TimeSpan.FromSeconds(chest.Countdown - ClientManager.Instance.GetUTCTime());
                 float remain = (float)ts.TotalSeconds;
                 int cost = Mathf.CeilToInt(chest.Product.Price * remain / seconds);
