@@ -83,7 +83,6 @@ public class HailFXStateTracker : MonoBehaviour
 			{
 				currentFX.loop = false;
 				currentFX.Stop();
-				same = true;
 			}
 		}
 		else

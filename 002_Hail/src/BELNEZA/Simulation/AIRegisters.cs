@@ -353,7 +353,7 @@ namespace BELNEZA.Simulation
 			// The start wait is scaled by the current program speed, so slow lengthens it and
 			// boost shortens it before the projectile flight time is added.
 			int speed = GetProgramSpeed();
-			int programTicks = (speed > 0) ? Data.GetAttackStartWaitTicks() * 100 / speed : Data.GetAttackStartWaitTicks() + Math.Max(StunCount, FreezeCount);
+			int programTicks = (speed > 0) ? AIMath.IntDivide(Data.GetAttackStartWaitTicks(), speed) : Data.GetAttackStartWaitTicks() + Math.Max(StunCount, FreezeCount);
 
 			return programTicks + projTime;
 		}
