@@ -150,6 +150,14 @@ namespace Hail.Tests
 			var ai = NewBattle("battle-walk", new Provider { RegularTimer = 30 });
 			Assert.Equal(6, ai.Agents.Count);
 			ai.AddAISystemCommand(new UseCardAISystemCommand(0, 1, "card_knight", ai.TotalTicks, 0, 3500, 12000, ai));
+			AIRegisters tower = Tower(ai, 1, 1);
+			for (int i = 0; i < 2000 && !tower.Destroy; i++)
+			{
+				Run(ai, 1);
+			}
+			// The fallen tower is still found by its id for five seconds.
+			Run(ai, 1);
+			Assert.NotNull(ai.GetAgentFromID(tower.AgentID));
 
 			Run(ai, 2000);
 

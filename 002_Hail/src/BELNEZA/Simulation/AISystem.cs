@@ -744,7 +744,7 @@ namespace BELNEZA.Simulation {
 			}
 
 			for (int e=0; e<agentBuffer.Count; e++) {
-				if ( agentBuffer[e].Registers.Destroy && agentBuffer[e].Registers.DestroyTick + SecondsToTicks(5) > TotalTicks) {
+				if ( agentBuffer[e].Registers.Destroy && agentBuffer[e].Registers.DestroyTick + SecondsToTicks(5) <= TotalTicks) {
 					Agents.Remove(agentBuffer[e].AgentID);
 				}
 
