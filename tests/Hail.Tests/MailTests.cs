@@ -97,6 +97,23 @@ namespace Hail.Tests
 		}
 
 		[Fact]
+		public void DailyLogin_InTheMonthAfterEveryDayWasClaimed_DayOneIsClaimedAgain()
+		{
+			StartTests.CloseLoginPopups();
+			ClientManager.Instance.User.MonthlyLogins = GamedataManager.Instance.Gamedata.DailyLoginRewards.Items.Count;
+			ClientManager.Instance.User.LastLoginRewardClaimed = (int)ClientManager.Instance.GetUTCTime() - 35 * 86400;
+			Assert.True(DailyLoginController.HasClaimableReward());
+			int soft = Stat.SoftCurrency;
+
+			StartTests.Click("MainHubTab_battle(Clone)/DailyLogin");
+			DailyLoginCellController day1 = null;
+			Assert.True(Pump(() => (day1 = Object.FindObjectsOfType<DailyLoginCellController>().FirstOrDefault(c => c.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Day 1")) != null), HailHost.Program.Show());
+			UnityEngine.Headless.Pointer.Click(day1.gameObject);
+
+			Assert.True(Pump(() => Stat.SoftCurrency == soft + 100), HailHost.Program.Show());
+		}
+
+		[Fact]
 		public void Quests_TheDailyRewardFinishesTheActiveQuest_WhichTheHubClaims()
 		{
 			Assert.True(StartTests.Shows("Daily Visit | 0/1"), HailHost.Program.Show());

@@ -152,6 +152,8 @@ route('GET', '/user/checkDailyRewards', (ctx) => {
 	const today = Math.floor(Date.now() / 86400000);
 	if (Math.floor((a.user.last_login_claimed || 0) / 86400) === today) throw new ApiError(400, 'ID_ERROR_DAILY_REWARD_CLAIMED');
 	const rows = cards.gamedata().daily_login_rewards;
+	// A new month's first claim starts again at day 1, as the client counts the month's logins.
+	if (new Date((a.user.last_login_claimed || 0) * 1000).getUTCMonth() !== new Date().getUTCMonth()) a.user.monthly_logins = 0;
 	const row = rows[(a.user.monthly_logins || 0) % rows.length];
 	a.user.monthly_logins = (a.user.monthly_logins || 0) + 1;
 	a.user.last_login_claimed = Math.floor(Date.now() / 1000);

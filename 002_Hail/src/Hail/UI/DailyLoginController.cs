@@ -244,17 +244,16 @@ namespace Hail.UI
             var utcDateTime = utcStart.AddSeconds(ClientManager.Instance.GetUTCTime());
             var lastClaimedRewardDate = utcStart.AddSeconds(ClientManager.Instance.User.LastLoginRewardClaimed);
 
-            // A claim is allowed once per UTC calendar day, and only while unclaimed days remain
-            // in the table.
-            _hasClaimableReward = utcDateTime.Date != lastClaimedRewardDate.Date &&
-                                  ClientManager.Instance.User.MonthlyLogins < GamedataManager.Instance.Gamedata.DailyLoginRewards.Items.Count;
-
-            // When the month changes, the local login count resets to 0. The claimable check has
-            // already been made against the old count.
+            // When the month changes, the local login count resets to 0 before the claimable check.
             if (utcDateTime.Month != lastClaimedRewardDate.Month)
             {
                 ClientManager.Instance.User.MonthlyLogins = 0;
             }
+
+            // A claim is allowed once per UTC calendar day, and only while unclaimed days remain
+            // in the table.
+            _hasClaimableReward = utcDateTime.Date != lastClaimedRewardDate.Date &&
+                                  ClientManager.Instance.User.MonthlyLogins < GamedataManager.Instance.Gamedata.DailyLoginRewards.Items.Count;
 
             if (_hasClaimableReward)
             {
@@ -325,7 +324,8 @@ namespace Hail.UI
 
         /// <summary>
         /// Static check for use outside the window. It follows the same once-per-UTC-day rule as
-        /// SetUpNextRewardGroup but does not reset the month count.
+        /// SetUpNextRewardGroup, and counts no claimed days in a new month, but does not reset the
+        /// month count.
         /// </summary>
         public static bool HasClaimableReward()
         {
@@ -335,14 +335,15 @@ namespace Hail.UI
                 return false;
             }
 
-            if (ClientManager.Instance.User.MonthlyLogins >= GamedataManager.Instance.Gamedata.DailyLoginRewards.Items.Count)
-            {
-                return false;
-            }
-
             var utcStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             var utcDateTime = utcStart.AddSeconds(ClientManager.Instance.GetUTCTime());
             var lastClaimedRewardDate = utcStart.AddSeconds(ClientManager.Instance.User.LastLoginRewardClaimed);
+
+            if (utcDateTime.Month == lastClaimedRewardDate.Month &&
+                ClientManager.Instance.User.MonthlyLogins >= GamedataManager.Instance.Gamedata.DailyLoginRewards.Items.Count)
+            {
+                return false;
+            }
 
             return utcDateTime.Date != lastClaimedRewardDate.Date;
         }
