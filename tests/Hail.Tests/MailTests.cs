@@ -217,6 +217,20 @@ namespace Hail.Tests
 		}
 
 		[Fact]
+		public void RateMyApp_DismissedWithBack_IsNotAskedAgainBeforeItsCooldownEnds()
+		{
+			StartTests.CloseLoginPopups();
+			global::UI.RateMyAppUtil.Flag();
+			global::UI.RateMyAppUtil.Trigger();
+			RateMyAppController rate = Open<RateMyAppController>();
+			Assert.True(Pump(() => rate == null || HailHost.Program.Run("back", System.IO.TextWriter.Null) < 0), HailHost.Program.Show());
+
+			global::UI.RateMyAppUtil.Flag();
+			global::UI.RateMyAppUtil.Trigger();
+			Assert.False(Pump(() => Object.FindObjectOfType<RateMyAppController>() != null, 2));
+		}
+
+		[Fact]
 		public void Rules_AClaimedGiftIsRefusedAgain_AnUnfinishedAchievementIsRefused()
 		{
 			Gift rules = ClientManager.Instance.GiftService.Gifts.First(g => g.UID == "rules");

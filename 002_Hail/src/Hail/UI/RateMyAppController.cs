@@ -98,10 +98,10 @@ namespace Hail.UI
         }
 
         /// <summary>
-        /// Hides the base Close so dismissing records "Close" and restarts the cooldown like
+        /// Overrides the base Close so dismissing records "Close" and restarts the cooldown like
         /// "Later".
         /// </summary>
-        private void Close()
+        public override void Close()
         {
             _analytics += "Close";
             if (_updateRMA != null)
