@@ -9,7 +9,7 @@ namespace Hail.UI
 	
 	/// <summary>
 	/// Screen fader. FadeOut plays the "FaderIn" clip and FadeIn plays "FaderOut". Callbacks queued
-	/// while a fade runs all fire when its clip ends.
+	/// while a fade runs all fire when its clip ends; a fade-in asked for during a fade-out follows it.
 	/// </summary>
 	public class FaderController : MonoBehaviour
 	{
@@ -62,6 +62,12 @@ namespace Hail.UI
 	            
 	            this._onFadeOutActions.Clear();
 	            this._currentState = FaderState.FADE_IDLE;
+
+	            // A fade-in asked for during the fade-out starts now; its callbacks are queued.
+	            if (this._onFadeInActions.Count > 0)
+	            {
+	                this.FadeIn(null);
+	            }
 			}));
 		}
 		
