@@ -288,8 +288,8 @@ namespace BELNEZA.Simulation{
         }
 
         /// <summary>
-        /// Compares the dot of two unit vectors against a value built from the angle in radians.
-        /// The threshold is that radian value itself, not its cosine.
+        /// Compares the dot of two unit vectors against the cosine of the field of view's angle,
+        /// rounded to the fixed-point step as FPoint.PI is.
         /// </summary>
         public bool InFOV(AIRegisters source, AIRegisters mainTarget, AIRegisters check){
             FIntVector2 look;
@@ -303,7 +303,7 @@ namespace BELNEZA.Simulation{
             toCheck.Normalize();
 
             FInt dot = FIntVector2.Dot(toCheck, look);
-            FInt degreesDot = FPoint.PI * (FInt)source.Data.DamageFieldOfView / (FInt)180;
+            FInt degreesDot = FInt.Create(System.Math.Cos(System.Math.PI * (int)source.Data.DamageFieldOfView / 180));
 
             return (dot.RawValue >= degreesDot.RawValue);
         }
