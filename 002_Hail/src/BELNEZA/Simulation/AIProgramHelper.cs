@@ -593,8 +593,7 @@ namespace BELNEZA.Simulation
 
             commands.Add(new AICommand_Target());
             commands.Add(new AICommand_Event((int)AIAgent.Events.ONSPAWN_DAMAGE));
-            // Spawn damage itself is used as the range passed to IsInRange.
-            commands.Add(new AICommand_IsInRange((int)reg.Data.SpawnDamage));
+            commands.Add(new AICommand_IsInRange((int)reg.Data.SpawnDamageDiameter));
             commands.Add(new AICommand_GotoZ(5, startIdx));
             commands.Add(new AICommand_RegisterDamage((int)Keystone.Enums.DamageRegisterType.SPAWN_DAMAGE));
         }
