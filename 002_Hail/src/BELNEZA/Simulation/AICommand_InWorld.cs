@@ -15,11 +15,11 @@ namespace BELNEZA.Simulation
         }
         public override AIRegisters Execute(AIRegisters reg)
         {
-            // True when the position lies outside 0..18000 in X or 0..32000 in Y. Values on those
+            // True when the position lies inside 0..18000 in X and 0..32000 in Y. Values on those
             // bounds count as inside.
             reg.Result = ((reg.PosX < 0 || reg.PosY < 0) ||
                                  (reg.PosX > 18000 || reg.PosY > 32000)) ?
-                                 (int)AIResult.AIRESULT_TRUE : (int)AIResult.AIRESULT_FALSE;
+                                 (int)AIResult.AIRESULT_FALSE : (int)AIResult.AIRESULT_TRUE;
             return reg;
         }
     }
