@@ -992,7 +992,7 @@ public class HailAnimator : MonoBehaviour, IAIEventListener
             static public readonly string[] Operators = new[] { "==", "<", ">", "<=", ">=", "!=" };
             public int Value;
 
-            int Operator = 0;
+            [SerializeField] int Operator = 0;
 
             public bool Check(AgentData data) {
                 int value = AgentUtility.GetAgentDataAttribute(StatType, data);
