@@ -97,6 +97,13 @@ public class HailMatchSimulator : IAISystemProfiler, IAIEventListener
         // still counts as a desync.
         if (!_threwDsync && _serverSimulationHashesPerTick.Count > _aiSys.TotalTicks)
         {
+            if (_desyncFoundCallback != null)
+            {
+                // The coroutine runs on the main thread, so the callback is called directly with
+                // the last snapshot the replay took.
+                _desyncFoundCallback(_aiSys.TotalTicks, snapshotDescriptionsPerTick.Values.LastOrDefault());
+                _desyncFoundCallback = null;
+            }
             FlagDesync("Dsync - Server has more ticks to evaluate " + _serverSimulationHashesPerTick.Count + " vs " + _aiSys.TotalTicks);
         }
     }
