@@ -43,12 +43,12 @@ namespace Hail.UI
             // hiding clears it.
             _stop = enemyZone;
 
-            // While a grow animation runs, the requested state is only stored; the routine applies
-            // it with Toggle once it ends.
+            // The requested state is always stored; while a grow animation runs it is only stored,
+            // and the routine applies it with Toggle once it ends.
+            _enemyZone = enemyZone;
+            _grid = grid;
             if (_increasing)
             {
-                _enemyZone = enemyZone;
-                _grid = grid;
                 return;
             }
 
