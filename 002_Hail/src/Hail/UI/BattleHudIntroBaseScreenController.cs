@@ -21,6 +21,8 @@ namespace Hail.UI
 
         public IEnumerator PlayIntro()
         {
+            // The intro sound plays as the intro animation starts, as the outro's does.
+            PlayIntroSound();
             bool complete = false;
             // Waits for the animator's completion callback; if the callback never fires, the
             // coroutine never finishes.
@@ -28,8 +30,6 @@ namespace Hail.UI
             while(!complete) {
                 yield return null;
             }
-            // The intro sound plays after the intro animation finishes, not when it starts.
-            PlayIntroSound();
         }
 
         protected virtual void PlayIntroSound() { }
