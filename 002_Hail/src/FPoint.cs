@@ -1,13 +1,11 @@
 using System;
 
 /// <summary>
-/// Fixed-point helpers for FInt: sign, absolute value, square roots and PI, all in integer
+/// Fixed-point helpers for FInt: sign, absolute value and square roots, all in integer
 /// arithmetic so that every peer gets the same bits.
 /// </summary>
 public static class FPoint
 {
-	public static readonly FInt PI = FInt.Create(Math.PI);
-
 	/// <summary>-1, 0 or 1.</summary>
 	public static FInt Sign(FInt f)
 	{

@@ -289,7 +289,8 @@ namespace BELNEZA.Simulation{
 
         /// <summary>
         /// Compares the dot of two unit vectors against the cosine of the field of view's angle,
-        /// rounded to the fixed-point step as FPoint.PI is.
+        /// rounded to the fixed-point step. No cosine of a whole degree lies near a rounding
+        /// boundary, so every peer gets the same bits.
         /// </summary>
         public bool InFOV(AIRegisters source, AIRegisters mainTarget, AIRegisters check){
             FIntVector2 look;
