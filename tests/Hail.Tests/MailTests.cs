@@ -81,14 +81,19 @@ namespace Hail.Tests
 			Assert.DoesNotContain(ClientManager.Instance.GiftService.Gifts, g => g.UID == "welcome");
 		}
 
+		/// <summary>Taps the calendar's Day 1 once it shows.</summary>
+		private static void TapDayOne()
+		{
+			DailyLoginCellController day1 = null;
+			Assert.True(Pump(() => (day1 = Object.FindObjectsOfType<DailyLoginCellController>().FirstOrDefault(c => c.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Day 1")) != null), HailHost.Program.Show());
+			UnityEngine.Headless.Pointer.Click(day1.gameObject);
+		}
+
 		[Fact]
 		public void DailyLogin_TodaysRewardIsClaimed_NotTwice()
 		{
 			int soft = Stat.SoftCurrency;
-			DailyLoginCellController day1 = null;
-			Assert.True(Pump(() => (day1 = Object.FindObjectsOfType<DailyLoginCellController>().FirstOrDefault(c => c.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Day 1")) != null), HailHost.Program.Show());
-
-			UnityEngine.Headless.Pointer.Click(day1.gameObject);
+			TapDayOne();
 
 			Assert.True(Pump(() => Stat.SoftCurrency == soft + 100), HailHost.Program.Show());
 			Assert.False(DailyLoginController.HasClaimableReward());
@@ -106,9 +111,7 @@ namespace Hail.Tests
 			int soft = Stat.SoftCurrency;
 
 			StartTests.Click("MainHubTab_battle(Clone)/DailyLogin");
-			DailyLoginCellController day1 = null;
-			Assert.True(Pump(() => (day1 = Object.FindObjectsOfType<DailyLoginCellController>().FirstOrDefault(c => c.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Day 1")) != null), HailHost.Program.Show());
-			UnityEngine.Headless.Pointer.Click(day1.gameObject);
+			TapDayOne();
 
 			Assert.True(Pump(() => Stat.SoftCurrency == soft + 100), HailHost.Program.Show());
 		}
